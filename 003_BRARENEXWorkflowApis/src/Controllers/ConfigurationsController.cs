@@ -1,0 +1,460 @@
+using Google.Authenticator;
+using BRARENEX.Common.Helpers;
+using BRARENEX.Common.Logging;
+using BRARENEX.Workflow.Apis.Attributes.Filters;
+using BRARENEX.Workflow.Apis.Models.Authentication;
+using BRARENEX.Workflow.Apis.Models.ClusterConfigurations;
+using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+using System.Linq;
+using System.Net.Http;
+using System.Web.Configuration;
+using System.Web.Http;
+using Microsoft.VisualBasic.CompilerServices;
+using BRARENEX.Common.Constants;
+
+namespace BRARENEX.Workflow.Apis.Controllers
+{
+    /// <summary>
+    /// This Controller manages the data required by the configuration page.
+    /// </summary>
+    [ValidateRights]
+    [RoutePrefix("panel-conf")]
+    public class ConfigurationsController : BaseController
+    {
+        #region Transactions
+
+        /// <summary>
+        /// Being readonly, these fields can only be assigned in a constructor, and no other member
+        /// can replace them afterwards.
+        /// </summary>
+        private readonly IHcConfigurationsTransaction _hcConfigurationsTransection;
+        private readonly IUserPermissionsTransaction _userPermTransaction;
+        private readonly IDiskUsageTransaction _diskUsageTransaction;
+        private readonly IBandWidthUsageTransaction _bandWidthUsageTransaction;
+        private readonly IUserTransaction _userTransaction;
+        private readonly ITokenTransaction _tokenTransaction;
+        private readonly IFormMandatoryFieldsTransaction _formMandatoryFieldTransaction;
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Constructor the get all the required obj instances from the dependency container
+        /// </summary>
+        /// <param name="hcConfigurationsTransection"></param>
+        /// <param name="userPermTransaction"></param>
+        /// <param name="diskUsageTransaction"></param>
+        /// <param name="bandWidthUsageTransaction"></param>
+        /// <param name="userTransaction"></param>
+        /// <param name="tokenTransaction"></param>
+        /// <param name="formMandatoryFieldTransaction"></param>
+        public ConfigurationsController(IHcConfigurationsTransaction hcConfigurationsTransection,
+            IUserPermissionsTransaction userPermTransaction,
+            IDiskUsageTransaction diskUsageTransaction, IBandWidthUsageTransaction bandWidthUsageTransaction, IUserTransaction userTransaction, ITokenTransaction tokenTransaction, IFormMandatoryFieldsTransaction formMandatoryFieldTransaction)
+        {
+        }
+
+
+        #endregion
+
+        #region Disk Usage Controll
+        /// <summary>
+        /// get the disk settings
+        /// </summary>
+        /// <param name="metadata">query parameter to see if response should contain metadata or not</param>
+        /// <returns></returns>
+        [HttpGet, Route("disk-usage-settings")]
+        public HttpResponseMessage GetDiskUseageSettings(bool metadata = true)
+        {
+            // metadata binds from the query string and defaults to true, so a caller has to send
+            // metadata=false to leave it out of the response.
+            return null;
+        }
+
+        #endregion
+
+        #region Bandwidth Usage Control
+        /// <summary>
+        /// get the bandwidth usage data
+        /// </summary>
+        /// <param name="metadata">query parameter to see if response should contain metadata or not</param>
+        /// <returns></returns>
+        [HttpGet, Route("bandwidth-usage-settings")]
+        public HttpResponseMessage GetBandwidthUseageSettings(bool metadata = true)
+        {
+            // As with the disk settings, leaving out the metadata query value means it is
+            // included.
+            return null;
+        }
+
+        /// <summary>
+        /// save the disk usage settings
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("disk-usage-settings"), ValidateModel, Audit("DiskUsageSettings", "SaveDiskUsageSettings")]
+        public HttpResponseMessage SaveDiskUsageSettings(ConfigurationItemsInputDto settings)
+        {
+            // This shares the disk-usage-settings route with the GET action, and Web API picks
+            // between them by HTTP verb alone.
+            return null;
+        }
+
+        /// <summary>
+        /// save the bandwidth usage settings
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("bandwidth-usage-settings"), ValidateModel, Audit("BandwidthUsageSettings", "SaveBandwidthUsageSettings")]
+        public HttpResponseMessage SaveBandwidthUsageSettings(ConfigurationItemsInputDto settings)
+        {
+            return null;
+        }
+
+        #endregion
+
+        #region Password Complexity Control
+        /// <summary>
+        /// get password settings
+        /// </summary>
+        /// <param name="metadata">query parameter to see if response should contain metadata or not</param>
+        /// <returns></returns>
+        [HttpGet, Route("password-complexity")]
+        public HttpResponseMessage GetPasswordComplexity(bool metadata = true)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// update the password complexity settings
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPut, Route("password-complexity"), ValidateModel, Audit("DisplaySettings", "UpdatePasswordComplexity")]
+        public HttpResponseMessage UpdatePasswordComplexity(ConfigurationItemsInputDto settings)
+        {
+            // Unlike the other save actions this one answers PUT, and its audit entry is filed
+            // under DisplaySettings rather than a password category.
+            return null;
+        }
+
+        #endregion
+
+        #region General Settings Control
+        /// <summary>
+        /// get the general settings
+        /// </summary>
+        /// <param name="metadata">query parameter to see if response should contain metadata or not</param>
+        /// <returns></returns>
+        [HttpGet, Route("general-settings")]
+        public HttpResponseMessage GetGeneralSettings(bool metadata = true)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// update the general settings
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("general-settings"), Audit("GeneralSettings", "SaveGeneralSettings"), ValidateModel]
+        public HttpResponseMessage SaveGeneralSettings(ConfigurationItemsInputDto settings)
+        {
+            return null;
+        }
+        #endregion
+
+        #region Additional Services
+        /// <summary>
+        /// Get AdditionalService list
+        /// </summary>
+        [HttpGet, Route("additional-services")]
+        public HttpResponseMessage GetAdditionalServices(bool metadata = true)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Save additional services
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("additional-services"), Audit("AdditionalServicesSettings", "SaveAdditionalServices"), ValidateModel]
+        public HttpResponseMessage SaveAdditionalServices(ConfigurationItemsInputDto settings)
+        {
+            return null;
+        }
+        #endregion
+
+        #region Host Panel Access
+
+        /// <summary>
+        /// Get host panel access
+        /// </summary>
+        /// <param name="accessType"> accessType ? "static|dynamic"</param>
+        /// <returns></returns>
+        [HttpGet, Route("host-panel-access")]
+        public HttpResponseMessage HostPanelAccess(string accessType)
+        {
+            // accessType has no default, so Web API only selects this action when the query string
+            // carries it; a request without it finds no matching action.
+            return null;
+        }
+
+        /// <summary>
+        /// Get host panel access configuration
+        /// </summary>
+        /// <returns></returns>
+        [HttpGet, Route("host-panel-access-conf")]
+        public HttpResponseMessage HostPanelAccessConf()
+        {
+            return null;
+        }
+
+        /// <summary>
+        ///  Save HostPanel Access configuration
+        /// </summary>
+        /// <param name="confDto"></param>
+        /// <returns></returns>
+        [HttpPost, Route("host-panel-access-conf")]
+        public HttpResponseMessage SaveHostPanelAccessConf(HostPanelAccessConfDto confDto)
+        {
+            return null;
+        }
+
+        /// <summary>
+        ///  Permit Host Panel Access
+        /// </summary>
+        /// <param name="input"></param>
+        /// <returns></returns>
+        [HttpPost, Route("host-panel-access"), ValidateModel, Audit("Configurations", "PermitHostPanelAccess", customFieldValue: "input.Website")]
+        public HttpResponseMessage PermitHostPanelAccess(HostPanelAccessListDto input)
+        {
+            return null;
+        }
+
+        /// <summary>
+        ///  Delete HostPanelAccess
+        /// </summary>
+        /// <param name="input"></param>
+        /// <returns></returns>
+        [HttpDelete, Route("host-panel-access"), Audit("Configurations", "DeleteHostPanelAccess", "hostPanelAccessId")]
+        public HttpResponseMessage DeleteHostPanelAccess([FromBody] HostPanelAccessDeleteDto input)
+        {
+            // [FromBody] makes Web API read the DELETE request's body, so a client or proxy that
+            // strips bodies from DELETE requests leaves input without its values.
+            return null;
+        }
+
+        #endregion
+
+
+        #region Auth Settings
+        /// <summary>
+        /// Get a auth setting type configurations list
+        /// </summary>
+        [HttpGet, Route("auth-setting-types")]
+        public HttpResponseMessage GetAuthSettingTypes()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Get active auth setting type configuration
+        /// </summary>
+        [HttpGet, Route("auth-setting-types/active")]
+        public HttpResponseMessage GetActiveAuthSettingType()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Get auth settings
+        /// </summary>
+        /// <param name="sectionName">Display name of auth settings to fetch a specific list of settings</param>
+        /// <returns></returns>
+        [HttpGet, Route("auth-settings")]
+        public HttpResponseMessage GetAuthSettings([FromUri]string sectionName, bool metadata = true)
+        {
+            // sectionName comes from the query string, and metadata falls back to true when it is
+            // absent.
+            return null;
+        }
+
+        /// <summary>
+        ///  save auth settings
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <param name="authType">auth type: AD | LDAP | Radius</param>
+        /// <returns></returns>
+        [HttpPost, Route("auth-settings"), Audit("AuthSettings", "SaveAuthSettings"), ValidateModel]
+        public HttpResponseMessage SaveAuthSettings(ConfigurationItemsInputDto settings, [FromUri]string authType)
+        {
+            // authType is read from the query string, while settings comes from the body; the two
+            // parts of one request have to agree.
+            return null;
+        }
+
+        /// <summary>
+        /// Do a test of all auth settings
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("verify-auth-settings"), ValidateModel, Audit("AuthSettings", "VerifyAuthSettings")]
+        public HttpResponseMessage VerifyAuthSettings(VerifyAuthSettingsDto settings)
+        {
+            return null;
+        }
+
+        #endregion
+
+        #region Device Notification Settings
+
+        /// <summary>
+        /// Get device notification setting
+        /// </summary>
+        /// <returns></returns>
+        [HttpGet, Route("device-notifications")]
+        public HttpResponseMessage GetDeviceNotificationSetting()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Save device notification setting
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("device-notifications"), ValidateModel, Audit("Configurations", "SaveDeviceNotificationSetting")]
+        public HttpResponseMessage SaveDeviceNotificationSetting(ConfigurationItemsInputDto settings)
+        {
+            return null;
+        }
+        #endregion
+
+        #region 2Factor Authetication
+
+        /// <summary>
+        /// Get a 2Factor authentication settings
+        /// </summary>
+        [HttpGet, Route("2fa/settings")]
+        public HttpResponseMessage Get2FactorAuthSettings()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Get list of all available 2Factor authentication types
+        /// </summary>
+        /// <param name="isActive">0 | 1 - 0 default means false - 1 means true</param>
+        /// <returns></returns>
+        [HttpGet, Route("2fa/types")]
+        public HttpResponseMessage Get2FactorAuthTypes(bool isActive = false)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Save 2Factor authentication settings
+        /// </summary>
+        [HttpPost, Route("2fa/settings"), Audit("Configurations", "Save2FactorAuthSettings"), ValidateModel]
+        public HttpResponseMessage Save2FactorAuthSettings(TwoFactorAuthConfigurationDto settings)
+        {
+            // The route combines with the class prefix to give panel-conf/2fa/settings, which the
+            // GET action above also uses with a different verb.
+            return null;
+        }
+
+        /// <summary>
+        /// Get user selected 2 factor auth settings
+        /// </summary>
+        [HttpGet, Route("2fa/user-settings")]
+        public HttpResponseMessage GetUser2FASettings()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// save user 2FA setting
+        /// </summary>
+        /// <param name="settings"></param>
+        /// <returns></returns>
+        [HttpPost, Route("2fa/user-settings"), Audit("Configurations", "SaveUser2FASettings", customFieldValue: "settings.AuthType"), ValidateModel]
+        public HttpResponseMessage SaveUser2FASettings(TwoFASettingDto settings)
+        {
+            // The audit custom field "settings.AuthType" matches this parameter's name and
+            // property path, so renaming either one should be mirrored there.
+            return null;
+        }
+
+        /// <summary>
+        /// Generate and get 2Factor auth application settings
+        /// </summary>
+        [HttpGet, Route("2fa/auth-app-settings")]
+        public HttpResponseMessage GenerateAuthAppConf()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// AllowAnonymous exempts this action from authorization filters that look for it, so the
+        /// caller identifies itself only through the authToken query value.
+        /// </summary>
+        [HttpGet, Route("2fa/types/selected"), AllowAnonymous]
+        public HttpResponseMessage GetSelectedUser2FAType(string authToken)
+        {
+            // authToken has no default, so a request without it in the query string does not match
+            // this action.
+            return null;
+        }
+
+        /// <summary>
+        /// The full path is panel-conf/2fa/settings/auth-app/otp, and the OTP arrives in the body
+        /// as a TwoFASettingDto.
+        /// </summary>
+        [HttpPut, Route("2fa/settings/auth-app/otp"), ValidateModel]
+        public HttpResponseMessage VerifyOTP(TwoFASettingDto input)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// SendVerificationCode
+        /// </summary>
+        /// <param name="authtype"></param>
+        /// <returns></returns>
+        [Audit("Configurations", "SendVerificationCode", customFieldValue: "authtype"), HttpPut, Route("2fa/types/send-verification-code")]
+        public HttpResponseMessage SendVerificationCode(string authtype)
+        {
+            // The audit custom field "authtype" matches this parameter's name exactly, lower case
+            // included, so a rename should be mirrored in the attribute.
+            return null;
+        }
+        #endregion
+
+
+        /// <summary>
+        /// This is a helper function
+        /// </summary>
+        /// <param name="configurationItems"></param>
+        /// <returns></returns>
+        private static ConfigurationItemsInputDto ToConfigurationItemsInput(object configurationItems)
+        {
+            // Being private, this method is never exposed as an action, because Web API only
+            // routes public methods.
+            return null;
+        }
+
+        /// <summary>
+        /// Get all mandatory fields of a form
+        /// </summary>
+        [HttpGet, Route("form-mandatory-fields/{formName}")]
+        public HttpResponseMessage GetAllMandatoryFields(string formName)
+        {
+            // formName is taken from the route segment, so it is always present when this action
+            // is reached, though it may hold any text.
+            return null;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+namespace BRARENEX.Workflow.Apis.Helper.Enums
+{
+    public static class ErrorCodes
+    {
+        /// <summary>
+        /// These fields have no initializer, so each reads null until assigned, and any assignment
+        /// is shared process-wide.
+        /// </summary>
+        public static string AuthenticationFailed;
+        public static string InvalidAccess;
+        public static string InvalidData;
+        public static string ServerError;
+        public static string SuccessfullyAdded;
+        public static string SuccessfullyUpdated;
+        public static string UpdatedWithError;
+        public static string AddedWithError;
+        public static string SuccessfullyDeleted;
+        public static string SuccessfullyRetrived;
+        public static string NotFound;
+        public static string Available;
+        public static string NotAvailable;
+        public static string QuotaViolation;
+        public static string OperationFailed;
+        public static string OperationSuccessful;
+        public static string PaymentVerified;
+        public static string PaymentDecline;
+        public static string PaymentNotValidate;
+        public static string HTMLGateway;
+        public static string AlreadyExist;
+        public static string NotAllowed;
+        public static string BillingProfileNotFound;
+        public static string TokenExpired;
+        public static string PreconditionFailed;
+        /// <summary>
+        /// Const values are copied into referencing assemblies at compile time, so changing one
+        /// requires rebuilding them.
+        /// </summary>
+        public const string AdvDeleteRequired = "ADV_DELETE_REQUIRED";
+        public const string LicenseViolation = "LICENSE_VIOLATION";
+        public const string HttpError = "HTTP_ERROR";
+    }
+}

@@ -1,9 +1,6 @@
 namespace BRARENEX.Workflow.Apis.Controllers
 {
     using Attributes.Filters;
-    using Common.Constants;
-    using Common.Logging;
-    using Hooks;
     using Models.LogRotation;
     using System.Net;
     using System.Net.Http;
@@ -25,6 +22,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             this.logRotationTransaction = logRotationTransaction;
             this.userPermTransaction = userPermTransaction;
+            _userTransaction = userTransaction;
         }
 
         [HttpPost]

@@ -1,14 +1,9 @@
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using BRARENEX.Common.Helpers;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Constants;
-using BRARENEX.Workflow.Apis.Extensions;
 using BRARENEX.Workflow.Apis.Models.Virtualization;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
-using BRARENEX.Workflow.Apis.Validations;
 using BRARENEX.Workflow.Apis.Wrappers;
 
 namespace BRARENEX.Workflow.Apis.Controllers
@@ -47,7 +42,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The audit attribute passes empty strings for both arguments, so the entry names no
             // id or label for the added address.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _macAddressTransaction.AddMacAddress(input));
         }
 
         /// <summary>
@@ -63,7 +58,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // Because of the int:min(1) route constraint, ids below 1 and non-numeric values never
             // reach this action and fail at routing instead. The audit attribute takes the id from
             // this parameter by name.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _macAddressTransaction.DeleteMacAddress(macAddressId));
         }
 
         /// <summary>
@@ -76,7 +71,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // This action has no ValidateModel filter, since its only input is the constrained
             // route id.
-            return Request.CreateResponse(HttpStatusCode.OK, new MacAddressDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _macAddressTransaction.GetMacAddressDetail(macAddressId));
         }
 
         /// <summary>
@@ -90,7 +85,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // FromUri binds the search criteria from the query string, because this GET action
             // takes no body.
-            return Request.CreateResponse(HttpStatusCode.OK, new List<MacAddressDto>());
+            return Request.CreateResponse(HttpStatusCode.OK, _macAddressTransaction.GetAllMacAddresses(searchDto));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Models.PermissionCategory;
@@ -32,7 +33,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage CheckPermissions(string permissions)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _userPermTransaction.CheckPermissions(permissions.Split(','), ApiUserId));
         }
 
 
@@ -46,7 +48,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage CheckPermissionsInBulk(PermissionsInBulkDto input)
         {
             // Bulk checks use PUT so the list travels in the request body rather than the URL.
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _userPermTransaction.CheckPermissions(input.Permissions, ApiUserId));
         }
 
     }

@@ -1,10 +1,5 @@
 using System.Net.Http;
 using System.Web.Http;
-using AutoMapper;
-using BRARENEX.Common;
-using BRARENEX.Workflow.Apis.Common.Language;
-using BRARENEX.Workflow.Apis.Models.Stats;
-using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {

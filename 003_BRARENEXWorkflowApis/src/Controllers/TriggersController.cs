@@ -3,10 +3,6 @@ namespace BRARENEX.Workflow.Apis.Controllers
     using System.Net;
     using System.Net.Http;
     using Attributes.Filters;
-    using Common.Constants;
-    using Common.Logging;
-
-    using Hooks;
     using Models.Trigges;
 
     using System.Web.Http;

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Helper.Enums;
@@ -11,12 +12,12 @@ namespace BRARENEX.Workflow.Apis.Helper
         public static HttpResponseMessage CreateNotFoundResponse(this HttpRequestMessage request,
             string errorCode)
         {
-            return null;
+            return Create(request, HttpStatusCode.NotFound, errorCode, "The record was not found.");
         }
 
         public static HttpResponseMessage CreateInvalidAccessResponse(this HttpRequestMessage request)
         {
-            return null;
+            return Create(request, HttpStatusCode.Forbidden, ErrorCodes.InvalidAccess, "Access denied.");
         }
 
         /// <summary>
@@ -27,19 +28,20 @@ namespace BRARENEX.Workflow.Apis.Helper
             string errorDetail = null,
             string errorCode = "10001030")
         {
-            return null;
+            return Create(request, HttpStatusCode.BadRequest, errorCode, errorDetail);
         }
 
         public static HttpResponseMessage CreateUnAuthResponse(this HttpRequestMessage request,
             StatusDto _status=null)
         {
-            return null;
+            return request.CreateResponse(HttpStatusCode.Unauthorized,
+                _status ?? new StatusDto { ErrorCode = ErrorCodes.AuthenticationFailed, Message = "Authentication failed." });
         }
 
         public static HttpResponseMessage CreateConflictResponse(this HttpRequestMessage request,
             string errorCode = "10001060")
         {
-            return null;
+            return Create(request, HttpStatusCode.Conflict, errorCode, "The record already exists.");
         }
 
         /// <summary>
@@ -49,7 +51,13 @@ namespace BRARENEX.Workflow.Apis.Helper
         public static HttpResponseMessage CreatePreConditionFailedResponse(this HttpRequestMessage request,
             string errorCode,string errorDesc="")
         {
-            return null;
+            return Create(request, HttpStatusCode.PreconditionFailed, errorCode, errorDesc);
+        }
+    
+        private static HttpResponseMessage Create(HttpRequestMessage request, HttpStatusCode statusCode,
+            string errorCode, string message)
+        {
+            return request.CreateResponse(statusCode, new StatusDto { ErrorCode = errorCode, Message = message });
         }
     }
 }

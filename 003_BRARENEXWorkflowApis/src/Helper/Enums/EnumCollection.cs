@@ -48,7 +48,9 @@ namespace BRARENEX.Workflow.Apis.Helper.Enums
     {
         public static string ToFriendlyString(this UsersPermissions value)
         {
-            return null;
+            var attribute = (StringValueAttribute)Attribute.GetCustomAttribute(
+                typeof(UsersPermissions).GetField(value.ToString()), typeof(StringValueAttribute));
+            return attribute == null ? value.ToString() : attribute.Value;
         }
     }
 

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="BRARENEX.Rush.Api.WebApiApplication" Language="C#" %>

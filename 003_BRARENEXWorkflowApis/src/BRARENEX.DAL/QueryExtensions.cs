@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BRARENEX.DAL
+{
+    public static class QueryExtensions
+    {
+        /// <summary>
+        /// One page of the records; pages count from 1, and a page size below 1 means all records.
+        /// </summary>
+        public static List<T> Page<T>(this IEnumerable<T> records, int pageNo, int pageSize)
+        {
+            return pageSize < 1
+                ? records.ToList()
+                : records.Skip((System.Math.Max(pageNo, 1) - 1) * pageSize).Take(pageSize).ToList();
+        }
+
+        /// <summary>
+        /// True when the keyword is empty or the text holds it, whatever the case.
+        /// </summary>
+        public static bool Matches(this string text, string keyword)
+        {
+            return string.IsNullOrEmpty(keyword)
+                   || (text != null && text.IndexOf(keyword, System.StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+
+namespace BRARENEX.Workflow.Apis.Models.User
+{
+    /// <summary>
+    /// A panel user with the names of the permissions it holds.
+    /// </summary>
+    public class UserDto
+    {
+        public int Id { get; set; }
+        public string UserName { get; set; }
+        public string Email { get; set; }
+        public int CustomerId { get; set; }
+        public bool IsAdmin { get; set; }
+        public List<string> Permissions { get; set; }
+    }
+
+    /// <summary>
+    /// An API token and the user it signs in.
+    /// </summary>
+    public class UserTokenDto
+    {
+        public int Id { get; set; }
+        public string Token { get; set; }
+        public int UserId { get; set; }
+    }
+}

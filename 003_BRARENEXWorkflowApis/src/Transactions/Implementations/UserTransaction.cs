@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Linq;
+using BRARENEX.DAL;
+using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.User;
+using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Implementations
+{
+    /// <summary>
+    /// Users, their tokens and their permissions, over the store.
+    /// </summary>
+    public class UserTransaction : IUserTransaction, ITokenTransaction, IUserPermissionsTransaction
+    {
+        public UserDto GetUserDetails(int userId)
+        {
+            return DataStore.Find<UserDto>(userId);
+        }
+
+        public UserDto GetUserByToken(string token)
+        {
+            var userToken = DataStore.Find<UserTokenDto>(t => t.Token == token);
+            return userToken == null ? null : GetUserDetails(userToken.UserId);
+        }
+
+        public Dictionary<string, bool> CheckPermissions(IEnumerable<string> permissions, int userId)
+        {
+            var known = System.Enum.GetValues(typeof(UsersPermissions)).Cast<UsersPermissions>()
+                .Select(p => p.ToFriendlyString()).ToList();
+            var unknown = permissions.FirstOrDefault(p => !known.Contains(p));
+            if (unknown != null)
+            {
+                throw new SystemLevelException("Unknown permission: " + unknown, ErrorCodes.InvalidData);
+            }
+            var held = GetUserDetails(userId).Permissions ?? new List<string>();
+            return permissions.Distinct().ToDictionary(p => p, held.Contains);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
+{
+    public interface IUserPermissionsTransaction
+    {
+        /// <summary>
+        /// Whether the user holds each of the named permissions.
+        /// </summary>
+        Dictionary<string, bool> CheckPermissions(IEnumerable<string> permissions, int userId);
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -8,6 +9,7 @@ using System.Web.Routing;
 using BRARENEX.Rush.Api;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -86,11 +88,20 @@ namespace BRARENEX.Tests
             return JObject.Parse(File.ReadAllText(_dataFile));
         }
 
+        /// <summary>
+        /// Runs a command on a managed server's stand-in directly, as something done outside the panel.
+        /// </summary>
+        public List<Dictionary<string, object>> Remote(string server, string command, object parameters)
+        {
+            return RemoteServer.Run(server, command, JObject.FromObject(parameters).ToObject<Dictionary<string, object>>());
+        }
+
         public void Dispose()
         {
             _client.Dispose();
             _server.Dispose();
             File.Delete(_dataFile);
+            File.Delete(Path.ChangeExtension(_dataFile, ".servers.json"));
         }
     }
 }

@@ -23,5 +23,23 @@ namespace BRARENEX.DAL
             return string.IsNullOrEmpty(keyword)
                    || (text != null && text.IndexOf(keyword, System.StringComparison.OrdinalIgnoreCase) >= 0);
         }
+
+        /// <summary>
+        /// The records ordered by the named property, descending when the order is "desc"; an
+        /// unknown or empty column leaves their order.
+        /// </summary>
+        public static IEnumerable<T> SortBy<T>(this IEnumerable<T> records, string column, string order)
+        {
+            var property = string.IsNullOrEmpty(column)
+                ? null
+                : typeof(T).GetProperty(column, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            if (property == null)
+            {
+                return records;
+            }
+            return string.Equals(order, "desc", System.StringComparison.OrdinalIgnoreCase)
+                ? records.OrderByDescending(r => property.GetValue(r))
+                : records.OrderBy(r => property.GetValue(r));
+        }
     }
 }

@@ -4,21 +4,12 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Enums;
-using BRARENEX.Workflow.Apis.Hooks.ActiveDirectory;
-using BRARENEX.Workflow.Apis.Hooks.ExchangeMails;
 using BRARENEX.Workflow.Apis.Models;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
-using BRARENEX.Workflow.Apis.Models.Common;
-using BRARENEX.Workflow.Apis.Models.ExchangeMailboxes;
 using BRARENEX.Workflow.Apis.Models.Licensing;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.ServerRoles.LicenseInformation;
-using BRARENEX.Workflow.Apis.Models.ServerRoles.RdsInformation;
-using BRARENEX.Workflow.Apis.Models.ServerRoles.SharePointInformation;
-using BRARENEX.Workflow.Apis.Models.ServerRoles.WebProxyInformation;
 using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
-using BRARENEX.Workflow.Apis.Models.UserPermissions;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
 namespace BRARENEX.Workflow.Apis.Controllers
@@ -83,7 +74,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         public HttpResponseMessage AddActiveDirectoryUser(ActiveDirectoryObjectDto input)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.AddActiveDirectoryUser(input));
         }
 
         /// <summary>
@@ -102,14 +93,19 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage ChangeActiveDirectoryPassword(int userId, ActiveDirectoryChangePasswordDto userProfileDto)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            if (userProfileDto != null)
+            {
+                _adObjectTransaction.ChangeActiveDirectoryPassword(userId, userProfileDto);
+            }
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _adObjectTransaction.GetActiveDirectoryObjectGeneralProperties(userId, ActiveDirectoryObjectDto.User));
         }
 
         [Route("users/{userId:int:min(1)}/status", Name = "UpdateActiveDirectoryUserStatus")]
         [HttpPut]
         public HttpResponseMessage UpdateActiveDirectoryUserStatus(int userId, ActiveDirectoryObjectStatusDto statusDto)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.UpdateActiveDirectoryUserStatus(userId, statusDto));
         }
 
         [ValidateModel]
@@ -130,7 +126,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage DeleteActiveDirectoryUser(int userId)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _adObjectTransaction.DeleteActiveDirectoryObject(userId, ActiveDirectoryObjectDto.User));
         }
 
         /// <summary>
@@ -143,7 +140,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetActiveDirectoryObjectGeneralProperties(string userName, string subOu)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _adObjectTransaction.GetActiveDirectoryObjectGeneralProperties(userName, subOu));
         }
 
         [HttpPost]
@@ -151,7 +149,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("contacts")]
         public HttpResponseMessage AddActiveDirectoryContact(ActiveDirectoryObjectDto input)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.AddActiveDirectoryContact(input));
 
         }
 
@@ -179,7 +177,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage DeleteActiveDirectoryContact(int contactId)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _adObjectTransaction.GetActiveDirectoryObjectGeneralProperties(contactId, ActiveDirectoryObjectDto.Contact));
         }
 
         [Route("groups")]
@@ -187,7 +186,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("ActiveDirectoryGroup", "AddActiveDirectoryGroup", "", "input.DisplayName")]
         public HttpResponseMessage AddActiveDirectoryGroup(ActiveDirectoryObjectDto input)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.AddActiveDirectoryGroup(input));
         }
 
         [Route("groups")]
@@ -213,7 +212,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("groups/{groupId:int:min(1)}")]
         public HttpResponseMessage DeleteActiveDirectoryGroup(int groupId)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, 0);
+            return Request.CreateResponse(HttpStatusCode.OK,
+                _adObjectTransaction.DeleteActiveDirectoryObject(groupId, ActiveDirectoryObjectDto.Group));
         }
 
     }

@@ -11,7 +11,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <summary>
         /// The authenticated caller; null on actions that skip ValidateRights.
         /// </summary>
-        protected AuthenticatedUser AuthenticatedUser
+        protected AuthenticatedUser CurrentPrincipal
         {
             get
             {
@@ -22,7 +22,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         protected int ApiUserId
         {
-            get { return AuthenticatedUser.UserId; }
+            get { return CurrentPrincipal.UserId; }
         }
     }
 }

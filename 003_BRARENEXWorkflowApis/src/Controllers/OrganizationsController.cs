@@ -7,7 +7,6 @@ using System.Web.Http;
 using AutoMapper;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Enums;
 using BRARENEX.Workflow.Apis.HttpRequestExtensions;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.Organization;
@@ -818,7 +817,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage UpdateGroupMembers(int organizationId, AdObjectsListDto input)
         {
             // The list of object ids is passed to the transaction as it arrives in the body.
-            var result = _organizationTransaction.UpdateGroupMembers(CurrentPrincipal.ConditionalApiUserId, CurrentPrincipal.DataSource, input.ObjectIds, organizationId, CurrentPrincipal.CustomerId);
+            var result = _organizationTransaction.UpdateGroupMembers(CurrentPrincipal.ConditionalApiUserId, CurrentPrincipal.DataSource, input.ObjectIds, organizationId, CurrentPrincipal.CustomerId, input.DestId);
             return Request.CreateSuccessResponse(result);
         }
 
@@ -879,7 +878,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage UpdateObjectMemberOfDetails(int organizationId, AdObjectsListDto input)
         {
             // The ids here are the groups the object should belong to.
-            var result = _organizationTransaction.UpdateObjectMemberOfDetails(CurrentPrincipal.ConditionalApiUserId, CurrentPrincipal.DataSource, input.ObjectIds, organizationId, CurrentPrincipal.CustomerId);
+            var result = _organizationTransaction.UpdateObjectMemberOfDetails(CurrentPrincipal.ConditionalApiUserId, CurrentPrincipal.DataSource, input.ObjectIds, organizationId, CurrentPrincipal.CustomerId, input.DestId);
             return Request.CreateSuccessResponse(result);
         }
 

@@ -1,13 +1,17 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http.Formatting;
 using System.Web.Http;
 using System.Web.Mvc;
 using System.Web.Routing;
+using AutoMapper;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Controllers;
 using BRARENEX.Workflow.Apis.Helper;
+using BRARENEX.Workflow.Apis.Models.ServerRoles;
+using Stubs;
 using Unity;
 
 namespace BRARENEX.Rush.Api
@@ -21,6 +25,9 @@ namespace BRARENEX.Rush.Api
         public static void Register(HttpConfiguration config, RouteCollection mvcRoutes, string dataFile, string seedFile)
         {
             DataStore.Open(dataFile, seedFile);
+            RemoteServer.Open(Path.ChangeExtension(dataFile, ".servers.json"), Path.Combine(Path.GetDirectoryName(seedFile), "servers.seed.json"));
+            Mapper.Reset();
+            Mapper.Initialize(c => c.CreateMap<ServerRoleDto, ServerRoleDto>());
 
             var container = new UnityContainer();
             var transactions = typeof(BaseController).Assembly.GetTypes()
@@ -28,7 +35,11 @@ namespace BRARENEX.Rush.Api
             var getImplementor = typeof(HooksHelper).GetMethod("GetImplementor");
             foreach (var transaction in transactions)
             {
-                container.RegisterInstance(transaction, getImplementor.MakeGenericMethod(transaction).Invoke(null, null));
+                var implementor = getImplementor.MakeGenericMethod(transaction).Invoke(null, null);
+                if (implementor != null)
+                {
+                    container.RegisterInstance(transaction, implementor);
+                }
             }
             config.DependencyResolver = new UnityResolver(container);
 

@@ -38,7 +38,9 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
                 UserId = user.Id,
                 UserName = user.UserName,
                 CustomerId = user.CustomerId,
-                IsAdmin = user.IsAdmin
+                IsAdmin = user.IsAdmin,
+                DataSource = user.DataSource,
+                DeviceType = request.Headers.UserAgent.ToString()
             };
         }
     }

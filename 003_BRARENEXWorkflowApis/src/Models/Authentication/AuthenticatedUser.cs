@@ -11,5 +11,20 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         public string UserName { get; set; }
         public int CustomerId { get; set; }
         public bool IsAdmin { get; set; }
+        /// <summary>
+        /// Null for an administrator, who acts for every customer; the user's id otherwise.
+        /// </summary>
+        public int? ConditionalApiUserId
+        {
+            get { return IsAdmin ? (int?)null : UserId; }
+        }
+        /// <summary>
+        /// Where the caller's directory objects live.
+        /// </summary>
+        public string DataSource { get; set; }
+        /// <summary>
+        /// The client the call came from, as its User-Agent names it.
+        /// </summary>
+        public string DeviceType { get; set; }
     }
 }

@@ -12,6 +12,7 @@ namespace BRARENEX.Workflow.Apis.Models.User
         public string Email { get; set; }
         public int CustomerId { get; set; }
         public bool IsAdmin { get; set; }
+        public string DataSource { get; set; }
         public List<string> Permissions { get; set; }
     }
 

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.Exchange;
+using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Implementations
+{
+    /// <summary>
+    /// The organizations' Exchange services: mailboxes and mail domains.
+    /// </summary>
+    public class ExchangeServicesTransaction : IExchangeServicesTransaction, IExchangeMailDomainTransaction, IExgMailboxTransaction
+    {
+        public List<SystemMailboxDto> GetAllSysDomainMailboxes(int organizationId)
+        {
+            var organization = Organizations.Find(organizationId, null);
+            if (!organization.IsExchange)
+            {
+                throw new SystemLevelException("The organization has no Exchange organization.", ErrorCodes.NotFound);
+            }
+            return ManagedServers.Run(ManagedServers.Exchange, "Get-Mailbox", new { Organization = organization.SystemName })
+                .Select(m => new SystemMailboxDto
+                {
+                    Identity = Convert.ToString(m["Identity"]),
+                    DisplayName = m.ContainsKey("DisplayName") ? Convert.ToString(m["DisplayName"]) : null,
+                    PrimarySmtpAddress = m.ContainsKey("PrimarySmtpAddress") ? Convert.ToString(m["PrimarySmtpAddress"]) : null
+                })
+                .Where(m => m.PrimarySmtpAddress != null && m.PrimarySmtpAddress.EndsWith("@" + organization.SystemDomain, StringComparison.OrdinalIgnoreCase))
+                .ToList();
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Linq;
+using BRARENEX.DAL;
+using BRARENEX.DAL.Models;
+using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.ServerRoles;
+using Stubs;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Implementations
+{
+    /// <summary>
+    /// Sends commands to the managed server that holds a role.
+    /// </summary>
+    internal static class ManagedServers
+    {
+        public const string ActiveDirectory = "Active Directory";
+        public const string Exchange = "Exchange";
+        public const string SharePoint = "SharePoint";
+        public const string Skype = "Skype for Business";
+
+        public static Server ServerOf(string role)
+        {
+            var serverRole = DataStore.Find<ServerRoleDto>(r => r.Name == role);
+            var server = serverRole == null ? null : DataStore.Find<Server>(serverRole.ServerId ?? 0);
+            if (server == null)
+            {
+                throw new SystemLevelException("No server holds the " + role + " role.", ErrorCodes.PreconditionFailed);
+            }
+            return server;
+        }
+
+        /// <summary>
+        /// Runs the command with the parameters' properties; an identity the server does not know
+        /// is a SystemLevelException with the NotFound code.
+        /// </summary>
+        public static List<Dictionary<string, object>> Run(string role, string command, object parameters)
+        {
+            var values = parameters.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(parameters));
+            try
+            {
+                return RemoteServer.Run(ServerOf(role).Name, command, values);
+            }
+            catch (RemoteServerException e)
+            {
+                throw new SystemLevelException(e.Message, ErrorCodes.NotFound);
+            }
+        }
+    }
+}

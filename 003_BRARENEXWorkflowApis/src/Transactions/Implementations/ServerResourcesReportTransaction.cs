@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.Linq;
+using BRARENEX.DAL;
+using BRARENEX.DAL.Models;
+using BRARENEX.Workflow.Apis.Models.Licensing;
+using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
+using BRARENEX.Workflow.Apis.Models.ServerRoles;
+using BRARENEX.Workflow.Apis.Models.ServerRoles.LicenseInformation;
+using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Implementations
+{
+    /// <summary>
+    /// The managed servers, their roles and licences, and what organizations keep on them.
+    /// </summary>
+    public class ServerResourcesReportTransaction : IServerResourcesReportTransaction, IServerRoleTransaction, IServersTransaction
+    {
+        public List<ServerResourceReportDto> GetOrganizationServerResources(int organizationId, int? conditionalApiUserId, CustomerSettingDto systemSettings)
+        {
+            return Organizations.AssignedRoles(Organizations.Find(organizationId, conditionalApiUserId))
+                .Select(r => new ServerResourceReportDto
+                {
+                    RoleName = r.Name,
+                    ServerName = systemSettings.ShowServerNames ? DataStore.Find<Server>(r.ServerId ?? 0).Name : "",
+                    ObjectCount = r.ResourceCount
+                }).ToList();
+        }
+
+        public ServerRoleResourcesDto GetServerRoleResources(int serverId, int serverRoleId)
+        {
+            return new ServerRoleResourcesDto
+            {
+                Licenses = DataStore.Where<RoleLicenseDto>(l => l.ServerId == serverId && l.ServerRoleId == serverRoleId)
+            };
+        }
+
+        public ServerRolesListDto GetServerRolesList(int? conditionalApiUserId, int customerId, string searchTerm, string filterType, int pageNo, int pageSize)
+        {
+            var roles = DataStore.Where<ServerRoleDto>(r => r.Name.Matches(searchTerm));
+            return new ServerRolesListDto { ServerRolesList = roles.Page(pageNo, pageSize), TotalCount = roles.Count };
+        }
+
+        public ServerRoleDto GetValidLicenseInformation(int serverRoleId)
+        {
+            var role = DataStore.Find<ServerRoleDto>(serverRoleId);
+            if (role == null || !DataStore.Where<RoleLicenseDto>(l => l.ServerRoleId == role.Id).Any())
+            {
+                return null;
+            }
+            role.LicenseInformationDto = role.LicenseInformationDto ?? new LicenseInformationDto();
+            return role;
+        }
+    }
+}

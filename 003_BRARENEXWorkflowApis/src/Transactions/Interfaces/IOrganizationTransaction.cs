@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
+using BRARENEX.Workflow.Apis.Models.Organization;
+using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Models.SharePoint;
+using BRARENEX.Workflow.Apis.Wrappers;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
+{
+    /// <summary>
+    /// Organizations, their services and their directory objects. conditionalApiUserId is null for
+    /// an administrator, who reaches every customer's organizations; anyone else reaches only
+    /// their own customer's.
+    /// </summary>
+    public interface IOrganizationTransaction
+    {
+        PagedResultDto<OrganizationDto> GetAllOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
+        PagedResultDto<OrganizationDto> GetAllExchangeOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
+        PagedResultDto<OrganizationDto> GetAllSharePointOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
+        PagedResultDto<OrganizationDto> GetAllSkypeOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
+        PagedResultDto<OrganizationDto> GetAllActiveDirectoryOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
+        OrganizationStatsDto GetOrganizationStats(int organizationId, int? conditionalApiUserId, int customerId);
+        OrganizationDto ImportOrganization(ImportOrganizationDto input);
+        OrganizationDto AddExchangeOrganization(OrganizationDto input);
+        ResponseDto DeleteExchangeOrganization(int organizationId, int? conditionalApiUserId);
+        List<OrganizationDto> TransferExgOrganization(int? conditionalApiUserId, string deviceType, int customerId);
+        OrganizationDto AddSharePointOrganization(SharePointOrganizationDto input);
+        ResponseDto DeleteSharePointOrganization(int organizationId, int? conditionalApiUserId);
+        OrganizationDto AddSkypeOrganization(SkypeOrganizationDto input);
+        ResponseDto DeleteSkypeOrganization(int organizationId, int? conditionalApiUserId);
+        ProfileDefaultDto AddUpdateOrgGenProfileDefaults(ProfileDefaultDto input);
+        PagedResultDto<ActiveDirectoryObjectDto> GetExistingOrganizationUsers(int organizationId, int customerId, string primarySmtpAddress, string searchTerm, int pageNo, int pageSize, string sortColumn, string sortOrder, int? conditionalApiUserId);
+        PagedResultDto<ActiveDirectoryObjectDto> GetOrganizationADGroups(int organizationId, int customerId, string searchTerm, int pageNo, int pageSize, string sortColumn, string sortOrder, int? conditionalApiUserId);
+        OrganizationDto AddActiveDirectoryOrganization(ActiveDirectoryOrganizationDto input);
+        ActiveDirectoryObjectDto AddActiveDirectorySubOrganization(ActiveDirectorySubOrganizationDto input, int userId);
+        ResponseDto DeleteActiveDirectoryOrganization(int organizationId, int? conditionalApiUserId);
+        SyncResultDto TriggerOrganizationSync(int organizationId, int? conditionalApiUserId, int customerId);
+        OrganizationDto ImportActiveDirectoryOrganization(ImportADOrganizationDto input);
+        PagedResultDto<OrganizationSuffixDto> GetOrganizationSuffixes(int? conditionalApiUserId, int organizationId, string searchTerm, int pageNumber, int pageSize, string sortField, string sortOrder);
+        OrganizationSuffixDto AddSuffix(int? conditionalApiUserId, int organizationId, OrganizationSuffixSearchDto input);
+        ResponseDto DeleteSuffix(int? conditionalApiUserId, int organizationId, int suffixId);
+        ResponseDto DeleteMultipleObjects(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId);
+        List<ActiveDirectoryObjectDto> ToggleAdUserState(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId);
+        ResponseDto ChangeAdUserPassword(int? conditionalApiUserId, string dataSource, AdUserPasswordDto input, int organizationId, int customerId);
+        UserGeneralProfileDto GetObjectGeneralProperties(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId, string objectType);
+        UserGeneralProfileDto UpdateObjectGeneralProperties(int? conditionalApiUserId, string dataSource, UserGeneralProfileDto userProfileDto, int organizationId, int customerId);
+        ADUserAccountSettingDto GetObjectAccountSettings(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId, string objectType);
+        ADUserAccountSettingDto SetObjectAccountSettings(int? conditionalApiUserId, string dataSource, ADUserAccountSettingDto input, int organizationId, int customerId);
+        AdObjectDto GetObjectDetails(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId, string objectType);
+        AdObjectDto SetObjectDetails(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, string name, string description, string objectType, int customerId);
+        List<ActiveDirectoryObjectDto> GetGroupMembers(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId);
+        List<ActiveDirectoryObjectDto> UpdateGroupMembers(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId, int groupId);
+        ActiveDirectoryObjectDto GetGroupAdmin(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId);
+        ActiveDirectoryObjectDto UpdateGroupAdmin(int? conditionalApiUserId, string dataSource, GroupMangaedByDto input, int organizationId, int customerId);
+        List<ActiveDirectoryObjectDto> GetObjectMemberOfDetails(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId);
+        List<ActiveDirectoryObjectDto> UpdateObjectMemberOfDetails(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId, int objectId);
+        List<ActiveDirectoryObjectDto> MoveObjectToOu(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int destId, int customerId);
+    }
+}

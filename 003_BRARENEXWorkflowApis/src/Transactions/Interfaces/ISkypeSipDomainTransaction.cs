@@ -1,0 +1,9 @@
+using BRARENEX.Workflow.Apis.Models.Organization;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
+{
+    public interface ISkypeSipDomainTransaction
+    {
+        OrganizationDto ImportSkypeSipDomain(ImportSkypeOrganizationDto input);
+    }
+}

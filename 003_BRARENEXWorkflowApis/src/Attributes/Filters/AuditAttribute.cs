@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Web.Http.Filters;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Models.Authentication;
@@ -47,7 +48,7 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
             });
         }
 
-        private static string Resolve(System.Collections.Generic.IDictionary<string, object> arguments, string path)
+        private static string Resolve(IDictionary<string, object> arguments, string path)
         {
             var parts = string.IsNullOrEmpty(path) ? new string[0] : path.Split('.');
             object value;

@@ -24,10 +24,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         public ActiveDirectoryObjectDto AddActiveDirectoryUser(ActiveDirectoryObjectDto input)
         {
-            if (string.IsNullOrEmpty(input.Password) || input.Password.Length < 8)
-            {
-                throw new SystemLevelException("The password must have 8 characters or more.", ErrorCodes.InvalidData);
-            }
+            DirectoryObjects.CheckPassword(input.Password);
             var organization = Organizations.FindWithDirectory(input.OrganizationId, null);
             var defaults = DataStore.Find<ProfileDefaultDto>(d => d.CustomerId == organization.CustomerId);
             if (defaults != null)
@@ -110,26 +107,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The account is not in that organizational unit.", ErrorCodes.NotFound);
             }
-            Func<string, string> text = key =>
-            {
-                object value;
-                return found.TryGetValue(key, out value) && value != null ? value.ToString() : null;
-            };
-            return new UserGeneralProfileDto
-            {
-                FirstName = text("GivenName"),
-                LastName = text("Surname"),
-                DisplayName = text("DisplayName"),
-                Email = text("EmailAddress"),
-                Description = text("Description"),
-                Department = text("Department"),
-                Title = text("Title"),
-                Company = text("Company"),
-                Office = text("Office"),
-                Phone = text("OfficePhone"),
-                City = text("City"),
-                Country = text("Country")
-            };
+            var item = new ActiveDirectoryObjectDto();
+            DirectoryObjects.Read(found, item);
+            return DirectoryObjects.ToProfile(item);
         }
 
         public ActiveDirectoryObjectDto UpdateActiveDirectoryUserStatus(int userId, ActiveDirectoryObjectStatusDto statusDto)

@@ -117,15 +117,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public static void SetPassword(ActiveDirectoryObjectDto user, string password)
         {
-            if (string.IsNullOrEmpty(password) || password.Length < 8)
-            {
-                throw new SystemLevelException("The password must have 8 characters or more.", ErrorCodes.InvalidData);
-            }
+            CheckPassword(password);
             ManagedServers.Run(ManagedServers.ActiveDirectory, "Set-ADAccountPassword", new
             {
                 Identity = Identity(user, Organizations.Find(user.OrganizationId, null)),
                 NewPassword = password
             });
+        }
+
+        public static void CheckPassword(string password)
+        {
+            if (string.IsNullOrEmpty(password) || password.Length < 8)
+            {
+                throw new SystemLevelException("The password must have 8 characters or more.", ErrorCodes.InvalidData);
+            }
         }
 
         /// <summary>
@@ -235,24 +240,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 {
                     var item = stored.FirstOrDefault(o => Identity(o, organization) == Text(found, "Identity"))
                                ?? new ActiveDirectoryObjectDto { OrganizationId = organization.Id, ObjectType = kind.Key };
-                    item.SystemName = Text(found, "Name");
-                    item.DisplayName = Text(found, "DisplayName");
-                    item.FirstName = Text(found, "GivenName");
-                    item.LastName = Text(found, "Surname");
-                    item.Email = Text(found, "EmailAddress");
-                    item.UserPrincipalName = Text(found, "UserPrincipalName");
-                    item.Description = Text(found, "Description");
-                    item.Department = Text(found, "Department");
-                    item.Title = Text(found, "Title");
-                    item.Company = Text(found, "Company");
-                    item.Office = Text(found, "Office");
-                    item.Phone = Text(found, "OfficePhone");
-                    item.City = Text(found, "City");
-                    item.Country = Text(found, "Country");
-                    item.IsEnabled = Text(found, "Enabled") == "True";
-                    item.PasswordNeverExpires = Text(found, "PasswordNeverExpires") == "True";
-                    item.MustChangePassword = Text(found, "ChangePasswordAtLogon") == "True";
-                    item.UserType = Text(found, "UserType") ?? BRARENEX.Common.Models.API.ApiUserType.Customer.ToString();
+                    Read(found, item);
                     if (item.Id == 0)
                     {
                         item.MemberIds = new List<int>();
@@ -288,6 +276,31 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 result.Removed++;
             }
             return result;
+        }
+
+        /// <summary>
+        /// Takes the values the directory holds for an object into the store's object.
+        /// </summary>
+        public static void Read(Dictionary<string, object> found, ActiveDirectoryObjectDto item)
+        {
+            item.SystemName = Text(found, "Name");
+            item.DisplayName = Text(found, "DisplayName");
+            item.FirstName = Text(found, "GivenName");
+            item.LastName = Text(found, "Surname");
+            item.Email = Text(found, "EmailAddress");
+            item.UserPrincipalName = Text(found, "UserPrincipalName");
+            item.Description = Text(found, "Description");
+            item.Department = Text(found, "Department");
+            item.Title = Text(found, "Title");
+            item.Company = Text(found, "Company");
+            item.Office = Text(found, "Office");
+            item.Phone = Text(found, "OfficePhone");
+            item.City = Text(found, "City");
+            item.Country = Text(found, "Country");
+            item.IsEnabled = Text(found, "Enabled") == "True";
+            item.PasswordNeverExpires = Text(found, "PasswordNeverExpires") == "True";
+            item.MustChangePassword = Text(found, "ChangePasswordAtLogon") == "True";
+            item.UserType = Text(found, "UserType") ?? BRARENEX.Common.Models.API.ApiUserType.Customer.ToString();
         }
 
         private static string Text(Dictionary<string, object> found, string key)

@@ -50,11 +50,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var found = DataStore.Where<OrganizationDto>(o => (conditionalApiUserId == null && !isOrganizationView || o.CustomerId == customerId)
                                                              && ofType(o)
                                                              && (o.SystemName.Matches(searchTerm) || o.OrganizationName.Matches(searchTerm)));
-            return new PagedResultDto<OrganizationDto>
-            {
-                Items = found.SortBy(sortColumn, sortOrder).Page(pageNo, pageSize),
-                TotalCount = found.Count
-            };
+            return Paged(found, pageNo, pageSize, sortColumn, sortOrder);
         }
 
         public PagedResultDto<OrganizationDto> GetAllExchangeOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView)
@@ -121,13 +117,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             }
             organization.IsExchange = true;
             organization.SystemDomain = SystemDomain(organization);
-            ManagedServers.Run(ManagedServers.Exchange, "New-Organization", new
-            {
-                Identity = organization.SystemName,
-                Name = organization.SystemName,
-                DisplayName = organization.OrganizationName,
-                DomainName = organization.SystemDomain
-            });
+            SendToExchange(organization);
             DataStore.Update(organization);
             return organization;
         }
@@ -155,13 +145,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var transferred = DataStore.Where<OrganizationDto>(o => o.IsExchange && o.CustomerId == customerId && Organizations.InScope(o, conditionalApiUserId));
             foreach (var organization in transferred)
             {
-                ManagedServers.Run(ManagedServers.Exchange, "New-Organization", new
-                {
-                    Identity = organization.SystemName,
-                    Name = organization.SystemName,
-                    DisplayName = organization.OrganizationName,
-                    DomainName = organization.SystemDomain
-                });
+                SendToExchange(organization);
             }
             return transferred;
         }
@@ -309,11 +293,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         {
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);
             var found = DataStore.Where<OrganizationSuffixDto>(s => s.OrganizationId == organizationId && s.Suffix.Matches(searchTerm));
-            return new PagedResultDto<OrganizationSuffixDto>
-            {
-                Items = found.SortBy(sortField, sortOrder).Page(pageNumber, pageSize),
-                TotalCount = found.Count
-            };
+            return Paged(found, pageNumber, pageSize, sortField, sortOrder);
         }
 
         public OrganizationSuffixDto AddSuffix(int? conditionalApiUserId, int organizationId, OrganizationSuffixSearchDto input)
@@ -363,22 +343,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);
             var found = DirectoryObjects.Search(organizationId, ActiveDirectoryObjectDto.User, searchTerm)
                 .Where(u => u.Email.Matches(primarySmtpAddress)).ToList();
-            return new PagedResultDto<ActiveDirectoryObjectDto>
-            {
-                Items = found.SortBy(sortColumn, sortOrder).Page(pageNo, pageSize),
-                TotalCount = found.Count
-            };
+            return Paged(found, pageNo, pageSize, sortColumn, sortOrder);
         }
 
         public PagedResultDto<ActiveDirectoryObjectDto> GetOrganizationADGroups(int organizationId, int customerId, string searchTerm, int pageNo, int pageSize, string sortColumn, string sortOrder, int? conditionalApiUserId)
         {
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);
             var found = DirectoryObjects.Search(organizationId, ActiveDirectoryObjectDto.Group, searchTerm);
-            return new PagedResultDto<ActiveDirectoryObjectDto>
-            {
-                Items = found.SortBy(sortColumn, sortOrder).Page(pageNo, pageSize),
-                TotalCount = found.Count
-            };
+            return Paged(found, pageNo, pageSize, sortColumn, sortOrder);
         }
 
         public ResponseDto DeleteMultipleObjects(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId)
@@ -591,6 +563,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return organization;
         }
 
+        private static void SendToExchange(OrganizationDto organization)
+        {
+            ManagedServers.Run(ManagedServers.Exchange, "New-Organization", new
+            {
+                Identity = organization.SystemName,
+                Name = organization.SystemName,
+                DisplayName = organization.OrganizationName,
+                DomainName = organization.SystemDomain
+            });
+        }
+
         private static string SystemDomain(OrganizationDto organization)
         {
             var hostName = ManagedServers.ServerOf(ManagedServers.Exchange).HostName;
@@ -604,6 +587,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 Identity = DirectoryObjects.RootPath(organization),
                 UpnSuffixes = DataStore.Where<OrganizationSuffixDto>(s => s.OrganizationId == organization.Id).Select(s => s.Suffix).ToList()
             });
+        }
+
+        private static PagedResultDto<T> Paged<T>(List<T> found, int pageNo, int pageSize, string sortColumn, string sortOrder)
+        {
+            return new PagedResultDto<T> { Items = found.SortBy(sortColumn, sortOrder).Page(pageNo, pageSize), TotalCount = found.Count };
         }
 
         private static ResponseDto Deleted(int id, string message)

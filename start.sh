@@ -16,6 +16,10 @@ http {
     access_log off;
     client_body_temp_path $RUN;
     fastcgi_temp_path $RUN;
+    map \$content_length \$body_length {
+        "" 0;
+        default \$content_length;
+    }
     server {
         listen 127.0.0.1:$PORT;
         root $WEBROOT;
@@ -23,6 +27,7 @@ http {
             fastcgi_pass 127.0.0.1:$((PORT + 1));
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";
+            fastcgi_param CONTENT_LENGTH \$body_length;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
         }
     }

@@ -157,10 +157,14 @@ namespace BRARENEX.Tests
                 api.Remote("ad-01", "New-ADUser", new { Identity = "dave", Name = "dave", Organization = "contoso", Path = "OU=Sales,OU=contoso", Type = "User", Enabled = true });
                 var sync = api.Put("organizations/" + id + "/trigger-sync", null);
                 Assert.Equal(1, (int)sync["Added"]);
+                Assert.Equal(0, (int)sync["Updated"]);
                 Assert.Equal("dave", (string)api.Get("organizations/" + id + "/existing-users")["Items"].Single()["SystemName"]);
                 api.Remote("ad-01", "Remove-ADUser", new { Identity = "dave" });
                 Assert.Equal(1, (int)api.Put("organizations/" + id + "/trigger-sync", null)["Removed"]);
 
+                var user = api.Post("active-directory/users", new { OrganizationId = id, SystemName = "erin", Password = "Secret123!" })["Id"];
+                var group = api.Post("active-directory/groups", new { OrganizationId = id, SystemName = "staff" })["Id"];
+                api.Put("organizations/" + id + "/group/members", new { ObjectIds = new[] { user }, DestId = group });
                 api.Post("organizations/skype", new { SystemName = "contoso", SipDomain = "contoso.com" });
                 api.Delete("organizations/" + id + "/active-directory");
                 Assert.Equal(HttpStatusCode.PreconditionFailed, api.Status);

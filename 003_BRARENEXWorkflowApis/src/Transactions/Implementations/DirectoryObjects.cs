@@ -219,7 +219,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 ChangePasswordAtLogon = item.MustChangePassword,
                 item.UserType,
                 ManagedBy = managedBy == null ? null : Identity(managedBy, organization),
-                Members = (item.MemberIds ?? new List<int>()).Select(id => Identity(DataStore.Find<ActiveDirectoryObjectDto>(id), organization)).ToList()
+                Members = (item.MemberIds ?? new List<int>()).Select(id => DataStore.Find<ActiveDirectoryObjectDto>(id)).Where(m => m != null).Select(m => Identity(m, organization)).ToList()
             });
         }
 

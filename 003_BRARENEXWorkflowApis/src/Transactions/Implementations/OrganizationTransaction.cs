@@ -249,7 +249,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 OrganizationId = input.OrganizationId,
                 ParentOuId = input.ParentOuId,
                 SystemName = input.SystemName,
-                Description = input.Description
+                Description = input.Description,
+                UserType = BRARENEX.Common.Models.API.ApiUserType.Customer.ToString()
             }, ActiveDirectoryObjectDto.OrganizationalUnit);
         }
 

@@ -35,13 +35,18 @@ namespace BRARENEX.Tests
         {
             File.Delete(_dataFile);
             var config = new HttpConfiguration();
-            WebApiConfig.Register(config, new RouteCollection(), _dataFile, Path.Combine(WebRoot, "App_Data/seed.json"));
+            WebApiConfig.Register(config, Routes, _dataFile, Path.Combine(WebRoot, "App_Data/seed.json"));
             config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
             _server = new HttpServer(config);
             _client = new HttpClient(_server);
         }
 
         public HttpStatusCode Status { get; private set; }
+
+        /// <summary>
+        /// The MVC routes of the trigger screens.
+        /// </summary>
+        public RouteCollection Routes { get; } = new RouteCollection();
 
         /// <summary>
         /// Sends the call and returns the JSON it answered; Status holds the status code.

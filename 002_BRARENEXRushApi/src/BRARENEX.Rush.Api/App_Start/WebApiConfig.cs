@@ -18,7 +18,7 @@ namespace BRARENEX.Rush.Api
 {
     /// <summary>
     /// The program's one registration: Web API (attribute routes, the container, the filters,
-    /// JSON), the MVC routes and the store. Application_Start and the tests call it.
+    /// JSON), the MVC routes and view locations, and the store. Application_Start and the tests call it.
     /// </summary>
     public static class WebApiConfig
     {
@@ -51,6 +51,9 @@ namespace BRARENEX.Rush.Api
             config.Formatters.Add(new JsonMediaTypeFormatter());
 
             mvcRoutes.MapRoute("Default", "{controller}/{action}/{id}", new { action = "Index", id = UrlParameter.Optional });
+            var screens = new[] { "~/Views/Modules/{1}/{0}.cshtml", "~/Views/Modules/Shared/{0}.cshtml" };
+            ViewEngines.Engines.Clear();
+            ViewEngines.Engines.Add(new RazorViewEngine { ViewLocationFormats = screens, PartialViewLocationFormats = screens });
         }
     }
 }

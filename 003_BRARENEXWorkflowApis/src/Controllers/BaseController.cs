@@ -1,5 +1,9 @@
+using System;
+using System.Net.Http;
 using System.Web.Http;
+using BRARENEX.Workflow.Apis.Helper;
 using BRARENEX.Workflow.Apis.Models.Authentication;
+using BRARENEX.Workflow.Apis.Utilities;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {
@@ -23,6 +27,20 @@ namespace BRARENEX.Workflow.Apis.Controllers
         protected int ApiUserId
         {
             get { return CurrentPrincipal.UserId; }
+        }
+
+        /// <summary>
+        /// The user whose own resources of the artifact bound what the caller hands out to userId:
+        /// 0 (none) for an administrator, else the caller.
+        /// </summary>
+        protected int GetDelegationRecord(int userId, ArtifactEnum artifact)
+        {
+            return CurrentPrincipal.ConditionalApiUserId ?? 0;
+        }
+
+        protected HttpResponseMessage GetExceptionResponse(Exception exp)
+        {
+            return Request.CreateExceptionResponse(exp);
         }
     }
 }

@@ -6,11 +6,9 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Hosting;
 using BRARENEX.Common.Helpers;
-using BRARENEX.Common.Logging;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Extensions;
 using BRARENEX.Workflow.Apis.Models.Exchange;
-using BRARENEX.Workflow.Apis.Models.ExchangeServer;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Workflow.Apis.Utilities;
 
@@ -83,7 +81,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             try
             {
-                var userRecord = _userTransaction.GetUser(userId);
+                var userRecord = _userTransaction.GetUserDetails(userId);
                 // A user with no directory entry id gets a 404 before any mailbox call is made, so
                 // nothing is assigned for that user. A null user record would throw here and land
                 // in the catch.

@@ -1,7 +1,9 @@
+using System;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using Newtonsoft.Json;
 
@@ -53,7 +55,35 @@ namespace BRARENEX.Workflow.Apis.Helper
         {
             return Create(request, HttpStatusCode.PreconditionFailed, errorCode, errorDesc);
         }
-    
+
+        /// <summary>
+        /// The error response a SystemLevelException's code stands for; any other exception is a
+        /// server error.
+        /// </summary>
+        public static HttpResponseMessage CreateExceptionResponse(this HttpRequestMessage request, Exception exp)
+        {
+            var exception = exp as SystemLevelException;
+            if (exception == null)
+            {
+                return Create(request, HttpStatusCode.InternalServerError, ErrorCodes.ServerError, exp.Message);
+            }
+            if (exception.ErrorCode == ErrorCodes.NotFound)
+            {
+                return request.CreateNotFoundResponse(exception.ErrorCode);
+            }
+            if (exception.ErrorCode == ErrorCodes.AlreadyExist)
+            {
+                return request.CreateConflictResponse(exception.ErrorCode);
+            }
+            if (exception.ErrorCode == ErrorCodes.InvalidAccess)
+            {
+                return request.CreateInvalidAccessResponse();
+            }
+            return exception.ErrorCode == ErrorCodes.PreconditionFailed
+                ? request.CreatePreConditionFailedResponse(exception.ErrorCode, exception.Message)
+                : request.CreateBadRequestResponse(exception.Message, exception.ErrorCode);
+        }
+
         private static HttpResponseMessage Create(HttpRequestMessage request, HttpStatusCode statusCode,
             string errorCode, string message)
         {

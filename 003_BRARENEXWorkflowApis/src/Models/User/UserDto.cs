@@ -13,6 +13,10 @@ namespace BRARENEX.Workflow.Apis.Models.User
         public int CustomerId { get; set; }
         public bool IsAdmin { get; set; }
         public string DataSource { get; set; }
+        /// <summary>
+        /// The user's entry in the directory; empty for a user who has none.
+        /// </summary>
+        public string ActiveDirectoryEntryId { get; set; }
         public List<string> Permissions { get; set; }
     }
 

@@ -124,11 +124,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ResponseDto DeleteExchangeOrganization(int organizationId, int? conditionalApiUserId)
         {
-            var organization = Organizations.Find(organizationId, conditionalApiUserId);
-            if (!organization.IsExchange)
-            {
-                throw new SystemLevelException("The organization has no Exchange organization.", ErrorCodes.NotFound);
-            }
+            var organization = Organizations.FindWithExchange(organizationId, conditionalApiUserId);
             ManagedServers.Run(ManagedServers.Exchange, "Remove-Organization", new { Identity = organization.SystemName });
             organization.IsExchange = false;
             organization.SystemDomain = null;

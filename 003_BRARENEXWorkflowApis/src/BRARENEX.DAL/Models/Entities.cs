@@ -8,6 +8,11 @@ namespace BRARENEX.DAL.Models
         public int Id { get; set; }
         public string Name { get; set; }
         public string HostName { get; set; }
+        /// <summary>
+        /// The account the panel connects with.
+        /// </summary>
+        public string UserName { get; set; }
+        public string Password { get; set; }
     }
 
     /// <summary>

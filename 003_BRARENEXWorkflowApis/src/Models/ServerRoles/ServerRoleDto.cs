@@ -22,6 +22,14 @@ namespace BRARENEX.Workflow.Apis.Models.ServerRoles
         public int ResourceInUseCount { get; set; }
         public int AssignedOrganizationsCount { get; set; }
         public LicenseInformationDto LicenseInformationDto { get; set; }
+        /// <summary>
+        /// The address and credentials of the role's server, and the resource its allow and deny
+        /// lists belong to; set only for a job that connects to the server.
+        /// </summary>
+        public string IpAddress { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+        public int ResourceId { get; set; }
     }
 
     public class ServerRolesListDto

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRARENEX.Workflow.Apis.Helper.Enums;
-using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
@@ -11,15 +9,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// <summary>
     /// The organizations' Exchange services: mailboxes and mail domains.
     /// </summary>
-    public class ExchangeServicesTransaction : IExchangeServicesTransaction, IExchangeMailDomainTransaction, IExgMailboxTransaction
+    public partial class ExchangeServicesTransaction : IExchangeServicesTransaction, IExchangeMailDomainTransaction
     {
         public List<SystemMailboxDto> GetAllSysDomainMailboxes(int organizationId)
         {
-            var organization = Organizations.Find(organizationId, null);
-            if (!organization.IsExchange)
-            {
-                throw new SystemLevelException("The organization has no Exchange organization.", ErrorCodes.NotFound);
-            }
+            var organization = Organizations.FindWithExchange(organizationId, null);
             return ManagedServers.Run(ManagedServers.Exchange, "Get-Mailbox", new { Organization = organization.SystemName })
                 .Select(m => new SystemMailboxDto
                 {

@@ -32,11 +32,13 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         /// <summary>
         /// Runs the command with the parameters' properties; an identity the server does not know
-        /// is a SystemLevelException with the NotFound code.
+        /// is a SystemLevelException with the NotFound code. The parameters are an object's
+        /// properties or a dictionary.
         /// </summary>
         public static List<Dictionary<string, object>> Run(string role, string command, object parameters)
         {
-            var values = parameters.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(parameters));
+            var values = parameters as IDictionary<string, object>
+                         ?? parameters.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(parameters));
             try
             {
                 return RemoteServer.Run(ServerOf(role).Name, command, values);

@@ -46,6 +46,16 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return organization;
         }
 
+        public static OrganizationDto FindWithExchange(int organizationId, int? conditionalApiUserId)
+        {
+            var organization = Find(organizationId, conditionalApiUserId);
+            if (!organization.IsExchange)
+            {
+                throw new SystemLevelException("The organization has no Exchange organization.", ErrorCodes.NotFound);
+            }
+            return organization;
+        }
+
         /// <summary>
         /// The customer's organization of that name, made when there is none: with its directory
         /// OU when inDirectory. Another customer's organization of that name is a conflict.

@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using BRARENEX.DAL;
 using BRARENEX.DAL.Models;
+using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.Licensing;
 using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
@@ -50,6 +53,29 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             }
             role.LicenseInformationDto = role.LicenseInformationDto ?? new LicenseInformationDto();
             return role;
+        }
+
+        public ProcessResult<ServerRoleDto> GetServerByRoleIdSettings(int organizationId, int serverRoleId)
+        {
+            Organizations.Find(organizationId, null);
+            var role = DataStore.Find<ServerRoleDto>(r => r.ServerRoleId == serverRoleId);
+            if (role == null)
+            {
+                throw new SystemLevelException("Server role not found.", ErrorCodes.NotFound);
+            }
+            var server = ManagedServers.ServerOf(role.Name);
+            role.IpAddress = server.HostName;
+            role.UserName = server.UserName;
+            role.Password = server.Password;
+            role.ResourceId = role.Id;
+            return new ProcessResult<ServerRoleDto>(role);
+        }
+
+        public ProcessResult<List<ExchangePolicyResultDto>> GetExchangePolicyByOrganization(int organizationId)
+        {
+            var organization = Organizations.FindWithExchange(organizationId, null);
+            return new ProcessResult<List<ExchangePolicyResultDto>>(ManagedServers.Run(ManagedServers.Exchange, "Get-ActiveSyncMailboxPolicy", new { Organization = organization.SystemName })
+                .Select(p => new ExchangePolicyResultDto { PolicyType = "ActiveSync", Name = System.Convert.ToString(p["Identity"]) }).ToList());
         }
     }
 }

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
+using BRARENEX.Workflow.Apis.Models.Shared;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 {
@@ -8,5 +11,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// The server role with its licence information; null when it holds no licence.
         /// </summary>
         ServerRoleDto GetValidLicenseInformation(int serverRoleId);
+
+        /// <summary>
+        /// The organization's server role with its server's address and credentials.
+        /// </summary>
+        ProcessResult<ServerRoleDto> GetServerByRoleIdSettings(int organizationId, int serverRoleId);
+
+        /// <summary>
+        /// The organization's Exchange policies, read from the Exchange server.
+        /// </summary>
+        ProcessResult<List<ExchangePolicyResultDto>> GetExchangePolicyByOrganization(int organizationId);
     }
 }

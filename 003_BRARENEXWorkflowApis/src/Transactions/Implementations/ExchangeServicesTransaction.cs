@@ -9,7 +9,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// <summary>
     /// The organizations' Exchange services: mailboxes and mail domains.
     /// </summary>
-    public class ExchangeServicesTransaction : IExchangeServicesTransaction, IExchangeMailDomainTransaction, IExgMailboxTransaction
+    public partial class ExchangeServicesTransaction : IExchangeServicesTransaction, IExchangeMailDomainTransaction
     {
         public List<SystemMailboxDto> GetAllSysDomainMailboxes(int organizationId)
         {

@@ -25,6 +25,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     {
         private const string OutlookAnywhereDirectory = @"\Rpc (Default Web Site)";
 
+        public ProcessResult<bool> CheckAliasExistance(int organizationId, List<ExchangeRecipientDto> recipients)
+        {
+            return new ProcessResult<bool>(recipients.Any(r => DataStore.Find<ExgMailboxDto>(m => m.OrganizationId == organizationId && string.Equals(m.Alias, r.Alias, StringComparison.OrdinalIgnoreCase)) != null));
+        }
+
         #region Mailbox databases
 
         public PagedResultDto<ExgMailboxDatabaseDto> GetAllExgMailBoxDB(ExgMailboxDatabaseSearchDto searchDto, int serverRoleId, int conditionalApiUserId, int userId)

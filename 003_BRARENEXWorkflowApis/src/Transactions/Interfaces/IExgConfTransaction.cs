@@ -54,5 +54,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// Takes the database that most of the organization's mailboxes are on, as Exchange reports it.
         /// </summary>
         ExgOrganizationSyncDto UpdateMailboxDatabaseName(int organizationId);
+        /// <summary>
+        /// True when a recipient's alias is already a mailbox of the organization.
+        /// </summary>
+        ProcessResult<bool> CheckAliasExistance(int organizationId, List<ExchangeRecipientDto> recipients);
     }
 }

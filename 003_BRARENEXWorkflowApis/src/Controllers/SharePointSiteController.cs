@@ -5,7 +5,8 @@ using System.Net.Http;
 using System.Web.Http;
 using AutoMapper;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Helpers;
+using BRARENEX.Workflow.Apis.Helper;
+using BRARENEX.Workflow.Apis.Models.Authentication;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 

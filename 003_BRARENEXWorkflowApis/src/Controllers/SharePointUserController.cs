@@ -2,8 +2,6 @@ using BRARENEX.Common.Constants;
 using BRARENEX.Common.Enums.Services;
 using BRARENEX.Common.Helpers;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Exceptions;
-using BRARENEX.Workflow.Apis.Models.Enums;
 using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.Authentication;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using Newtonsoft.Json;
 
@@ -11,6 +12,12 @@ namespace BRARENEX.Workflow.Apis.Helper
 {
     public static class HttpRequestMessageExtensions
     {
+        public static bool IsCurrentUserAdmin(this HttpRequestMessage request)
+        {
+            object user;
+            return request.Properties.TryGetValue(AuthenticatedUser.PropertyKey, out user) && ((AuthenticatedUser)user).IsAdmin;
+        }
+
         public static HttpResponseMessage CreateNotFoundResponse(this HttpRequestMessage request,
             string errorCode)
         {

@@ -27,7 +27,11 @@ namespace BRARENEX.Rush.Api
             DataStore.Open(dataFile, seedFile);
             RemoteServer.Open(Path.ChangeExtension(dataFile, ".servers.json"), Path.Combine(Path.GetDirectoryName(seedFile), "servers.seed.json"));
             Mapper.Reset();
-            Mapper.Initialize(c => c.CreateMap<ServerRoleDto, ServerRoleDto>());
+            Mapper.Initialize(c =>
+            {
+                c.CreateMap<ServerRoleDto, ServerRoleDto>();
+                c.AddProfiles(typeof(BaseController).Assembly);
+            });
 
             var container = new UnityContainer();
             var transactions = typeof(BaseController).Assembly.GetTypes()

@@ -8,6 +8,10 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         public const string PropertyKey = "AuthenticatedUser";
 
         public int UserId { get; set; }
+        public int Id
+        {
+            get { return UserId; }
+        }
         public string UserName { get; set; }
         public int CustomerId { get; set; }
         public bool IsAdmin { get; set; }

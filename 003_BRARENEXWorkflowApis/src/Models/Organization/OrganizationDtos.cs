@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using Newtonsoft.Json;
 
 namespace BRARENEX.Workflow.Apis.Models.Organization
 {
@@ -15,6 +16,14 @@ namespace BRARENEX.Workflow.Apis.Models.Organization
         public string SystemName { get; set; }
         public string OrganizationName { get; set; }
         public int CustomerId { get; set; }
+        /// <summary>
+        /// The customer account that owns it.
+        /// </summary>
+        [JsonIgnore]
+        public int OwnerId
+        {
+            get { return CustomerId; }
+        }
         /// <summary>
         /// The user who created it; null for an administrator's or an imported organization.
         /// </summary>

@@ -29,4 +29,12 @@ namespace BRARENEX.Workflow.Apis.Models.User
         public string Token { get; set; }
         public int UserId { get; set; }
     }
+
+    /// <summary>
+    /// An organization a user reaches.
+    /// </summary>
+    public class UserOrganizationDto
+    {
+        public int OrganizationId { get; set; }
+    }
 }

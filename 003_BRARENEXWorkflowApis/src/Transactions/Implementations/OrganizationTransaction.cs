@@ -24,6 +24,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     {
         #region Organizations and services
 
+        public OrganizationDto GetOrganization(int organizationId)
+        {
+            return DataStore.Find<OrganizationDto>(organizationId);
+        }
+
         public PagedResultDto<OrganizationDto> GetAllOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView)
         {
             Func<OrganizationDto, bool> ofType;
@@ -161,7 +166,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 Name = organization.OrganizationName,
                 Organization = organization.SystemName
             });
-            DataStore.Insert(new SharePointSite { OrganizationId = organization.Id, Url = organization.SharePointUrl, CreatedBy = input.ConditionalApiUserId });
+            DataStore.Insert(new SharePointSite
+            {
+                OrganizationId = organization.Id,
+                ServerId = ManagedServers.ServerOf(ManagedServers.SharePoint).Id,
+                Name = organization.OrganizationName,
+                Url = organization.SharePointUrl,
+                CreatedBy = input.ConditionalApiUserId
+            });
             DataStore.Update(organization);
             return organization;
         }
@@ -173,11 +185,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The organization has no SharePoint sites.", ErrorCodes.NotFound);
             }
-            foreach (var site in DataStore.Where<SharePointSite>(s => s.OrganizationId == organizationId))
+            foreach (var site in DataStore.Where<SharePointSite>(s => s.OrganizationId == organizationId && s.ParentSiteId == 0))
             {
-                ManagedServers.Run(ManagedServers.SharePoint, "Remove-SPSite", new { Identity = site.Url });
-                DataStore.Delete<SharePointSite>(site.Id);
+                SharePointSiteTransaction.Remove(site);
             }
+            DataStore.Delete<SharePointSite>(s => s.OrganizationId == organizationId);
             organization.IsSharePoint = false;
             organization.SharePointUrl = null;
             DataStore.Update(organization);

@@ -26,6 +26,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                    || organization.CustomerId == DataStore.Find<UserDto>(conditionalApiUserId.Value).CustomerId;
         }
 
+        /// <summary>
+        /// The ids of the organizations the user reaches.
+        /// </summary>
+        public static List<int> ReachedBy(int userId)
+        {
+            var user = DataStore.Find<UserDto>(userId);
+            return DataStore.Where<OrganizationDto>(o => InScope(o, user.IsAdmin ? (int?)null : user.Id)).Select(o => o.Id).ToList();
+        }
+
         public static OrganizationDto Find(int organizationId, int? conditionalApiUserId)
         {
             var organization = DataStore.Find<OrganizationDto>(organizationId);

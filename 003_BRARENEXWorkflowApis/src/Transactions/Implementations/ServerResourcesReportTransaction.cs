@@ -2,11 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using BRARENEX.DAL;
 using BRARENEX.DAL.Models;
+using BRARENEX.Workflow.Apis.Helper;
 using BRARENEX.Workflow.Apis.Models.Licensing;
+using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.ServerRoles.LicenseInformation;
 using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Models.SharePoint;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Implementations
@@ -39,6 +42,50 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         {
             var roles = DataStore.Where<ServerRoleDto>(r => r.Name.Matches(searchTerm));
             return new ServerRolesListDto { ServerRolesList = roles.Page(pageNo, pageSize), TotalCount = roles.Count };
+        }
+
+        public Server GetServer(int serverId)
+        {
+            return DataStore.Find<Server>(serverId);
+        }
+
+        /// <summary>
+        /// A live report is collected now from the server and kept; when the server gives none,
+        /// a recent one is the last kept. Null when there is neither.
+        /// </summary>
+        public ServerResourceUsageDto GetServerResourseReport(int id, ReportTypeSettings reportType, bool live = true, CollectorSettings collector = CollectorSettings.None, bool recent = false)
+        {
+            var kept = DataStore.Find<ServerResourceUsageDto>(r => r.ReportType == reportType && r.ObjectId == id);
+            var report = live ? SharePointSiteTransaction.Usage(id) : null;
+            if (report == null)
+            {
+                return recent ? kept : null;
+            }
+            if (kept == null)
+            {
+                return DataStore.Insert(report);
+            }
+            report.Id = kept.Id;
+            DataStore.Update(report);
+            return report;
+        }
+
+        /// <summary>
+        /// The roles and user slots the owner is given on the server, with the SharePoint users its
+        /// organizations have there.
+        /// </summary>
+        public ServerResourcesReportSearchResultDto GetServerResourcesReport(string hcUserName, int ownerId, int serverId)
+        {
+            var organizationIds = DataStore.Where<OrganizationDto>(o => o.OwnerId == ownerId).Select(o => o.Id).ToList();
+            var siteIds = DataStore.Where<SharePointSite>(s => s.ServerId == serverId && organizationIds.Contains(s.OrganizationId)).Select(s => s.Id).ToList();
+            var used = DataStore.Where<SharePointUserDto>(u => siteIds.Contains(u.SiteId)).Count;
+            var resources = DataStore.Where<ServerResourceDto>(r => r.OwnerId == ownerId && r.ServerId == serverId);
+            resources.ForEach(r => r.UserUsedCount = used);
+            return new ServerResourcesReportSearchResultDto
+            {
+                Roles = DataStore.Where<RolesListDto>(r => r.OwnerId == ownerId && r.ServerId == serverId),
+                Resources = resources
+            };
         }
 
         public ServerRoleDto GetValidLicenseInformation(int serverRoleId)

@@ -36,5 +36,21 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var held = GetUserDetails(userId).Permissions ?? new List<string>();
             return permissions.Distinct().ToDictionary(p => p, held.Contains);
         }
+
+        /// <summary>
+        /// An administrator reaches every organization, a user those of its own customer.
+        /// </summary>
+        public List<UserOrganizationDto> GetUserOrganizations(int userId)
+        {
+            return Organizations.ReachedBy(userId).Select(id => new UserOrganizationDto { OrganizationId = id }).ToList();
+        }
+
+        /// <summary>
+        /// Whether the customer account is the owner.
+        /// </summary>
+        public bool IsOwner(int ownerId, int organizationId)
+        {
+            return ownerId == organizationId;
+        }
     }
 }

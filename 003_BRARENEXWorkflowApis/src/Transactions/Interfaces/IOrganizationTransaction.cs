@@ -14,6 +14,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     /// </summary>
     public interface IOrganizationTransaction
     {
+        OrganizationDto GetOrganization(int organizationId);
         PagedResultDto<OrganizationDto> GetAllOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
         PagedResultDto<OrganizationDto> GetAllExchangeOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
         PagedResultDto<OrganizationDto> GetAllSharePointOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);

@@ -1,3 +1,4 @@
+using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
@@ -8,5 +9,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// The server role with its licence information; null when it holds no licence.
         /// </summary>
         ServerRoleDto GetValidLicenseInformation(int serverRoleId);
+        Server GetServer(int serverId);
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRARENEX.Workflow.Apis.Models.User;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 {
@@ -8,5 +9,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// Whether the user holds each of the named permissions.
         /// </summary>
         Dictionary<string, bool> CheckPermissions(IEnumerable<string> permissions, int userId);
+        List<UserOrganizationDto> GetUserOrganizations(int userId);
+        bool IsOwner(int ownerId, int organizationId);
     }
 }

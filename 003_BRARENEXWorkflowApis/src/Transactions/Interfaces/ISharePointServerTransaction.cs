@@ -1,0 +1,9 @@
+namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
+{
+    /// <summary>
+    /// The SharePoint servers; SharePointSiteController takes it but calls nothing of it yet.
+    /// </summary>
+    public interface ISharePointServerTransaction
+    {
+    }
+}

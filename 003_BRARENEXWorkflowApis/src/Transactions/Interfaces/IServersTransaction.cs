@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.Shared;
@@ -21,5 +22,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// The organization's Exchange policies, read from the Exchange server.
         /// </summary>
         ProcessResult<List<ExchangePolicyResultDto>> GetExchangePolicyByOrganization(int organizationId);
+
+        Server GetServer(int serverId);
     }
 }

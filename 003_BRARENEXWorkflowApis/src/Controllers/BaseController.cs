@@ -1,8 +1,15 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
+using BRARENEX.Common.Logging;
+using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper;
+using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Authentication;
+using BRARENEX.Workflow.Apis.Models.Organization;
+using Newtonsoft.Json;
 using BRARENEX.Workflow.Apis.Utilities;
 
 namespace BRARENEX.Workflow.Apis.Controllers
@@ -41,6 +48,49 @@ namespace BRARENEX.Workflow.Apis.Controllers
         protected HttpResponseMessage GetExceptionResponse(Exception exp)
         {
             return Request.CreateExceptionResponse(exp);
+        }
+
+        /// <summary>
+        /// The caller with its own organization: the first organization of its customer.
+        /// </summary>
+        protected AuthenticatedUser VerifyUserAccess()
+        {
+            var user = CurrentPrincipal;
+            var organization = DataStore.Where<OrganizationDto>(o => o.CustomerId == user.CustomerId).OrderBy(o => o.Id).FirstOrDefault();
+            user.OrganizationId = organization == null ? 0 : organization.Id;
+            return user;
+        }
+
+        /// <summary>
+        /// A caller who is no administrator works within its organization; without one it has no access.
+        /// </summary>
+        protected void VerifyOperationAccess(AuthenticatedUser user)
+        {
+            if (!user.IsAdmin && user.OrganizationId == 0)
+            {
+                throw new SystemLevelException("The caller has no organization.", ErrorCodes.InvalidAccess);
+            }
+        }
+
+        /// <summary>
+        /// Logs the start of the request's operation; its success is logged on the same entry.
+        /// </summary>
+        protected Guid LogOperationStart(int? apiUserId)
+        {
+            var log = DataStore.Insert(new OperationLogDto { OperationGuid = Guid.NewGuid(), ApiUserId = apiUserId, Started = DateTime.UtcNow });
+            Request.Properties[typeof(OperationLogDto).Name] = log;
+            return log.OperationGuid;
+        }
+
+        protected void LogOperationSuccess(LogActionTypeEnum actionType, LogTypeEnum logType, int recordId, object details = null)
+        {
+            var log = (OperationLogDto)Request.Properties[typeof(OperationLogDto).Name];
+            log.ActionType = actionType;
+            log.LogType = logType;
+            log.RecordId = recordId;
+            log.Details = details == null ? null : JsonConvert.SerializeObject(details);
+            log.Succeeded = DateTime.UtcNow;
+            DataStore.Update(log);
         }
     }
 }

@@ -5,22 +5,12 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Common.Helpers;
-using BRARENEX.Provisioning.Endpoints.ArchiveMailboxEndpoint;
 using BRARENEX.Provisioning.Endpoints.ExchangeResourceMailboxEndPoint;
-using BRARENEX.Provisioning.Endpoints.ExchangeUserAndContactRelationsEndPoint;
-using BRARENEX.Provisioning.Endpoints.ExchangeUniversalGroupEndPoint;
-using BRARENEX.Provisioning.Endpoints.ExchangeUserMailboxEndPoint;
-using BRARENEX.Provisioning.Endpoints.SharedEndPoints;
-using BRARENEX.Provisioning.Endpoints.ExchangeDistributionGroupEndPoint;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Exceptions;
-using BRARENEX.Workflow.Apis.Models.BulkUserCreation;
 using BRARENEX.Workflow.Apis.Models.Exchange;
-using BRARENEX.Workflow.Apis.Models.ExchangeServer;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Common.Logging;
 using System.Linq;
-using Resources = BRARENEX.Common.Helpers.Resources;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {

@@ -23,6 +23,10 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         /// </summary>
         public string DataSource { get; set; }
         /// <summary>
+        /// The caller's own organization, as VerifyUserAccess finds it; 0 for none.
+        /// </summary>
+        public int OrganizationId { get; set; }
+        /// <summary>
         /// The client the call came from, as its User-Agent names it.
         /// </summary>
         public string DeviceType { get; set; }

@@ -88,6 +88,10 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
     public class UpdateArchiveMailboxStatusDto
     {
         public bool Archive { get; set; }
+        /// <summary>
+        /// What a resource mailbox's caller sends instead of Archive.
+        /// </summary>
+        public bool IsDisabledArchiveMailbox { get; set; }
     }
 
     public class UpdateUserGeneralPropertiesDto : UserGeneralProfileDto

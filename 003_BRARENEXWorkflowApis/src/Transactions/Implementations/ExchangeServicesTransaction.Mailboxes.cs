@@ -21,7 +21,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// User mailboxes: the panel's record, the mailbox on the Exchange server, and its user in
     /// the directory.
     /// </summary>
-    public partial class ExchangeServicesTransaction : IExgMailboxTransaction, IExchangeUserPhotoTransaction, IExchangePublicFolderTransaction
+    public partial class ExchangeServicesTransaction : IExgMailboxTransaction, IExchangeUserPhotoTransaction, IExchangePublicFolderTransaction, IExchangeResourceMailboxTransaction
     {
         private const string Mailbox = "Mailbox";
         private static readonly string[] MailboxTypes = { "Regular", "Shared", "Room", "Equipment" };
@@ -126,13 +126,22 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ProcessResult<GridResultsDto<ExgMailboxGridDto>> GetAllExgUsers(ExgMailboxSearchDto searchDto)
         {
+            return Done(Search(searchDto, m => true));
+        }
+
+        /// <summary>
+        /// One page of the mailboxes that the search and the filter find.
+        /// </summary>
+        internal static GridResultsDto<ExgMailboxGridDto> Search(ExgMailboxSearchDto searchDto, Func<ExgMailboxDto, bool> filter)
+        {
             var found = DataStore.Where<ExgMailboxDto>(m => (searchDto.OrganizationId == 0 || m.OrganizationId == searchDto.OrganizationId)
-                                                          && (m.DisplayName.Matches(searchDto.SearchTerm) || m.Alias.Matches(searchDto.SearchTerm) || m.PrimarySmtpAddress.Matches(searchDto.SearchTerm)));
-            return Done(new GridResultsDto<ExgMailboxGridDto>
+                                                          && (m.DisplayName.Matches(searchDto.SearchTerm) || m.Alias.Matches(searchDto.SearchTerm) || m.PrimarySmtpAddress.Matches(searchDto.SearchTerm))
+                                                          && filter(m));
+            return new GridResultsDto<ExgMailboxGridDto>
             {
                 Items = found.SortBy(searchDto.SortColumn, searchDto.SortOrder).Page(searchDto.PageNo, searchDto.PageSize).Cast<ExgMailboxGridDto>().ToList(),
                 TotalCount = found.Count
-            });
+            };
         }
 
         public ProcessResult<StatusDto> UpdateExgMailboxASyncPolicy(int exgMailboxId, UpdateMailboxASyncDto input)
@@ -172,8 +181,13 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         public ProcessResult<StatusDto> UpdateExgArchiveMailboxStatus(int mailboxId, UpdateArchiveMailboxStatusDto arcMbxDet)
         {
+            return SetArchiveStatus(mailboxId, arcMbxDet.Archive);
+        }
+
+        internal static ProcessResult<StatusDto> SetArchiveStatus(int mailboxId, bool archive)
+        {
             Archive(mailboxId, true);
-            return Write(mailboxId, "Set-Mailbox", arcMbxDet, arcMbxDet.Archive ? "Archive enabled." : "Archive disabled.");
+            return Write(mailboxId, "Set-Mailbox", new { Archive = archive }, archive ? "Archive enabled." : "Archive disabled.");
         }
 
         private static ExgArchiveMailboxDto Archive(int mailboxId, bool required)

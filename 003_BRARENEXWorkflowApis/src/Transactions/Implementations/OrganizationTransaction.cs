@@ -6,6 +6,7 @@ using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
+using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Resource;
 using BRARENEX.Workflow.Apis.Models.ServerResources;
@@ -130,6 +131,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             organization.SystemDomain = null;
             DataStore.Update(organization);
             return Deleted(organizationId, "Exchange organization deleted.");
+        }
+
+        public bool AssociateExgMailbox(ExgMailboxDto mailbox, int? conditionalApiUserId, int organizationId)
+        {
+            var organization = DataStore.Find<OrganizationDto>(organizationId);
+            if (organization == null || !organization.IsExchange || !Organizations.InScope(organization, conditionalApiUserId))
+            {
+                return false;
+            }
+            mailbox.OrganizationId = organization.Id;
+            return DataStore.Update(mailbox);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
+using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
@@ -23,6 +24,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         OrganizationDto ImportOrganization(ImportOrganizationDto input);
         OrganizationDto AddExchangeOrganization(OrganizationDto input);
         ResponseDto DeleteExchangeOrganization(int organizationId, int? conditionalApiUserId);
+        /// <summary>
+        /// Links the mailbox to the organization; false when the organization is not the caller's to use.
+        /// </summary>
+        bool AssociateExgMailbox(ExgMailboxDto mailbox, int? conditionalApiUserId, int organizationId);
         List<OrganizationDto> TransferExgOrganization(int? conditionalApiUserId, string deviceType, int customerId);
         OrganizationDto AddSharePointOrganization(SharePointOrganizationDto input);
         ResponseDto DeleteSharePointOrganization(int organizationId, int? conditionalApiUserId);

@@ -5,9 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Helpers;
 using BRARENEX.Workflow.Apis.Models.Exchange;
-using BRARENEX.Workflow.Apis.Models.ExchangeServer;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Common.Constants;
 using BRARENEX.Workflow.Apis.Transactions;
@@ -352,7 +350,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
 
             var finalList = new List<ExchangeDistributionListDto>();
-            if (_userPermTransaction.HasPermission(Computer.ConditionalApiUserId, UserPermissionIdentifiers.ManageExchangeDistributionLists))
+            if (_userPermTransaction.HasPermission(CurrentPrincipal.ConditionalApiUserId, UserPermissionIdentifiers.ManageExchangeDistributionLists))
             {
                 var tempList = new List<ExchangeDistributionListDto>();
                 if (string.IsNullOrWhiteSpace(administratorDto.Administrator))
@@ -362,9 +360,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
                 finalList.AddRange(tempList.Select(a => new ExchangeDistributionListDto(a, true)));
             }
-            else if (_userPermTransaction.HasPermission(Computer.ConditionalApiUserId, UserPermissionIdentifiers.ManageOrganizationExchangeDistributionLists))
+            else if (_userPermTransaction.HasPermission(CurrentPrincipal.ConditionalApiUserId, UserPermissionIdentifiers.ManageOrganizationExchangeDistributionLists))
             {
-                var organization = _orgTransaction.GetOrganizationByComputerApiUserId(Computer.ConditionalApiUserId);
+                var organization = _orgTransaction.GetOrganizationByComputerApiUserId(CurrentPrincipal.ConditionalApiUserId);
 				if (organization == null)
 					return Request.CreateResponse(HttpStatusCode.BadRequest);
 
@@ -552,7 +550,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         public HttpResponseMessage AddExchangeDistributionList(RalmefenExchangeDistributionListDto input)
         {
-            var distibutionlist = ToRecipientList(input);
+            var distibutionlist = input;
 
             var exchangeRes = _exchangeDistributionListTransaction.AddExchangeDistributionList(distibutionlist);
 
@@ -835,6 +833,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 }
             }
             return matrix[sourceLen, targetLen];
+        }
+
+        private HttpResponseMessage AddDistributionListMember(int distributionListId, string displayName, string email)
+        {
+            return _exchangeDistributionListTransaction.AddExchangeListMember(distributionListId, new ExchangeRecipientDto { AccountName = email, DisplayName = displayName });
         }
 
         private ExchangeRecipientListDto ToRecipientList(RalmefenExchangeRecipientListDto listDto)

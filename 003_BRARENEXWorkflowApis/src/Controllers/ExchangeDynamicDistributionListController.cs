@@ -1,11 +1,11 @@
+using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using AutoMapper;
-using HC.Common.Constants;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Models.Exchange;
-using BRARENEX.Workflow.Apis.Models.ExchangeServer;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
 namespace BRARENEX.Workflow.Apis.Controllers
@@ -51,7 +51,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route(""), Audit("ExchangeDynamicDistributionList", "AddExchangeDynamicDistributionList", "", "input.DisplayName"), ValidateModel]
         public HttpResponseMessage AddExchangeDynamicDistributionList(ExchangeDynamicListDto input)
         {
-            return null;
+            var exchangeRes = _exchangeDynamicDistributionListTransaction.AddExchangeDynamicDistributionList(input);
+
+            return exchangeRes ? Request.CreateResponse(HttpStatusCode.NoContent) :
+                Request.CreateResponse(HttpStatusCode.Conflict);
         }
         
         /// <summary>
@@ -61,7 +64,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete, Route("{distributionListId:int:min(1)}"), Audit("ExchangeDynamicDistributionList", "DeleteExchangeDistributionList", "distributionListId", "")]
         public HttpResponseMessage DeleteExchangeDynamicDistributionList(int distributionListId)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.DeleteExchangeDynamicDistributionList(distributionListId);
         }
 
 
@@ -73,7 +76,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{distributionListId:int:min(1)}/rules")]
         public HttpResponseMessage GetDynamicListRules(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetDynamicListRules(distributionListId));
         }
 
         /// <summary>
@@ -83,7 +86,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{distributionListId:int:min(1)}/advprop")]
         public HttpResponseMessage GetDynamicListAdvProp(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetDynamicListAdvProp(distributionListId));
         }
 
         /// <summary>
@@ -93,7 +96,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, Route("{distributionListId:int:min(1)}/rules"), Audit("ExchangeDynamicDistributionList", "UpdateDynamicListRules", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage UpdateDynamicListRules(int distributionListId, ExchangeDynamicListRulesDto rulesDto)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.UpdateDynamicListRules(distributionListId, rulesDto);
         }
 
         /// <summary>
@@ -103,7 +106,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, Route("{distributionListId:int:min(1)}/rule-remove"), Audit("ExchangeDynamicDistributionList", "RemoveDynamicListRule", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage RemoveDynamicListRule(int distributionListId, ExchangeDynamicListRuleRemoveDto ruleDto)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.RemoveDynamicListRule(distributionListId, ruleDto);
         }
 
         /// <summary>
@@ -113,7 +116,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, Route("{distributionListId:int:min(1)}/advprop"), Audit("ExchangeDynamicDistributionList", "UpdateDynamicListAdvProp", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage UpdateDynamicListAdvProp(int distributionListId, ExchangeDynamicListAdvPropDto propDto)
         {
-            return null;
+            var request = _exchangeDynamicDistributionListTransaction.UpdateDynamicListAdvProp(distributionListId, propDto);
+            return request == null ? Request.CreateResponse(HttpStatusCode.Conflict) : Request.CreateResponse(HttpStatusCode.OK);
         }
 
         //Dynamic list email addresses
@@ -124,7 +128,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, ValidateModel, Route("{distributionListId:int:min(1)}/email-addresses")]
         public HttpResponseMessage GetDynamicListEmailAddresses(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetListEmailAddresses(distributionListId));
         }
 
         /// <summary>
@@ -134,7 +138,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("{distributionListId:int:min(1)}/email-addresses"), Audit("ExchangeDynamicDistributionList", "AddDynamicListEmailAddress", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage AddDynamicListEmailAddress(int distributionListId, AddRecipientEmailAddressDto listDet)
         {
-            return null;
+            _exchangeDynamicDistributionListTransaction.AddRecipientEmailAddress(distributionListId, listDet);
+
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>
@@ -148,7 +154,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // of [FromUri]. The sender, send-on-behalf and send-as removals read an
             // ExchangeRecipientListDto from the request body instead, so clients must place the
             // data differently depending on which removal they call.
-            return null;
+            _exchangeDynamicDistributionListTransaction.DeleteRecipientEmailAddress(distributionListId, listDet);
+
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>
@@ -158,7 +166,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, Route("{distributionListId:int:min(1)}/email-addresses"), Audit("ExchangeDynamicDistributionList", "SetDynamicListPrimaryEmailAddress", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage SetDynamicListPrimaryEmailAddress(int distributionListId, SetRecipientPrimaryEmailAddressDto listDet)
         {
-            return null;
+            _exchangeDynamicDistributionListTransaction.SetRecipientPrimaryEmailAddress(distributionListId, listDet);
+
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>
@@ -168,7 +178,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, ValidateModel, Route("{distributionListId:int:min(1)}/accepted-senders")]
         public HttpResponseMessage GetDynamicListAcceptedSenders(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetListAcceptedSenders(distributionListId));
         }
 
         /// <summary>
@@ -178,7 +188,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, ValidateModel, Route("{distributionListId:int:min(1)}/accepted-senders"), Audit("ExchangeDynamicDistributionList", "AddDynamicListAcceptedSenders", "distributionListId", "")]
         public HttpResponseMessage AddDynamicListAcceptedSenders(int distributionListId, ExchangeRecipientListDto listDet)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.UpdateListAcceptedSenders(distributionListId, listDet);
         }
 
         /// <summary>
@@ -188,7 +198,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete, Route("{distributionListId:int:min(1)}/accepted-senders"), Audit("ExchangeDynamicDistributionList", "RemoveDynamicListAcceptedSenders", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage RemoveDynamicListAcceptedSenders(int distributionListId, [FromBody] ExchangeRecipientListDto listDet)
         {
-            return null;
+            if (listDet.Data == null || !listDet.Data.Any())
+                return Request.CreateResponse(HttpStatusCode.Conflict);
+
+            return _exchangeDynamicDistributionListTransaction.DeleteListAcceptedSenders(distributionListId, listDet);
         }
 
         /// <summary>
@@ -198,7 +211,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{distributionListId:int:min(1)}/rejected-senders")]
         public HttpResponseMessage GetDynamicListRejectedSenders(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetListRejectedSenders(distributionListId));
         }
 
         /// <summary>
@@ -208,7 +221,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, ValidateModel, Route("{distributionListId:int:min(1)}/rejected-senders"), Audit("ExchangeDynamicDistributionList", "AddDynamicListRejectedSenders", "distributionListId", "")]
         public HttpResponseMessage AddDynamicListRejectedSenders(int distributionListId, ExchangeRecipientListDto listDet)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.UpdateListRejectedSenders(distributionListId, listDet);
         }
 
         /// <summary>
@@ -218,7 +231,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete, ValidateModel, Route("{distributionListId:int:min(1)}/rejected-senders"), Audit("ExchangeDynamicDistributionList", "RemoveDynamicListRejectedSenders", "distributionListId", "")]
         public HttpResponseMessage RemoveDynamicListRejectedSenders(int distributionListId, [FromBody] ExchangeRecipientListDto listDet)
         {
-            return null;
+            if (listDet.Data == null || !listDet.Data.Any())
+                return Request.CreateResponse(HttpStatusCode.Conflict);
+
+            return _exchangeDynamicDistributionListTransaction.DeleteListRejectedSenders(distributionListId, listDet);
         }
 
         /// <summary>
@@ -228,7 +244,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, ValidateModel, Route("{distributionListId:int:min(1)}/send-on-behalf")]
         public HttpResponseMessage GetDynamicListSendOnBehalfUsers(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetListSendOnBehalfUsers(distributionListId));
         }
 
         /// <summary>
@@ -238,7 +254,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, ValidateModel, Route("{distributionListId:int:min(1)}/send-on-behalf"), Audit("ExchangeDynamicDistributionList", "AddDynamicListSendOnBehalfUsers", "distributionListId", "")]
         public HttpResponseMessage AddDynamicListSendOnBehalfUsers(int distributionListId, ExchangeRecipientListDto listDet)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.UpdateListGrantSendOnbehalf(distributionListId, listDet);
         }
 
         /// <summary>
@@ -248,7 +264,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete, ValidateModel, Route("{distributionListId:int:min(1)}/send-on-behalf"), Audit("ExchangeDynamicDistributionList", "RemoveDynamicListSendOnBehalfUsers", "distributionListId", "")]
         public HttpResponseMessage RemoveDynamicListSendOnBehalfUsers(int distributionListId, [FromBody] ExchangeRecipientListDto listDet)
         {
-            return null;
+            if (listDet.Data == null || !listDet.Data.Any())
+                return Request.CreateResponse(HttpStatusCode.Conflict);
+
+            return _exchangeDynamicDistributionListTransaction.DeleteListGrantSendOnBehalf(distributionListId, listDet);
         }
 
         /// <summary>
@@ -258,7 +277,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, ValidateModel, Route("{distributionListId:int:min(1)}/send-as-permissions"), Audit("ExchangeDynamicDistributionList", "AddListSendAsPermission", "distributionListId", "")]
         public HttpResponseMessage AddDynamicListSendAsPermission(int distributionListId, ExchangeRecipientListDto listDet)
         {
-            return null;
+            return _exchangeDynamicDistributionListTransaction.UpdateListGrantSendAs(distributionListId, listDet);
         }
 
         /// <summary>
@@ -268,7 +287,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete, Route("{distributionListId:int:min(1)}/send-as-permissions/delete"), Audit("ExchangeDynamicDistributionList", "RemoveListSendAsPermission", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage RemoveDynamicListSendAsPermission(int distributionListId, ExchangeRecipientListDto listDet)
         {
-            return null;
+            if (listDet.Data == null || !listDet.Data.Any())
+                return Request.CreateResponse(HttpStatusCode.Conflict);
+
+            return _exchangeDynamicDistributionListTransaction.DeleteListGrantSendAs(distributionListId, listDet);
         }
 
         /// <summary>
@@ -278,7 +300,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, ValidateModel, Route("{distributionListId:int:min(1)}/send-as-permissions")]
         public HttpResponseMessage GetDynamicListSendAsPermission(int distributionListId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeDynamicDistributionListTransaction.GetListGrantSendAs(distributionListId));
         }
     }
 }

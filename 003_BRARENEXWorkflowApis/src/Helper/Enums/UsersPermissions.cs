@@ -10,6 +10,10 @@ namespace BRARENEX.Workflow.Apis.Helper.Enums
         [StringValue("DOMAIN_ADD")]
         DomainAdd,
         [StringValue("DOMAIN_DELETE")]
-        DomainDelete
+        DomainDelete,
+        [StringValue("EXCHANGE_DISTRIBUTION_LISTS_MANAGE")]
+        ManageExchangeDistributionLists,
+        [StringValue("EXCHANGE_ORGANIZATION_DISTRIBUTION_LISTS_MANAGE")]
+        ManageOrganizationExchangeDistributionLists
     }
 }

@@ -128,10 +128,16 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
     /// <summary>
     /// A recipient: one named in a list (by its alias, the account name), or a mailbox of a bulk
     /// create. Alias and Username default to empty, as the bulk checks read them unguarded.
+    /// AccountName is the alias under the name the distribution lists use.
     /// </summary>
     public class ExchangeRecipientDto
     {
         public string Alias { get; set; } = "";
+        public string AccountName
+        {
+            get { return Alias; }
+            set { Alias = value; }
+        }
         public string DisplayName { get; set; }
         public string Email { get; set; }
         public string Username { get; set; } = "";
@@ -150,10 +156,27 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
         }
     }
 
+    /// <summary>
+    /// Data is the recipients under the name the distribution lists use.
+    /// </summary>
     public class ExchangeRecipientListDto
     {
         [Required]
         public ExchangeRecipientCollection Recipients { get; set; }
+
+        public IEnumerable<ExchangeRecipientDto> Data
+        {
+            get { return Recipients; }
+            set
+            {
+                Recipients = null;
+                if (value != null)
+                {
+                    Recipients = new ExchangeRecipientCollection();
+                    Recipients.AddRange(value);
+                }
+            }
+        }
     }
 
     public class ExgAddSendOnBehalfDto

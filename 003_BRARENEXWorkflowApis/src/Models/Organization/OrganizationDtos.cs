@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using Newtonsoft.Json;
 
 namespace BRARENEX.Workflow.Apis.Models.Organization
 {
@@ -29,6 +30,14 @@ namespace BRARENEX.Workflow.Apis.Models.Organization
         public string SipDomain { get; set; }
         public DateTime CreatedDate { get; set; }
         public DateTime? LastSyncDate { get; set; }
+        /// <summary>
+        /// The id under the name the distribution lists use.
+        /// </summary>
+        [JsonIgnore]
+        public int OrganizationId
+        {
+            get { return Id; }
+        }
     }
 
     public class OrganizationSearchDto

@@ -18,7 +18,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// </summary>
     internal static class ExchangeRecipients
     {
-        private static readonly string[] Kinds = { "Mailbox", "DistributionGroup" };
+        private static readonly string[] Kinds = { "Mailbox", "DistributionGroup", "DynamicDistributionGroup" };
 
         /// <summary>
         /// The object the server keeps for the identity, read as T.

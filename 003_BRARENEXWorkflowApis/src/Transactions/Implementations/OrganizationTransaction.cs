@@ -11,6 +11,7 @@ using BRARENEX.Workflow.Apis.Models.Resource;
 using BRARENEX.Workflow.Apis.Models.ServerResources;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
+using BRARENEX.Workflow.Apis.Models.User;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Workflow.Apis.Wrappers;
 
@@ -505,6 +506,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// <summary>
         /// Moves the objects into the unit destId names, or to the organization's own OU for 0.
         /// </summary>
+        public OrganizationDto GetOrganizationByComputerApiUserId(int? apiUserId)
+        {
+            var user = apiUserId == null ? null : DataStore.Find<UserDto>(apiUserId.Value);
+            return user == null ? null : DataStore.Find<OrganizationDto>(o => o.CustomerId == user.CustomerId);
+        }
+
         public List<ActiveDirectoryObjectDto> MoveObjectToOu(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int destId, int customerId)
         {
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);

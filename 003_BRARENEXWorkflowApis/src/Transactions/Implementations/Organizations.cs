@@ -36,6 +36,16 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return organization;
         }
 
+        public static OrganizationDto FindByName(string systemName)
+        {
+            var organization = DataStore.Find<OrganizationDto>(o => string.Equals(o.SystemName, systemName, StringComparison.OrdinalIgnoreCase));
+            if (organization == null)
+            {
+                throw new SystemLevelException("Organization not found.", ErrorCodes.NotFound);
+            }
+            return organization;
+        }
+
         public static OrganizationDto FindWithDirectory(int organizationId, int? conditionalApiUserId)
         {
             var organization = Find(organizationId, conditionalApiUserId);

@@ -36,5 +36,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var held = GetUserDetails(userId).Permissions ?? new List<string>();
             return permissions.Distinct().ToDictionary(p => p, held.Contains);
         }
+
+        public bool HasPermission(int? apiUserId, string permission)
+        {
+            return apiUserId == null || CheckPermissions(new[] { permission }, apiUserId.Value)[permission];
+        }
     }
 }

@@ -54,6 +54,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         ActiveDirectoryObjectDto UpdateGroupAdmin(int? conditionalApiUserId, string dataSource, GroupMangaedByDto input, int organizationId, int customerId);
         List<ActiveDirectoryObjectDto> GetObjectMemberOfDetails(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId);
         List<ActiveDirectoryObjectDto> UpdateObjectMemberOfDetails(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId, int objectId);
+        /// <summary>
+        /// The first organization of the user's customer; null for an administrator or none.
+        /// </summary>
+        OrganizationDto GetOrganizationByComputerApiUserId(int? apiUserId);
         List<ActiveDirectoryObjectDto> MoveObjectToOu(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int destId, int customerId);
     }
 }

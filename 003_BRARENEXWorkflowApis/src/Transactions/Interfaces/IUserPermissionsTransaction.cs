@@ -8,5 +8,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// Whether the user holds each of the named permissions.
         /// </summary>
         Dictionary<string, bool> CheckPermissions(IEnumerable<string> permissions, int userId);
+
+        /// <summary>
+        /// Whether the user (an administrator when null) holds the permission.
+        /// </summary>
+        bool HasPermission(int? apiUserId, string permission);
     }
 }

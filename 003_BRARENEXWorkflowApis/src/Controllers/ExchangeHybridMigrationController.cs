@@ -3,15 +3,12 @@ using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Constants;
-using BRARENEX.Workflow.Apis.Enum;
 using BRARENEX.Workflow.Apis.Extensions;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Office365;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
-using BRARENEX.Workflow.Apis.Validations;
 using BRARENEX.Workflow.Apis.Wrappers;
-using IdentityCommon = BRARENEX.Common.Constants.Identity;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {
@@ -65,7 +62,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // The audit attribute reaches the endpoint name through the string path
             // "input.EndpointName", which is tied to this parameter's name. Rename the parameter
             // and the path together.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.CreateMigrationEndpoint(input));
         }
 
         /// <summary>
@@ -83,7 +80,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // FromUri makes Web API bind the search criteria from the query string, because this
             // GET action takes no body.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.GetAllMigrationEndpoints(searchDto));
         }
 
         #endregion Migration Endpoints
@@ -101,7 +98,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage CreateMigrationBatch(NewMigrationBatchDto input)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.CreateMigrationBatch(input));
         }
 
         /// <summary>
@@ -118,7 +115,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Unlike the batch actions that change state, this GET has no ValidateModel filter.
             // Query values reach this action without passing through that filter.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.GetMigrationBatches(input));
         }
 
         /// <summary>
@@ -135,7 +132,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Start and complete are PUT requests that take the batch details from the body. The
             // fixed segment after migration-batch selects the operation, not a value in the body.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.StartMigrationBatch(input));
         }
 
         /// <summary>
@@ -150,7 +147,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("ExchangeHybridMigration", "CompleteMigrationBatch", "", "input.Name")]
         public HttpResponseMessage CompleteMigrationBatch(MigrationBatchOpsDto input)
         {
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.CompleteMigrationBatch(input));
         }
 
         /// <summary>
@@ -167,7 +164,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The batch name comes from the route and the other batch details come from the body.
             // The audit entry names the route parameter batchName, not a property of input.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.RemoveMigrationBatch(batchName, input));
         }
 
         #endregion Migration Batches
@@ -188,7 +185,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // This GET and the DELETE below both use the users segment. They are told apart by
             // verb and by the extra user name segment on the DELETE.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.GetMigrationUsers(input));
         }
 
         /// <summary>
@@ -206,7 +203,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The user to remove is taken from the route, and the audit entry reads it from there.
             // The remaining deletion details are bound from the request body.
-            return Request.CreateResponse(HttpStatusCode.OK, new ResponseDto());
+            return Request.CreateResponse(HttpStatusCode.OK, _exchangeHybridMigrationTransaction.RemoveMigrationBatchUser(userName, input));
         }
 
         #endregion Migration Batch Users

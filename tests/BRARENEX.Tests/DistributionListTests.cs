@@ -136,7 +136,8 @@ namespace BRARENEX.Tests
                 Assert.Equal(2, _api.Get(R("members")).Count());
                 _api.Send(HttpMethod.Delete, R("members"), Emails("alice"));
                 Assert.Equal(new[] { "bob" }, Aliases(Dl + "1/members"));
-                _api.Put(Dl + "1/members", Data("nobody"));
+                _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "carol", Password = "Secret123!" });
+                _api.Put(Dl + "1/members", Data("carol"));
                 Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
             }
         }

@@ -14,7 +14,8 @@ namespace BRARENEX.Tests
         {
             _api.Post("organizations/active-directory", new { SystemName = "contoso" });
             _api.Post("organizations/exchange", new { SystemName = "contoso" });
-            _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "alice", Password = "Secret123!" });
+            var alice = _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "alice", Password = "Secret123!" });
+            _api.Post("exchange/mailboxes", new { ObjectId = (int)alice["Id"] });
             _api.Post(Ddl, new { OrganizationId = 1, DisplayName = "Sales Staff", Rules = new[] { new { Property = "Department", Operator = "-eq", Value = "Sales" } } });
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.Linq;
 using System.Threading.Tasks;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Models.Organization;
@@ -23,6 +22,7 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
         {
             DistributionListId = source.DistributionListId;
             OrganizationId = source.OrganizationId;
+            OrganizationName = source.OrganizationName;
             DisplayName = source.DisplayName;
             Alias = source.Alias;
             PrimarySmtpAddress = source.PrimarySmtpAddress;
@@ -179,7 +179,9 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
     {
         public int RowId { get; set; }
         public int OrganizationId { get; set; }
+        [Required]
         public string DisplayName { get; set; }
+        [Required]
         public string Email { get; set; }
         public string Alias { get; set; }
         public List<string> ManagingOperators { get; set; }

@@ -89,7 +89,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 return Change(distributionListId, Members, removeMembers.Data, false);
             }
             var list = Find(distributionListId);
-            var members = ExchangeRecipients.Resolve(list.OrganizationId, Named(membersDto.Data ?? new ExchangeRecipientDto[0]), null);
+            var members = MailEnabled(list.OrganizationId, Named(membersDto.Data ?? new ExchangeRecipientDto[0]));
             ManagedServers.Run(ManagedServers.Exchange, "Set-" + Kind, new { Identity = list.Alias, Members = members.Select(m => m.SystemName).ToList() });
             return Done();
         }
@@ -132,7 +132,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                     {
                         throw new SystemLevelException("The alias or address of " + list.PrimarySmtpAddress + " is taken.", null);
                     }
-                    ExchangeRecipients.Resolve(organizationId, Recipients(row.ManagingOperators).Concat(Recipients(row.Members)), null);
+                    CheckRecipients(row, organizationId);
                 }
                 catch (SystemLevelException e)
                 {
@@ -144,7 +144,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         /// <summary>
         /// Makes the lists in order with their administrators and members, up to the first that
-        /// fails; the outcome names that row, or the last one when all were made.
+        /// fails (a row whose recipients are unknown is not made); the outcome names that row, or
+        /// the last one when all were made.
         /// </summary>
         public ExchangeImportOutcomeDto ExchangeBulkDistributionImport(List<ExchangeBulkDistributionDto> items)
         {
@@ -153,6 +154,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 try
                 {
                     var list = ToList(items[i], items[i].OrganizationId);
+                    CheckRecipients(items[i], list.OrganizationId);
                     if (!Create(list))
                     {
                         return Outcome(i, HttpStatusCode.Conflict, "The alias or address of " + list.PrimarySmtpAddress + " is taken.");
@@ -171,6 +173,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static ExchangeDistributionListDto ToList(ExchangeBulkDistributionDto row, int organizationId)
         {
             return new ExchangeDistributionListDto { OrganizationId = organizationId, DisplayName = row.DisplayName, Alias = row.Alias, PrimarySmtpAddress = row.Email };
+        }
+
+        private static void CheckRecipients(ExchangeBulkDistributionDto row, int organizationId)
+        {
+            MailEnabled(organizationId, Recipients(row.ManagingOperators).Concat(Recipients(row.Members)));
         }
 
         private static IEnumerable<ExchangeRecipientDto> Recipients(IEnumerable<string> aliases)

@@ -14,7 +14,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 {
     /// <summary>
     /// Office 365 migration endpoints (read live from Office 365) and batches (kept by the panel,
-    /// run on Office 365), known there as organization\name.
+    /// run on Office 365), known there as organization\kind\name.
     /// </summary>
     public class ExchangeHybridMigrationTransaction : IExchangeHybridMigrationTransaction
     {
@@ -22,9 +22,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private const string Syncing = "Syncing";
         private const string Completed = "Completed";
 
-        private static string Identity(string organization, string name)
+        private const string Endpoint = "MigrationEndpoint";
+        private const string Batch = "MigrationBatch";
+
+        private static string Identity(string organization, string kind, string name)
         {
-            return organization + "\\" + name;
+            return organization + "\\" + kind + "\\" + name;
         }
 
         private static ResponseDto Done(int id, string message)
@@ -42,7 +45,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var exchange = ManagedServers.ServerOf(ManagedServers.Exchange);
             ManagedServers.Run(ManagedServers.Office365, "New-MigrationEndpoint", new
             {
-                Identity = Identity(organization.SystemName, input.EndpointName),
+                Identity = Identity(organization.SystemName, Endpoint, input.EndpointName),
                 Organization = organization.SystemName,
                 input.EndpointName,
                 ExchangeRemoteMove = true,
@@ -83,10 +86,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 }
                 return mailbox.PrimarySmtpAddress;
             }).ToList();
-            var endpoint = ManagedServers.Run(ManagedServers.Office365, "Get-MigrationEndpoint", new { Identity = Identity(organization.SystemName, input.EndpointName) })[0];
+            var endpoint = ManagedServers.Run(ManagedServers.Office365, "Get-MigrationEndpoint", new { Identity = Identity(organization.SystemName, Endpoint, input.EndpointName) })[0];
             ManagedServers.Run(ManagedServers.Office365, "New-MigrationBatch", new
             {
-                Identity = Identity(organization.SystemName, input.BatchName),
+                Identity = Identity(organization.SystemName, Batch, input.BatchName),
                 Organization = organization.SystemName,
                 Name = input.BatchName,
                 SourceEndpoint = endpoint["EndpointName"],
@@ -130,7 +133,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The batch is " + batch.Status + ", not " + from + ".", ErrorCodes.PreconditionFailed);
             }
-            ManagedServers.Run(ManagedServers.Office365, verb + "-MigrationBatch", new { Identity = Identity(batch.Organization, batch.BatchName) });
+            ManagedServers.Run(ManagedServers.Office365, verb + "-MigrationBatch", new { Identity = Identity(batch.Organization, Batch, batch.BatchName) });
             batch.Status = to;
             DataStore.Update(batch);
             return Done(batch.Id, "Migration batch " + to + ".");
@@ -150,7 +153,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public ResponseDto RemoveMigrationBatch(string batchName, MigrationBatchOpsDto input)
         {
             var batch = FindBatch(input.Organization, batchName);
-            ManagedServers.Run(ManagedServers.Office365, "Remove-MigrationBatch", new { Identity = Identity(batch.Organization, batch.BatchName) });
+            ManagedServers.Run(ManagedServers.Office365, "Remove-MigrationBatch", new { Identity = Identity(batch.Organization, Batch, batch.BatchName) });
             DataStore.Delete<ExchangeMigrationBatchDto>(batch.Id);
             return Done(batch.Id, "Migration batch removed.");
         }
@@ -169,7 +172,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 throw new SystemLevelException("The user is not in the batch.", ErrorCodes.NotFound);
             }
             batch.Users.Remove(user);
-            ManagedServers.Run(ManagedServers.Office365, "Set-MigrationBatch", new { Identity = Identity(batch.Organization, batch.BatchName), Users = batch.Users });
+            ManagedServers.Run(ManagedServers.Office365, "Set-MigrationBatch", new { Identity = Identity(batch.Organization, Batch, batch.BatchName), Users = batch.Users });
             DataStore.Update(batch);
             return Done(batch.Id, "User removed from the batch.");
         }

@@ -124,8 +124,28 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         protected HttpResponseMessage Change(int distributionListId, string property, IEnumerable<ExchangeRecipientDto> recipients, bool add)
         {
             var list = Find(distributionListId);
-            ExchangeRecipients.Change(list.OrganizationId, ManagedServers.Exchange, property == "SendAs" ? SendAs : Kind, list.Alias, property, Named(recipients), add);
+            var named = Named(recipients);
+            if (add)
+            {
+                MailEnabled(list.OrganizationId, named);
+            }
+            ExchangeRecipients.Change(list.OrganizationId, ManagedServers.Exchange, property == "SendAs" ? SendAs : Kind, list.Alias, property, named, add);
             return Done();
+        }
+
+        /// <summary>
+        /// The organization's objects the recipients name, each of which must have an address (a
+        /// mailbox, or a contact or group with mail).
+        /// </summary>
+        protected static List<ActiveDirectoryObjectDto> MailEnabled(int organizationId, IEnumerable<ExchangeRecipientDto> recipients)
+        {
+            var found = ExchangeRecipients.Resolve(organizationId, recipients, null);
+            var unmailed = found.FirstOrDefault(o => ExchangeRecipients.ToRecipient<ExchangeRecipientDto>(o).Email == null);
+            if (unmailed != null)
+            {
+                throw new SystemLevelException("'" + unmailed.SystemName + "' is not a recipient.", ErrorCodes.InvalidData);
+            }
+            return found;
         }
 
         /// <summary>

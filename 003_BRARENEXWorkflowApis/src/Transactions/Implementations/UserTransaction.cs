@@ -52,5 +52,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         {
             return ownerId == organizationId;
         }
+
+        public bool HasPermission(int? apiUserId, string permission)
+        {
+            return apiUserId == null || CheckPermissions(new[] { permission }, apiUserId.Value)[permission];
+        }
     }
 }

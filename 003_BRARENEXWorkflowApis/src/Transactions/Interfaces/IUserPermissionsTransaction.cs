@@ -11,5 +11,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         Dictionary<string, bool> CheckPermissions(IEnumerable<string> permissions, int userId);
         List<UserOrganizationDto> GetUserOrganizations(int userId);
         bool IsOwner(int ownerId, int organizationId);
+
+        /// <summary>
+        /// Whether the user (an administrator when null) holds the permission.
+        /// </summary>
+        bool HasPermission(int? apiUserId, string permission);
     }
 }

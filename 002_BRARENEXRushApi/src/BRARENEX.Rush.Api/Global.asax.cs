@@ -2,6 +2,9 @@ using System.Configuration;
 using System.Web;
 using System.Web.Http;
 using System.Web.Routing;
+using BRARENEX.Common.Constants;
+using BRARENEX.DAL;
+using BRARENEX.Workflow.Apis.Models.Office365;
 
 namespace BRARENEX.Rush.Api
 {
@@ -12,6 +15,7 @@ namespace BRARENEX.Rush.Api
             var dataFile = ConfigurationManager.AppSettings["DataFile"] ?? "~/App_Data/data.json";
             GlobalConfiguration.Configure(config => WebApiConfig.Register(config, RouteTable.Routes,
                 Server.MapPath(dataFile), Server.MapPath("~/App_Data/seed.json")));
+            Application[Constants.Office365DomainsApplicationKey] = DataStore.All<Office365DomainDto>();
         }
     }
 }

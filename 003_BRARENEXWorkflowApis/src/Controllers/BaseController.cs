@@ -26,6 +26,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             }
         }
 
+        protected AuthenticatedUser ApiUserInformation
+        {
+            get { return CurrentPrincipal; }
+        }
+
         protected int ApiUserId
         {
             get { return CurrentPrincipal.UserId; }

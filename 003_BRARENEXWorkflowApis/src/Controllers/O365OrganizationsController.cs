@@ -9,7 +9,6 @@ using AutoMapper;
 using CookComputing.XmlRpc;
 using BRARENEX.Common.Constants;
 using BRARENEX.Common.Helpers;
-using BRARENEX.Common.Logging;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Amazon.Office365.Models;
 using BRARENEX.Workflow.Amazon.Office365.Parameters;
@@ -18,10 +17,7 @@ using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Models.Customer;
 using BRARENEX.Workflow.Apis.Models.Office365;
 using BRARENEX.Workflow.Apis.Models.Office365.CloudAgreement;
-using BRARENEX.Workflow.Apis.Models.Office365.Exchange;
 using BRARENEX.Workflow.Apis.Models.Office365.LicenseOffers;
-using BRARENEX.Workflow.Apis.Models.Office365.Statistics;
-using BRARENEX.Workflow.Apis.Models.Office365.UsageOffers;
 using BRARENEX.Workflow.Apis.Models.Office365Skype;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
@@ -447,7 +443,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         [Audit("O365Organizations", "RemoveAllowedFederatedDomain", resourceId: "organizationId")]
         [Route("organizations/{organizationId:int:min(1)}/skype-federation/allowed-domains")]
-        [HttpPut]
+        [HttpDelete]
         public HttpResponseMessage RemoveAllowedFederatedDomain(int organizationId, SkypeOnlineFederatedDomainDto input)
         {
             var organization = _skypeOrganizationTransaction.RemoveAllowedFederatedDomain(input.AllowedFederatedDomains, organizationId);
@@ -457,7 +453,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         [Audit("O365Organizations", "RemoveBlockedFederatedDomain", resourceId: "organizationId")]
         [Route("organizations/{organizationId:int:min(1)}/skype-federation/blocked-domains")]
-        [HttpPut]
+        [HttpDelete]
         public HttpResponseMessage RemoveBlockedFederatedDomain(int organizationId, SkypeOnlineFederatedDomainDto input)
         {
             var organization = _skypeOrganizationTransaction.RemoveBlockedFederatedDomain(input.BlockedFederatedDomains, organizationId);
@@ -691,7 +687,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                         paramsDto.UsePowershell = skypeOrgData.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
                         return Request.CreateResponse(HttpStatusCode.OK, new
                         {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).GetSkypeOnlineUserParamsWithPowershell(paramsDto)
+                            Data = AmazonConfiguration.GetAmazonParameters().GetSkypeOnlineUserParamsWithPowershell(paramsDto)
                         });
                     }
                     return Request.CreateResponse(HttpStatusCode.InternalServerError,
@@ -729,8 +725,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
                 Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
                 Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.SkypeOnlineUserAudioVideoSettings,
-                AudioVideoState = "$false"
+                PsPath = ExchangeConstants.SkypeOnlineUserAudioVideoSettings
             };
 
             var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
@@ -758,7 +753,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
                         return Request.CreateResponse(HttpStatusCode.OK, new
                         {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).GetSkypeOnlineUserAudioVideoStatusWithPowershell(paramsDto)
+                            Data = AmazonConfiguration.GetAmazonParameters().GetSkypeOnlineUserAudioVideoStatusWithPowershell(paramsDto)
                         });
                     }
                     return Request.CreateResponse(HttpStatusCode.InternalServerError,
@@ -841,54 +836,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("O365Organizations", "AssignVoicePolicyToUser", resourceId: "organizationId")]
         public HttpResponseMessage AssignVoicePolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "Voice",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "Voice");
         }
 
         [ValidateModel]
@@ -897,54 +845,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage AssignDialPlanPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "DialPlan",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "DialPlan");
         }
 
         [Route("{organizationId:int:min(1)}/users/{o365UserId:int:min(1)}/conferencing-policy")]
@@ -953,54 +854,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage AssignConferencingPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "Conferencing",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "Conferencing");
         }
 
         [ValidateModel]
@@ -1009,54 +863,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("O365Organizations", "AssignExternalAccessPolicyToUser", resourceId: "organizationId")]
         public HttpResponseMessage AssignExternalAccessPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "ExternalAccess",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "ExternalAccess");
         }
 
         [ValidateModel]
@@ -1065,54 +872,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage AssignArchivingPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "Archiving",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "Archiving");
         }
 
         [ValidateModel]
@@ -1121,55 +881,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage AssignLocationPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "Location",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "Location");
         }
 
         [ValidateModel]
@@ -1178,54 +890,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage AssignClientPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "Client",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "Client");
         }
 
         [ValidateModel]
@@ -1234,54 +899,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage AssignMobilityPolicyToUser(int organizationId, int o365UserId, SkypeOnlineUserPolicyDto userPolicyDto)
         {
-            var userDetailsResult = _o365UserTransaction.GetO365UserDetails(o365UserId);
-            var skypeOrgResult = _skypeOrganizationTransaction.GetOffice365SkypeOrganizationDetails(organizationId);
-            var skypeOrg = skypeOrgResult.Value.Data;
-            var userInformation = InformationHelper.GetUserInformationEntity(skypeOrg.DirectoryResourceId, skypeOrg.DirectoryServerId);
-            var policyName = userPolicyDto.PolicyName == "-" ? "\" \"" : userPolicyDto.PolicyName;
-            var paramsDto = new SkypeOrganizationParamsDto
-            {
-                Username = userInformation.LoginName,
-                Password = userInformation.Password,
-                UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell,
-                GrantType = "Mobility",
-                Instance = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance == string.Empty ? O365Constants.SkypeOnline_Web_Services : skypeOrg.Office365SkypeCsOrganizationSettingsInfo.ServiceInstance,
-                Identity = userDetailsResult.O365UserDetails.Files[0].OriginalValue.ToString(),
-                PsPath = ExchangeConstants.AssignUserPolicies,
-                UserPolicyName = policyName
-            };
-            var parameters = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto())
-                .AssignUserPoliciesWithPowershell(paramsDto);
-            using (var client = new XmlRpcClient())
-            {
-                client.Url = O365Constants.PowershellServiceUrl;
-                var results = client.PowershellCommands(parameters);
-                if (results.HasErrors)
-                    return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = results.Errors[0] });
-
-                if (results.Response != null && results.Response.Length > 0)
-                {
-                    if (results.Response[0].Type.ToLower() == ExchangeConstants.FileXmlPath)
-                    {
-                        var password = InformationHelper.GetPassword(skypeOrg.DirectoryResourceId, o365UserId,
-                            out int serverId);
-                        var server = _serversTransaction.GetProvisionedServerAsync(serverId);
-                        userInformation = InformationHelper.GetUserInformationEntity(server.LoginName, server.Password);
-                        paramsDto.PsPath = ExchangeConstants.SkypeOnlineVmw + ExchangeConstants.SkypeOnlineUsrFile + "/" + results.Response[0].MessageFileName;
-                        paramsDto.Username = userInformation.LoginName;
-                        paramsDto.Password = userInformation.Password;
-                        paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
-                        return Request.CreateResponse(HttpStatusCode.OK, new
-                        {
-                            Data = OnlineParameters.SkypeOnlineForPowershell(new SkypeOrganizationParamsDto()).AssignUserPoliciesWithPowershell(paramsDto)
-                        });
-                    }
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                            new MessageModel { Message = "No file found." });
-                }
-                return Request.CreateResponse(HttpStatusCode.InternalServerError,
-                    new MessageModel { Message = "No file found." });
-            }
+            return AssignUserPolicy(organizationId, o365UserId, userPolicyDto, "Mobility");
         }
 
         [ValidateModel]
@@ -1291,7 +909,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             var subs = _subscriptionsTransaction.GetSubscriptionsByOrgAsync(organizationId, ApiUserInformation.ApiUserId, ApiUserInformation.ApiRoleId);
             var origLength = subs.Value.Data.Count;
-            var supportedDomains = HttpContext.Current.Application.Get(Constants.Office365DomainsApplicationKey) as List<Office365DomainDto>;
+            var supportedDomains = HttpContext.Current.Application.Get(BRARENEX.Common.Constants.Constants.Office365DomainsApplicationKey) as List<Office365DomainDto>;
             if (supportedDomains != null)
                 foreach (var sub in subs.Value.Data)
                 {
@@ -1344,7 +962,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var subDet = _subscriptionsTransaction.GetSubscriptionDetailsAsync(subscriptionId);
             if (subDet.Value.Data == null)
                 return Request.CreateResponse(subDet.HttpStatusCode, "Subscription ID does not exist.");
-            var supportedDomains = HttpContext.Current.Application.Get(Constants.Office365DomainsApplicationKey) as List<Office365DomainDto>;
+            var supportedDomains = HttpContext.Current.Application.Get(BRARENEX.Common.Constants.Constants.Office365DomainsApplicationKey) as List<Office365DomainDto>;
             if (supportedDomains != null)
                 subDet.Value.Data.IsRequiredToAgree = supportedDomains.Any(a => a.Name == subDet.Value.Data.Domain) && !(subDet.Value.Data.RequiresCloudAgreement ?? false);
             return Request.CreateResponse(subDet.HttpStatusCode, subDet.Value);
@@ -1411,7 +1029,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var resultData = _subscriptionsTransaction.GetSubscriptionDetailsAsync(subscriptionId);
             var result = resultData.Value.Data;
             var post = new SubscriptionsParameters();
-            var response = post.PurchaseAddOns(result.SubscriptionId);
+            var response = post.PurchaseAddOns(result.SubscriptionId, input.Orders);
 
             return Request.CreateResponse(HttpStatusCode.OK, new { response.HttpStatusCode, response.ErrorCode });
         }
@@ -1450,7 +1068,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 };
                 return Request.CreateResponse(response.HttpStatusCode, data);
             }
-            return null;
+            return Request.CreateResponse(o.HttpStatusCode, o.Value);
         }
 
         [Route("organizations/{organizationId:int:min(0)}/activesync-policies", Name = "GetO365OrganizationActiveSyncPolicies")]
@@ -1470,7 +1088,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 };
                 return Request.CreateResponse(response.HttpStatusCode, data);
             }
-            return null;
+            return Request.CreateResponse(or.HttpStatusCode, or.Value);
         }
 
         [ValidateModel]

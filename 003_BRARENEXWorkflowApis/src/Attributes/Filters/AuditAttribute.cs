@@ -28,6 +28,14 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
             _customFieldValue = customFieldValue;
         }
 
+        /// <summary>
+        /// The same with the names the Office 365 controller gives the paths.
+        /// </summary>
+        public AuditAttribute(string module, string action, string resourceId, object customData = null)
+            : this(module, action, resourceId, (string)customData ?? "")
+        {
+        }
+
         public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
         {
             if (actionExecutedContext.Exception != null || !actionExecutedContext.Response.IsSuccessStatusCode)

@@ -40,7 +40,8 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
                 CustomerId = user.CustomerId,
                 IsAdmin = user.IsAdmin,
                 DataSource = user.DataSource,
-                DeviceType = request.Headers.UserAgent.ToString()
+                DeviceType = request.Headers.UserAgent.ToString(),
+                AccessToken = authorization.Parameter
             };
         }
     }

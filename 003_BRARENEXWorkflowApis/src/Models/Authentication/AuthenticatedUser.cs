@@ -30,5 +30,40 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         /// The client the call came from, as its User-Agent names it.
         /// </summary>
         public string DeviceType { get; set; }
+        public string AccessToken { get; set; }
+
+        public int ApiUserId
+        {
+            get { return UserId; }
+        }
+
+        /// <summary>
+        /// The user that acts for sub-users; every user acts for itself here.
+        /// </summary>
+        public int ParentApiUserId
+        {
+            get { return UserId; }
+        }
+
+        /// <summary>
+        /// The customer account that owns what the user makes.
+        /// </summary>
+        public int OwnerId
+        {
+            get { return CustomerId; }
+        }
+
+        /// <summary>
+        /// 1 for an administrator, 3 for a customer's user.
+        /// </summary>
+        public int ApiRoleId
+        {
+            get { return IsAdmin ? 1 : 3; }
+        }
+
+        public int RoleId
+        {
+            get { return ApiRoleId; }
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// Organizations and their services on the managed servers, their UPN suffixes, profile
     /// defaults and directory objects.
     /// </summary>
-    public class OrganizationTransaction : IOrganizationTransaction
+    public partial class OrganizationTransaction : IOrganizationTransaction
     {
         #region Organizations and services
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using BRARENEX.Common.Helpers;
 using BRARENEX.DAL;
 using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Helper;
@@ -89,6 +90,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 Roles = DataStore.Where<RolesListDto>(r => r.OwnerId == ownerId && r.ServerId == serverId),
                 Resources = resources
             };
+        }
+
+        public UserInformationEntity GetProvisionedServerAsync(int serverId)
+        {
+            var server = GetServer(serverId);
+            return InformationHelper.GetUserInformationEntity(server.UserName, server.Password);
         }
 
         public ServerRoleDto GetValidLicenseInformation(int serverRoleId)

@@ -3,6 +3,7 @@ using System.Linq;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.User;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
@@ -16,6 +17,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public UserDto GetUserDetails(int userId)
         {
             return DataStore.Find<UserDto>(userId);
+        }
+
+        public DataDto<UserDto> GetUserProfileAsync(int apiUserId)
+        {
+            return new DataDto<UserDto> { Data = GetUserDetails(apiUserId) };
         }
 
         public UserDto GetUserByToken(string token)

@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
+using BRARENEX.Workflow.Apis.Models.Customer;
+using BRARENEX.Workflow.Apis.Models.Office365;
+using BRARENEX.Workflow.Apis.Models.Office365.CloudAgreement;
+using BRARENEX.Workflow.Apis.Models.Office365.LicenseOffers;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
@@ -56,5 +60,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         List<ActiveDirectoryObjectDto> GetObjectMemberOfDetails(int? conditionalApiUserId, string dataSource, int objectId, int organizationId, int customerId);
         List<ActiveDirectoryObjectDto> UpdateObjectMemberOfDetails(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId, int objectId);
         List<ActiveDirectoryObjectDto> MoveObjectToOu(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int destId, int customerId);
+        ServiceResult<DataDto<List<O365OrganizationDto>>> GetO365OrganizationsAsync(int apiUserId, int apiRoleId);
+        ServiceResult<O365OrganizationDto> AddO365OrganizationsAsync(O365OrganizationDto input, int apiUserId, string accessToken);
+        ServiceResult<ResponseDto> DeleteOrganizationAsync(int organizationId, int parentApiUserId);
+        ServiceResult<GetO365OrgDetails> GetO365OrgDetailsAsync(int organizationId);
+        ServiceResult<O365OrganizationDto> TransferO365OrganizationAsync(int organizationId, TransferO365Organization input, int apiUserId);
+        ServiceResult<O365OrganizationDto> GetOrganizationByIdAsync(int organizationId, int apiUserId);
+        ServiceResult<O365OrganizationResultDto> GetO365OrganizationExchangeOperationsAsync(int organizationId);
+        ServiceResult<List<Office365OfferDto>> GetOffice365OfferAsync();
+        ServiceResult<List<Office365OfferDto>> AddUpdateOffice365OffersAsync(Office365OffersDto input);
+        ServiceResult<CustomerCloudAgreementDto> SetOrganizationCloudAgreementStatus(CustomerCloudAgreementDto input);
+        ServiceResult<CustomerCloudAgreementDto> GetCustomerCloudAgreement(int organizationId);
+        ServiceResult<List<Office365OfferDto>> UpdateOffersBillingCycleAsync();
+        ServiceResult<ResponseDto> DeleteOffice365OffersAsync(string offerId);
+        ServiceResult<List<Dictionary<string, object>>> GetO365CustomersAsync(string brokerId, string companyName);
+        ServiceResult<O365OrganizationDto> ImportOffice365CustomerAsync(O365CustomerDto customerDto);
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRARENEX.Common.Helpers;
 using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
@@ -24,5 +25,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         ProcessResult<List<ExchangePolicyResultDto>> GetExchangePolicyByOrganization(int organizationId);
 
         Server GetServer(int serverId);
+
+        /// <summary>
+        /// The account the panel signs in to the server with.
+        /// </summary>
+        UserInformationEntity GetProvisionedServerAsync(int serverId);
     }
 }

@@ -1,3 +1,4 @@
+using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.User;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
@@ -5,5 +6,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     public interface IUserTransaction
     {
         UserDto GetUserDetails(int userId);
+        DataDto<UserDto> GetUserProfileAsync(int apiUserId);
     }
 }

@@ -1,7 +1,10 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Controllers;
 using BRARENEX.Common.Logging;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper;
@@ -9,8 +12,10 @@ using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.HttpRequestExtensions;
 using BRARENEX.Workflow.Apis.Models.Authentication;
+using BRARENEX.Workflow.Apis.Models.Office365;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Transactions.Implementations;
 using BRARENEX.Workflow.Apis.Utilities;
 using Newtonsoft.Json;
 
@@ -36,6 +41,74 @@ namespace BRARENEX.Workflow.Apis.Controllers
         protected int ApiUserId
         {
             get { return CurrentPrincipal.UserId; }
+        }
+
+        protected AuthenticatedUser ApiUserInformation
+        {
+            get { return CurrentPrincipal; }
+        }
+
+        /// <summary>
+        /// Who asks and from which client.
+        /// </summary>
+        protected AuthenticatedUser GetRequestInfo()
+        {
+            return CurrentPrincipal;
+        }
+
+        /// <summary>
+        /// The records a list skips, and how many it gives (below 1: all): query offset and limit.
+        /// </summary>
+        protected int Offset
+        {
+            get { return Query("offset"); }
+        }
+
+        protected int Limit
+        {
+            get { return Query("limit"); }
+        }
+
+        private int Query(string name)
+        {
+            int value;
+            return int.TryParse(Request.GetQueryNameValuePairs().FirstOrDefault(p => p.Key == name).Value, out value) ? value : 0;
+        }
+
+        /// <summary>
+        /// The list's offset, limit and total go out as cursor-* headers of the response.
+        /// </summary>
+        protected void SetPagingHeaders<T>(PaginationDataModel<T> model)
+        {
+            Request.Properties[typeof(PagingDto).Name] = new[] { model.offset, model.limit, model.totalCount };
+        }
+
+        public override async Task<HttpResponseMessage> ExecuteAsync(HttpControllerContext controllerContext, CancellationToken cancellationToken)
+        {
+            var response = await base.ExecuteAsync(controllerContext, cancellationToken);
+            object paging;
+            if (controllerContext.Request.Properties.TryGetValue(typeof(PagingDto).Name, out paging))
+            {
+                var values = (int[])paging;
+                response.Headers.Add("cursor-offset", values[0].ToString());
+                response.Headers.Add("cursor-limit", values[1].ToString());
+                response.Headers.Add("cursor-totalcount", values[2].ToString());
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// The caller must reach the organization (VerifyUserAccess); the panel holds no finer rights.
+        /// </summary>
+        protected void CheckPermission(int organizationId, SecurableItem item, Permission permission)
+        {
+            var user = VerifyUserAccess();
+            VerifyOperationAccess(user);
+            var organization = DataStore.Find<OrganizationDto>(organizationId);
+            if (organization == null || !Organizations.InScope(organization, user.ConditionalApiUserId))
+            {
+                throw new SystemLevelException("No " + permission + " right on " + item + " of organization " + organizationId + ".", ErrorCodes.InvalidAccess);
+            }
         }
 
         protected AuthenticatedUser Identity

@@ -258,7 +258,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             if (o365Mailbox.IsLinkedUser)
             {
                 dynamic linkedUsers = _o365MailboxTransaction.GetLinkedUserProperties(o365Mailbox);
-                return Request.CreateResponse(HttpStatusCode.OK, o365Mailbox, linkedUsers);
+                return Request.CreateResponse(HttpStatusCode.OK, new { o365Mailbox, linkedUsers });
             }
             return Request.CreateResponse(HttpStatusCode.OK, o365Mailbox);                        
         }
@@ -274,7 +274,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             CheckPermission(exgMailbox.OrganizationId, SecurableItem.Office365ResourceMailboxes, Permission.Read);
             // The advanced properties also need the organization record. A missing organization is
             // reported as not found after the rights check has passed.
-            Organization org = _organizationTransaction.GetOrganization(exgMailbox.OrganizationId);
+            var org = _organizationTransaction.GetOrganization(exgMailbox.OrganizationId);
             Exceptions.ExceptionFactory.ThrowIfNull(org, "Organization not found.");
 
             // Request info is passed along with the record and the organization for the
@@ -632,7 +632,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // by a type in this controller.
             dynamic stats = _office365ResourceMailboxTransaction.GetResourceMailboxStatistics(exgMailbox);
 
-            return Request.CreateResponse(HttpStatusCode.OK, stats);
+            return Request.CreateResponse(HttpStatusCode.OK, (object)stats);
         }
 
         [Audit("Office365ResourceMailbox", "AddDelegatesForResourceMailbox", "mailboxId", "")]

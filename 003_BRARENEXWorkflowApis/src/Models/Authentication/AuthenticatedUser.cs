@@ -12,6 +12,10 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         {
             get { return UserId; }
         }
+        public int ApiUserId
+        {
+            get { return UserId; }
+        }
         public string UserName { get; set; }
         public int CustomerId { get; set; }
         public bool IsAdmin { get; set; }

@@ -92,6 +92,10 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
         /// What a resource mailbox's caller sends instead of Archive.
         /// </summary>
         public bool IsDisabledArchiveMailbox { get; set; }
+        /// <summary>
+        /// What an Office 365 resource mailbox's caller sends instead of Archive.
+        /// </summary>
+        public bool Enable { get; set; }
     }
 
     public class UpdateUserGeneralPropertiesDto : UserGeneralProfileDto
@@ -111,6 +115,13 @@ namespace BRARENEX.Workflow.Apis.Models.Exchange
     {
         [Required]
         public List<string> EmailAddresses { get; set; }
+        /// <summary>
+        /// The addresses as one text, as the Office 365 resource mailbox's answer echoes them.
+        /// </summary>
+        public string EmailAddress
+        {
+            get { return EmailAddresses == null ? null : string.Join(",", EmailAddresses); }
+        }
     }
 
     public class DeleteUserMailboxEmailAddressDto : AddUserMailboxEmailAddressDto

@@ -99,9 +99,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return list == null || list.Type == JTokenType.Null ? new List<string>() : list.ToObject<List<string>>();
         }
 
-        public static ExchangeMailboxEmailAddressResultDto Addresses(string kind, string identity)
+        public static ExchangeMailboxEmailAddressResultDto Addresses(string role, string kind, string identity)
         {
-            var addresses = Read<ExchangeMailboxEmailAddressResultDto>(ManagedServers.Exchange, "Get-" + kind, identity);
+            var addresses = Read<ExchangeMailboxEmailAddressResultDto>(role, "Get-" + kind, identity);
             addresses.EmailAddresses = addresses.EmailAddresses ?? new List<string>();
             return addresses;
         }
@@ -109,26 +109,26 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// <summary>
         /// Adds addresses of the organization's domains that no recipient holds yet.
         /// </summary>
-        public static void AddAddresses(OrganizationDto organization, string kind, string identity, List<string> addresses)
+        public static void AddAddresses(OrganizationDto organization, string role, string kind, string identity, List<string> addresses)
         {
             foreach (var address in addresses)
             {
                 CheckDomain(organization, address);
-                if (InUse(address))
+                if (InUse(role, address))
                 {
                     throw new SystemLevelException("The address " + address + " is in use.", ErrorCodes.AlreadyExist);
                 }
             }
-            var current = Addresses(kind, identity);
-            SetAddresses(kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Union(addresses, StringComparer.OrdinalIgnoreCase));
+            var current = Addresses(role, kind, identity);
+            SetAddresses(role, kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Union(addresses, StringComparer.OrdinalIgnoreCase));
         }
 
         /// <summary>
         /// Deletes addresses the recipient holds, but not its primary one.
         /// </summary>
-        public static void DeleteAddresses(string kind, string identity, List<string> addresses)
+        public static void DeleteAddresses(string role, string kind, string identity, List<string> addresses)
         {
-            var current = Addresses(kind, identity);
+            var current = Addresses(role, kind, identity);
             if (addresses.Any(a => !current.EmailAddresses.Contains(a, StringComparer.OrdinalIgnoreCase)))
             {
                 throw new SystemLevelException("The address is not the recipient's.", ErrorCodes.NotFound);
@@ -137,34 +137,34 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The primary address cannot be deleted.", ErrorCodes.PreconditionFailed);
             }
-            SetAddresses(kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Where(a => !addresses.Contains(a, StringComparer.OrdinalIgnoreCase)));
+            SetAddresses(role, kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Where(a => !addresses.Contains(a, StringComparer.OrdinalIgnoreCase)));
         }
 
         /// <summary>
         /// Makes one of the recipient's addresses its primary one.
         /// </summary>
-        public static void SetPrimary(string kind, string identity, string address)
+        public static void SetPrimary(string role, string kind, string identity, string address)
         {
-            var current = Addresses(kind, identity);
+            var current = Addresses(role, kind, identity);
             var held = current.EmailAddresses.FirstOrDefault(a => string.Equals(a, address, StringComparison.OrdinalIgnoreCase));
             if (held == null)
             {
                 throw new SystemLevelException("The address is not the recipient's.", ErrorCodes.NotFound);
             }
-            SetAddresses(kind, identity, held, current.EmailAddresses);
+            SetAddresses(role, kind, identity, held, current.EmailAddresses);
         }
 
-        private static void SetAddresses(string kind, string identity, string primary, IEnumerable<string> addresses)
+        private static void SetAddresses(string role, string kind, string identity, string primary, IEnumerable<string> addresses)
         {
-            ManagedServers.Run(ManagedServers.Exchange, "Set-" + kind, new { Identity = identity, PrimarySmtpAddress = primary, EmailAddresses = addresses.ToList() });
+            ManagedServers.Run(role, "Set-" + kind, new { Identity = identity, PrimarySmtpAddress = primary, EmailAddresses = addresses.ToList() });
         }
 
         /// <summary>
-        /// Whether any recipient on the Exchange server holds the address.
+        /// Whether any recipient on the role's server holds the address.
         /// </summary>
-        public static bool InUse(string address)
+        public static bool InUse(string role, string address)
         {
-            return Kinds.SelectMany(k => ManagedServers.Run(ManagedServers.Exchange, "Get-" + k, new Dictionary<string, object>()))
+            return Kinds.SelectMany(k => ManagedServers.Run(role, "Get-" + k, new Dictionary<string, object>()))
                 .Select(o => JObject.FromObject(o).ToObject<ExchangeMailboxEmailAddressResultDto>())
                 .Any(o => string.Equals(o.PrimarySmtpAddress, address, StringComparison.OrdinalIgnoreCase)
                           || (o.EmailAddresses != null && o.EmailAddresses.Contains(address, StringComparer.OrdinalIgnoreCase)));

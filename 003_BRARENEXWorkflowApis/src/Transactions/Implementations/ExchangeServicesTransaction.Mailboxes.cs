@@ -233,27 +233,27 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ProcessResult<ExchangeMailboxEmailAddressResultDto> GetExchangeUserMailboxEmailAddresses(int mailboxId)
         {
-            return Done(ExchangeRecipients.Addresses(Mailbox, FindMailbox(mailboxId).Identity));
+            return Done(ExchangeRecipients.Addresses(ManagedServers.Exchange, Mailbox, FindMailbox(mailboxId).Identity));
         }
 
         public ProcessResult<StatusDto> AddExchangeUserMailboxEmailAddresses(int mailboxId, AddUserMailboxEmailAddressDto mbxDet)
         {
             var mailbox = FindMailbox(mailboxId);
-            ExchangeRecipients.AddAddresses(Organizations.Find(mailbox.OrganizationId, null), Mailbox, mailbox.Identity, mbxDet.EmailAddresses);
+            ExchangeRecipients.AddAddresses(Organizations.Find(mailbox.OrganizationId, null), ManagedServers.Exchange, Mailbox, mailbox.Identity, mbxDet.EmailAddresses);
             return Done("Email addresses added.");
         }
 
         public ProcessResult<StatusDto> DeleteExchangeUserMailboxEmailAddresses(int mailboxId, DeleteUserMailboxEmailAddressDto mbxDet)
         {
-            ExchangeRecipients.DeleteAddresses(Mailbox, FindMailbox(mailboxId).Identity, mbxDet.EmailAddresses);
+            ExchangeRecipients.DeleteAddresses(ManagedServers.Exchange, Mailbox, FindMailbox(mailboxId).Identity, mbxDet.EmailAddresses);
             return Done("Email addresses deleted.");
         }
 
         public ProcessResult<StatusDto> SetPrimaryExchangeUserMailboxEmailAddresses(int mailboxId, SetPrimaryEmailAddressDto mbxDet)
         {
             var mailbox = FindMailbox(mailboxId);
-            ExchangeRecipients.SetPrimary(Mailbox, mailbox.Identity, mbxDet.EmailAddress);
-            mailbox.PrimarySmtpAddress = ExchangeRecipients.Addresses(Mailbox, mailbox.Identity).PrimarySmtpAddress;
+            ExchangeRecipients.SetPrimary(ManagedServers.Exchange, Mailbox, mailbox.Identity, mbxDet.EmailAddress);
+            mailbox.PrimarySmtpAddress = ExchangeRecipients.Addresses(ManagedServers.Exchange, Mailbox, mailbox.Identity).PrimarySmtpAddress;
             DataStore.Update(mailbox);
             return Done("Primary address set.");
         }
@@ -263,9 +263,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         internal void SetPrimaryAddress(ExgMailboxDto mailbox, string address)
         {
-            if (!ExchangeRecipients.Addresses(Mailbox, mailbox.Identity).EmailAddresses.Contains(address, StringComparer.OrdinalIgnoreCase))
+            if (!ExchangeRecipients.Addresses(ManagedServers.Exchange, Mailbox, mailbox.Identity).EmailAddresses.Contains(address, StringComparer.OrdinalIgnoreCase))
             {
-                ExchangeRecipients.AddAddresses(Organizations.Find(mailbox.OrganizationId, null), Mailbox, mailbox.Identity, new List<string> { address });
+                ExchangeRecipients.AddAddresses(Organizations.Find(mailbox.OrganizationId, null), ManagedServers.Exchange, Mailbox, mailbox.Identity, new List<string> { address });
             }
             SetPrimaryExchangeUserMailboxEmailAddresses(mailbox.ExgMailboxId, new SetPrimaryEmailAddressDto { EmailAddress = address });
             mailbox.PrimarySmtpAddress = address;
@@ -391,11 +391,18 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         public ProcessResult<StatusDto> UpdateUserForwardingAddress(int mailboxId, ExchangeMailboxForwardingDto mbxDet)
         {
+            var mailbox = FindMailbox(mailboxId);
+            SetForwarding(mailbox.OrganizationId, ManagedServers.Exchange, mailbox.Identity, mbxDet);
+            return Done("Forwarding set.");
+        }
+
+        internal static void SetForwarding(int organizationId, string role, string identity, ExchangeMailboxForwardingDto mbxDet)
+        {
             if (!string.IsNullOrEmpty(mbxDet.ForwardingAddress))
             {
-                ExchangeRecipients.Resolve(FindMailbox(mailboxId).OrganizationId, new[] { new ExchangeRecipientDto { Alias = mbxDet.ForwardingAddress } }, null);
+                ExchangeRecipients.Resolve(organizationId, new[] { new ExchangeRecipientDto { Alias = mbxDet.ForwardingAddress } }, null);
             }
-            return Write(mailboxId, "Set-Mailbox", mbxDet, "Forwarding set.");
+            ExchangeRecipients.Write(role, "Set-Mailbox", identity, mbxDet);
         }
 
         public ProcessResult<ExchangeUserStatsDto> GetExchangeUserStatistics(int mailboxId)
@@ -491,7 +498,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                         DirectoryObjects.CheckPassword(r.Password);
                     }
                     ExchangeRecipients.CheckDomain(organization, feasibility.Email);
-                    if (ExchangeRecipients.InUse(feasibility.Email))
+                    if (ExchangeRecipients.InUse(ManagedServers.Exchange, feasibility.Email))
                     {
                         throw new SystemLevelException("The address is in use.", ErrorCodes.AlreadyExist);
                     }

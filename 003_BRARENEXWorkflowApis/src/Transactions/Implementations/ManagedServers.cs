@@ -18,6 +18,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public const string Exchange = "Exchange";
         public const string SharePoint = "SharePoint";
         public const string Skype = "Skype for Business";
+        public const string Office365 = "Office 365";
 
         public static Server ServerOf(string role)
         {

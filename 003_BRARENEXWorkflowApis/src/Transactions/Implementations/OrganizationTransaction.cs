@@ -7,6 +7,7 @@ using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
 using BRARENEX.Workflow.Apis.Models.Exchange;
+using BRARENEX.Workflow.Apis.Models.Office365;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Resource;
 using BRARENEX.Workflow.Apis.Models.ServerResources;
@@ -28,6 +29,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public OrganizationDto GetOrganization(int organizationId)
         {
             return DataStore.Find<OrganizationDto>(organizationId);
+        }
+
+        public ExchangeLicense GetOrganizationExchangeLicense(int organizationId)
+        {
+            return Office365ResourceMailboxTransaction.GetOrganizationExchangeLicense(organizationId);
         }
 
         public PagedResultDto<OrganizationDto> GetAllOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BRARENEX.Workflow.Apis.Models.ActiveDirectory;
 using BRARENEX.Workflow.Apis.Models.Exchange;
+using BRARENEX.Workflow.Apis.Models.Office365;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
@@ -16,6 +17,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     public interface IOrganizationTransaction
     {
         OrganizationDto GetOrganization(int organizationId);
+        ExchangeLicense GetOrganizationExchangeLicense(int organizationId);
         PagedResultDto<OrganizationDto> GetAllOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
         PagedResultDto<OrganizationDto> GetAllExchangeOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);
         PagedResultDto<OrganizationDto> GetAllSharePointOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView);

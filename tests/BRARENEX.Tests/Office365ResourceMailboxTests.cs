@@ -19,6 +19,7 @@ namespace BRARENEX.Tests
             _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "bob", Password = "Secret123!" });
             _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "carol", Password = "Secret123!" });
             _api.Post("active-directory/groups", new { OrganizationId = 1, SystemName = "staff" });
+            _api.Post("active-directory/groups", new { OrganizationId = 1, SystemName = "board" });
             _roomId = (int)_api.Post(Root, new { OrganizationId = 1, Alias = "room1", DisplayName = "Room 1", ResourceType = "Room" })["ExgMailboxId"];
         }
 
@@ -120,11 +121,11 @@ namespace BRARENEX.Tests
         {
             using (_api)
             {
-                var members = list == "memberships" ? new[] { "staff", "carol" } : new[] { "bob", "carol" };
+                var members = list == "memberships" ? new[] { "staff", "board" } : new[] { "bob", "carol" };
                 _api.Put(Mbx(list), Recipients(members));
-                _api.Send(HttpMethod.Delete, Mbx(list), Recipients("carol"));
+                _api.Send(HttpMethod.Delete, Mbx(list), Recipients(members[1]));
                 Assert.Equal(members[0], (string)_api.Get(Mbx(list))[key].Single()["Alias"]);
-                _api.Send(HttpMethod.Delete, Mbx(list), Recipients("carol"));
+                _api.Send(HttpMethod.Delete, Mbx(list), Recipients(members[1]));
                 Assert.Equal(HttpStatusCode.NotFound, _api.Status);
             }
         }
@@ -158,13 +159,15 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Unknown_mailboxes_recipients_empty_policy_lists_and_foreign_callers_are_refused()
+        public void Unknown_mailboxes_recipients_non_groups_empty_policy_lists_and_foreign_callers_are_refused()
         {
             using (_api)
             {
                 _api.Put(Root + "/99/delegates", Recipients("bob"));
                 Assert.Equal(HttpStatusCode.NotFound, _api.Status);
                 _api.Put(Mbx("send-on-behalf"), Recipients("ghost"));
+                Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
+                _api.Put(Mbx("memberships"), Recipients("bob"));
                 Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
                 _api.Put(Mbx("book-in-policy-users"), Recipients());
                 Assert.Equal(HttpStatusCode.PreconditionFailed, _api.Status);

@@ -78,12 +78,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// Adds the recipients to the object's list property or removes them; removing one the
-        /// list does not hold is NotFound.
+        /// Adds the recipients (of the type when one is given) to the object's list property or
+        /// removes them; removing one the list does not hold is NotFound.
         /// </summary>
-        public static void Change(int organizationId, string role, string kind, string identity, string property, IEnumerable<ExchangeRecipientDto> recipients, bool add)
+        public static void Change(int organizationId, string role, string kind, string identity, string property, IEnumerable<ExchangeRecipientDto> recipients, bool add, string objectType = null)
         {
-            var aliases = Resolve(organizationId, recipients, null).Select(o => o.SystemName).ToList();
+            var aliases = Resolve(organizationId, recipients, objectType).Select(o => o.SystemName).ToList();
             var list = Aliases(role, kind, identity, property);
             if (!add && aliases.Any(a => !list.Contains(a, StringComparer.OrdinalIgnoreCase)))
             {

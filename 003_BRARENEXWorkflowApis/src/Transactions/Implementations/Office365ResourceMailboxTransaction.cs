@@ -185,9 +185,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return ExchangeRecipients.List<ExchangeRecipientDto>(mailbox.OrganizationId, ManagedServers.Office365, kind, mailbox.Identity, property);
         }
 
-        private static void Change(ExchangeResourceMailboxForAdminResponseDto mailbox, string kind, string property, ExchangeRecipientListDto input, bool add)
+        private static void Change(ExchangeResourceMailboxForAdminResponseDto mailbox, string kind, string property, ExchangeRecipientListDto input, bool add, string objectType = null)
         {
-            ExchangeRecipients.Change(mailbox.OrganizationId, ManagedServers.Office365, kind, mailbox.Identity, property, input.Recipients, add);
+            ExchangeRecipients.Change(mailbox.OrganizationId, ManagedServers.Office365, kind, mailbox.Identity, property, input.Recipients, add, objectType);
         }
 
         public List<ExchangeRecipientDto> GetResourceMailboxDelegateUsers(ExchangeResourceMailboxForAdminResponseDto exgMailbox)
@@ -354,7 +354,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// The organization's groups the mailbox is a member of (MemberOf on the server).
+        /// The organization's groups the mailbox is a member of (MemberOf on the server); only
+        /// groups join it.
         /// </summary>
         public List<ExchangeRecipientDto> GetUserMailboxLists(ExchangeResourceMailboxForAdminResponseDto exgMailbox)
         {
@@ -363,12 +364,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public void AddUserMailboxToList(ExchangeResourceMailboxForAdminResponseDto exgMailbox, ExchangeRecipientListDto input, int apiUserId, AuthenticatedUser requestInfo)
         {
-            Change(exgMailbox, Mailbox, "MemberOf", input, true);
+            Change(exgMailbox, Mailbox, "MemberOf", input, true, ActiveDirectoryObjectDto.Group);
         }
 
         public void RemoveUserMailboxFromList(ExchangeResourceMailboxForAdminResponseDto exgMailbox, ExchangeRecipientListDto input, int apiUserId, AuthenticatedUser requestInfo)
         {
-            Change(exgMailbox, Mailbox, "MemberOf", input, false);
+            Change(exgMailbox, Mailbox, "MemberOf", input, false, ActiveDirectoryObjectDto.Group);
         }
     }
 }

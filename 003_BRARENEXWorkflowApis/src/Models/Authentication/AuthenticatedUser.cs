@@ -12,6 +12,10 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         {
             get { return UserId; }
         }
+        public int ApiUserId
+        {
+            get { return UserId; }
+        }
         public string UserName { get; set; }
         public int CustomerId { get; set; }
         public bool IsAdmin { get; set; }
@@ -35,11 +39,6 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         /// </summary>
         public string DeviceType { get; set; }
         public string AccessToken { get; set; }
-
-        public int ApiUserId
-        {
-            get { return UserId; }
-        }
 
         /// <summary>
         /// The user that acts for sub-users; every user acts for itself here.

@@ -91,7 +91,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             Func<ExchangeDistributionListDto, bool> named = l => string.Equals(l.Alias, list.Alias, StringComparison.OrdinalIgnoreCase);
             return DataStore.Find<ActiveDirectoryObjectDto>(o => string.Equals(o.SystemName, list.Alias, StringComparison.OrdinalIgnoreCase)) != null
                    || DataStore.Find<ExchangeDistributionListDto>(named) != null || DataStore.Find<ExchangeDynamicListDto>(named) != null
-                   || ExchangeRecipients.InUse(list.PrimarySmtpAddress);
+                   || ExchangeRecipients.InUse(ManagedServers.Exchange, list.PrimarySmtpAddress);
         }
 
         protected HttpResponseMessage Delete(int distributionListId)
@@ -165,27 +165,27 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ExchangeMailboxEmailAddressResultDto GetListEmailAddresses(int distributionListId)
         {
-            return ExchangeRecipients.Addresses(Kind, Find(distributionListId).Alias);
+            return ExchangeRecipients.Addresses(ManagedServers.Exchange, Kind, Find(distributionListId).Alias);
         }
 
         public ExchangeMailboxEmailAddressResultDto AddRecipientEmailAddress(int distributionListId, AddRecipientEmailAddressDto input)
         {
             var list = Find(distributionListId);
-            ExchangeRecipients.AddAddresses(Organizations.Find(list.OrganizationId, null), Kind, list.Alias, input.EmailAddresses);
+            ExchangeRecipients.AddAddresses(Organizations.Find(list.OrganizationId, null), ManagedServers.Exchange, Kind, list.Alias, input.EmailAddresses);
             return GetListEmailAddresses(distributionListId);
         }
 
         public ExchangeMailboxEmailAddressResultDto DeleteRecipientEmailAddress(int distributionListId, DeleteRecipientEmailAddressDto input)
         {
-            ExchangeRecipients.DeleteAddresses(Kind, Find(distributionListId).Alias, input.EmailAddresses);
+            ExchangeRecipients.DeleteAddresses(ManagedServers.Exchange, Kind, Find(distributionListId).Alias, input.EmailAddresses);
             return GetListEmailAddresses(distributionListId);
         }
 
         public ExchangeMailboxEmailAddressResultDto SetRecipientPrimaryEmailAddress(int distributionListId, SetRecipientPrimaryEmailAddressDto input)
         {
             var list = Find(distributionListId);
-            ExchangeRecipients.SetPrimary(Kind, list.Alias, input.EmailAddress);
-            list.PrimarySmtpAddress = ExchangeRecipients.Addresses(Kind, list.Alias).PrimarySmtpAddress;
+            ExchangeRecipients.SetPrimary(ManagedServers.Exchange, Kind, list.Alias, input.EmailAddress);
+            list.PrimarySmtpAddress = ExchangeRecipients.Addresses(ManagedServers.Exchange, Kind, list.Alias).PrimarySmtpAddress;
             DataStore.Update(list);
             return GetListEmailAddresses(distributionListId);
         }

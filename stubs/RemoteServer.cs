@@ -1,7 +1,7 @@
 // Stand-in for the managed servers and online services the panel commands (Active Directory,
 // Exchange, SharePoint, Skype for Business, ...). It takes one command at a time for a named server,
 // such as ("ad-01", "New-ADUser", {Identity, DisplayName}), and keeps, per server, one object per
-// identity: New creates it, Add/Enable/Set (and any other verb) merge the parameters into it,
+// identity: New (or Enable) creates it, Add/Enable/Set (and any other verb) merge the parameters into it,
 // Remove/Disable drop it, and Get returns it, or every object of the command's kind whose values
 // equal the other parameters. A command on an identity the server never saw fails as the real
 // server would. It computes nothing else.
@@ -59,7 +59,7 @@ namespace Stubs
                 }
                 Dictionary<string, object> found;
                 objects.TryGetValue(identity ?? "", out found);
-                if (found == null && verb != "New")
+                if (found == null && verb != "New" && verb != "Enable")
                 {
                     throw new RemoteServerException(server + ": " + command + ": cannot find an object with identity '" + identity + "'.");
                 }

@@ -14,14 +14,22 @@ namespace BRARENEX.Tests
 
         public DistributionListTests()
         {
-            _api.Post("organizations/active-directory", new { SystemName = "contoso" });
-            _api.Post("organizations/exchange", new { SystemName = "contoso" });
+            Contoso(_api);
+            _api.Post(Dl, new { OrganizationId = 1, DisplayName = "Sales" });
+        }
+
+        /// <summary>
+        /// The Exchange organization contoso with the mailboxes of alice and bob.
+        /// </summary>
+        internal static void Contoso(Api api)
+        {
+            api.Post("organizations/active-directory", new { SystemName = "contoso" });
+            api.Post("organizations/exchange", new { SystemName = "contoso" });
             foreach (var name in new[] { "alice", "bob" })
             {
-                var user = _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = name, Password = "Secret123!" });
-                _api.Post("exchange/mailboxes", new { ObjectId = (int)user["Id"] });
+                var user = api.Post("active-directory/users", new { OrganizationId = 1, SystemName = name, Password = "Secret123!" });
+                api.Post("exchange/mailboxes", new { ObjectId = (int)user["Id"] });
             }
-            _api.Post(Dl, new { OrganizationId = 1, DisplayName = "Sales" });
         }
 
         internal static object Data(params string[] accountNames)

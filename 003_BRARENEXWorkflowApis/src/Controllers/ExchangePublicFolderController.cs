@@ -1,17 +1,10 @@
 using BRARENEX.Common.Constants;
-using BRARENEX.Common.Extensions;
-using BRARENEX.Common.FileTransfer;
 using BRARENEX.Common.Helpers;
-using BRARENEX.Common.Provisioning.Dtos;
-using BRARENEX.Common.Web;
 using BRARENEX.Provisioning.Endpoints;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Facades;
 using BRARENEX.Workflow.Apis.Models;
 using BRARENEX.Workflow.Apis.Models.Exchange;
-using BRARENEX.Workflow.Apis.Models.ExchangeServer;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
-using BRARENEX.Workflow.Apis.Zimbra;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
@@ -21,10 +14,6 @@ using System.Web.Http;
 using System.Web.Http.Routing;
 using BRARENEX.Common.Logging;
 using BRARENEX.Common.Resources;
-using BRARENEX.DAL.EFModel;
-using BRARENEX.Workflow.Apis.Helpers;
-using BRARENEX.Workflow.Apis.UploadModels;
-using BRARENEX.Workflow.Apis.Models.Non_Imported;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {
@@ -115,7 +104,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             // The cast throws if the service returns anything other than a JObject. By then the
             // folder row already exists.
-            var postPFPermissionResult = (JObject)ExchangeService.PostExchangePublicFolderPermissions(newPublicFolder.Id, ownerDfltRights, input.SmtpIpAddress, Constants.PROCESSA);
+            var postPFPermissionResult = (JObject)ExchangeService.PostExchangePublicFolderPermissions(newPublicFolder.Id, ownerDfltRights, input.SmtpIpAddress, GlobalConstants.PROCESSA);
             // Stores the permission entry returned by the service against the new folder id, so
             // later reads from the store include the owner.
             _exchangePublicFolderTransaction.SaveExchangePublicFolderPermissions(postPFPermissionResult, newPublicFolder.Id, input.SmtpIpAddress);
@@ -277,15 +266,15 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 return ControllerContext.Request.BadRequestError(ValidationMessages.Publicfolderorserveriddoesnotexist);
 
             var exchangeAcceptedSenders = ExchangeService.GetPublicFolderAcceptedSenders(publicFolderId, pfServer);
-            var pfAccepetedSendersList = string.Join(",", exchangeAcceptedSenders.Select(x => x.EmailAddress));
+            var pfAccepetedSendersList = string.Join(",", exchangeAcceptedSenders.Select(x => x.Email));
 
             // The resulting auth object is exported as JSON, and its Value carries the joined
             // list.
-            dynamic exchangePublicFolderAuthConfig = ExchangePublicFolderAuth.GetPublicFolderAuthClass(Constants.PublicFolderAcceptedSendersClass);
+            dynamic exchangePublicFolderAuthConfig = ExchangePublicFolderAuth.GetPublicFolderAuthClass(GlobalConstants.PublicFolderAcceptedSendersClass);
             exchangePublicFolderAuthConfig.Value = pfAccepetedSendersList;
             var exchangePublicFolderAuth = ExchangePublicFolderAuth.ExportToJson((dynamic)exchangePublicFolderAuthConfig);
 
-            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, exchangePublicFolderAuth);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, (object)exchangePublicFolderAuth);
 
         }
 
@@ -303,7 +292,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             
             // Exchange is called once per recipient, in list order. An empty list makes no calls
             // and still reports success.
-            foreach (var email in input.recipients)
+            foreach (var email in input.Recipients)
             {
 
                 // A fresh auth object is built for every recipient, so each exported payload
@@ -315,7 +304,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                     return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderAcceptedSendersAddFail);
                 // The parameter at index 5 receives the address, by position in the object the
                 // builder returns.
-                authConfig.Parameters[5].Value = email.EmailAddress;
+                authConfig.Parameters[5].Value = email.Email;
                 var authConfigVal = SenderAuthenticationObject.ExportToJson(authConfig);
 
                 ExchangeService.AddPublicFolderAcceptedSenders(publicFolderId, authConfigVal, pfExchServer);
@@ -339,13 +328,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             // Removal mirrors the add: one call per recipient, a fresh object each time, and
             // earlier removals stand if a later iteration returns the failure response.
-            foreach (var email in input.recipients)
+            foreach (var email in input.Recipients)
             {
 
                 dynamic authConfig = SenderAuthenticationObject.SenderAuthObjet(GlobalConstants.PublicFolderAcceptedSendersClass);
                 if (authConfig == null)
                     return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderAcceptedSendersRemoveFail);
-                authConfig.Parameters[5].Value = email.EmailAddress;
+                authConfig.Parameters[5].Value = email.Email;
                 var authConfigVal = SenderAuthenticationObject.ExportToJson(authConfig);
                 ExchangeService.RemovePublicFolderAcceptedSenders(publicFolderId, authConfigVal, pfExchServer);
                 
@@ -365,14 +354,14 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
 
             var exchangeRejectedSenders = ExchangeService.GetPublicFolderRejectedSenders(publicFolderId, pfServer);
-            var pfRejectedSendersList = string.Join(",", exchangeRejectedSenders.Select(x => x.EmailAddress));
+            var pfRejectedSendersList = string.Join(",", exchangeRejectedSenders.Select(x => x.Email));
             // Rejected senders use the same join-and-export shape as accepted senders, with the
             // rejected-senders class.
             dynamic pfObject = ExchangePublicFolderAuth.GetPublicFolderAuthClass(GlobalConstants.PublicFolderRejectedSendersClass);
             pfObject.Value = pfRejectedSendersList;
             var exchangePublicFolderAuth = ExchangePublicFolderAuth.ExportToJson((dynamic)pfObject);
 
-            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, exchangePublicFolderAuth);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, (object)exchangePublicFolderAuth);
         }
 
         [HttpPut]
@@ -387,13 +376,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 return ControllerContext.Request.BadRequestError(ValidationMessages.Publicfolderorserveriddoesnotexist);
 
             // Same per-recipient loop as accepted senders, built from the rejected-senders class.
-            foreach (var email in input.recipients)
+            foreach (var email in input.Recipients)
             {
 
                 dynamic authConfig = SenderAuthenticationObject.SenderAuthObjet(GlobalConstants.PublicFolderRejectedSendersClass);
                 if (authConfig == null)
                     return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderRejectedSendersAddFail);
-                authConfig.Parameters[5].Value = email.EmailAddress;
+                authConfig.Parameters[5].Value = email.Email;
                 var authConfigVal = SenderAuthenticationObject.ExportToJson(authConfig);
 
                 ExchangeService.AddPublicFolderRejectedSenders(publicFolderId, authConfigVal, pfExchServer);
@@ -416,13 +405,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             // Each address in the body is removed with its own call. A null builder result stops
             // the loop after the removals already made.
-            foreach (var email in mbxDet.recipients)
+            foreach (var email in mbxDet.Recipients)
             {
 
                 dynamic authConfig = SenderAuthenticationObject.SenderAuthObjet(GlobalConstants.PublicFolderRejectedSendersClass);
                 if (authConfig == null)
                     return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderRejectedSendersRemoveFail);
-                authConfig.Parameters[5].Value = email.EmailAddress;
+                authConfig.Parameters[5].Value = email.Email;
                 var authConfigVal = SenderAuthenticationObject.ExportToJson(authConfig);
 
                 ExchangeService.RemovePublicFolderRejectedSenders(publicFolderId, authConfigVal, pfExchServer);
@@ -543,7 +532,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             // The forwarding target is written into the parameter at index 2 of the forwarding
             // class object, and the object is then exported to JSON for the update call.
-            dynamic pfObject = ExchangePublicFolderAuth.GetPublicFolderAuthClass(Constants.PublicFolderForwardingClass);
+            dynamic pfObject = ExchangePublicFolderAuth.GetPublicFolderAuthClass(GlobalConstants.PublicFolderForwardingClass);
             pfObject.Parameters[2].Value = input.ForwardingServer;
 
             var pfConfigKeyValue = ExchangePublicFolderAuth.ExportToJson((dynamic)pfObject);

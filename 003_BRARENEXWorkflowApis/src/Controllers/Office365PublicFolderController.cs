@@ -3,12 +3,12 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
-using BRARENEX.Common.Data;
-using BRARENEX.Common.Exchange.Interfaces;
+using BRARENEX.Common.Constants;
+using BRARENEX.Common.Helpers;
+using BRARENEX.Common.Resources;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Models;
 using BRARENEX.Workflow.Apis.Models.Exchange;
-using BRARENEX.Workflow.Apis.Models.ExchangeServer;
 using BRARENEX.Workflow.Apis.Models.Office365;
 using BRARENEX.Workflow.Apis.Services;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
@@ -61,7 +61,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetAllExchangePublicFolders([FromUri] O365PublicFolderSearchDto searchDto)
         {
-                return Request.CreateResponse<DataResultSet<O365PublicFolderGridDto>>(HttpStatusCode.OK, null);
+            return Request.CreateResponse<DataResultSet<O365PublicFolderGridDto>>(HttpStatusCode.OK, _o365PublicFolderTransaction.GetAllO365PublicFolders(searchDto));
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("")]
         public HttpResponseMessage AddExchangePublicFolder(O365PublicFolderDto input)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.AddO365PublicFolder(input));
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetOffice365PublicFolderDetails(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetExchangePublicFolderDetails(publicFolderId));
         }
 
 
@@ -103,7 +103,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
            "")]
         public HttpResponseMessage DeleteExchangePublicFolder(int publicFolderId)
         {
-            return null;
+            if (!_o365PublicFolderTransaction.DeleteExchangePublicFolder(publicFolderId))
+                return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderDeletionFailed);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, new { status = "successful", publicFolderId });
         }
 
         /// <summary>
@@ -118,7 +120,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         "")]        
         public HttpResponseMessage UpdateExchangePublicFolderGeneralProperties(int publicFolderId, O365PublicFolderGeneralPropertiesDto input)
         {
-            return null;
+            if (!_o365PublicFolderTransaction.UpdateExchangePublicFolderGeneralProperties(publicFolderId, input))
+                return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderGenPropUpdFailed);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderGenPropUpdSucc);
         }
 
 
@@ -132,7 +136,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetOffice365PublicFolderGeneralProperties(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetExchangePublicFolderGeneralProperties(publicFolderId));
         }
 
 
@@ -149,7 +153,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
             "")]
         public HttpResponseMessage UpdateExchangePublicFolderAdvancedProperties(int publicFolderId, O365PublicFolderAdvancedPropertiesDto input)
         {
-            return null;
+            if (!_o365PublicFolderTransaction.UpdateExchangePublicFolderAdvancedProperties(publicFolderId, input))
+                return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderAdvPropUpdFailed);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderAdvPropUpdSucc);
         }
 
 
@@ -160,7 +166,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetOffice365PublicFolderAdvancedProperties(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetExchangePublicFolderAdvancedProperties(publicFolderId));
         }
 
 
@@ -174,7 +180,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/permissions", Name = "GetOffice365PublicFolderPermissions")]
         public HttpResponseMessage GetOffice365PublicFolderPermissions(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetPublicFolderPermissions(publicFolderId));
         }
 
         /// <summary>
@@ -189,8 +195,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateExchangePublicFolderPermissions(int publicFolderId, UpdatePFClientPermission input)
         {
-          
-            return null;
+            if (!_o365PublicFolderTransaction.UpdateO365PublicFolderPermissions(publicFolderId, input))
+                return ControllerContext.Request.BadRequestError(ValidationMessages.PublicFolderPermUpdFailed);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderPermUpdSucc);
         }
 
 
@@ -205,7 +212,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage GetPublicFolderAcceptedSenders(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetPublicFolderSenders(publicFolderId, GlobalConstants.PublicFolderAcceptedSendersClass));
         }
 
         /// <summary>
@@ -220,7 +227,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/accepted-senders")]
         public HttpResponseMessage AddPublicFolderAcceptedSenders(int publicFolderId, ExchangeRecipientListDto input)
         {
-            return null;
+            _o365PublicFolderTransaction.ChangePublicFolderSenders(publicFolderId, GlobalConstants.PublicFolderAcceptedSendersClass, input, true);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderAcceptedSendersAddSucc);
         }
 
         /// <summary>
@@ -235,7 +243,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage RemovePublicFolderAcceptedSenders(int publicFolderId, [FromBody] ExchangeRecipientListDto input)
         {
-            return null;
+            _o365PublicFolderTransaction.ChangePublicFolderSenders(publicFolderId, GlobalConstants.PublicFolderAcceptedSendersClass, input, false);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderAcceptedSendersRemoveSucc);
         }
 
         /// <summary>
@@ -245,7 +254,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetPublicFolderRejectedSenders(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetPublicFolderSenders(publicFolderId, GlobalConstants.PublicFolderRejectedSendersClass));
         }
 
 
@@ -261,7 +270,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/rejected-senders")]
         public HttpResponseMessage AddPublicFolderRejectedSenders(int publicFolderId, ExchangeRecipientListDto input)
         {
-            return null;
+            _o365PublicFolderTransaction.ChangePublicFolderSenders(publicFolderId, GlobalConstants.PublicFolderRejectedSendersClass, input, true);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderRejectedSendersAddSucc);
         }
 
         /// <summary>
@@ -276,7 +286,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage RemovePublicFolderRejectedSenders(int publicFolderId, [FromBody] ExchangeRecipientListDto mbxDet)
         {
-            return null;
+            _o365PublicFolderTransaction.ChangePublicFolderSenders(publicFolderId, GlobalConstants.PublicFolderRejectedSendersClass, mbxDet, false);
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, ValidationMessages.PublicFolderRejectedSendersRemoveSucc);
         }
 
         /// <summary>
@@ -286,7 +297,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/email-addresses")]
         public HttpResponseMessage GetPublicFolderEmailAddresses(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetPublicFolderEmailAddresses(publicFolderId));
         }
 
         /// <summary>
@@ -303,7 +314,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/email-addresses")]
         public HttpResponseMessage AddPublicFolderEmailAddresses(int publicFolderId, AddRecipientEmailAddressDto input)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.Created, _o365PublicFolderTransaction.AddPublicFolderSMTPAliases(publicFolderId, input));
         }
 
         /// <summary>
@@ -318,7 +329,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage DeletePublicFolderEmailAddresses(int publicFolderId, [FromUri] DeleteRecipientEmailAddressDto mbxDet)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.DeletePublicFolderEmailAddresses(publicFolderId, mbxDet));
         }
 
 
@@ -332,7 +343,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/forwarding-address")]
         public HttpResponseMessage GetPublicFolderForwardingAddress(int publicFolderId)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.GetPublicFolderForwardingAddress(publicFolderId));
         }
 
 
@@ -348,7 +359,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{publicFolderId:int:min(1)}/forwarding-address")]
         public HttpResponseMessage UpdatePublicFolderForwardingAddress(int publicFolderId, O365PublicFolderForwardingDto input)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.UpdatePublicFolderForwardingAddress(publicFolderId, input));
         }
 
         /// <summary>
@@ -363,7 +374,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage EnableDisablePublicFolder(int publicFolderId, O365PublicFolderEnableDisableDto pfDet)
         {
-            return null;
+            return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, _o365PublicFolderTransaction.EnableDisablePublicFolder(publicFolderId, pfDet));
         }
     }
 }

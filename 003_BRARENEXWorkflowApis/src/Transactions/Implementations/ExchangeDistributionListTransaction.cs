@@ -74,7 +74,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public HttpResponseMessage DeleteExchangeListAdministrators(int distributionListId, ExchangeDistributionLisAdministratorsDto adminsDto)
         {
             var held = GetExchangeListAdministrators(distributionListId).Select(a => a.Alias).ToList();
-            return Change(distributionListId, Administrators, Named(adminsDto.Data).Where(a => held.Contains(a.Alias, StringComparer.OrdinalIgnoreCase)), false);
+            return Change(distributionListId, Administrators, ExchangeRecipients.Named(adminsDto.Data).Where(a => held.Contains(a.Alias, StringComparer.OrdinalIgnoreCase)), false);
         }
 
         public List<ExchangeRecipientDto> GetExchangeListMembers(int distributionListId)
@@ -89,7 +89,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 return Change(distributionListId, Members, removeMembers.Data, false);
             }
             var list = Find(distributionListId);
-            var members = MailEnabled(list.OrganizationId, Named(membersDto.Data ?? new ExchangeRecipientDto[0]));
+            var members = MailEnabled(list.OrganizationId, ExchangeRecipients.Named(membersDto.Data ?? new ExchangeRecipientDto[0]));
             ManagedServers.Run(ManagedServers.Exchange, "Set-" + Kind, new { Identity = list.Alias, Members = members.Select(m => m.SystemName).ToList() });
             return Done();
         }

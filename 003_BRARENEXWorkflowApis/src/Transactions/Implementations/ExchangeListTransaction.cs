@@ -124,7 +124,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         protected HttpResponseMessage Change(int distributionListId, string property, IEnumerable<ExchangeRecipientDto> recipients, bool add)
         {
             var list = Find(distributionListId);
-            var named = Named(recipients);
+            var named = ExchangeRecipients.Named(recipients);
             if (add)
             {
                 MailEnabled(list.OrganizationId, named);
@@ -148,20 +148,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return found;
         }
 
-        /// <summary>
-        /// Recipients named by address (as the RALMEFEN routes name them) are named by the alias
-        /// of the mailbox that holds the address.
-        /// </summary>
-        protected static IEnumerable<ExchangeRecipientDto> Named(IEnumerable<ExchangeRecipientDto> recipients)
-        {
-            var named = recipients.ToList();
-            foreach (var recipient in named.Where(r => r.Alias != null && r.Alias.Contains("@")))
-            {
-                var mailbox = DataStore.Find<ExgMailboxDto>(m => string.Equals(m.PrimarySmtpAddress, recipient.Alias, StringComparison.OrdinalIgnoreCase));
-                recipient.Alias = mailbox == null ? recipient.Alias : mailbox.Alias;
-            }
-            return named;
-        }
 
         public ExchangeMailboxEmailAddressResultDto GetListEmailAddresses(int distributionListId)
         {

@@ -18,7 +18,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// </summary>
     internal static class ExchangeRecipients
     {
-        private static readonly string[] Kinds = { "Mailbox", "DistributionGroup", "DynamicDistributionGroup" };
+        private static readonly string[] Kinds = { "Mailbox", "DistributionGroup", "DynamicDistributionGroup", "MailPublicFolder" };
 
         /// <summary>
         /// The object the server keeps for the identity, read as T.
@@ -60,6 +60,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return found;
         }
 
+        /// <summary>
+        /// Recipients named by address are named by the alias of the mailbox that holds the address.
+        /// </summary>
+        public static IEnumerable<ExchangeRecipientDto> Named(IEnumerable<ExchangeRecipientDto> recipients)
+        {
+            var named = recipients.ToList();
+            foreach (var recipient in named.Where(r => r.Alias != null && r.Alias.Contains("@")))
+            {
+                var mailbox = DataStore.Find<ExgMailboxDto>(m => string.Equals(m.PrimarySmtpAddress, recipient.Alias, StringComparison.OrdinalIgnoreCase));
+                recipient.Alias = mailbox == null ? recipient.Alias : mailbox.Alias;
+            }
+            return named;
+        }
+
         public static T ToRecipient<T>(ActiveDirectoryObjectDto item) where T : ExchangeRecipientDto, new()
         {
             var mailbox = DataStore.Find<ExgMailboxDto>(m => m.ObjectId == item.Id);
@@ -99,9 +113,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return list == null || list.Type == JTokenType.Null ? new List<string>() : list.ToObject<List<string>>();
         }
 
-        public static ExchangeMailboxEmailAddressResultDto Addresses(string kind, string identity)
+        public static ExchangeMailboxEmailAddressResultDto Addresses(string kind, string identity, string role = ManagedServers.Exchange)
         {
-            var addresses = Read<ExchangeMailboxEmailAddressResultDto>(ManagedServers.Exchange, "Get-" + kind, identity);
+            var addresses = Read<ExchangeMailboxEmailAddressResultDto>(role, "Get-" + kind, identity);
             addresses.EmailAddresses = addresses.EmailAddresses ?? new List<string>();
             return addresses;
         }
@@ -109,26 +123,26 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// <summary>
         /// Adds addresses of the organization's domains that no recipient holds yet.
         /// </summary>
-        public static void AddAddresses(OrganizationDto organization, string kind, string identity, List<string> addresses)
+        public static void AddAddresses(OrganizationDto organization, string kind, string identity, List<string> addresses, string role = ManagedServers.Exchange)
         {
             foreach (var address in addresses)
             {
                 CheckDomain(organization, address);
-                if (InUse(address))
+                if (InUse(address, role))
                 {
                     throw new SystemLevelException("The address " + address + " is in use.", ErrorCodes.AlreadyExist);
                 }
             }
-            var current = Addresses(kind, identity);
-            SetAddresses(kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Union(addresses, StringComparer.OrdinalIgnoreCase));
+            var current = Addresses(kind, identity, role);
+            SetAddresses(kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Union(addresses, StringComparer.OrdinalIgnoreCase), role);
         }
 
         /// <summary>
         /// Deletes addresses the recipient holds, but not its primary one.
         /// </summary>
-        public static void DeleteAddresses(string kind, string identity, List<string> addresses)
+        public static void DeleteAddresses(string kind, string identity, List<string> addresses, string role = ManagedServers.Exchange)
         {
-            var current = Addresses(kind, identity);
+            var current = Addresses(kind, identity, role);
             if (addresses.Any(a => !current.EmailAddresses.Contains(a, StringComparer.OrdinalIgnoreCase)))
             {
                 throw new SystemLevelException("The address is not the recipient's.", ErrorCodes.NotFound);
@@ -137,7 +151,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The primary address cannot be deleted.", ErrorCodes.PreconditionFailed);
             }
-            SetAddresses(kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Where(a => !addresses.Contains(a, StringComparer.OrdinalIgnoreCase)));
+            SetAddresses(kind, identity, current.PrimarySmtpAddress, current.EmailAddresses.Where(a => !addresses.Contains(a, StringComparer.OrdinalIgnoreCase)), role);
         }
 
         /// <summary>
@@ -154,17 +168,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             SetAddresses(kind, identity, held, current.EmailAddresses);
         }
 
-        private static void SetAddresses(string kind, string identity, string primary, IEnumerable<string> addresses)
+        private static void SetAddresses(string kind, string identity, string primary, IEnumerable<string> addresses, string role = ManagedServers.Exchange)
         {
-            ManagedServers.Run(ManagedServers.Exchange, "Set-" + kind, new { Identity = identity, PrimarySmtpAddress = primary, EmailAddresses = addresses.ToList() });
+            ManagedServers.Run(role, "Set-" + kind, new { Identity = identity, PrimarySmtpAddress = primary, EmailAddresses = addresses.ToList() });
         }
 
         /// <summary>
-        /// Whether any recipient on the Exchange server holds the address.
+        /// Whether any recipient on the role's server holds the address.
         /// </summary>
-        public static bool InUse(string address)
+        public static bool InUse(string address, string role = ManagedServers.Exchange)
         {
-            return Kinds.SelectMany(k => ManagedServers.Run(ManagedServers.Exchange, "Get-" + k, new Dictionary<string, object>()))
+            return Kinds.SelectMany(k => ManagedServers.Run(role, "Get-" + k, new Dictionary<string, object>()))
                 .Select(o => JObject.FromObject(o).ToObject<ExchangeMailboxEmailAddressResultDto>())
                 .Any(o => string.Equals(o.PrimarySmtpAddress, address, StringComparison.OrdinalIgnoreCase)
                           || (o.EmailAddresses != null && o.EmailAddresses.Contains(address, StringComparer.OrdinalIgnoreCase)));

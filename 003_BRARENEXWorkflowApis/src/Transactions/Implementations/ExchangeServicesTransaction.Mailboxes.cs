@@ -21,7 +21,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// User mailboxes: the panel's record, the mailbox on the Exchange server, and its user in
     /// the directory.
     /// </summary>
-    public partial class ExchangeServicesTransaction : IExgMailboxTransaction, IExchangeUserPhotoTransaction, IExchangePublicFolderTransaction, IExchangeResourceMailboxTransaction
+    public partial class ExchangeServicesTransaction : IExgMailboxTransaction, IExchangeUserPhotoTransaction, IExchangeResourceMailboxTransaction
     {
         private const string Mailbox = "Mailbox";
         private static readonly string[] MailboxTypes = { "Regular", "Shared", "Room", "Equipment" };

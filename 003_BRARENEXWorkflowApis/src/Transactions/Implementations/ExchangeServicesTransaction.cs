@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+using Newtonsoft.Json.Linq;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 {
@@ -23,6 +24,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 })
                 .Where(m => m.PrimarySmtpAddress != null && m.PrimarySmtpAddress.EndsWith("@" + organization.SystemDomain, StringComparison.OrdinalIgnoreCase))
                 .ToList();
+        }
+
+        public string GetExchangeMailDomain(string smtpIpAddress, string mailDomain, int recipientOrganizationId, int mailDomainId)
+        {
+            var organization = ManagedServers.RoleOf(smtpIpAddress) == ManagedServers.Exchange
+                ? Organizations.FindWithExchange(recipientOrganizationId, null)
+                : Organizations.Find(recipientOrganizationId, null);
+            var domain = PublicFolderTransaction.MailDomain(organization, mailDomain, mailDomainId);
+            return new JObject { ["id"] = domain.Id, ["name"] = domain.Suffix }.ToString();
         }
     }
 }

@@ -19,6 +19,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public const string SharePoint = "SharePoint";
         public const string Skype = "Skype for Business";
         public const string Office365 = "Office 365";
+        public const string MailServer = "Mail Server";
 
         public static Server ServerOf(string role)
         {
@@ -29,6 +30,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 throw new SystemLevelException("No server holds the " + role + " role.", ErrorCodes.PreconditionFailed);
             }
             return server;
+        }
+
+        /// <summary>
+        /// The role of the server named so (by name or host name); NotFound when no server is.
+        /// </summary>
+        public static string RoleOf(string server)
+        {
+            var found = DataStore.Find<Server>(s => server != null && (string.Equals(s.Name, server, System.StringComparison.OrdinalIgnoreCase) || string.Equals(s.HostName, server, System.StringComparison.OrdinalIgnoreCase)));
+            var serverRole = found == null ? null : DataStore.Find<ServerRoleDto>(r => r.ServerId == found.Id);
+            if (serverRole == null)
+            {
+                throw new SystemLevelException("Server '" + server + "' not found.", ErrorCodes.NotFound);
+            }
+            return serverRole.Name;
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using BRARENEX.Workflow.Apis.HttpRequestExtensions;
 using BRARENEX.Workflow.Apis.Models.Authentication;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Workflow.Apis.Utilities;
 using Newtonsoft.Json;
 
@@ -21,6 +22,17 @@ namespace BRARENEX.Workflow.Apis.Controllers
     /// </summary>
     public abstract class BaseController : ApiController
     {
+        protected BaseController()
+        {
+        }
+
+        /// <summary>
+        /// For a controller that keeps the customer settings itself; the base reads none.
+        /// </summary>
+        protected BaseController(ICustomerSettingTransaction customerSettingTransaction)
+        {
+        }
+
         /// <summary>
         /// The authenticated caller; null on actions that skip ValidateRights.
         /// </summary>

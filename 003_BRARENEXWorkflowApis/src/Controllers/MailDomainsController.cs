@@ -64,7 +64,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Route("") under the class prefix maps this action to GET mail-domains, and [FromUri]
             // fills searchDto from query parameters rather than the body.
-            return null;
+            return ModelResult(_mailDomainTransaction.ListAllMailDomains(searchDto));
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Shares the mail-domains URL with ListAllMailDomains; POST selects this action, and
             // input is read from the body.
-            return null;
+            return ModelResult(_mailDomainTransaction.AddMailDomain(input, OrganizationId));
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // The int and min(1) constraints keep non-numeric ids and ids of zero or below from
             // matching this route, so this body only sees mailDomainId of 1 or more. For example,
             // GET mail-domains/0 gets no route match.
-            return null;
+            return ModelResult(_mailDomainTransaction.GetMailDomainDetail(mailDomainId));
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Shares its URL template with GetMailDomainDetail; only the HTTP verb selects between
             // the two actions.
-            return null;
+            return ModelResult(_mailDomainTransaction.DeleteMailDomain(mailDomainId));
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The import literal segment cannot clash with {mailDomainId:int:min(1)}, because
             // "import" fails the int constraint.
-            return null;
+            return ModelResult(_mailDomainTransaction.ImportMailDomain(input, OrganizationId));
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // mail-server/{serverId}/mail-domains, yet the class-level [ValidateRights] filter
             // still runs for it. Link generation by the name SystemMailDomainsList depends on that
             // name staying as it is.
-            return null;
+            return ModelResult(_mailDomainTransaction.SystemMailDomainsList(serverId));
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Same rule as UpdateMailBox: mailDomainId is bound from the path and input from the
             // PUT body, so only input may be read from the body.
-            return null;
+            return ModelResult(_mailDomainTransaction.TransferMailDomain(mailDomainId, input));
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // searchDto is bound from the query string because of [FromUri], while mailDomainId
             // comes from the path.
-            return null;
+            return ModelResult(_mailDomainTransaction.ListAllMailBoxes(mailDomainId, searchDto));
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Shares its template with ListAllMailBoxes; POST selects this action, and input comes
             // from the body.
-            return null;
+            return ModelResult(_mailDomainTransaction.AddMailBox(mailDomainId, input));
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Both ids must be integers of 1 or more; GET, PUT and DELETE on this template differ
             // only by verb.
-            return null;
+            return ModelResult(_mailDomainTransaction.GetMailBoxDetail(mailDomainId, mailBoxId));
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // mailBoxId comes from the URL and input from the request body. Web API reads at most
             // one parameter from the body, so any further value must come from the route or the
             // query string.
-            return null;
+            return ModelResult(_mailDomainTransaction.UpdateMailBox(mailDomainId, mailBoxId, input));
         }
 
         /// <summary>
@@ -252,7 +252,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage DeleteMailBox(int mailDomainId, int mailBoxId)
         {
             // Reached only by DELETE on the same template as GetMailBoxDetail and UpdateMailBox.
-            return null;
+            return ModelResult(_mailDomainTransaction.DeleteMailBox(mailDomainId, mailBoxId));
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // mailDomainId and mailBoxId must both be integers of 1 or more to match; searchDto
             // comes from the query string.
-            return null;
+            return ModelResult(_mailDomainTransaction.ListAllEmailAddresses(mailDomainId, mailBoxId, searchDto));
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // POST on the email-aliases template selects this action instead of
             // ListAllEmailAddresses; input comes from the body.
-            return null;
+            return ModelResult(_mailDomainTransaction.AddEmailAddress(mailDomainId, mailBoxId, input));
         }
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // emailAddress is taken from one path segment with no type constraint, so any
             // non-empty segment matches. A value holding an unescaped '/' would split into two
             // segments and miss this route.
-            return null;
+            return ModelResult(_mailDomainTransaction.DeleteEmailAddress(mailDomainId, mailBoxId, emailAddress));
         }
 
 
@@ -324,7 +324,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage ListAllDistributionList(int mailDomainId)
         {
             // Shares its template with AddDistributionList; GET and POST select between them.
-            return null;
+            return ModelResult(_mailDomainTransaction.ListAllDistributionList(mailDomainId));
         }
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage AddDistributionList(int mailDomainId, DistributionListDto input)
         {
             // input is read from the body, and mailDomainId from the path.
-            return null;
+            return ModelResult(_mailDomainTransaction.AddDistributionList(mailDomainId, input));
         }
 
         /// <summary>
@@ -357,7 +357,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // listName is an unconstrained string segment. GET, PUT and DELETE share this template
             // and differ only by verb.
-            return null;
+            return ModelResult(_mailDomainTransaction.GetDistributionListDetail(mailDomainId, listName));
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // listName comes from the path and input from the body, so the two are bound
             // separately.
-            return null;
+            return ModelResult(_mailDomainTransaction.UpdateDistributionList(mailDomainId, listName, input));
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Reached only by DELETE on the distribution-list template shared with the GET and PUT
             // actions.
-            return null;
+            return ModelResult(_mailDomainTransaction.DeleteDistributionList(mailDomainId, listName));
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // changes which requests reach it. The ~/ route answers at
             // servers/{serverId}/mail/info, outside the mail-domains prefix, and inputDto is
             // filled from the query string.
-            return null;
+            return ModelResult(_mailDomainTransaction.GetMailServerInfo(serverId, inputDto));
         }
 
     }

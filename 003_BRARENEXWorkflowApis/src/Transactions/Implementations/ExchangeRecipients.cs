@@ -18,7 +18,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// </summary>
     internal static class ExchangeRecipients
     {
-        private static readonly string[] Kinds = { "Mailbox", "DistributionGroup", "DynamicDistributionGroup" };
+        private static readonly string[] Kinds = { "Mailbox", "DistributionGroup", "DynamicDistributionGroup", "MailPublicFolder" };
 
         /// <summary>
         /// The object the server keeps for the identity, read as T.
@@ -58,6 +58,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 found.Add(item);
             }
             return found;
+        }
+
+        /// <summary>
+        /// Recipients named by address are named by the alias of the mailbox that holds the address.
+        /// </summary>
+        public static IEnumerable<ExchangeRecipientDto> Named(IEnumerable<ExchangeRecipientDto> recipients)
+        {
+            var named = recipients.ToList();
+            foreach (var recipient in named.Where(r => r.Alias != null && r.Alias.Contains("@")))
+            {
+                var mailbox = DataStore.Find<ExgMailboxDto>(m => string.Equals(m.PrimarySmtpAddress, recipient.Alias, StringComparison.OrdinalIgnoreCase));
+                recipient.Alias = mailbox == null ? recipient.Alias : mailbox.Alias;
+            }
+            return named;
         }
 
         public static T ToRecipient<T>(ActiveDirectoryObjectDto item) where T : ExchangeRecipientDto, new()

@@ -1,5 +1,14 @@
 // Stand-in for EppLib, the EPP client library of the domain registries, which no package registry
-// serves. Only the members the callers use are here.
+// serves. Only the members the callers use are here. A session sends each EPP command, such as
+// ("domain:create", {Identity, ...}), to the RemoteServer stand-in named by the host of the
+// registry's address: info runs Get, create New, update, renew and transfer Set, delete Remove, on
+// the object's kind (Domain, Contact, Registrar). A refusal answers EPP code 2303 with its message.
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Stubs;
+
 namespace EppLib
 {
     /// <summary>
@@ -7,5 +16,47 @@ namespace EppLib
     /// </summary>
     public class Service
     {
+        private static readonly Dictionary<string, string> Verbs = new Dictionary<string, string>
+        {
+            { "info", "Get" }, { "create", "New" }, { "update", "Set" }, { "renew", "Set" }, { "transfer", "Set" }, { "delete", "Remove" }
+        };
+        private readonly string _server;
+
+        public Service(string address)
+        {
+            _server = new Uri(address).Host;
+        }
+
+        /// <summary>
+        /// Sends the command with the parameters' non-null values.
+        /// </summary>
+        public EppResponse Execute(string command, object parameters)
+        {
+            var parts = command.Split(':');
+            var values = JObject.FromObject(parameters, new JsonSerializer { NullValueHandling = NullValueHandling.Ignore });
+            try
+            {
+                return new EppResponse
+                {
+                    Code = 1000,
+                    Data = RemoteServer.Run(_server, Verbs[parts[1]] + "-" + char.ToUpper(parts[0][0]) + parts[0].Substring(1),
+                        values.ToObject<Dictionary<string, object>>())
+                };
+            }
+            catch (RemoteServerException e)
+            {
+                return new EppResponse { Code = 2303, Message = e.Message };
+            }
+        }
+    }
+
+    /// <summary>
+    /// The registry's answer: a code below 2000 is success; Data holds the objects read.
+    /// </summary>
+    public class EppResponse
+    {
+        public int Code { get; set; }
+        public string Message { get; set; }
+        public List<Dictionary<string, object>> Data { get; set; }
     }
 }

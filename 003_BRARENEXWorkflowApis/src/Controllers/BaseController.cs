@@ -48,6 +48,41 @@ namespace BRARENEX.Workflow.Apis.Controllers
             get { return CurrentPrincipal.UserId; }
         }
 
+        protected int GetTokenUserId()
+        {
+            return ApiUserId;
+        }
+
+        /// <summary>
+        /// The caller and its request's data.
+        /// </summary>
+        protected AuthenticatedUser ExecutionContext
+        {
+            get { return CurrentPrincipal; }
+        }
+
+        /// <summary>
+        /// The action's result through build; an error other than an HttpResponseException is the
+        /// error response it (or the first error of its tasks) stands for.
+        /// </summary>
+        protected HttpResponseMessage TryCatch(Func<object, HttpResponseMessage> build, Func<object> action)
+        {
+            try
+            {
+                return build(action());
+            }
+            catch (Exception e) when (!(e is HttpResponseException))
+            {
+                var aggregate = e as AggregateException;
+                return Request.CreateExceptionResponse(aggregate == null ? e : aggregate.Flatten().InnerExceptions[0]);
+            }
+        }
+
+        protected HttpResponseMessage BuildApiResponse(object result)
+        {
+            return Request.CreateResponse(System.Net.HttpStatusCode.OK, result);
+        }
+
         /// <summary>
         /// Who asks and from which client.
         /// </summary>

@@ -7,7 +7,6 @@ using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Models;
 using BRARENEX.Workflow.Apis.Models.DomainTLDs;
 using BRARENEX.Workflow.Apis.Models.Errors;
-using BRARENEX.Workflow.Apis.Results.Exceptions;
 using BRARENEX.Workflow.Apis.Results.Messages;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Workflow.Data.Models;

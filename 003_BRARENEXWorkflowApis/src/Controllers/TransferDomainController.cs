@@ -5,7 +5,6 @@ namespace BRARENEX.Workflow.Apis.Controllers
     using Attributes.Filters;
     using Common.Constants;
     using Common.Logging;
-    using Common.Provisioning.Dtos.TransferedDomain.TransferDomainMessage.Responses;
     using Models.TransferedDomain;
     using System.Web.Http;
     using Transactions.Interfaces;

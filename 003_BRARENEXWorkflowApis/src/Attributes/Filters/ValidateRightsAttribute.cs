@@ -41,7 +41,8 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
                 IsAdmin = user.IsAdmin,
                 DataSource = user.DataSource,
                 DeviceType = request.Headers.UserAgent.ToString(),
-                AccessToken = authorization.Parameter
+                AccessToken = authorization.Parameter,
+                CorrelationId = System.DateTime.UtcNow.Ticks
             };
         }
     }

@@ -11,3 +11,16 @@ namespace BRARENEX.Common.Constants
         public static readonly string ManageOrganizationExchangeDistributionLists = UsersPermissions.ManageOrganizationExchangeDistributionLists.ToFriendlyString();
     }
 }
+
+namespace BRARENEX.Common.Constants
+{
+    /// <summary>
+    /// The permissions the domain controllers ask for.
+    /// </summary>
+    public static class UserActions
+    {
+        public const UsersPermissions DOMAIN_ACCESS = UsersPermissions.DomainAccess;
+        public const UsersPermissions DOMAIN_ADD = UsersPermissions.DomainAdd;
+        public const UsersPermissions DOMAIN_DELETE = UsersPermissions.DomainDelete;
+    }
+}

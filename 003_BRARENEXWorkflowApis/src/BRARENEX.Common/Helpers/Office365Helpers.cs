@@ -88,22 +88,29 @@ namespace BRARENEX.Common.Helpers
     public class SendEmailHelper
     {
         /// <summary>
-        /// Tells the tenant's customer that few licences are left; the mail goes by the smtp
-        /// settings of the configuration, into App_Data/mail where they name no pickup directory.
+        /// Tells the tenant's customer that few licences are left.
         /// </summary>
         public void LicenseReachedMiniThreshholdEmails(int available, int organizationId)
         {
             var organization = Office365Tenants.Find(organizationId);
             var customer = DataStore.Find<UserDto>(u => u.CustomerId == organization.CustomerId);
+            Send(customer.Email, "Office 365 licences of " + organization.Domain + " running out",
+                "Fewer than 5 of the " + available + " licences of " + organization.Domain + " are left.");
+        }
+
+        /// <summary>
+        /// Sends a mail from the panel by the smtp settings of the configuration, into App_Data/mail
+        /// where they name no pickup directory.
+        /// </summary>
+        public static void Send(string to, string subject, string body)
+        {
             using (var client = new SmtpClient())
-            using (var message = new MailMessage(O365Constants.NotificationSender, customer.Email))
+            using (var message = new MailMessage(O365Constants.NotificationSender, to, subject, body))
             {
                 var directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, client.PickupDirectoryLocation ?? "App_Data/mail");
                 Directory.CreateDirectory(directory);
                 client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
                 client.PickupDirectoryLocation = directory;
-                message.Subject = "Office 365 licences of " + organization.Domain + " running out";
-                message.Body = "Fewer than 5 of the " + available + " licences of " + organization.Domain + " are left.";
                 client.Send(message);
             }
         }

@@ -68,5 +68,23 @@ namespace BRARENEX.Workflow.Apis.Models.Authentication
         {
             get { return ApiRoleId; }
         }
+
+        /// <summary>
+        /// The owner of the domains the user registers: the user itself.
+        /// </summary>
+        public int Domain_OwnerId
+        {
+            get { return UserId; }
+        }
+
+        /// <summary>
+        /// Ties the request's operations together.
+        /// </summary>
+        public long CorrelationId { get; set; }
+
+        /// <summary>
+        /// What the request's action produced on the way.
+        /// </summary>
+        public object Result { get; set; }
     }
 }

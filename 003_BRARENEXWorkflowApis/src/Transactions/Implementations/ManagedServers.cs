@@ -19,6 +19,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public const string SharePoint = "SharePoint";
         public const string Skype = "Skype for Business";
         public const string Office365 = "Office 365";
+        public const string DomainRegistry = "Domain Registry";
 
         public static Server ServerOf(string role)
         {

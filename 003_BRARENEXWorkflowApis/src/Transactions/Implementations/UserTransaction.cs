@@ -6,6 +6,7 @@ using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.User;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+using BRARENEX.Workflow.Data.Models;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 {
@@ -62,6 +63,24 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public bool HasPermission(int? apiUserId, string permission)
         {
             return apiUserId == null || CheckPermissions(new[] { permission }, apiUserId.Value)[permission];
+        }
+
+        public void ValidateUserPermissionRights(int apiUserId, UsersPermissions action)
+        {
+            if (!HasPermission(apiUserId, action.ToFriendlyString()))
+            {
+                throw new SystemLevelException("The user does not hold " + action.ToFriendlyString() + ".", ErrorCodes.InvalidAccess);
+            }
+        }
+
+        public int GetConditionalApiUserId(int ownerId, int registrantId)
+        {
+            return DataStore.Where<UserDto>(u => u.IsAdmin).Select(u => u.Id).FirstOrDefault();
+        }
+
+        public DomainUserPermission GetUserPermission(int apiUserId, int registrantId)
+        {
+            return new DomainUserPermission { DomainRegsAccess = HasPermission(apiUserId, UsersPermissions.DomainAccess.ToFriendlyString()) };
         }
     }
 }

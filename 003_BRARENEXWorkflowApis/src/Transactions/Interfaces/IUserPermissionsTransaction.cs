@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Models.User;
+using BRARENEX.Workflow.Data.Models;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 {
@@ -16,5 +18,16 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// Whether the user (an administrator when null) holds the permission.
         /// </summary>
         bool HasPermission(int? apiUserId, string permission);
+
+        /// <summary>
+        /// Refuses (InvalidAccess) a user who does not hold the permission.
+        /// </summary>
+        void ValidateUserPermissionRights(int apiUserId, UsersPermissions action);
+
+        /// <summary>
+        /// The user who manages the owner's registrant for it: the administrator.
+        /// </summary>
+        int GetConditionalApiUserId(int ownerId, int registrantId);
+        DomainUserPermission GetUserPermission(int apiUserId, int registrantId);
     }
 }

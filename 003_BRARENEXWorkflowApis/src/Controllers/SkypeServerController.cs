@@ -1,6 +1,9 @@
+using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
+using BRARENEX.Workflow.Apis.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Skype;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
@@ -14,6 +17,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
     [ValidateRights]
     public class SkypeServerController : BaseController
     {
+        /// <summary>
+        /// The service roles of the topology whose pools panel users are given.
+        /// </summary>
+        private const string Registrar = "Registrar";
+        private const string ApplicationServer = "ApplicationServer";
+
         private readonly ILineUriTransaction _lineUriTransaction;
 
         private readonly IServersTransaction _serversTransaction;
@@ -102,14 +111,14 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("connect", Name = "CheckSkypeServerConnectivity")]
         public HttpResponseMessage CheckSkypeServerConnectivity(SkypeSettingsDto skypeSettings)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, new { ServerRoleId = _skypeServerTransaction.CheckSkypeServerConnectivity(skypeSettings) });
         }
 
         [HttpPost]
         [Route("registrar-pools")]
         public HttpResponseMessage GetRegistrarPools(SkypeSettingsDto skypeSettings)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetServices(_skypeServerTransaction.CheckSkypeServerConnectivity(skypeSettings), Registrar));
         }
 
         /// <summary>
@@ -121,7 +130,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{serverRoleId:min(1)}/registrar-pools", Name = "GetServerRegistrarPools")]
         public HttpResponseMessage GetServerRegistrarPools(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetServices(serverRoleId, Registrar));
         }
 
         /// <summary>
@@ -132,7 +141,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{serverRoleId:min(1)}/registrar-pool-site", Name = "GetRegistrarPoolSite")]
         public HttpResponseMessage GetRegistrarPoolSite(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetRegistrarPoolSites(serverRoleId));
         }
 
         /// <summary>
@@ -145,7 +154,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage GetUserAssignedServerPools([FromUri] UserServerPoolSearchDto searchDto,
             int serverRoleId, int userId = 0)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetUserServices(Registrar, serverRoleId, userId, searchDto == null ? null : searchDto.SearchTerm));
         }
 
         /// <summary>
@@ -158,14 +167,15 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AssignServerPools2User", "userId")]
         public HttpResponseMessage AssignServerPools2User(int userId, AssignSkypeServerPoolListDto input)
         {
-            return null;
+            CheckUser(userId);
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.AssignServices2User(Registrar, userId, input));
         }
 
         [HttpGet]
         [Route("{serverRoleId:min(1)}/time-zones", Name = "GetServerTimeZones")]
         public HttpResponseMessage GetServerTimeZones(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetServerTimeZones(serverRoleId));
         }
 
         /// <summary>
@@ -178,7 +188,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddLineUri", "", "input.LineURI")]
         public HttpResponseMessage AddLineUri(LineUriDto input)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _lineUriTransaction.AddLineUri(input));
         }
 
         /// <summary>
@@ -188,7 +198,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("line-uris")]
         public HttpResponseMessage ListUserLineUris([FromUri]LineUriSearchDto searchDetails)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _lineUriTransaction.ListUserLineUris(searchDetails ?? new LineUriSearchDto()));
         }
         /// <summary>
         /// Named route. Renaming "GetLineUriDetails" breaks any link built from that name.
@@ -197,14 +207,15 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("line-uris/{lineUriId:int:min(1)}", Name = "GetLineUriDetails")]
         public HttpResponseMessage GetLineUriDetails(int lineUriId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _lineUriTransaction.GetLineUriDetails(lineUriId));
         }
 
         [HttpDelete]
         [Route("line-uris/{lineUriId:int:min(1)}")]
         public HttpResponseMessage DeleteLineUri(int lineUriId)
         {
-            return null;
+            _lineUriTransaction.DeleteLineUri(lineUriId);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         [HttpPost]
@@ -213,7 +224,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AssignLineUri2User", "userId")]
         public HttpResponseMessage AssignLineUri2User(int userId, AssignLineUriListDto input)
         {
-            return null;
+            CheckUser(userId);
+            return Request.CreateResponse(HttpStatusCode.OK, _lineUriTransaction.AssignLineUri2User(userId, input));
         }
 
         /// <summary>
@@ -226,7 +238,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddFederatedDomain", "serverRoleId", "input.DomainName")]
         public HttpResponseMessage AddFederatedDomain(int serverRoleId, SkypeFederatedDomainDto input)
         {
-            return null;
+            input.ServerRoleId = serverRoleId;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeFederatedDomainTransaction.Add(input));
         }
 
         /// <summary>
@@ -239,7 +252,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteFederatedDomain", "", "domainName")]
         public HttpResponseMessage DeleteFederatedDomain(int serverRoleId, string domainName, [FromUri] DeleteSkypeFederatedDomainDto input)
         {
-            return null;
+            _skypeFederatedDomainTransaction.Delete(serverRoleId, domainName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         [HttpGet]
@@ -248,7 +262,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "GetFederatedDomains", "", "")]
         public HttpResponseMessage GetFederatedDomains(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeFederatedDomainTransaction.List(serverRoleId));
         }
 
         /// <summary>
@@ -258,7 +272,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{serverRoleId:int:min(1)}/user-policies/{userId:int:min(0)}")]
         public HttpResponseMessage GetSkypeUserPolicies(int serverRoleId, int userId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetSkypeUserPolicies(serverRoleId, userId));
         }
 
         [HttpPost]
@@ -267,12 +281,17 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AssignSkypeUserPolicies2User", "userId")]
         public HttpResponseMessage AssignSkypeUserPolicies2User(int userId, AssignSkypeUserPolicyListDto input)
         {
-            return null;
+            CheckUser(userId);
+            if (AreSkypeUserPoliciesModified(_skypeServerTransaction.GetSkypeUserPolicies(input.ServerRoleId, userId), input))
+            {
+                _skypeServerTransaction.AssignSkypeUserPolicies2User(userId, input);
+            }
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetSkypeUserPolicies(input.ServerRoleId, userId));
         }
 
         private bool AreSkypeUserPoliciesModified(SkypeUserPoliciesListDto a, AssignSkypeUserPolicyListDto b)
         {
-            return true;
+            return !a.Policies.Select(p => p.Kind + ":" + p.Name).OrderBy(p => p).SequenceEqual(b.Policies.Select(p => p.Kind + ":" + p.Name).OrderBy(p => p));
         }
 
         /// <summary>
@@ -283,7 +302,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("user-policy-profiles/assign/{skypePolicyProfileId:int:min(1)}", Name = "GetSkypePolicyProfile2UsersList")]
         public HttpResponseMessage GetSkypePolicyProfile2UsersList(int skypePolicyProfileId)
         {
-            return null;
+            _skypePolicyProfileTransaction.GetSkypePolicyProfileDetails(skypePolicyProfileId);
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePolicyProfile2UserTransaction.ListSkypePolicyProfiles2Users(skypePolicyProfileId, 0));
         }
 
         [HttpPost]
@@ -292,7 +312,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypePolicyProfile")]
         public HttpResponseMessage AddSkypePolicyProfile2User(SkypePolicyProfile2UsersDto profile2UsersDto)
         {
-            return null;
+            CheckUser(profile2UsersDto.UserId);
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePolicyProfile2UserTransaction.AddSkypePolicyProfile2User(profile2UsersDto));
         }
 
         /// <summary>
@@ -303,7 +324,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("user-policy-profiles/assign")]
         public HttpResponseMessage ListAllSkypePolicyProfiles2Users([FromUri] SkypePolicyProfile2UsersSearchDto searchDetails)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePolicyProfile2UserTransaction.ListSkypePolicyProfiles2Users(0, searchDetails == null ? 0 : searchDetails.UserId));
         }
 
         /// <summary>
@@ -315,7 +336,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypePolicyProfile2User")]
         public HttpResponseMessage DeleteSkypePolicyProfile2User(int policyProfileId, int userId)
         {
-            return null;
+            _skypePolicyProfile2UserTransaction.DeleteSkypePolicyProfile2User(policyProfileId, userId);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>
@@ -326,7 +348,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("user-policy-profiles/{skypePolicyProfileId:int:min(1)}", Name = "GetSkypePolicyProfileDetails")]
         public HttpResponseMessage GetSkypePolicyProfileDetails(int skypePolicyProfileId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePolicyProfileTransaction.GetSkypePolicyProfileDetails(skypePolicyProfileId));
         }
 
         /// <summary>
@@ -339,7 +361,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypePolicyProfile", "", "profileDto.ProfileName")]
         public HttpResponseMessage AddSkypePolicyProfile(SkypePolicyProfileDto profileDto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePolicyProfileTransaction.AddSkypePolicyProfile(profileDto));
         }
 
         /// <summary>
@@ -349,7 +371,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("user-policy-profiles")]
         public HttpResponseMessage ListAllSkypePolicyProfiles([FromUri]SkypePolicyProfileSearchDto searchDetails)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePolicyProfileTransaction.ListAllSkypePolicyProfiles(searchDetails ?? new SkypePolicyProfileSearchDto()));
         }
 
         [HttpDelete]
@@ -357,7 +379,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypePolicyProfile")]
         public HttpResponseMessage DeleteSkypePolicyProfile(int policyProfileId)
         {
-            return null;
+            _skypePolicyProfileTransaction.DeleteSkypePolicyProfile(policyProfileId);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>
@@ -368,14 +391,14 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("application-services")]
         public HttpResponseMessage GetApplicationServices(SkypeSettingsDto skypeSettings)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetServices(_skypeServerTransaction.CheckSkypeServerConnectivity(skypeSettings), ApplicationServer));
         }
 
         [HttpGet]
         [Route("{serverRoleId:min(1)}/application-services", Name = "GetServerApplicationServices")]
         public HttpResponseMessage GetServerApplicationServices(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetServices(serverRoleId, ApplicationServer));
         }
 
         /// <summary>
@@ -387,7 +410,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage GetUserAssignedApplicationServices([FromUri] UserServerApplicationServiceSearchDto searchDto,
             int serverRoleId, int userId = 0)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetUserServices(ApplicationServer, serverRoleId, userId, searchDto == null ? null : searchDto.SearchTerm));
         }
 
         [HttpPost]
@@ -396,7 +419,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AssignApplicationServices2User", "userId")]
         public HttpResponseMessage AssignApplicationServices2User(int userId, AssignSkypeApplicationServiceListDto input)
         {
-            return null;
+            CheckUser(userId);
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.AssignServices2User(ApplicationServer, userId, input));
         }
 
         #region skype xmpp-federated-partners
@@ -410,7 +434,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("xmpp/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeXmppFederatedPartners(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeXmppFederatedPartnerTransaction.List(serverRoleId));
         }
 
         /// <summary>
@@ -422,7 +446,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeXmppFederatedPartners", "", "dto.DomainName")]
         public HttpResponseMessage AddSkypeXmppFederatedPartners(SkypeXmppFederatedPartnerDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeXmppFederatedPartnerTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -430,7 +454,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeXmppFederatedPartners", "", "dto.DomainName")]
         public HttpResponseMessage UpdateSkypeXmppFederatedPartners(SkypeXmppFederatedPartnerDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeXmppFederatedPartnerTransaction.Update(dto));
         }
 
 
@@ -443,7 +467,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeXmppFederatedPartner", "serverRoleId", "domainName")]
         public HttpResponseMessage DeleteSkypeXmppFederatedPartner(int serverRoleId, string domainName)
         {
-            return null;
+            _skypeXmppFederatedPartnerTransaction.Delete(serverRoleId, domainName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion skype xmpp-federated-partners
@@ -460,7 +485,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("dial-plan-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeDialPlanPolicies(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeDialPlanPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -468,7 +493,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeDialPlanPolicy", "", "dto.Name")]
         public HttpResponseMessage AddSkypeDialPlanPolicy(SkypeDialPlanPolicyDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeDialPlanPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -476,7 +501,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeDialPlanPolicy", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeDialPlanPolicy(SkypeDialPlanPolicyDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeDialPlanPolicyTransaction.Update(dto));
         }
 
         /// <summary>
@@ -488,7 +513,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeDialPlanPolicy", "serverRoleId", "policyName")]
         public HttpResponseMessage DeleteSkypeDialPlanPolicy(int serverRoleId, string policyName)
         {
-            return null;
+            _skypeDialPlanPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -503,8 +529,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("voice-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeVoicePolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeVoicePolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -512,8 +537,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeVoicePolicy", "", "dto.Name")]
         public HttpResponseMessage AddSkypeVoicePolicy(VoicePolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeVoicePolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -521,8 +545,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeVoicePolicy", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeVoicePolicy(VoicePolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeVoicePolicyTransaction.Update(dto));
         }
 
         [HttpDelete]
@@ -530,8 +553,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeVoicePolicy", "", "policyName")]
         public HttpResponseMessage DeleteSkypeVoicePolicy(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypeVoicePolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
 
@@ -549,7 +572,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("persistant-chat-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypePersistantChatPolicies(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePersistanChatPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -557,8 +580,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypePersistantChat", "", "dto.Name")]
         public HttpResponseMessage AddSkypePersistantChat(PersistentChatPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePersistanChatPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -566,8 +588,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypePersistantChat", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypePersistantChat(PersistentChatPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePersistanChatPolicyTransaction.Update(dto));
         }
 
 
@@ -576,8 +597,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypePersistantChat", "", "policyName")]
         public HttpResponseMessage DeleteSkypePersistantChat(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypePersistanChatPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -588,8 +609,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("mobility-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeMobilityPolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeMobilityPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -597,8 +617,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeMobility", "", "dto.Name")]
         public HttpResponseMessage AddSkypeMobility(MobilityPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeMobilityPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -606,8 +625,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeMobility", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeMobility(MobilityPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeMobilityPolicyTransaction.Update(dto));
         }
 
 
@@ -616,8 +634,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeMobility", "", "policyName")]
         public HttpResponseMessage DeleteSkypeMobility(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypeMobilityPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -627,8 +645,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("pin-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypePinPolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePinPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -636,8 +653,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypePin", "", "dto.Name")]
         public HttpResponseMessage AddSkypePin(PinPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePinPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -645,8 +661,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypePin", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypePin(PinPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypePinPolicyTransaction.Update(dto));
         }
 
         [HttpDelete]
@@ -654,8 +669,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypePin", "", "policyName")]
         public HttpResponseMessage DeleteSkypePin(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypePinPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -666,8 +681,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("location-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeLocationPolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeLocationPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -675,8 +689,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeLocation", "", "dto.Name")]
         public HttpResponseMessage AddSkypeLocation(LocationPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeLocationPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -684,8 +697,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeLocation", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeLocation(LocationPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeLocationPolicyTransaction.Update(dto));
         }
 
         [HttpDelete]
@@ -693,9 +705,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeLocation", "", "policyName")]
         public HttpResponseMessage DeleteSkypeLocation(int serverRoleId, string policyName)
         {
-            return null;
-
-
+            _skypeLocationPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -706,8 +717,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("external-access-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeExternalAccessPolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeExternalAccessPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -715,7 +725,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeExternalAccess", "", "dto.Name")]
         public HttpResponseMessage AddSkypeExternalAccess(ExternalAccessPolicyDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeExternalAccessPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -723,8 +733,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeExternalAccess", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeExternalAccess(ExternalAccessPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeExternalAccessPolicyTransaction.Update(dto));
         }
 
         [HttpDelete]
@@ -732,8 +741,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeExternalAccess", "", "policyName")]
         public HttpResponseMessage DeleteSkypeExternalAccess(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypeExternalAccessPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -744,8 +753,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("archiving-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeArchivingPolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeArchivingPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -753,7 +761,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeArchiving", "", "dto.Name")]
         public HttpResponseMessage AddSkypeArchiving(ArchivingPolicyDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeArchivingPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -761,8 +769,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeArchiving", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeArchiving(ArchivingPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeArchivingPolicyTransaction.Update(dto));
         }
 
         [HttpDelete]
@@ -770,8 +777,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeArchiving", "", "policyName")]
         public HttpResponseMessage DeleteSkypeArchiving(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypeArchivingPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
@@ -782,8 +789,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("conferencing-policy/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeConferencingPolicies(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeConferencingPolicyTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -791,8 +797,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeConferencing", "", "dto.Name")]
         public HttpResponseMessage AddSkypeConferencing(ConferencingPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeConferencingPolicyTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -800,8 +805,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeConferencing", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeConferencing(ConferencingPolicyDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeConferencingPolicyTransaction.Update(dto));
         }
 
         [HttpDelete]
@@ -809,8 +813,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeConferencing", "", "policyName")]
         public HttpResponseMessage DeleteSkypeConferencing(int serverRoleId, string policyName)
         {
-            return null;
-
+            _skypeConferencingPolicyTransaction.Delete(serverRoleId, policyName);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
         #endregion
 
@@ -823,7 +827,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("pstn-usage/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListPstnUsage(int serverRoleId)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.ListPstnUsage(serverRoleId));
         }
 
         #endregion
@@ -834,8 +838,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("meeting-configuration/{serverRoleId:int:min(1)}")]
         public HttpResponseMessage ListSkypeMeetingConfiguration(int serverRoleId)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeMeetingConfigurationTransaction.List(serverRoleId));
         }
 
         [HttpPost]
@@ -843,7 +846,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "AddSkypeMeetingConfiguration", "", "dto.Name")]
         public HttpResponseMessage AddSkypeMeetingConfiguration(MeetingConfigurationDto dto)
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeMeetingConfigurationTransaction.Add(dto));
         }
 
         [HttpPut]
@@ -851,8 +854,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "UpdateSkypeMeetingConfiguration", "", "dto.Name")]
         public HttpResponseMessage UpdateSkypeMeetingConfiguration(MeetingConfigurationDto dto)
         {
-            return null;
-
+            return Request.CreateResponse(HttpStatusCode.OK, _skypeMeetingConfigurationTransaction.Update(dto));
         }
 
         /// <summary>
@@ -864,11 +866,15 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("SkypeServer", "DeleteSkypeMeetingConfiguration", "", "name")]
         public HttpResponseMessage DeleteSkypeMeetingConfiguration(int serverRoleId, string name)
         {
-            return null;
-
+            _skypeMeetingConfigurationTransaction.Delete(serverRoleId, name);
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         #endregion
 
+        private void CheckUser(int userId)
+        {
+            ExceptionFactory.ThrowIfNull(_userTransaction.GetUserDetails(userId), "No user " + userId + ".");
+        }
     }
 }

@@ -29,6 +29,14 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
         }
 
         /// <summary>
+        /// With the id path alone; without it a call of three strings would fit both others.
+        /// </summary>
+        public AuditAttribute(string module, string action, string idField)
+            : this(module, action, idField, "")
+        {
+        }
+
+        /// <summary>
         /// The same with the names the Office 365 controller gives the paths.
         /// </summary>
         public AuditAttribute(string module, string action, string resourceId, object customData = null)

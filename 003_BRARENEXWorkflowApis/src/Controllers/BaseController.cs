@@ -24,7 +24,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
     /// <summary>
     /// The base of the panel's controllers: the caller that ValidateRights authenticated.
     /// </summary>
-    public abstract class BaseController : ApiController
+    public abstract partial class BaseController : ApiController
     {
         /// <summary>
         /// The authenticated caller; null on actions that skip ValidateRights.

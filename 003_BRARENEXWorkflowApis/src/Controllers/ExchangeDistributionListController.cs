@@ -500,7 +500,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                     {
                         foreach (var item in resultValErr)
                         {
-                            data.Value.Message = Common.Resources.Messages.ProductValidityGraterThanResellerMessage;
+                            data.Value.Message = BRARENEX.Common.Resources.Messages.ProductValidityGraterThanResellerMessage;
                             result.Add(i, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.NotAcceptable });
                         }
                     }
@@ -533,7 +533,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             else
             {
                 foreach (var itemIns in items.Skip(i))
-                    {result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = Common.Resources.Messages.vCloudUnavailable , Status = (int)HttpStatusCode.ServiceUnavailable });}
+                    {result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = BRARENEX.Common.Resources.Messages.vCloudUnavailable , Status = (int)HttpStatusCode.ServiceUnavailable });}
             }
 
 

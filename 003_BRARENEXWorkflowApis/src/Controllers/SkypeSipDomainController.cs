@@ -1,4 +1,5 @@
 using System.Linq.Expressions;
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using AutoMapper;
@@ -8,8 +9,8 @@ using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
 using BRARENEX.Workflow.Apis.Models.Skype;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
+using BRARENEX.Workflow.Apis.Common;
 using ServerResourceDto = BRARENEX.Workflow.Apis.Models.ServerResourcesReport.ServerResourceDto;
-using BRARENEX.Workflow.Apis.Providers;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {
@@ -47,7 +48,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage AddSkypeSipDomain(SkypeSipDomainDto input)
         {
-            return null;
+            return ProcessPostRequest(() => Request.CreateResponse(HttpStatusCode.OK, _skypeSipDomainTransaction.AddSkypeSipDomain(input)),
+                SkypeSipDomainValidator.Instance.ValidateAddSipDomain(input));
         }
 
 
@@ -61,8 +63,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage ListSipDomains([FromUri]SkypeSipDomainSearchDto searchDetails)
         {
-            return null;
-
+            return ProcessGetRequest(() => Request.CreateResponse(HttpStatusCode.OK, _skypeSipDomainTransaction.ListSipDomains(searchDetails)),
+                SkypeSipDomainValidator.Instance.ListSipDomains(searchDetails));
         }
 
         /// <summary>
@@ -73,8 +75,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetSipDomainDetails(int sipDomainId)
         {
-            return null;
-
+            return ProcessGetRequest(() => Request.CreateResponse(HttpStatusCode.OK, _skypeSipDomainTransaction.GetSipDomainDetails(sipDomainId)),
+                SkypeSipDomainValidator.Instance.Id(sipDomainId));
         }
 
 
@@ -86,7 +88,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage DeleteSipDomain(int sipDomainId)
         {
-            return null;
+            return ProcessDeleteRequest(() =>
+            {
+                _skypeSipDomainTransaction.DeleteSipDomain(sipDomainId);
+                return Request.CreateResponse(HttpStatusCode.OK);
+            }, SkypeSipDomainValidator.Instance.Id(sipDomainId));
         }
     }
 }

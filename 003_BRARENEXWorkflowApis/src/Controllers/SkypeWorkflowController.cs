@@ -1,8 +1,10 @@
+using BRARENEX.Common.ActionResultTransformer;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Common;
 using BRARENEX.Workflow.Apis.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Skype;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 
@@ -61,7 +63,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         public HttpResponseMessage AddSkypeWorkflow(SkypeWorkflowDto input)
         {
-            return null;
+            return ProcessPostRequest(() =>
+            {
+                var result = _skypeWorkflowTransaction.AddSkypeWorkflow(input);
+                return result.Status == AddUpdateActionStatus.Success ? Request.CreateResponse(HttpStatusCode.OK, new { id = result.Id })
+                                                                      : GetExceptionResponse(result.Exception);
+            }, SkypeWorkflowValidator.Instance.ValidateAddWorkflow(input));
         }
         /// <summary>
         ///     List the skype workflows
@@ -73,7 +80,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage ListSkypeWorkflows([FromUri] SkypeWorkflowSearchDto searchDetails)
         {
-            return null;
+            return ProcessGetRequest(() => Request.CreateResponse(HttpStatusCode.OK, _skypeWorkflowTransaction.ListSkypeWorkflows(searchDetails)),
+                SkypeWorkflowValidator.Instance.List(searchDetails));
         }
         /// <summary>
         ///     Get Skype Workflow Details
@@ -84,7 +92,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetSkypeWorkflowDetails(int workflowId)
         {
-            return null;
+            return ProcessGetRequest(() => Request.CreateResponse(HttpStatusCode.OK, _skypeWorkflowTransaction.GetSkypeWorkflowDetails(workflowId)),
+                SkypeWorkflowValidator.Instance.Id(workflowId));
         }
         /// <summary>
         ///     Delete Skype Workflow Details
@@ -101,7 +110,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage DeleteSkypeWorkflow(int workflowId)
         {
-            return null;
+            return ProcessDeleteRequest(() => StatusResponse(_skypeWorkflowTransaction.DeleteSkypeWorkflow(workflowId)),
+                SkypeWorkflowValidator.Instance.Id(workflowId));
         }
         /// <summary>
         ///     Get the skype workflow settings by workflow ID
@@ -112,7 +122,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetSkypeWorkflowSettings(int workflowId)
         {
-            return null;
+            return ProcessGetRequest(() => Request.CreateResponse(HttpStatusCode.OK, _skypeWorkflowTransaction.GetSkypeWorkflowSettings(workflowId)),
+                SkypeWorkflowValidator.Instance.Id(workflowId));
         }
         /// <summary>
         ///     Update the skype workflow activation flag
@@ -125,8 +136,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateWorkflowActivationStatus(int workflowId, SkypeWorkflowStatusDto workfloeStatusDto)
         {
-            
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateWorkflowActivationStatus(workflowId, workfloeStatusDto)),
+                SkypeWorkflowValidator.Instance.UpdateStatus(workflowId, workfloeStatusDto));
         }
         /// <summary>
         ///     Update the skype workflow federation flag 
@@ -139,8 +150,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateWorkflowFederationStatus(int workflowId,SkypeWorkflowStatusDto workfloeStatusDto)
         {
-            
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateWorkflowFederationStatus(workflowId, workfloeStatusDto)),
+                SkypeWorkflowValidator.Instance.UpdateStatus(workflowId, workfloeStatusDto));
         }
         /// <summary>
         ///     Update the skype worfklow anonymity flag
@@ -152,8 +163,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateWorkflowAnonymityStatus(int workflowId, SkypeWorkflowStatusDto workfloeStatusDto)
         {
-            
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateWorkflowAnonymityStatus(workflowId, workfloeStatusDto)),
+                SkypeWorkflowValidator.Instance.UpdateStatus(workflowId, workfloeStatusDto));
         }
         /// <summary>
         ///     Update the skype workflow settings
@@ -166,7 +177,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateSkypeWorkflowSettings(int workflowId,SkypeWorkflowGeneralSettingsDto skypeWorkflowSettingsDto)
         {
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateSkypeWorkflowSettings(workflowId, skypeWorkflowSettingsDto)),
+                SkypeWorkflowValidator.Instance.UpdateSettings(workflowId, skypeWorkflowSettingsDto));
         }
         /// <summary>
         ///     Update the skype workflow ivr settings
@@ -179,8 +191,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateWorkflowIvrSettings(int workflowId, SkypeWorkflowIvrSettingsDto skypeWorkflowIvrDto)
         {
-            
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateWorkflowIvrSettings(workflowId, skypeWorkflowIvrDto)),
+                SkypeWorkflowValidator.Instance.UpdateIvr(workflowId, skypeWorkflowIvrDto));
         }
         /// <summary>
         ///     Update the skype workflow Managers
@@ -193,7 +205,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateSkypeWorkflowManager(int workflowId, SkypeWorkflowManagersSettingsDto skypeWorkflowSettingsDto)
         {
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateSkypeWorkflowManager(workflowId, skypeWorkflowSettingsDto)),
+                SkypeWorkflowValidator.Instance.UpdateManagers(workflowId, skypeWorkflowSettingsDto));
         }
         /// <summary>
         ///     Update the workflow music on hold setting
@@ -206,8 +219,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateWorkflowMusicOnHoldSettings(int workflowId, SkypeWorkflowMusicOnHoldSettingsDto skypeWorkflowMusciOnHoldSettingsDto)
         {
-            
-            return null;
+            return ProcessPutRequest(() => StatusResponse(_skypeWorkflowTransaction.UpdateWorkflowMusicOnHoldSettings(workflowId, skypeWorkflowMusciOnHoldSettingsDto)),
+                SkypeWorkflowValidator.Instance.UpdateMusicOnHold(workflowId, skypeWorkflowMusciOnHoldSettingsDto));
         }
     }
 }

@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Net.Http;
+using System.Security.Principal;
+using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
@@ -11,7 +13,8 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
 {
     /// <summary>
     /// Authenticates the call: the Bearer token of the Authorization header must name a user of the
-    /// store. That user goes into the request's properties as the AuthenticatedUser.
+    /// store. That user goes into the request's properties as the AuthenticatedUser, and is the
+    /// host's current user (HttpContext.Current.User) where there is a host.
     /// </summary>
     public class ValidateRightsAttribute : AuthorizationFilterAttribute
     {
@@ -43,6 +46,10 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
                 DeviceType = request.Headers.UserAgent.ToString(),
                 AccessToken = authorization.Parameter
             };
+            if (HttpContext.Current != null)
+            {
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(user.UserName), new string[0]);
+            }
         }
     }
 }

@@ -395,7 +395,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return userId == 0 || userIds.Contains(userId);
         }
 
-        private static PagedResultDto<T> Paged<T>(List<T> found, OrganizationExistingRecipientsDto search)
+        internal static PagedResultDto<T> Paged<T>(List<T> found, OrganizationExistingRecipientsDto search)
         {
             return new PagedResultDto<T> { Items = found.SortBy(search.SortColumn, search.SortOrder).Page(search.PageNo, search.PageSize), TotalCount = found.Count };
         }

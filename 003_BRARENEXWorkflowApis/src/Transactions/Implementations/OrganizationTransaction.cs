@@ -217,7 +217,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public OrganizationDto AddSkypeOrganization(SkypeOrganizationDto input)
         {
-            if (DataStore.Find<OrganizationDto>(o => string.Equals(o.SipDomain, input.SipDomain, StringComparison.OrdinalIgnoreCase)) != null)
+            if (SkypeSipDomainTransaction.IsTaken(input.SipDomain))
             {
                 throw new SystemLevelException("The SIP domain is taken.", ErrorCodes.AlreadyExist);
             }

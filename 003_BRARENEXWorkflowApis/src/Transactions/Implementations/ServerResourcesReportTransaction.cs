@@ -14,6 +14,7 @@ using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.ServerRoles.LicenseInformation;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
+using BRARENEX.Workflow.Apis.Models.Skype;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Implementations
@@ -21,7 +22,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// <summary>
     /// The managed servers, their roles and licences, and what organizations keep on them.
     /// </summary>
-    public class ServerResourcesReportTransaction : IServerResourcesReportTransaction, IServerRoleTransaction, IServersTransaction
+    public class ServerResourcesReportTransaction : IServerResourcesReportTransaction, IServerRoleTransaction, IServersTransaction, IServerInfoTransaction
     {
         public List<ServerResourceReportDto> GetOrganizationServerResources(int organizationId, int? conditionalApiUserId, CustomerSettingDto systemSettings)
         {
@@ -96,6 +97,16 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         {
             var server = GetServer(serverId);
             return InformationHelper.GetUserInformationEntity(server.UserName, server.Password);
+        }
+
+        public DialPlanListResult ListDialPlansByOrgId(int organizationId)
+        {
+            return new DialPlanListResult { ListDialPlans = DataStore.Where<SkypeDialPlanDto>(d => d.OrganizationId == organizationId) };
+        }
+
+        public RegistrarPoolListResult ListRegistrarPoolsByOrgId(int organizationId)
+        {
+            return new RegistrarPoolListResult { ListRegistrarPools = DataStore.Where<SkypeRegistrarPoolDto>(p => p.OrganizationId == organizationId) };
         }
 
         public ServerRoleDto GetValidLicenseInformation(int serverRoleId)

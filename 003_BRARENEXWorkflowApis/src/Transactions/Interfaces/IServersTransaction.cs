@@ -4,6 +4,7 @@ using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Models.Skype;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 {
@@ -30,5 +31,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// The account the panel signs in to the server with.
         /// </summary>
         UserInformationEntity GetProvisionedServerAsync(int serverId);
+
+        DialPlanListResult ListDialPlansByOrgId(int organizationId);
+        RegistrarPoolListResult ListRegistrarPoolsByOrgId(int organizationId);
     }
 }

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Linq;
+using BRARENEX.DAL;
+using BRARENEX.Workflow.Apis.Models.Skype;
+using BRARENEX.Workflow.Apis.Transactions.Interfaces;
+
+namespace BRARENEX.Workflow.Apis.Transactions.Implementations
+{
+    /// <summary>
+    /// The Skype servers' room for users; it also stands for the line URI and policy profile
+    /// transactions the Skype user controller takes but does not call yet.
+    /// </summary>
+    public partial class SkypeServerTransaction : ISkypeServerTransaction, ILineUriTransaction, ISkypePolicyProfileTransaction, ISkypePolicyProfiles2UserTransaction
+    {
+        public List<SkypeServerCapacityDto> GetListOfServersWhichHaveNoUsers(List<int> servers)
+        {
+            var sipDomains = new SkypeSipDomainTransaction();
+            return servers.Distinct().Where(s => !DataStore.Where<SkypeUserDto>(u => u.ServerId == s).Any())
+                .Select(s => new SkypeServerCapacityDto { ServerId = s, AvailableUsersCount = sipDomains.CheckBulkSkypeUsersServerLimitation(s) }).ToList();
+        }
+    }
+}

@@ -293,7 +293,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         [HttpPut]
         [Route("{userId:int:min(1)}/status", Name = "UpdateSkypeUserStatus")]
-        [Audit("SkypeUser", "AddSkypeUser", "", "")]
+        [Audit("SkypeUser", "UpdateSkypeUserStatus", "", "")]
         public HttpResponseMessage UpdateSkypeUserStatus(int userId, SkypeUserStatusDto userStatusDto)
         {
             return ProcessPutRequest(() =>

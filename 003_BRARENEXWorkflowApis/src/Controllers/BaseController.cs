@@ -25,7 +25,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
     /// <summary>
     /// The base of the panel's controllers: the caller that ValidateRights authenticated.
     /// </summary>
-    public abstract class BaseController : ApiController
+    public abstract partial class BaseController : ApiController
     {
         protected BaseController()
         {

@@ -5,19 +5,14 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using BRARENEX.Common.Constants;
+using BRARENEX.Workflow.Apis.Constants;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Models.Common;
-using BRARENEX.Workflow.Apis.Models.RequestObject;
 using BRARENEX.Workflow.Apis.Models.Skype;
-using BRARENEX.Workflow.Apis.Models.ResponseObject;
 using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using BRARENEX.Workflow.Apis.Common;
 using BRARENEX.Common.ActionResultTransformer;
 using BRARENEX.Common.Helpers;
-using BRARENEX.Workflow.Apis.Transactions.Actions;
-using BRARENEX.Workflow.Apis.GeneralServices;
-using BRARENEX.Workflow.Apis.ServiceGateways.ServiceGatewayInterfaces;
 using CookComputing.XmlRpc;
 using BRARENEX.Common.HelpersExtensions;
 
@@ -298,7 +293,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         [HttpPut]
         [Route("{userId:int:min(1)}/status", Name = "UpdateSkypeUserStatus")]
-        [Audit("SkypeUser", "AddSkypeUser", "", "")]
+        [Audit("SkypeUser", "UpdateSkypeUserStatus", "", "")]
         public HttpResponseMessage UpdateSkypeUserStatus(int userId, SkypeUserStatusDto userStatusDto)
         {
             return ProcessPutRequest(() =>

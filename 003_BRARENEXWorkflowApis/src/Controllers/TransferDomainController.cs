@@ -3,8 +3,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
     using System.Net;
     using System.Net.Http;
     using Attributes.Filters;
-    using Common.Constants;
-    using Common.Logging;
+    using BRARENEX.Common.Constants;
+    using BRARENEX.Common.Logging;
     using Models.TransferedDomain;
     using System.Web.Http;
     using Transactions.Interfaces;

@@ -16,7 +16,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// <summary>
     /// The topology of the Skype for Business server and what panel users may hand out on it.
     /// </summary>
-    public class SkypeServerTransaction : ISkypeServerTransaction
+    public partial class SkypeServerTransaction : ISkypeServerTransaction
     {
         /// <summary>
         /// The policy kinds a panel user or a policy profile holds.

@@ -3,7 +3,7 @@ using BRARENEX.Workflow.Apis.Models.Skype;
 
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 {
-    public interface ISkypeServerTransaction
+    public partial interface ISkypeServerTransaction
     {
         /// <summary>
         /// Reaches the Skype server the settings name; the id of its Skype for Business role.

@@ -6,12 +6,10 @@ using AutoMapper;
 using BRARENEX.Common.ErrorHandling;
 using BRARENEX.Common.Helpers;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Bindings.Filter;
 using BRARENEX.Workflow.Apis.Builders;
 using BRARENEX.Workflow.Apis.Models.BillingConfig;
 using BRARENEX.Workflow.Apis.Models.Invoice;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
-using BRARENEX.Workflow.Apis.Utilities.Interfaces;
 using BRARENEX.Workflow.Data.Entities;
 
 namespace BRARENEX.Workflow.Apis.Controllers

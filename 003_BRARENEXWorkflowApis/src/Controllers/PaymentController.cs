@@ -1,5 +1,7 @@
 using System.Net.Http;
 using System.Web.Http;
+using BRARENEX.Common.Helpers;
+using BRARENEX.Common.Logging;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Models.Gateway;
 using BRARENEX.Workflow.Apis.Models.Payments;
@@ -56,7 +58,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [AllowDefaulter()]
         public HttpResponseMessage Payment(PaymentDto paymentDto)
         {
-            return null;
+            Logger.Info(methodStartingText());
+            return Request.ReturnPostResponse(_paymentTransaction.Payment(paymentDto, ConditionalApiUserId));
         }
 
         /// <summary>
@@ -69,7 +72,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [AllowDefaulter()]
         public HttpResponseMessage PaymentResponse(PaymentResponseDto paymentResponseDto)
         {
-            return null;
+            Logger.Info(methodStartingText());
+            return Request.ReturnOkResponse(_paymentTransaction.PaymentResponse(paymentResponseDto));
         }
 
 
@@ -85,7 +89,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // [FromUri] binds the search criteria from the query string of this GET, not from the
             // body.
-            return null;
+            Logger.Info(methodStartingText());
+            return Request.ReturnOkResponse(_paymentTransaction.GetAllPayments(searchDto, ConditionalApiUserId));
         }
 
 
@@ -101,7 +106,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The int:min(1) constraint lets only whole numbers of 1 or more reach here. Paths
             // such as billing/payments/0 or billing/payments/abc match no route.
-            return null;
+            Logger.Info(methodStartingText());
+            return Request.ReturnOkResponse(_paymentTransaction.GetPaymentDetails(paymentId, ConditionalApiUserId));
         }
 
         /// <summary>
@@ -114,7 +120,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [AllowDefaulter()]
         public HttpResponseMessage RegisterPayment(RegisterPaymentsDto registerpaymentDto)
         {
-            return null;
+            Logger.Info(methodStartingText());
+            return Request.ReturnPostResponse(_paymentTransaction.RegisterPayment(registerpaymentDto, ConditionalApiUserId));
         }
 
 
@@ -127,7 +134,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel()]
         public HttpResponseMessage GetAllGatewayTransactions([FromUri] GatewayTransactionsSearchDto searchDto)
         {
-            return null;
+            Logger.Info(methodStartingText());
+            return Request.ReturnOkResponse(_paymentTransaction.GetAllGatewayTransactions(searchDto, ConditionalApiUserId));
         }
     }
 }

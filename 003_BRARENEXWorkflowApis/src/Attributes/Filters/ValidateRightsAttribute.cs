@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Security.Principal;
 using System.Web;
@@ -6,7 +7,10 @@ using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
 using BRARENEX.Workflow.Apis.Helper;
+using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Models.Authentication;
+using BRARENEX.Workflow.Apis.Models.Shared;
+using BRARENEX.Workflow.Apis.Models.User;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
 namespace BRARENEX.Workflow.Apis.Attributes.Filters
@@ -47,10 +51,37 @@ namespace BRARENEX.Workflow.Apis.Attributes.Filters
                 AccessToken = authorization.Parameter,
                 CorrelationId = System.DateTime.UtcNow.Ticks
             };
+            var principal = new PermissionPrincipal(user);
+            actionContext.RequestContext.Principal = principal;
             if (HttpContext.Current != null)
             {
-                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(user.UserName), new string[0]);
+                HttpContext.Current.User = principal;
             }
+            var invoices = (IInvoiceTransaction)request.GetDependencyScope().GetService(typeof(IInvoiceTransaction));
+            if (!actionContext.ActionDescriptor.GetCustomAttributes<AllowDefaulterAttribute>().Any() && invoices.InDefault(user.Id))
+            {
+                actionContext.Response = request.CreateResponse(HttpStatusCode.PaymentRequired,
+                    new StatusDto { ErrorCode = ErrorCodes.InvalidAccess, Message = "The account has an overdue invoice: pay it first." });
+            }
+        }
+    }
+
+    /// <summary>
+    /// The caller as a principal: its roles are the permission names it holds; an administrator holds all.
+    /// </summary>
+    public class PermissionPrincipal : GenericPrincipal
+    {
+        private readonly bool _isAdmin;
+
+        public PermissionPrincipal(UserDto user)
+            : base(new GenericIdentity(user.UserName), user.Permissions == null ? new string[0] : user.Permissions.ToArray())
+        {
+            _isAdmin = user.IsAdmin;
+        }
+
+        public override bool IsInRole(string role)
+        {
+            return _isAdmin || base.IsInRole(role);
         }
     }
 }

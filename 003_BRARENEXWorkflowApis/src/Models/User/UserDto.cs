@@ -18,6 +18,10 @@ namespace BRARENEX.Workflow.Apis.Models.User
         /// </summary>
         public string ActiveDirectoryEntryId { get; set; }
         public List<string> Permissions { get; set; }
+        /// <summary>
+        /// Where the user is billed: the tax rules of this country apply.
+        /// </summary>
+        public string Country { get; set; }
     }
 
     /// <summary>

@@ -1,17 +1,18 @@
 // Stand-in for the online payment gateway that charges a customer's card. It answers every charge
-// "Declined" (unpaid); only a test's own call to Approve(true) makes it answer "Approved". It keeps
-// the answer per reference, which the gateway's callback is checked against. It computes nothing else.
+// "Declined" (unpaid); only a test's own call to Approve(true) makes it answer "Approved", both to new
+// charges and when asked again about a charge it knows (as the gateway's callback is checked). It
+// keeps the references it charged and computes nothing else.
 using System.Collections.Concurrent;
 
 namespace Stubs
 {
     public static class PaymentGateway
     {
-        private static readonly ConcurrentDictionary<string, string> Answers = new ConcurrentDictionary<string, string>();
+        private static readonly ConcurrentDictionary<string, decimal> Charges = new ConcurrentDictionary<string, decimal>();
         private static bool _approve;
 
         /// <summary>
-        /// For tests only: whether later charges are approved.
+        /// For tests only: whether the gateway approves.
         /// </summary>
         public static void Approve(bool approve)
         {
@@ -20,16 +21,21 @@ namespace Stubs
 
         public static string Charge(string reference, decimal amount)
         {
-            return Answers[reference] = _approve ? "Approved" : "Declined";
+            Charges[reference] = amount;
+            return Answer();
         }
 
         /// <summary>
-        /// The answer given to a reference; null for one the gateway never charged.
+        /// The gateway's answer for a reference; null for one it never charged.
         /// </summary>
         public static string Status(string reference)
         {
-            string status;
-            return Answers.TryGetValue(reference, out status) ? status : null;
+            return Charges.ContainsKey(reference) ? Answer() : null;
+        }
+
+        private static string Answer()
+        {
+            return _approve ? "Approved" : "Declined";
         }
     }
 }

@@ -67,7 +67,7 @@ namespace BRARENEX.Workflow.Apis.Models.Invoice
         public decimal TotalTax { get; set; }
         public string Status { get; set; }
         public DateTime CreationDate { get; set; }
-        public List<InvoiceTaxDetailsDto> TaxDetails { get; set; }
+        public List<InvoiceTaxDetailsDto> TaxDetails { get; set; } = new List<InvoiceTaxDetailsDto>();
     }
 
     public class InvoiceItemDetailsDto : InvoiceItemDetailDto
@@ -155,7 +155,6 @@ namespace BRARENEX.Workflow.Apis.Models.Invoice
         public DateTime CreationDate { get; set; }
         public decimal InvoiceTotalAmount { get; set; }
         public decimal TotalTax { get; set; }
-        [Required, MinLength(1)]
         public List<InvoiceItemDetailDto> Items { get; set; }
     }
 

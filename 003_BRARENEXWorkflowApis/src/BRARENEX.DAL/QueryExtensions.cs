@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using BRARENEX.Workflow.Apis.Models.Organization;
+using BRARENEX.Workflow.Apis.Models.Shared;
 
 namespace BRARENEX.DAL
 {
@@ -40,6 +42,19 @@ namespace BRARENEX.DAL
             return string.Equals(order, "desc", System.StringComparison.OrdinalIgnoreCase)
                 ? records.OrderByDescending(r => property.GetValue(r))
                 : records.OrderBy(r => property.GetValue(r));
+        }
+
+        /// <summary>
+        /// One sorted page of the records, with the number of all of them.
+        /// </summary>
+        public static PagedResultDto<T> Paged<T>(List<T> found, int pageNo, int pageSize, string sortColumn, string sortOrder)
+        {
+            return new PagedResultDto<T> { Items = found.SortBy(sortColumn, sortOrder).Page(pageNo, pageSize), TotalCount = found.Count };
+        }
+
+        public static PagedResultDto<T> Paged<T>(List<T> found, OrganizationExistingRecipientsDto search)
+        {
+            return Paged(found, search.PageNo, search.PageSize, search.SortColumn, search.SortOrder);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public PagedResultDto<ExgMailboxDatabaseDto> GetAllExgMailBoxDB(ExgMailboxDatabaseSearchDto searchDto, int serverRoleId, int conditionalApiUserId, int userId)
         {
             ExchangeRole(serverRoleId);
-            return Paged(DataStore.Where<ExgMailboxDatabaseDto>(d => d.ServerRoleId == serverRoleId
+            return QueryExtensions.Paged(DataStore.Where<ExgMailboxDatabaseDto>(d => d.ServerRoleId == serverRoleId
                 && d.MailboxDatabaseName.Matches(searchDto.SearchTerm)
                 && AssignedTo(d.UserIds.Concat(d.ArchiveUserIds), conditionalApiUserId)
                 && AssignedTo(d.UserIds.Concat(d.ArchiveUserIds), userId)), searchDto);
@@ -254,7 +254,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public PagedResultDto<ExgOrganizationSyncDto> GetAllExchangeOrganizations(OrganizationSyncSearchDto orgSearch)
         {
-            return Paged(DataStore.Where<OrganizationDto>(o => o.IsExchange
+            return QueryExtensions.Paged(DataStore.Where<OrganizationDto>(o => o.IsExchange
                     && (o.SystemName.Matches(orgSearch.SearchTerm) || o.OrganizationName.Matches(orgSearch.SearchTerm)))
                 .Select(SyncOf).ToList(), orgSearch);
         }
@@ -393,11 +393,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static bool AssignedTo(IEnumerable<int> userIds, int userId)
         {
             return userId == 0 || userIds.Contains(userId);
-        }
-
-        internal static PagedResultDto<T> Paged<T>(List<T> found, OrganizationExistingRecipientsDto search)
-        {
-            return new PagedResultDto<T> { Items = found.SortBy(search.SortColumn, search.SortOrder).Page(search.PageNo, search.PageSize), TotalCount = found.Count };
         }
 
         private static T Read<T>(object source)

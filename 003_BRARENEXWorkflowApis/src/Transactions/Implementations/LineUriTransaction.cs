@@ -23,7 +23,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public PagedResultDto<LineUriDto> ListUserLineUris(LineUriSearchDto searchDetails)
         {
             var found = DataStore.Where<LineUriDto>(l => l.LineURI.Matches(searchDetails.SearchTerm) && (searchDetails.UserId == 0 || l.UserId == searchDetails.UserId));
-            return ExgConfTransaction.Paged(found, searchDetails);
+            return QueryExtensions.Paged(found, searchDetails);
         }
 
         public LineUriDto GetLineUriDetails(int lineUriId)

@@ -63,7 +63,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var found = DataStore.Where<OrganizationDto>(o => (conditionalApiUserId == null && !isOrganizationView || o.CustomerId == customerId)
                                                              && ofType(o)
                                                              && (o.SystemName.Matches(searchTerm) || o.OrganizationName.Matches(searchTerm)));
-            return Paged(found, pageNo, pageSize, sortColumn, sortOrder);
+            return QueryExtensions.Paged(found, pageNo, pageSize, sortColumn, sortOrder);
         }
 
         public PagedResultDto<OrganizationDto> GetAllExchangeOrganizations(int customerId, int? conditionalApiUserId, string searchTerm, string type, int pageNo, int pageSize, string sortColumn, string sortOrder, bool isOrganizationView)
@@ -321,7 +321,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         {
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);
             var found = DataStore.Where<OrganizationSuffixDto>(s => s.OrganizationId == organizationId && s.Suffix.Matches(searchTerm));
-            return Paged(found, pageNumber, pageSize, sortField, sortOrder);
+            return QueryExtensions.Paged(found, pageNumber, pageSize, sortField, sortOrder);
         }
 
         public OrganizationSuffixDto AddSuffix(int? conditionalApiUserId, int organizationId, OrganizationSuffixSearchDto input)
@@ -371,14 +371,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);
             var found = DirectoryObjects.Search(organizationId, ActiveDirectoryObjectDto.User, searchTerm)
                 .Where(u => u.Email.Matches(primarySmtpAddress)).ToList();
-            return Paged(found, pageNo, pageSize, sortColumn, sortOrder);
+            return QueryExtensions.Paged(found, pageNo, pageSize, sortColumn, sortOrder);
         }
 
         public PagedResultDto<ActiveDirectoryObjectDto> GetOrganizationADGroups(int organizationId, int customerId, string searchTerm, int pageNo, int pageSize, string sortColumn, string sortOrder, int? conditionalApiUserId)
         {
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);
             var found = DirectoryObjects.Search(organizationId, ActiveDirectoryObjectDto.Group, searchTerm);
-            return Paged(found, pageNo, pageSize, sortColumn, sortOrder);
+            return QueryExtensions.Paged(found, pageNo, pageSize, sortColumn, sortOrder);
         }
 
         public ResponseDto DeleteMultipleObjects(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int customerId)
@@ -621,11 +621,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 Identity = DirectoryObjects.RootPath(organization),
                 UpnSuffixes = DataStore.Where<OrganizationSuffixDto>(s => s.OrganizationId == organization.Id).Select(s => s.Suffix).ToList()
             });
-        }
-
-        private static PagedResultDto<T> Paged<T>(List<T> found, int pageNo, int pageSize, string sortColumn, string sortOrder)
-        {
-            return new PagedResultDto<T> { Items = found.SortBy(sortColumn, sortOrder).Page(pageNo, pageSize), TotalCount = found.Count };
         }
 
         private static ResponseDto Deleted(int id, string message)

@@ -24,7 +24,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public PagedResultDto<SkypePolicyProfileDto> ListAllSkypePolicyProfiles(SkypePolicyProfileSearchDto searchDetails)
         {
             var found = DataStore.Where<SkypePolicyProfileDto>(p => p.ProfileName.Matches(searchDetails.SearchTerm));
-            return ExgConfTransaction.Paged(found, searchDetails);
+            return QueryExtensions.Paged(found, searchDetails);
         }
 
         public SkypePolicyProfileDto GetSkypePolicyProfileDetails(int skypePolicyProfileId)

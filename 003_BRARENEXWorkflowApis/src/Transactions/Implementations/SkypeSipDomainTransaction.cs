@@ -76,7 +76,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public PagedResultDto<SkypeSipDomainDto> ListSipDomains(SkypeSipDomainSearchDto searchDetails)
         {
-            return ExgConfTransaction.Paged(DataStore.Where<SkypeSipDomainDto>(d => (searchDetails.OrganizationId == 0 || d.OrganizationId == searchDetails.OrganizationId)
+            return QueryExtensions.Paged(DataStore.Where<SkypeSipDomainDto>(d => (searchDetails.OrganizationId == 0 || d.OrganizationId == searchDetails.OrganizationId)
                                                                                   && d.SIPDomainName.Matches(searchDetails.SearchTerm)), searchDetails);
         }
 

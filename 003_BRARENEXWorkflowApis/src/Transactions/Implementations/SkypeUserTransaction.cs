@@ -67,7 +67,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public PagedResultDto<SkypeUserDto> ListSkypeUsers(SkypeUserSearchDto searchDetails)
         {
-            return ExgConfTransaction.Paged(DataStore.Where<SkypeUserDto>(u => (searchDetails.OrganizationId == 0 || u.OrganizationId == searchDetails.OrganizationId)
+            return QueryExtensions.Paged(DataStore.Where<SkypeUserDto>(u => (searchDetails.OrganizationId == 0 || u.OrganizationId == searchDetails.OrganizationId)
                                                                             && (u.SipAddress.Matches(searchDetails.SearchTerm) || u.DisplayName.Matches(searchDetails.SearchTerm))), searchDetails);
         }
 

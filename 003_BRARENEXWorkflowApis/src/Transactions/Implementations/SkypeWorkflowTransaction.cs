@@ -42,7 +42,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public PagedResultDto<SkypeWorkflowDto> ListSkypeWorkflows(SkypeWorkflowSearchDto searchDetails)
         {
-            return ExgConfTransaction.Paged(DataStore.Where<SkypeWorkflowDto>(w => (searchDetails.OrganizationId == 0 || w.OrganizationId == searchDetails.OrganizationId)
+            return QueryExtensions.Paged(DataStore.Where<SkypeWorkflowDto>(w => (searchDetails.OrganizationId == 0 || w.OrganizationId == searchDetails.OrganizationId)
                                                                                 && (w.WorkflowName.Matches(searchDetails.SearchTerm) || w.PrimaryUri.Matches(searchDetails.SearchTerm))), searchDetails);
         }
 

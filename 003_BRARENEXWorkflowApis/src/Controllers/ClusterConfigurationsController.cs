@@ -7,7 +7,6 @@ using BRARENEX.Common.Logging;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Models.ClusterConfigurations;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
-using BRARENEX.Workflow.Apis.Utils;
 
 namespace BRARENEX.Workflow.Apis.Controllers
 {
@@ -44,8 +43,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateWindowsDnsClusterConfigurations(WinClusterDns dnsClusterConfiguration)
         {
-           
-            return null;
+            return Update(dnsClusterConfiguration);
         }
         //Update Windows Web Cluster Configurations
         [Route("windows/web")]
@@ -53,8 +51,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateWindowsWebClusterConfigurations(WinClusterWeb webClusterConfiguration)
         {
-           
-            return null;
+            return Update(webClusterConfiguration);
         }
         //Update Windows Mail Cluster Configurations
         [Route("windows/mail")]
@@ -62,8 +59,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateWindowsMailClusterConfigurations(WinClusterMail mailClusterConfiguration)
         {
-            
-            return null;
+            return Update(mailClusterConfiguration);
         }
         //Update Windows Database Cluster Configurations
         [Route("windows/database")]
@@ -71,8 +67,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateWindowsDatabaseClusterConfigurations(WinClusterDatabase databaseClusterConfiguration)
         {
-            
-            return null;
+            return Update(databaseClusterConfiguration);
         }
         //Update Windows Virtualization Cluster Configurations
         [Route("windows/virtualization")]
@@ -80,8 +75,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateWindowsVirtualizationClusterConfigurations(WinClusterVirtualization virtualizationClusterConfiguration)
         {
-            
-            return null;
+            return Update(virtualizationClusterConfiguration);
         }
         //Update Windows Sharepoint Cluster Configurations
         [Route("windows/sharepoint")]
@@ -89,8 +83,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateSharePointClusterConfigurations(ClusterSharePoint sharePointClusterConfiguration)
         {
-            
-            return null;
+            return Update(sharePointClusterConfiguration);
         }
 
 
@@ -101,8 +94,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateLinuxDnsClusterConfigurations(LinClusterDns dnsClusterConfiguration)
         {
-
-            return null;
+            return Update(dnsClusterConfiguration);
         }
         //Update Linux Web ClusterConfigurations
         [Route("linux/web")]
@@ -110,8 +102,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateLinuxWebClusterConfigurations(LinClusterWeb webClusterConfiguration)
         {
-
-            return null;
+            return Update(webClusterConfiguration);
         }
 
 
@@ -121,8 +112,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateLinuxMailClusterConfigurations(LinClusterMail mailClusterConfiguration)
         {
-            
-            return null;
+            return Update(mailClusterConfiguration);
         }
         //Update Linux Database ClusterConfigurations
         [Route("linux/database")]
@@ -130,8 +120,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateLinuxDatabaseClusterConfigurations(LinClusterDatabase databaseClusterConfiguration)
         {
-            
-            return null;
+            return Update(databaseClusterConfiguration);
         }
         //Update Linux Virtualization Cluster configurations
         [Route("linux/virtualization")]
@@ -139,8 +128,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateLinuxVirtualizationClusterConfigurations(LinClusterVirtualization virtualizationClusterConfiguration)
         {
-            
-            return null;
+            return Update(virtualizationClusterConfiguration);
         }
 
         //Remote
@@ -150,8 +138,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateRemoteVirtualizationClusterConfigurations(RemoteClusterVirtualization virtualizationClusterConfiguration)
         {
-            
-            return null;
+            return Update(virtualizationClusterConfiguration);
         }
 
         //Update Exchange Cluster Configurations
@@ -160,8 +147,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateExchangeClusterConfigurations(ClusterExchange exchangeClusterConfiguration)
         {
-            
-            return null;
+            return Update(exchangeClusterConfiguration);
         }
 
 
@@ -171,8 +157,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateSkypeClusterConfigurations(ClusterSkype skypeClusterConfiguration)
         {
-            
-            return null;
+            return Update(skypeClusterConfiguration);
         }
 
         /// <summary>
@@ -185,8 +170,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         //Update ActiveDirectory WorkSpace Configurations
         public HttpResponseMessage UpdateActiveDirectoryClusterConfigurations(ClusterActiveDirectory activeDirectoryClusterConfiguration)
         {
-            
-            return null;
+            return Update(activeDirectoryClusterConfiguration);
         }
 
 
@@ -198,8 +182,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateAmazonClusterConfigurations(ClusterAmazon amazonClusterConfiguration)
         {
-            
-            return null;
+            return Update(amazonClusterConfiguration);
         }
         //Update Cloud Virtualization Cluster Configurations
         [Route("iaas")]
@@ -207,8 +190,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateCloudVirtualizationConfigurations(CloudClusterVirtualization virClusterConfiguration)
         {
-            
-            return null;
+            return Update(virClusterConfiguration);
         }
         //Update Cloud MsOnline Cluster Configurations
         [Route("msonline")]
@@ -216,20 +198,25 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateCloudMsOnlineConfigurations(ClusterMsOnline msOnlineClusterConfiguration)
         {
-            
-            return null;
+            return Update(msOnlineClusterConfiguration);
         }
 
         //List cluster configurations by clusterID
         [Route("")]
         [HttpGet]
         public HttpResponseMessage ListClusterConfigurations([FromUri]ClusterConfigurationSearchDto searchDto)
-       
         {
-            
             // The search values are bound from the query string because of FromUri, not from a
             // body, so a GET with no query string still reaches this action.
-            return null;
+            return Request.ReturnOkResponse(_clusterConfigurationsTransaction.ListClusterConfigurations(searchDto));
+        }
+
+        /// <summary>
+        /// Every update stores the cluster of the role its settings type stands for.
+        /// </summary>
+        private HttpResponseMessage Update(ClusterConfigurationDto configuration)
+        {
+            return Request.ReturnOkResponse(_clusterConfigurationsTransaction.UpdateClusterConfigurations(configuration, ApiUserId));
         }
     }
 }

@@ -2,6 +2,7 @@ using Google.Authenticator;
 using BRARENEX.Common.Helpers;
 using BRARENEX.Common.Logging;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
+using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Models.Authentication;
 using BRARENEX.Workflow.Apis.Models.ClusterConfigurations;
 using BRARENEX.Workflow.Apis.Models.Shared;
@@ -53,6 +54,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
             IUserPermissionsTransaction userPermTransaction,
             IDiskUsageTransaction diskUsageTransaction, IBandWidthUsageTransaction bandWidthUsageTransaction, IUserTransaction userTransaction, ITokenTransaction tokenTransaction, IFormMandatoryFieldsTransaction formMandatoryFieldTransaction)
         {
+            _hcConfigurationsTransection = hcConfigurationsTransection;
+            _userPermTransaction = userPermTransaction;
+            _diskUsageTransaction = diskUsageTransaction;
+            _bandWidthUsageTransaction = bandWidthUsageTransaction;
+            _userTransaction = userTransaction;
+            _tokenTransaction = tokenTransaction;
+            _formMandatoryFieldTransaction = formMandatoryFieldTransaction;
         }
 
 
@@ -69,7 +77,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // metadata binds from the query string and defaults to true, so a caller has to send
             // metadata=false to leave it out of the response.
-            return null;
+            return Request.ReturnOkResponse(_diskUsageTransaction.GetDiskUsageSettings(metadata));
         }
 
         #endregion
@@ -85,7 +93,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // As with the disk settings, leaving out the metadata query value means it is
             // included.
-            return null;
+            return Request.ReturnOkResponse(_bandWidthUsageTransaction.GetBandwidthUsageSettings(metadata));
         }
 
         /// <summary>
@@ -98,7 +106,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // This shares the disk-usage-settings route with the GET action, and Web API picks
             // between them by HTTP verb alone.
-            return null;
+            return Request.ReturnOkResponse(_diskUsageTransaction.SaveDiskUsageSettings(settings, ApiUserId));
         }
 
         /// <summary>
@@ -109,7 +117,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("bandwidth-usage-settings"), ValidateModel, Audit("BandwidthUsageSettings", "SaveBandwidthUsageSettings")]
         public HttpResponseMessage SaveBandwidthUsageSettings(ConfigurationItemsInputDto settings)
         {
-            return null;
+            return Request.ReturnOkResponse(_bandWidthUsageTransaction.SaveBandwidthUsageSettings(settings, ApiUserId));
         }
 
         #endregion
@@ -123,7 +131,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("password-complexity")]
         public HttpResponseMessage GetPasswordComplexity(bool metadata = true)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetConfigurations(ConfigurationSectionsEnum.PasswordComplexity, metadata));
         }
 
         /// <summary>
@@ -136,7 +144,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Unlike the other save actions this one answers PUT, and its audit entry is filed
             // under DisplaySettings rather than a password category.
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.SaveConfigurations(ConfigurationSectionsEnum.PasswordComplexity, settings, ApiUserId));
         }
 
         #endregion
@@ -150,7 +158,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("general-settings")]
         public HttpResponseMessage GetGeneralSettings(bool metadata = true)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetConfigurations(ConfigurationSectionsEnum.GeneralSettings, metadata));
         }
 
         /// <summary>
@@ -161,7 +169,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("general-settings"), Audit("GeneralSettings", "SaveGeneralSettings"), ValidateModel]
         public HttpResponseMessage SaveGeneralSettings(ConfigurationItemsInputDto settings)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.SaveConfigurations(ConfigurationSectionsEnum.GeneralSettings, settings, ApiUserId));
         }
         #endregion
 
@@ -172,7 +180,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("additional-services")]
         public HttpResponseMessage GetAdditionalServices(bool metadata = true)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetConfigurations(ConfigurationSectionsEnum.AddionalServices, metadata));
         }
 
         /// <summary>
@@ -183,7 +191,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("additional-services"), Audit("AdditionalServicesSettings", "SaveAdditionalServices"), ValidateModel]
         public HttpResponseMessage SaveAdditionalServices(ConfigurationItemsInputDto settings)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.SaveConfigurations(ConfigurationSectionsEnum.AddionalServices, settings, ApiUserId));
         }
         #endregion
 
@@ -199,7 +207,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // accessType has no default, so Web API only selects this action when the query string
             // carries it; a request without it finds no matching action.
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetHostPanelAccess(accessType));
         }
 
         /// <summary>
@@ -209,7 +217,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("host-panel-access-conf")]
         public HttpResponseMessage HostPanelAccessConf()
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetHostPanelAccessConf());
         }
 
         /// <summary>
@@ -220,7 +228,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("host-panel-access-conf")]
         public HttpResponseMessage SaveHostPanelAccessConf(HostPanelAccessConfDto confDto)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.SaveHostPanelAccessConf(confDto, ApiUserId));
         }
 
         /// <summary>
@@ -231,7 +239,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("host-panel-access"), ValidateModel, Audit("Configurations", "PermitHostPanelAccess", customFieldValue: "input.Website")]
         public HttpResponseMessage PermitHostPanelAccess(HostPanelAccessListDto input)
         {
-            return null;
+            return Request.ReturnPostResponse(_hcConfigurationsTransection.PermitHostPanelAccess(input, ApiUserId));
         }
 
         /// <summary>
@@ -239,12 +247,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        [HttpDelete, Route("host-panel-access"), Audit("Configurations", "DeleteHostPanelAccess", "hostPanelAccessId")]
+        [HttpDelete, Route("host-panel-access"), Audit("Configurations", "DeleteHostPanelAccess", "input.HostPanelAccessId")]
         public HttpResponseMessage DeleteHostPanelAccess([FromBody] HostPanelAccessDeleteDto input)
         {
             // [FromBody] makes Web API read the DELETE request's body, so a client or proxy that
             // strips bodies from DELETE requests leaves input without its values.
-            return null;
+            _hcConfigurationsTransection.DeleteHostPanelAccess(input == null ? 0 : input.HostPanelAccessId, ApiUserId);
+            return Request.ReturnOkResponse(input);
         }
 
         #endregion
@@ -257,7 +266,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("auth-setting-types")]
         public HttpResponseMessage GetAuthSettingTypes()
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetAuthSettingTypes());
         }
 
         /// <summary>
@@ -266,7 +275,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("auth-setting-types/active")]
         public HttpResponseMessage GetActiveAuthSettingType()
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetActiveAuthSettingType());
         }
 
         /// <summary>
@@ -279,7 +288,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // sectionName comes from the query string, and metadata falls back to true when it is
             // absent.
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetAuthSettings(sectionName, metadata));
         }
 
         /// <summary>
@@ -293,7 +302,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // authType is read from the query string, while settings comes from the body; the two
             // parts of one request have to agree.
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.SaveAuthSettings(settings, authType, ApiUserId));
         }
 
         /// <summary>
@@ -304,7 +313,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("verify-auth-settings"), ValidateModel, Audit("AuthSettings", "VerifyAuthSettings")]
         public HttpResponseMessage VerifyAuthSettings(VerifyAuthSettingsDto settings)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.VerifyAuthSettings(settings));
         }
 
         #endregion
@@ -318,7 +327,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("device-notifications")]
         public HttpResponseMessage GetDeviceNotificationSetting()
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetConfigurations(ConfigurationSectionsEnum.DeviceNotification, true));
         }
 
         /// <summary>
@@ -329,7 +338,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("device-notifications"), ValidateModel, Audit("Configurations", "SaveDeviceNotificationSetting")]
         public HttpResponseMessage SaveDeviceNotificationSetting(ConfigurationItemsInputDto settings)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.SaveConfigurations(ConfigurationSectionsEnum.DeviceNotification, settings, ApiUserId));
         }
         #endregion
 
@@ -341,7 +350,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("2fa/settings")]
         public HttpResponseMessage Get2FactorAuthSettings()
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetConfigurations(ConfigurationSectionsEnum.TwoFactorAuthSettings, true));
         }
 
         /// <summary>
@@ -352,7 +361,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("2fa/types")]
         public HttpResponseMessage Get2FactorAuthTypes(bool isActive = false)
         {
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.Get2FactorAuthTypes(isActive));
         }
 
         /// <summary>
@@ -363,7 +372,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The route combines with the class prefix to give panel-conf/2fa/settings, which the
             // GET action above also uses with a different verb.
-            return null;
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.Save2FactorAuthSettings(settings.ActiveTypes, ToConfigurationItemsInput(new { settings.IsEnabled }), ApiUserId));
         }
 
         /// <summary>
@@ -372,7 +381,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("2fa/user-settings")]
         public HttpResponseMessage GetUser2FASettings()
         {
-            return null;
+            return Request.ReturnOkResponse(_userTransaction.GetUser2FASettings(ApiUserId));
         }
 
         /// <summary>
@@ -385,7 +394,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The audit custom field "settings.AuthType" matches this parameter's name and
             // property path, so renaming either one should be mirrored there.
-            return null;
+            return Request.ReturnOkResponse(_userTransaction.SaveUser2FASettings(settings, ApiUserId));
         }
 
         /// <summary>
@@ -394,7 +403,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("2fa/auth-app-settings")]
         public HttpResponseMessage GenerateAuthAppConf()
         {
-            return null;
+            return Request.ReturnOkResponse(_userTransaction.GenerateAuthAppConf(ApiUserId));
         }
 
         /// <summary>
@@ -406,7 +415,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // authToken has no default, so a request without it in the query string does not match
             // this action.
-            return null;
+            var user = _tokenTransaction.GetUserByToken(authToken);
+            return user == null ? Unauthorized("Unknown token.", 10001010) : Request.ReturnOkResponse(new { _userTransaction.GetUser2FASettings(user.Id).AuthType });
         }
 
         /// <summary>
@@ -416,7 +426,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, Route("2fa/settings/auth-app/otp"), ValidateModel]
         public HttpResponseMessage VerifyOTP(TwoFASettingDto input)
         {
-            return null;
+            return Request.ReturnOkResponse(_userTransaction.VerifyOTP(input, ApiUserId));
         }
 
         /// <summary>
@@ -429,7 +439,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The audit custom field "authtype" matches this parameter's name exactly, lower case
             // included, so a rename should be mirrored in the attribute.
-            return null;
+            return Request.ReturnOkResponse(new { Email = _userTransaction.SendVerificationCode(authtype, ApiUserId) });
         }
         #endregion
 
@@ -443,7 +453,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Being private, this method is never exposed as an action, because Web API only
             // routes public methods.
-            return null;
+            return new ConfigurationItemsInputDto
+            {
+                Items = configurationItems.GetType().GetProperties()
+                    .Select(p => new ConfigurationItemDto { Name = p.Name, Value = System.Convert.ToString(p.GetValue(configurationItems)) }).ToList()
+            };
         }
 
         /// <summary>
@@ -454,7 +468,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // formName is taken from the route segment, so it is always present when this action
             // is reached, though it may hold any text.
-            return null;
+            return Request.ReturnOkResponse(_formMandatoryFieldTransaction.GetAllMandatoryFields(formName));
         }
     }
 }

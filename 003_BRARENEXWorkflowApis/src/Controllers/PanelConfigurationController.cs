@@ -36,7 +36,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         public HttpResponseMessage GetPanelConfigurations(string serverRoleType, string platform = "")
         {
-            return null;
+            var configuration = _clusterConfigurationTransaction.GetPanelConfigurations(serverRoleType, platform);
+            return configuration == null ? Request.CreateErrorResponse(System.Net.HttpStatusCode.NotFound, "No " + serverRoleType + " cluster is configured" + (platform == "" ? "" : " on " + platform) + ".")
+                : Request.CreateResponse(configuration);
         }
 
     }

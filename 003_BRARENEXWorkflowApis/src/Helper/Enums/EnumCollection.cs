@@ -9,39 +9,43 @@ namespace BRARENEX.Workflow.Apis.Helper.Enums
     public static class ConfigurationSectionsEnum
     {
         /// <summary>
-        /// Despite the Enum suffix these are plain static strings: null until assigned, shared
-        /// process-wide, and not usable as switch case labels.
+        /// Despite the Enum suffix these are plain static strings, each holding its own name, and not
+        /// usable as switch case labels. The settings of a section are the store's configuration
+        /// items under that name.
         /// </summary>
-        public static string DisplaySettings;
-        public static string DiskUsageSettings;
-        public static string GeneralSettings;
-        public static string BandwidthUsageSettings;
-        public static string ClusterWindowsWeb;
-        public static string ClusterWindowsFtp;
-        public static string ClusterWindowsDns;
-        public static string ClusterWindowsMail;
-        public static string ClusterWindowsExchange;
-        public static string ClusterWindowsDatabase;
-        public static string ClusterWindowsSharepoint;
-        public static string ClusterWindowsBlackBerry;
-        public static string ClusterWindowsCrm;
-        public static string ClusterWindowsVirtualization;
-        public static string ClusterWindowsCommunication;
-        public static string ClusterLinuxWeb;
-        public static string ClusterLinuxFtp;
-        public static string ClusterLinuxDns;
-        public static string ClusterLinuxMail;
-        public static string ClusterLinuxDatabase;
-        public static string ClusterLinuxVirtualization;
-        public static string ClusterIaasVirtualization;
-        public static string ClusterMsOnlineOffice365;
-        public static string PasswordComplexity;
-        public static string VmWebSetting;
-        public static string AddionalServices;
-        public static string HybridSettings;
-        public static string O365NotificationSettings;
-        public static string DeviceNotification;
-        public static string TwoFactorAuthSettings;
+        public static string DisplaySettings = "DisplaySettings";
+        public static string DiskUsageSettings = "DiskUsageSettings";
+        public static string GeneralSettings = "GeneralSettings";
+        public static string BandwidthUsageSettings = "BandwidthUsageSettings";
+        public static string ClusterWindowsWeb = "ClusterWindowsWeb";
+        public static string ClusterWindowsFtp = "ClusterWindowsFtp";
+        public static string ClusterWindowsDns = "ClusterWindowsDns";
+        public static string ClusterWindowsMail = "ClusterWindowsMail";
+        public static string ClusterWindowsExchange = "ClusterWindowsExchange";
+        public static string ClusterWindowsDatabase = "ClusterWindowsDatabase";
+        public static string ClusterWindowsSharepoint = "ClusterWindowsSharepoint";
+        public static string ClusterWindowsBlackBerry = "ClusterWindowsBlackBerry";
+        public static string ClusterWindowsCrm = "ClusterWindowsCrm";
+        public static string ClusterWindowsVirtualization = "ClusterWindowsVirtualization";
+        public static string ClusterWindowsCommunication = "ClusterWindowsCommunication";
+        public static string ClusterLinuxWeb = "ClusterLinuxWeb";
+        public static string ClusterLinuxFtp = "ClusterLinuxFtp";
+        public static string ClusterLinuxDns = "ClusterLinuxDns";
+        public static string ClusterLinuxMail = "ClusterLinuxMail";
+        public static string ClusterLinuxDatabase = "ClusterLinuxDatabase";
+        public static string ClusterLinuxVirtualization = "ClusterLinuxVirtualization";
+        public static string ClusterIaasVirtualization = "ClusterIaasVirtualization";
+        public static string ClusterMsOnlineOffice365 = "ClusterMsOnlineOffice365";
+        public static string PasswordComplexity = "PasswordComplexity";
+        public static string VmWebSetting = "VmWebSetting";
+        public static string AddionalServices = "AddionalServices";
+        public static string HybridSettings = "HybridSettings";
+        public static string O365NotificationSettings = "O365NotificationSettings";
+        public static string DeviceNotification = "DeviceNotification";
+        public static string TwoFactorAuthSettings = "TwoFactorAuthSettings";
+        public static string ClusterRemoteVirtualization = "ClusterRemoteVirtualization";
+        public static string ClusterActiveDirectory = "ClusterActiveDirectory";
+        public static string ClusterAmazon = "ClusterAmazon";
     }
 
     public static class RolePermissionsEnumExtensions
@@ -82,10 +86,10 @@ namespace BRARENEX.Workflow.Apis.Helper.Enums
     public class RolesEnum
     {
         /// <summary>
-        /// Both read null until assigned; the class is not static, but every instance shares these
-        /// values.
+        /// The platforms of the cluster roles; the class is not static, but every instance shares
+        /// these values.
         /// </summary>
-        public static string WindowsRoles;
-        public static string LinuxRoles;
+        public static string WindowsRoles = "Windows";
+        public static string LinuxRoles = "Linux";
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
-using BRARENEX.Workflow.Apis.Models.Customer;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 
@@ -22,11 +21,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         public ServiceResult<List<ConfigurationItemDto>> GetUserNotificationSettingsAsync(int ownerId, string email, bool metadata)
         {
-            var settings = DataStore.Where<ConfigurationItemDto>(c => c.OwnerId == ownerId);
+            var section = ConfigurationSectionsEnum.O365NotificationSettings;
+            var settings = DataStore.Where<ConfigurationItemDto>(c => c.Section == section && c.OwnerId == ownerId);
             if (metadata)
             {
-                settings.AddRange(DataStore.Where<ConfigurationItemDto>(c => c.OwnerId == 0 && settings.All(s => s.ServiceId != c.ServiceId))
-                    .Select(c => new ConfigurationItemDto { OwnerId = ownerId, EmailAccountId = email, IsActive = c.IsActive, ServiceId = c.ServiceId, ServiceName = c.ServiceName }));
+                settings.AddRange(DataStore.Where<ConfigurationItemDto>(c => c.Section == section && c.OwnerId == 0 && settings.All(s => s.ServiceId != c.ServiceId))
+                    .Select(c => new ConfigurationItemDto { Section = section, OwnerId = ownerId, EmailAccountId = email, IsActive = c.IsActive, ServiceId = c.ServiceId, ServiceName = c.ServiceName }));
             }
             return ServiceResult.Ok(settings);
         }
@@ -37,20 +37,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("Settings of an owner are needed.", ErrorCodes.InvalidData);
             }
-            foreach (var item in settings.Items)
-            {
-                var stored = DataStore.Find<ConfigurationItemDto>(c => c.OwnerId == item.OwnerId && c.ServiceId == item.ServiceId);
-                item.Id = stored == null ? 0 : stored.Id;
-                if (stored == null)
-                {
-                    DataStore.Insert(item);
-                }
-                else
-                {
-                    DataStore.Update(item);
-                }
-            }
-            return settings.Items;
+            settings.Items.ForEach(i => i.Section = ConfigurationSectionsEnum.O365NotificationSettings);
+            return ConfigurationItems.Save(settings.Items, i => DataStore.Find<ConfigurationItemDto>(c => c.Section == i.Section && c.OwnerId == i.OwnerId && c.ServiceId == i.ServiceId));
         }
     }
 }

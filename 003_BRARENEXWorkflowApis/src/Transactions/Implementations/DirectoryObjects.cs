@@ -125,11 +125,25 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             });
         }
 
+        /// <summary>
+        /// The password must meet the saved password complexity.
+        /// </summary>
         public static void CheckPassword(string password)
         {
-            if (string.IsNullOrEmpty(password) || password.Length < 8)
+            var rules = ConfigurationItems.Values(ConfigurationSectionsEnum.PasswordComplexity);
+            var kinds = new Dictionary<string, Func<char, bool>>
             {
-                throw new SystemLevelException("The password must have 8 characters or more.", ErrorCodes.InvalidData);
+                { "RequireUppercase", char.IsUpper }, { "RequireLowercase", char.IsLower }, { "RequireDigit", char.IsDigit }, { "RequireSpecialCharacter", c => !char.IsLetterOrDigit(c) }
+            };
+            string text;
+            int length;
+            bool required;
+            length = rules.TryGetValue("MinLength", out text) && int.TryParse(text, out length) ? length : 8;
+            password = password ?? "";
+            var missing = kinds.Where(k => rules.TryGetValue(k.Key, out text) && bool.TryParse(text, out required) && required && !password.Any(k.Value)).Select(k => k.Key).ToList();
+            if (password.Length < length || missing.Count > 0)
+            {
+                throw new SystemLevelException("The password must have " + length + " characters or more" + (missing.Count == 0 ? "" : " and meet " + string.Join(", ", missing)) + ".", ErrorCodes.InvalidData);
             }
         }
 

@@ -13,7 +13,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// <summary>
     /// Users, their tokens and their permissions, over the store.
     /// </summary>
-    public class UserTransaction : IUserTransaction, ITokenTransaction, IUserPermissionsTransaction
+    public partial class UserTransaction : IUserTransaction, ITokenTransaction, IUserPermissionsTransaction
     {
         public UserDto GetUserDetails(int userId)
         {

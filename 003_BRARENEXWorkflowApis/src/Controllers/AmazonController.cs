@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
+using BRARENEX.Workflow.Apis.Models;
 using BRARENEX.Workflow.Apis.Models.Amazon;
 using BRARENEX.Workflow.Apis.Results.Exceptions;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;

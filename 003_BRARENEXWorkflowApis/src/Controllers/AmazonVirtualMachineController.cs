@@ -1,7 +1,6 @@
 using BRARENEX.Common.Constants;
 using BRARENEX.Common.Helpers;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
-using BRARENEX.Workflow.Apis.Managers.Interfaces;
 using BRARENEX.Workflow.Apis.Models.CloudVirtualization;
 using BRARENEX.Workflow.Apis.Models.SnapShot;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
@@ -10,12 +9,8 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using BRARENEX.Common.Logging;
-using BRARENEX.Common.Managers;
 using BRARENEX.Common.Models;
-using BRARENEX.Provisioning.BusinessLogicLayer.Infrastructure;
-using BRARENEX.Provisioning.BusinessLogicLayer.Infrastructure.Interfaces;
 using BRARENEX.Provisioning.Endpoints.Base;
-using BRARENEX.Provisioning.Endpoints.CloudVm;
 using BRARENEX.Workflow.Amazon;
 
 namespace BRARENEX.Workflow.Apis.Controllers
@@ -147,8 +142,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
                     var admin = _userTransaction.GetUserDetails(amazonVm.Organization.CreatedBy);
 
-                    _emailHelperTransaction.SendVmTransferMail(admin.Company.ProvisioningFromEmail, ownerInfo.UserEmail,
-                        ownerInfo.FirstName + " " + ownerInfo.LastName, amazonVm.DisplayName);
+                    _emailHelperTransaction.SendVmTransferMail(admin.Email, ownerInfo.Email,
+                        ownerInfo.UserName, amazonVm.DisplayName);
                 }
 
                 return Ok();
@@ -171,8 +166,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             _userPermissionTransaction
                 .ValidateUserPermission(
                     vmDto.OrganizationId,
-                    Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName,
-                        ControllerContext.ControllerDescriptor.ActionName));
+                    BRARENEX.Common.Helpers.Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName,
+                        ActionContext.ActionDescriptor.ActionName));
 
             return vmDto == null
                 ? CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest)
@@ -203,7 +198,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var output = _amazonvirtualMachinesTransaction.DeleteAmazonVm(virtualMachineId, ConditionalApiUserId);
 
             if (output == EndpointResult.VmLocked)
-                return CreateErrorResponse(HttpStatusCode.Locked, GlobalConstants.Messages.LockedVm);
+                return CreateErrorResponse((HttpStatusCode)423, GlobalConstants.Messages.LockedVm);
 
             if (output == EndpointResult.Success)
             {
@@ -232,8 +227,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             _userPermissionTransaction
                 .ValidateUserPermission(searchDto.OrganizationId,
-                    Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName,
-                        ControllerContext.ControllerDescriptor.ActionName));
+                    BRARENEX.Common.Helpers.Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName,
+                        ActionContext.ActionDescriptor.ActionName));
 
             return Ok(_amazonvirtualMachinesTransaction.GetAmazonVmList(searchDto, ApiUserId, ConditionalApiUserId));
         }
@@ -248,7 +243,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{virtualMachineId:int:min(1)}/snapshots")]
         public HttpResponseMessage ListAmazonSnapShots(int virtualMachineId)
         {
-            return Ok();
+            return Ok(_amazonvirtualMachinesTransaction.GetSnapShots(virtualMachineId));
         }
 
         /// <summary>
@@ -261,20 +256,24 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "TakeAmazonSnapShot", "virtualMachineId", "input.VirtualMachineName")]
         public HttpResponseMessage TakeAmazonSnapShot(int virtualMachineId, CloudSnapShotDetailDto snapshot)
         {
-            return Ok();
+            return Ok(_amazonvirtualMachinesTransaction.TakeSnapShot(virtualMachineId, snapshot));
         }
 
         /// <summary>
         /// Apply Amazon SnapShot
         /// </summary>
         /// <param name="virtualMachineId">Amazon VirtualMachine Id</param>
+        /// <param name="snapShotId">Amazon SnapShot Id</param>
         /// <param name="snapshot">Amazon Snapshot model</param>
         /// <returns>SnapShot Id</returns>
         [ValidateModel, HttpPut, Route("{virtualMachineId:int:min(1)}/snapshots/{snapShotId}"),
          Audit("AmazonVirtualMachines", "ApplyAmazonSnapShot", "virtualMachineId", "input.VirtualMachineName")]
-        public HttpResponseMessage ApplyAmazonSnapShot(int virtualMachineId, CloudSnapShotDetailDto snapshot)
+        public HttpResponseMessage ApplyAmazonSnapShot(int virtualMachineId, int snapShotId, CloudSnapShotDetailDto snapshot)
         {
-            return Ok();
+            var output = _amazonvirtualMachinesTransaction.ApplySnapShot(virtualMachineId, snapShotId);
+            return output == EndpointResult.Success
+                ? Ok()
+                : CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
         }
 
         /// <summary>
@@ -286,7 +285,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
          HttpGet, Route("snapshots/{snapShotId:int:min(1)}")]
         public HttpResponseMessage GetAmazonSnapShotDetail(int snapShotId)
         {
-            return Ok();
+            var snapshot = _amazonvirtualMachinesTransaction.GetSnapShotById(snapShotId);
+            return snapshot == null
+                ? CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest)
+                : Ok(snapshot);
         }
 
         /// <summary>
@@ -299,7 +301,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "DeleteAmazonSnapShot", "virtualMachineId", "")]
         public HttpResponseMessage DeleteAmazonSnapShot(int virtualMachineId, int snapshotId)
         {
-            return Ok();
+            var output = _amazonvirtualMachinesTransaction.DeleteSnapShot(virtualMachineId, snapshotId);
+            return output == EndpointResult.Success
+                ? Ok()
+                : CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
         }
         #endregion
 
@@ -393,8 +398,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
                 var admin = _userTransaction.GetUserDetails(amazonVm.Organization.CreatedBy);
 
-                _emailHelperTransaction.SendVmTransferMail(admin.Company.ProvisioningFromEmail, ownerInfo.UserEmail,
-                    ownerInfo.FirstName + " " + ownerInfo.LastName, amazonVm.DisplayName);
+                _emailHelperTransaction.SendVmTransferMail(admin.Email, ownerInfo.Email,
+                    ownerInfo.UserName, amazonVm.DisplayName);
 
                 return Ok();
             }
@@ -409,7 +414,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{virtualMachineId:int:min(1)}/state", Name = "GetAmazonVirtualMachineCurrentState")]
         public HttpResponseMessage GetAmazonVirtualMachineCurrentState(int virtualMachineId)
         {
-            return Ok();
+            return Ok(_amazonvirtualMachinesTransaction.GetVmCurrentState(virtualMachineId));
         }
         #endregion
 
@@ -436,7 +441,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             }
             catch (System.Exception exception)
             {
-                Logger.Error(FailedReason.ApiEceptionMessage(Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName, ControllerContext.ControllerDescriptor.ActionName), exception), exception);
+                Logger.Error(FailedReason.ApiEceptionMessage(BRARENEX.Common.Helpers.Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName, ActionContext.ActionDescriptor.ActionName), exception), exception);
                 return Ok("Invalid private key");
             }
 
@@ -444,7 +449,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var amazonVmPassword = awsActions.GetDecryptedCloudPassword(vm.OsCloudTemplate.ExportScript.Login, vm.InstanceId,
                 vm.VirtualMachineImage.Created, decodedPrivateKey);
 
-            Logger.Error(FailedReason.Password(Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName, ControllerContext.ControllerDescriptor.ActionName),vm.InstanceId,ConditionalApiUserId,vm.VirtualMachineImage.Created,"******"));
+            Logger.Error(FailedReason.Password(BRARENEX.Common.Helpers.Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName, ActionContext.ActionDescriptor.ActionName),vm.InstanceId,ConditionalApiUserId,vm.VirtualMachineImage.Created,"******"));
 
             return Ok(amazonVmPassword);
 

@@ -4,7 +4,6 @@ using AutoMapper;
 using BRARENEX.Common;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
 using BRARENEX.Workflow.Apis.Common;
-using BRARENEX.Workflow.Apis.Common.Language;
 using BRARENEX.Workflow.Apis.Models;
 using BRARENEX.Workflow.Apis.Models.Ticket;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
@@ -26,7 +25,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         public TicketsController(IUserPermissionsTransaction userPermTransaction, ITicketTransaction ticketsTransaction,
             IEmailHelperTransaction emailHelperTransaction, IUserTransaction userTransaction)
-        {            
+        {
+            _userPermisionsTransaction = userPermTransaction;
+            _ticketsTransaction = ticketsTransaction;
+            _emailHelperTransaction = emailHelperTransaction;
+            _userTransaction = userTransaction;
         }
 
         #region Summary/Stats
@@ -39,8 +42,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         [ValidateModel]
         public HttpResponseMessage GetAllStats()
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetAllStats(ConditionalApiUserId));
         }
 
         #endregion
@@ -51,8 +54,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         [ValidateModel]
         public HttpResponseMessage GetAllTickets([FromUri] TicketSearchDto input)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetAllTickets(input, ConditionalApiUserId));
         }
 
         /// <summary>
@@ -62,16 +65,17 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{ticketId:int:min(1)}")]
         [HttpGet]
         public HttpResponseMessage GetTicketDetail(int ticketId)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetTicketDetail(ticketId, ConditionalApiUserId));
         }
 
         [Route("{ticketId:int:min(1)}")]
         [HttpDelete]
         [Audit("Tickets", "DeleteTicket", "ticketId","")]
         public HttpResponseMessage DeleteTicket(int ticketId)
-        {            
-            return null;
+        {
+            _ticketsTransaction.DeleteTicket(ticketId, ConditionalApiUserId);
+            return Ok();
         }
 
         [Route("")]
@@ -79,16 +83,19 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         [Audit("Tickets", "AddTicket", "", "input.Subject")]
         public HttpResponseMessage AddTicket(TicketDto input)
-        {            
-            return null;
+        {
+            var ticket = _ticketsTransaction.AddTicket(input, ApiUserId);
+            _emailHelperTransaction.SendTicketMail(_userTransaction.GetUserDetails(ticket.UserId).Email, ticket.TicketNumber, ticket.Subject,
+                "Your ticket is open:\r\n\r\n" + ticket.Description);
+            return Ok(ticket);
         }
 
         [Route("{ticketId:int:min(1)}")]
         [HttpPut]
         [Audit("Tickets", "UpdateTicket", "", "input.TicketNumber")]
-        public HttpResponseMessage UpdateTicket(TicketDto input)
-        {            
-            return null;
+        public HttpResponseMessage UpdateTicket(int ticketId, TicketDto input)
+        {
+            return Ok(_ticketsTransaction.UpdateTicket(ticketId, input, ConditionalApiUserId));
         }
 
 
@@ -101,16 +108,20 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         [Audit("Tickets", "ReplyTicket","input.TicketResponseId", "")]
         public HttpResponseMessage ReplyTicket(int ticketId, TicketResponseDto input)
-        {            
-            return null;
+        {
+            var reply = _ticketsTransaction.ReplyTicket(ticketId, input, ApiUserId, ConditionalApiUserId);
+            var ticket = _ticketsTransaction.GetTicketDetail(ticketId, ConditionalApiUserId);
+            _emailHelperTransaction.SendTicketMail(_userTransaction.GetUserDetails(ticket.UserId).Email, ticket.TicketNumber, ticket.Subject,
+                "A reply to your ticket:\r\n\r\n" + reply.Message);
+            return Ok(reply);
         }
 
         [Route("{ticketId:int:min(1)}/replies")]
         [HttpGet]
         [ValidateModel]
         public HttpResponseMessage GetTicketReply(int ticketId)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetTicketReply(ticketId, ConditionalApiUserId));
         }
 
         #endregion
@@ -126,30 +137,31 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         [Audit("Tickets", "AddCategory","", "input.DisplayName")]
         public HttpResponseMessage AddCategory(CategoryDto input)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.AddCategory(input));
         }
 
         [Route("~/panel-conf/tickets/categories/{categoryId:int:min(1)}")]
         [HttpDelete]
         [Audit("Tickets", "DeleteCategory", "", "input.DisplayName")]
         public HttpResponseMessage DeleteCategory(int categoryId)
-        {            
-            return null;
+        {
+            _ticketsTransaction.DeleteCategory(categoryId);
+            return Ok();
         }
 
         [Route("~/panel-conf/tickets/categories")]
         [HttpGet]
         public HttpResponseMessage GetAllCategory()
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetAllCategory());
         }
 
         [Route("~/panel-conf/tickets/categories/{categoryId:int:min(1)}")]
         [HttpGet]
         public HttpResponseMessage GetCategoryDetail(int categoryId)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetCategoryDetail(categoryId));
         }
 
 
@@ -157,9 +169,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         [Audit("Tickets", "UpdateCategory", "", "input.DisplayName")]
         [ValidateModel]
-        public HttpResponseMessage UpdateCategory(CategoryDto input)
-        {            
-            return null;
+        public HttpResponseMessage UpdateCategory(int categoryId, CategoryDto input)
+        {
+            return Ok(_ticketsTransaction.UpdateCategory(categoryId, input));
         }
 
 
@@ -171,9 +183,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         [ValidateModel]
         [Audit("Tickets", "AddTicketAttachment", "input.TicketId","")]
-        public HttpResponseMessage AddTicketAttachment(AttachmentsDto input)
-        {            
-            return null;
+        public HttpResponseMessage AddTicketAttachment(int ticketId, AttachmentsDto input)
+        {
+            return Ok(_ticketsTransaction.AddTicketAttachment(ticketId, input, ConditionalApiUserId));
         }
 
         /// <summary>
@@ -183,8 +195,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{TicketId:int:min(1)}/attachments")]
         [HttpGet]
         public HttpResponseMessage GetAllAttachments(int ticketId)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetAllAttachments(ticketId, ConditionalApiUserId));
         }
 
         /// <summary>
@@ -194,8 +206,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{TicketId:int:min(1)}/attachments/{AttachmentId:int:min(1)}")]
         [HttpGet]
         public HttpResponseMessage GetAttachmentDetail(int ticketId, int attachmentId)
-        {            
-            return null;
+        {
+            return Ok(_ticketsTransaction.GetAttachmentDetail(ticketId, attachmentId, ConditionalApiUserId));
         }
 
 

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Net;
+using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using Newtonsoft.Json.Linq;
 
@@ -12,6 +15,16 @@ namespace BRARENEX.Workflow.Apis.Models
 
     public static class ObjectUtil
     {
+        /// <summary>
+        /// The status each error code answers with.
+        /// </summary>
+        public static readonly Dictionary<string, HttpStatusCode> HttpStatusCodeDictionary = new Dictionary<string, HttpStatusCode>
+        {
+            { ErrorCodes.AuthenticationFailed, HttpStatusCode.Unauthorized },
+            { ErrorCodes.NotFound, HttpStatusCode.NotFound },
+            { ErrorCodes.PreconditionFailed, HttpStatusCode.PreconditionFailed }
+        };
+
         /// <summary>
         /// The object itself when it is a T, else its data read into a T.
         /// </summary>

@@ -99,13 +99,13 @@ namespace BRARENEX.Common.Helpers
         }
 
         /// <summary>
-        /// Sends a mail from the panel by the smtp settings of the configuration, into App_Data/mail
-        /// where they name no pickup directory.
+        /// Sends a mail from the panel (or the sender given) by the smtp settings of the
+        /// configuration, into App_Data/mail where they name no pickup directory.
         /// </summary>
-        public static void Send(string to, string subject, string body)
+        public static void Send(string to, string subject, string body, string from = null)
         {
             using (var client = new SmtpClient())
-            using (var message = new MailMessage(O365Constants.NotificationSender, to, subject, body))
+            using (var message = new MailMessage(from ?? O365Constants.NotificationSender, to, subject, body))
             {
                 var directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, client.PickupDirectoryLocation ?? "App_Data/mail");
                 Directory.CreateDirectory(directory);

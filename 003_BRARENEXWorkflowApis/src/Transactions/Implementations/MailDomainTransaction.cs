@@ -17,7 +17,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// Mail domains of customers on the mail server, and the domains' mailboxes (by address, with
     /// their aliases) and lists (by address) there.
     /// </summary>
-    public class MailDomainTransaction : IMailDomainTransaction, IWebsitesTransaction, IDnsTransaction, IApplicationsTransaction, ICResourceTransaction, IProviderTransaction
+    public class MailDomainTransaction : IMailDomainTransaction, IWebsitesTransaction, IDnsTransaction, IApplicationsTransaction
     {
         private static List<Dictionary<string, object>> Run(string command, object parameters)
         {

@@ -21,6 +21,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public const string Office365 = "Office 365";
         public const string MailServer = "Mail Server";
         public const string DomainRegistry = "Domain Registry";
+        public const string Aws = "AWS EC2";
 
         public static Server ServerOf(string role)
         {

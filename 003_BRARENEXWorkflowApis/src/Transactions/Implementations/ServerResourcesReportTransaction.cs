@@ -3,6 +3,7 @@ using System.Linq;
 using BRARENEX.Common.Helpers;
 using BRARENEX.DAL;
 using BRARENEX.DAL.Models;
+using BRARENEX.Provisioning.Endpoints.Base;
 using BRARENEX.Workflow.Apis.Helper;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
@@ -52,6 +53,13 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public Server GetServer(int serverId)
         {
             return DataStore.Find<Server>(serverId);
+        }
+
+        public EndpointResult ValidateServerRole(int virtualMachineId, List<int> roleIds)
+        {
+            return roleIds.Any(id => DataStore.Where<ServerRoleDto>(r => r.ServerRoleId == id).Count > 1)
+                ? EndpointResult.RoleUsedMultipleTime
+                : EndpointResult.Success;
         }
 
         /// <summary>

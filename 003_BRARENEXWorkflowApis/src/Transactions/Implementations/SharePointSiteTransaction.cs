@@ -19,7 +19,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// The organizations' SharePoint sites and their users, who are directory users of the
     /// site's organization.
     /// </summary>
-    public class SharePointSiteTransaction : ISharePointSiteTransaction, ISharePointServerTransaction, IEmailHelperTransaction
+    public class SharePointSiteTransaction : ISharePointSiteTransaction, ISharePointServerTransaction
     {
         /// <summary>
         /// Takes a site that exists on the SharePoint server into the named organization of the

@@ -3,6 +3,7 @@ using System.Linq;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
+using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.User;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
@@ -70,6 +71,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             if (!HasPermission(apiUserId, action.ToFriendlyString()))
             {
                 throw new SystemLevelException("The user does not hold " + action.ToFriendlyString() + ".", ErrorCodes.InvalidAccess);
+            }
+        }
+
+        public void ValidateUserPermission(int organizationId, string actionName)
+        {
+            if (DataStore.Find<OrganizationDto>(organizationId) == null)
+            {
+                throw new SystemLevelException(actionName + ": organization " + organizationId + " not found.", ErrorCodes.NotFound);
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BRARENEX.Workflow.Apis.Models.CloudVirtualization;
 using BRARENEX.Workflow.Apis.Models.MailDomain;
 using BRARENEX.Workflow.Apis.Models.Shared;
 
@@ -49,9 +50,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 
     public interface ICResourceTransaction
     {
+        /// <summary>
+        /// Counts what the user took of the policy's resources.
+        /// </summary>
+        void AddFeatureUsage(string policy, int apiUserId, int quantity);
     }
 
+    /// <summary>
+    /// The cloud providers and their machine templates.
+    /// </summary>
     public interface IProviderTransaction
     {
+        ProviderDto GetProviderById(int providerId);
+        CloudOsTemplateDto GetCloudOsTemplateById(int cloudOsTemplateId);
+        ExportScriptDto GetExportScriptById(int exportScriptId, int apiUserId);
+        CloudTemplateDto GetCloudTemplateById(int cloudTemplateId);
     }
 }

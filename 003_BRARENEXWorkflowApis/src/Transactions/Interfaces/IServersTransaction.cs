@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BRARENEX.Common.Helpers;
 using BRARENEX.DAL.Models;
+using BRARENEX.Provisioning.Endpoints.Base;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.Shared;
@@ -26,6 +27,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         ProcessResult<List<ExchangePolicyResultDto>> GetExchangePolicyByOrganization(int organizationId);
 
         Server GetServer(int serverId);
+
+        /// <summary>
+        /// RoleUsedMultipleTime when a role of the machine is held by more than one server.
+        /// </summary>
+        EndpointResult ValidateServerRole(int virtualMachineId, List<int> roleIds);
 
         /// <summary>
         /// The account the panel signs in to the server with.

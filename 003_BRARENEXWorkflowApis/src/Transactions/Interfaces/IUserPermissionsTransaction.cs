@@ -25,6 +25,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         void ValidateUserPermissionRights(int apiUserId, UsersPermissions action);
 
         /// <summary>
+        /// Refuses (NotFound) an action on an organization that does not exist; the panel holds
+        /// no finer rights per action.
+        /// </summary>
+        void ValidateUserPermission(int organizationId, string actionName);
+
+        /// <summary>
         /// The user who manages the owner's registrant for it: the administrator.
         /// </summary>
         int GetConditionalApiUserId(int ownerId, int registrantId);

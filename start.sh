@@ -2,6 +2,14 @@
 # Builds the program and serves it on 127.0.0.1:PORT (default 8080): fastcgi-mono-server4 runs the
 # web root, nginx passes the requests to it. Both stay in the foreground; Ctrl-C stops both.
 set -e
+# The database server (seeded as db-01): MariaDB, installed when missing and started when not
+# running, with the panel's login. "./start.sh database" does only this.
+if ! command -v mysqld >/dev/null; then
+    apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
+fi
+mysqladmin ping --silent 2>/dev/null || service mariadb start
+mysql -e "CREATE USER IF NOT EXISTS 'panel'@'localhost' IDENTIFIED BY 'Panel-Db-1'; GRANT ALL PRIVILEGES ON *.* TO 'panel'@'localhost' WITH GRANT OPTION"
+[ "$1" != database ] || exit 0
 PORT=${1:-8080}
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 WEBROOT="$ROOT/002_BRARENEXRushApi/src/BRARENEX.Rush.Api"

@@ -26,7 +26,7 @@ namespace BRARENEX.Tests
 
                 var details = api.Get("organizations/" + id);
                 var roles = details["OrganizationStats"]["ResourceDetails"]["ServerResourcesDetails"]["ServerResourceRoles"];
-                Assert.Equal(7, roles.Count());
+                Assert.Equal(8, roles.Count());
                 Assert.Equal(2, roles.Count(r => (bool)r["IsAssigned"]));
                 Assert.Equal("", (string)roles[0]["Name"]);
                 Assert.Equal("exchange-01", (string)details["ServerResourceReports"].Single(r => (string)r["RoleName"] == "Exchange")["ServerName"]);

@@ -42,7 +42,7 @@ namespace BRARENEX.Tests
                 api.Delete("sharepoint/sites/" + site["Id"]);
                 api.Get("sharepoint/sites/" + site["Id"]);
                 Assert.Equal(HttpStatusCode.NotFound, api.Status);
-                api.Post("sharepoint/sites", new { OrganizationId = organizationId, ServerId = 9, SystemName = "x", Url = Url + "x" });
+                api.Post("sharepoint/sites", new { OrganizationId = organizationId, ServerId = 99, SystemName = "x", Url = Url + "x" });
                 Assert.Equal(HttpStatusCode.BadRequest, api.Status);
                 api.Post("sharepoint/sites", new { OrganizationId = organizationId, ServerId = 3, SystemName = "x", Url = Url + "x" }, Api.CustomerToken);
                 Assert.Equal(HttpStatusCode.Forbidden, api.Status);

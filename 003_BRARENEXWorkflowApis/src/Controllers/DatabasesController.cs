@@ -3,6 +3,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
     #region Using directives
 
     using System.Collections.Generic;
+    using System.Net;
     using System.Net.Http;
     using System.Web.Http;
 
@@ -109,7 +110,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // searchDto is bound from the query string because of [FromUri]. Without it, Web API
             // would look for this complex type in the request body, which a GET request normally
             // does not carry.
-            return null;
+            return ModelResult(databasesTransaction.GetAllDatabases(searchDto));
         }
         
         /// <summary>
@@ -127,7 +128,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // never matches this route, so such requests never reach the action. This lists the
             // databases held by one user. "{databaseId}/users/assigned-users" lists the users held
             // by one database.
-            return null;
+            return ModelResult(databasesTransaction.GetUserAssignedDatabases(databaseUserId));
         }
 
         /// <summary>
@@ -146,7 +147,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // input has no [FromUri], so Web API binds it from the request body. The empty POST
             // route has the same path as ListAllDatabases, and only the HTTP verb tells the two
             // apart.
-            return null;
+            return ModelResult(databasesTransaction.AddDatabase(input, OrganizationId));
         }
 
         /// <summary>
@@ -163,7 +164,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // Get, update and delete all use "{databaseId:int:min(1)}" and are chosen by HTTP verb
             // alone. Literal segments such as "system", "import" or "users" fail the int
             // constraint, so they are never read as a database id.
-            return null;
+            return ModelResult(databasesTransaction.GetDatabaseDetail(databaseId));
         }
 
         /// <summary>
@@ -184,7 +185,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // databaseId is bound from the URL and input from the request body. The two are bound
             // separately, and nothing shown here ties one to the other.
-            return null;
+            return ModelResult(databasesTransaction.UpdateDatabase(databaseId, input));
         }
 
         /// <summary>
@@ -201,7 +202,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // There is no request body, so the audit attribute names the route parameter
             // databaseId rather than a member of an input object.
-            return null;
+            return ModelResult(databasesTransaction.DeleteDatabase(databaseId));
         }
 
         /// <summary>
@@ -221,7 +222,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // This is the database-side assignment. The user-side counterpart is
             // "users/{databaseUserId}/assign". Both are PUTs, but their paths differ in the first
             // segment.
-            return null;
+            return ModelResult(databasesTransaction.AssignUsersToDatabase(databaseId, input));
         }
 
         /// <summary>
@@ -240,7 +241,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // This is a POST with a body even though it only tests a connection. input carries the
             // connectivity details and databaseId comes from the route.
-            return null;
+            return ModelResult(databasesTransaction.TestDatabaseConnectivity(databaseId, input, ApiUserId));
         }
 
         /// <summary>
@@ -258,7 +259,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // "system" is a literal segment, so a request for it never matches
             // "{databaseId:int:min(1)}". The search criteria come from the query string via
             // [FromUri].
-            return null;
+            return ModelResult(databasesTransaction.GetSystemDatabases(searchDto));
         }
 
         /// <summary>
@@ -276,7 +277,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // "import" is a literal segment that takes a POST body. It cannot collide with the id
             // routes because it fails their int constraint.
-            return null;
+            return ModelResult(databasesTransaction.ImportDatabase(input, OrganizationId));
         }
 
         /// <summary>
@@ -293,7 +294,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // "users" is a literal segment under the databases prefix, so database-user routes
             // live beside the database routes without matching the int-constrained databaseId.
-            return null;
+            return ModelResult(databasesTransaction.GetAllDatabaseUsers(searchDto));
         }
 
         /// <summary>
@@ -309,7 +310,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The id in this path is a database id, not a database user id. The segment order,
             // "{databaseId}/users/...", is what tells it apart from "users/{databaseUserId}/...".
-            return null;
+            return ModelResult(databasesTransaction.GetDatabaseAssignedUsers(databaseId));
         }
 
         /// <summary>
@@ -325,7 +326,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage AddDatabaseUser(DatabaseUserDto input)
         {
-            return null;
+            return ModelResult(databasesTransaction.AddDatabaseUser(input, OrganizationId));
         }
 
         /// <summary>
@@ -341,7 +342,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // "users/system" and "users/{databaseUserId:int:min(1)}" do not conflict, because
             // "system" cannot satisfy the int constraint.
-            return null;
+            return ModelResult(databasesTransaction.GetDatabaseUserDetail(databaseUserId));
         }
 
         /// <summary>
@@ -363,7 +364,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // databaseUserId comes from the URL and the new password details from the request
             // body.
-            return null;
+            return Request.CreateResponse(HttpStatusCode.Created, databasesTransaction.ChangeDatabaseUserPassword(databaseUserId, input));
         }
 
         /// <summary>
@@ -380,7 +381,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // There is no request body. The audit attribute names the route parameter
             // databaseUserId.
-            return null;
+            return ModelResult(databasesTransaction.DeleteDatabaseUser(databaseUserId));
         }
 
         /// <summary>
@@ -399,7 +400,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // input is bound from the request body and databaseUserId from the route. This is the
             // user-side counterpart of AssignUserstoDatabase.
-            return null;
+            return ModelResult(databasesTransaction.AssignDatabasesToUser(databaseUserId, input));
         }
 
         /// <summary>
@@ -416,7 +417,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // This shares ImportDatabaseSearchDto with ListSystemDatabases. The criteria are read
             // from the query string via [FromUri].
-            return null;
+            return ModelResult(databasesTransaction.GetSystemDatabaseUsers(searchDto));
         }
 
         /// <summary>
@@ -434,7 +435,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // This takes two sources: databaseId from the route and the paging or filter criteria
             // from the query string via [FromUri].
-            return null;
+            return ModelResult(databasesTransaction.GetAllDatabaseTasks(databaseId, searchDto));
         }
 
         /// <summary>
@@ -452,7 +453,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Only the route id is bound; there is no body. The audit attribute records the action
             // against databaseId.
-            return null;
+            return ModelResult(databasesTransaction.BackupDatabase(databaseId, ApiUserId));
 
         }
 
@@ -471,7 +472,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Like backup, this takes no body, and the audit attribute is keyed on the route
             // parameter databaseId.
-            return null;
+            return ModelResult(databasesTransaction.ShrinkDatabase(databaseId, ApiUserId));
         }
 
         /// <summary>
@@ -490,7 +491,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // databaseId comes from the route and the restore details from the request body. The
             // audit attribute records the action against the route id.
-            return null;
+            return ModelResult(databasesTransaction.RestoreDatabase(databaseId, input, ApiUserId));
         }
     }
 }

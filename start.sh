@@ -4,10 +4,10 @@
 set -e
 # The database server (seeded as db-01): MariaDB, installed when missing and started when not
 # running, with the panel's login. "./start.sh database" does only this.
-if ! command -v mysqld >/dev/null; then
+if [ ! -x /usr/sbin/mysqld ]; then
     apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
 fi
-mysqladmin ping --silent 2>/dev/null || service mariadb start
+mysqladmin ping >/dev/null 2>&1 || /etc/init.d/mariadb start
 mysql -e "CREATE USER IF NOT EXISTS 'panel'@'localhost' IDENTIFIED BY 'Panel-Db-1'; GRANT ALL PRIVILEGES ON *.* TO 'panel'@'localhost' WITH GRANT OPTION"
 [ "$1" != database ] || exit 0
 PORT=${1:-8080}

@@ -305,7 +305,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 task.Message = run();
                 task.IsSuccess = true;
             }
-            catch (Exception e) when (e is MySqlException || e is SystemLevelException || e is InvalidOperationException || e is IOException)
+            catch (Exception e)
             {
                 task.Message = e.Message;
             }

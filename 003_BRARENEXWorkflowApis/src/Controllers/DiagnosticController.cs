@@ -1,5 +1,10 @@
+using System;
+using System.Net;
 using System.Web.Http;
+using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Attributes.Filters;
+using BRARENEX.Workflow.Apis.Helper;
+using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
@@ -19,6 +24,19 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DiagnosticController(IDiagnosticTransaction diagnosticTransaction, IServersTransaction serversTransaction)
         {
+            _diagnosticTransaction = diagnosticTransaction;
+            _serversTransaction = serversTransaction;
+        }
+
+        /// <summary>
+        /// The checks of the server; 404 for an id no server has.
+        /// </summary>
+        private HttpResponseMessage ServerChecks(int serverId, Func<Server, object> checks)
+        {
+            var server = _serversTransaction.GetServer(serverId);
+            return server == null
+                ? Request.CreateNotFoundResponse(ErrorCodes.NotFound)
+                : Request.CreateResponse(HttpStatusCode.OK, checks(server));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -26,7 +44,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{serverId:int:min(1)}/general-info")]
         public HttpResponseMessage GetGeneralInfo(int serverId)
         {
-            return null;
+            return ServerChecks(serverId, _diagnosticTransaction.GetGeneralInfo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -34,7 +52,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetDatabaseInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetDatabaseInfo());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -42,7 +60,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetPortalAndApiInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetPortalAndApiInfo(Request.RequestUri.Port));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,7 +68,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetPrimaryServerInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetPrimaryServerInfo());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -58,7 +76,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetWinServicesInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetWinServicesInfo());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -66,7 +84,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetWcfServicesInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetWcfServicesInfo());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -74,7 +92,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetHcPortInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetHcPortInfo());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -82,7 +100,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetHcComInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetHcComInfo());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -90,7 +108,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{serverId:int:min(1)}/taskscheduler-info")]
         public HttpResponseMessage GetPrimaryServerInfo(int serverId)
         {
-            return null;
+            return ServerChecks(serverId, _diagnosticTransaction.GetTaskSchedulerInfo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -98,7 +116,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetServersInfo()
         {
-            return null;
+            return Request.CreateResponse(HttpStatusCode.OK, _diagnosticTransaction.GetServersInfo());
         }
     }
 }

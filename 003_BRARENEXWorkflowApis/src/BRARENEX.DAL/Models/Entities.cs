@@ -8,6 +8,7 @@ namespace BRARENEX.DAL.Models
         public int Id { get; set; }
         public string Name { get; set; }
         public string HostName { get; set; }
+        public string IpAddress { get; set; }
         /// <summary>
         /// The account the panel connects with.
         /// </summary>

@@ -34,6 +34,28 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
+        /// The server that holds the management role: the panel's primary server.
+        /// </summary>
+        public static Server Primary()
+        {
+            var role = DataStore.Find<ServerRoleDto>(r => r.IsManagementRole);
+            return ServerOf(role == null ? "management" : role.Name);
+        }
+
+        /// <summary>
+        /// The server at that address; the primary server for none.
+        /// </summary>
+        public static Server At(string ipAddress)
+        {
+            var server = string.IsNullOrEmpty(ipAddress) ? Primary() : DataStore.Find<Server>(s => s.IpAddress == ipAddress);
+            if (server == null)
+            {
+                throw new SystemLevelException("No server has the address '" + ipAddress + "'.", ErrorCodes.NotFound);
+            }
+            return server;
+        }
+
+        /// <summary>
         /// The role of the server named so (by name or host name); NotFound when no server is.
         /// </summary>
         public static string RoleOf(string server)
@@ -54,16 +76,33 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         public static List<Dictionary<string, object>> Run(string role, string command, object parameters)
         {
+            return RunOn(ServerOf(role), command, parameters);
+        }
+
+        /// <summary>
+        /// Runs the command on that server, as Run does.
+        /// </summary>
+        public static List<Dictionary<string, object>> RunOn(Server server, string command, object parameters)
+        {
             var values = parameters as IDictionary<string, object>
                          ?? parameters.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(parameters));
             try
             {
-                return RemoteServer.Run(ServerOf(role).Name, command, values);
+                return RemoteServer.Run(server.Name, command, values);
             }
             catch (RemoteServerException e)
             {
                 throw new SystemLevelException(e.Message, ErrorCodes.NotFound);
             }
+        }
+
+        /// <summary>
+        /// The value of an object the server gave, as text; "" when it has none.
+        /// </summary>
+        public static string Text(Dictionary<string, object> found, string key)
+        {
+            object value;
+            return found.TryGetValue(key, out value) ? System.Convert.ToString(value) : "";
         }
     }
 }

@@ -9,6 +9,7 @@ using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Exchange;
 using BRARENEX.Workflow.Apis.Models.Licensing;
 using BRARENEX.Workflow.Apis.Models.Organization;
+using BRARENEX.Workflow.Apis.Models.ServerInfo;
 using BRARENEX.Workflow.Apis.Models.ServerResourcesReport;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.ServerRoles.LicenseInformation;
@@ -22,7 +23,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// <summary>
     /// The managed servers, their roles and licences, and what organizations keep on them.
     /// </summary>
-    public class ServerResourcesReportTransaction : IServerResourcesReportTransaction, IServerRoleTransaction, IServersTransaction, IServerInfoTransaction
+    public class ServerResourcesReportTransaction : IServerResourcesReportTransaction, IServerRoleTransaction, IServersTransaction
     {
         public List<ServerResourceReportDto> GetOrganizationServerResources(int organizationId, int? conditionalApiUserId, CustomerSettingDto systemSettings)
         {
@@ -52,6 +53,20 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public Server GetServer(int serverId)
         {
             return DataStore.Find<Server>(serverId);
+        }
+
+        public IEnumerable<ServerInfoDto> GetServersInfo(ServerInfoDto serverInfo)
+        {
+            serverInfo = serverInfo ?? new ServerInfoDto();
+            return DataStore.Where<Server>(s => s.Name.Matches(serverInfo.Name) && s.IpAddress.Matches(serverInfo.IpAddress))
+                .Select(s => new ServerInfoDto
+                {
+                    Id = s.Id,
+                    Name = s.Name,
+                    HostName = s.HostName,
+                    IpAddress = s.IpAddress,
+                    Roles = DataStore.Where<ServerRoleDto>(r => r.ServerId == s.Id).Select(r => r.Name).ToList()
+                }).ToList();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BRARENEX.Common.Helpers;
 using BRARENEX.DAL.Models;
 using BRARENEX.Workflow.Apis.Models.Exchange;
+using BRARENEX.Workflow.Apis.Models.ServerInfo;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.Skype;
@@ -26,6 +27,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         ProcessResult<List<ExchangePolicyResultDto>> GetExchangePolicyByOrganization(int organizationId);
 
         Server GetServer(int serverId);
+
+        /// <summary>
+        /// The servers with their roles, narrowed by the query's name and address.
+        /// </summary>
+        IEnumerable<ServerInfoDto> GetServersInfo(ServerInfoDto serverInfo);
 
         /// <summary>
         /// The account the panel signs in to the server with.

@@ -183,7 +183,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public ServiceResult<List<Dictionary<string, object>>> GetO365CustomersAsync(string brokerId, string companyName)
         {
             return ServiceResult.Ok(Office365Tenants.Run("Get-PartnerCustomer", new Dictionary<string, object>())
-                .Where(c => Text(c, "BrokerId").Matches(brokerId) && Text(c, "CompanyName").Matches(companyName)).ToList());
+                .Where(c => ManagedServers.Text(c, "BrokerId").Matches(brokerId) && ManagedServers.Text(c, "CompanyName").Matches(companyName)).ToList());
         }
 
         /// <summary>
@@ -196,18 +196,18 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The customer is imported already.", ErrorCodes.AlreadyExist);
             }
-            var domain = Text(customer, "Domain");
+            var domain = ManagedServers.Text(customer, "Domain");
             var organization = Import(new O365OrganizationDto
             {
                 SystemName = domain.Split('.')[0],
-                Title = customerDto.CompanyName ?? Text(customer, "CompanyName"),
+                Title = customerDto.CompanyName ?? ManagedServers.Text(customer, "CompanyName"),
                 Domain = domain,
                 AzureDirectoryOrgId = customerDto.TenantId
             }, customerDto.CustomerId, 0);
             foreach (var online in Office365Tenants.Run("Get-PartnerSubscription", new { CustomerId = customerDto.TenantId }).Where(s => !s.ContainsKey("ParentSubscriptionId")))
             {
                 var subscription = Office365Tenants.Read<SubscriptionDto>(online);
-                subscription.SubscriptionId = Text(online, "Identity");
+                subscription.SubscriptionId = ManagedServers.Text(online, "Identity");
                 subscription.O365OrganizationId = organization.Id;
                 subscription.Domain = domain.Substring(domain.IndexOf('.') + 1);
                 DataStore.Insert(subscription);
@@ -233,20 +233,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static Office365OfferDto Refresh(Office365OfferDto offer)
         {
             var online = Office365Tenants.Run("Get-PartnerOffer", new { Identity = offer.OfferId }).Single();
-            offer.Name = Text(online, "Name");
-            offer.BillingCycle = Text(online, "BillingCycle");
+            offer.Name = ManagedServers.Text(online, "Name");
+            offer.BillingCycle = ManagedServers.Text(online, "BillingCycle");
             if (offer.Id == 0)
             {
                 return DataStore.Insert(offer);
             }
             DataStore.Update(offer);
             return offer;
-        }
-
-        private static string Text(Dictionary<string, object> found, string key)
-        {
-            object value;
-            return found.TryGetValue(key, out value) && value != null ? value.ToString() : "";
         }
     }
 }

@@ -3,6 +3,7 @@ using BRARENEX.Common.Helpers;
 using BRARENEX.DAL.Models;
 using BRARENEX.Provisioning.Endpoints.Base;
 using BRARENEX.Workflow.Apis.Models.Exchange;
+using BRARENEX.Workflow.Apis.Models.ServerInfo;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.Skype;
@@ -32,6 +33,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// RoleUsedMultipleTime when a role of the machine is held by more than one server.
         /// </summary>
         EndpointResult ValidateServerRole(int virtualMachineId, List<int> roleIds);
+
+        /// <summary>
+        /// The servers with their roles, narrowed by the query's name and address.
+        /// </summary>
+        IEnumerable<ServerInfoDto> GetServersInfo(ServerInfoDto serverInfo);
 
         /// <summary>
         /// The account the panel signs in to the server with.

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using BRARENEX.Workflow.Apis.Helper.Enums;
+using BRARENEX.Workflow.Apis.Helper.Exceptions;
 using BRARENEX.Workflow.Apis.Models.Organization;
 using BRARENEX.Workflow.Apis.Models.Shared;
 
@@ -55,6 +57,18 @@ namespace BRARENEX.DAL
         public static PagedResultDto<T> Paged<T>(List<T> found, OrganizationExistingRecipientsDto search)
         {
             return Paged(found, search.PageNo, search.PageSize, search.SortColumn, search.SortOrder);
+        }
+
+        /// <summary>
+        /// The record; a not-found error naming what was sought when there is none.
+        /// </summary>
+        public static T Found<T>(T record, string what) where T : class
+        {
+            if (record == null)
+            {
+                throw new SystemLevelException(what + " not found.", ErrorCodes.NotFound);
+            }
+            return record;
         }
     }
 }

@@ -73,11 +73,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public AmazonVmDto GetVmById(int virtualMachineId)
         {
-            var vm = DataStore.Find<AmazonVmDto>(virtualMachineId);
-            if (vm == null)
-            {
-                throw new SystemLevelException("Virtual machine not found.", ErrorCodes.NotFound);
-            }
+            var vm = QueryExtensions.Found(DataStore.Find<AmazonVmDto>(virtualMachineId), "Virtual machine");
             var organization = DataStore.Find<OrganizationDto>(vm.OrganizationId);
             vm.Owner = DataStore.Find<UserDto>(vm.OwnerId);
             vm.Organization = new CloudVmOrganizationDto
@@ -242,12 +238,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ProviderDto GetProviderById(int providerId)
         {
-            var provider = DataStore.Find<ProviderDto>(providerId);
-            if (provider == null)
-            {
-                throw new SystemLevelException("Provider not found.", ErrorCodes.NotFound);
-            }
-            return provider;
+            return QueryExtensions.Found(DataStore.Find<ProviderDto>(providerId), "Provider");
         }
 
         public CloudOsTemplateDto GetCloudOsTemplateById(int cloudOsTemplateId)

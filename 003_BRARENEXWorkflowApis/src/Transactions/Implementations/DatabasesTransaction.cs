@@ -44,7 +44,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public DatabaseDto GetDatabaseDetail(int databaseId)
         {
-            return Found(DataStore.Find<DatabaseDto>(databaseId), "Database");
+            return QueryExtensions.Found(DataStore.Find<DatabaseDto>(databaseId), "Database");
         }
 
         public DatabaseDto UpdateDatabase(int databaseId, UpdateDatabaseDto input)
@@ -164,7 +164,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public DatabaseUserDto GetDatabaseUserDetail(int databaseUserId)
         {
-            return Found(DataStore.Find<DatabaseUserDto>(databaseUserId), "Database login");
+            return QueryExtensions.Found(DataStore.Find<DatabaseUserDto>(databaseUserId), "Database login");
         }
 
         public StatusDto ChangeDatabaseUserPassword(int databaseUserId, UpdateDatabaseUserDto input)
@@ -329,15 +329,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             database.ServerId = ManagedServers.ServerOf(Role).Id;
             database.Collation = Query("SELECT DEFAULT_COLLATION_NAME FROM information_schema.SCHEMATA WHERE SCHEMA_NAME = @p0", database.DatabaseName).FirstOrDefault();
             return database;
-        }
-
-        private static T Found<T>(T record, string what) where T : class
-        {
-            if (record == null)
-            {
-                throw new SystemLevelException(what + " not found.", ErrorCodes.NotFound);
-            }
-            return record;
         }
 
         private static PagedResultDto<T> Paged<T>(List<T> found, DatabaseSearchDto searchDto)

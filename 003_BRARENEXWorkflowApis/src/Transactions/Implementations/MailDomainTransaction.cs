@@ -29,15 +29,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return new GridResultsDto<T> { Items = found.SortBy(searchDto.SortColumn, searchDto.SortOrder).Page(searchDto.PageNo, searchDto.PageSize), TotalCount = found.Count };
         }
 
-        private static T Found<T>(T record, string what) where T : class
-        {
-            if (record == null)
-            {
-                throw new SystemLevelException(what + " not found.", ErrorCodes.NotFound);
-            }
-            return record;
-        }
-
         public GridResultsDto<MailDomainDto> ListAllMailDomains(MailDomainSearchDto searchDto)
         {
             return Page(DataStore.Where<MailDomainDto>(d => (searchDto.CustomerId == 0 || d.CustomerId == searchDto.CustomerId) && d.MailDomainName.Matches(searchDto.SearchTerm)), searchDto);
@@ -94,12 +85,12 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         private static int Customer(int customerId)
         {
-            return Found(DataStore.Find<UserDto>(u => u.CustomerId == customerId), "Customer").CustomerId;
+            return QueryExtensions.Found(DataStore.Find<UserDto>(u => u.CustomerId == customerId), "Customer").CustomerId;
         }
 
         private static Server MailServer(int serverId)
         {
-            var server = Found(DataStore.Find<Server>(serverId), "Server");
+            var server = QueryExtensions.Found(DataStore.Find<Server>(serverId), "Server");
             if (ManagedServers.RoleOf(server.Name) != ManagedServers.MailServer)
             {
                 throw new SystemLevelException("The server is no mail server.", ErrorCodes.NotFound);
@@ -109,7 +100,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public MailDomainDto GetMailDomainDetail(int mailDomainId)
         {
-            return Found(DataStore.Find<MailDomainDto>(mailDomainId), "Mail domain");
+            return QueryExtensions.Found(DataStore.Find<MailDomainDto>(mailDomainId), "Mail domain");
         }
 
         /// <summary>
@@ -192,7 +183,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public MailBoxDto GetMailBoxDetail(int mailDomainId, int mailBoxId)
         {
-            return Found(DataStore.Find<MailBoxDto>(m => m.Id == mailBoxId && m.MailDomainId == mailDomainId), "Mailbox");
+            return QueryExtensions.Found(DataStore.Find<MailBoxDto>(m => m.Id == mailBoxId && m.MailDomainId == mailDomainId), "Mailbox");
         }
 
         /// <summary>
@@ -315,7 +306,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public DistributionListDto GetDistributionListDetail(int mailDomainId, string listName)
         {
-            return Found(ListAllDistributionList(mailDomainId).FirstOrDefault(l => string.Equals(l.DistributionListName, listName, StringComparison.OrdinalIgnoreCase)), "Distribution list");
+            return QueryExtensions.Found(ListAllDistributionList(mailDomainId).FirstOrDefault(l => string.Equals(l.DistributionListName, listName, StringComparison.OrdinalIgnoreCase)), "Distribution list");
         }
 
         private string ListIdentity(int mailDomainId, string listName)

@@ -124,12 +124,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public CategoryDto GetCategoryDetail(int categoryId)
         {
-            var category = DataStore.Find<CategoryDto>(categoryId);
-            if (category == null)
-            {
-                throw new SystemLevelException("Category not found.", ErrorCodes.NotFound);
-            }
-            return category;
+            return QueryExtensions.Found(DataStore.Find<CategoryDto>(categoryId), "Category");
         }
 
         public CategoryDto UpdateCategory(int categoryId, CategoryDto input)

@@ -187,6 +187,20 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void M14_the_mailbox_joins_and_leaves_distribution_lists()
+        {
+            using (_api)
+            {
+                _api.Post("exchange/distribution-lists", new { OrganizationId = 1, DisplayName = "Team" });
+                _api.Put(Mbx("memberships"), Recipients("team"));
+                Assert.Equal("alice", (string)_api.Remote("exchange-01", "Get-DistributionGroup", new { Identity = "Team" })[0]["Members"].ToString().Split('"')[1]);
+                Assert.Equal("Team", (string)_api.Get(Mbx("memberships"))["Items"].Single()["Alias"]);
+                _api.Send(HttpMethod.Delete, Mbx("memberships"), Recipients("Team"));
+                Assert.Empty(_api.Get(Mbx("memberships"))["Items"]);
+            }
+        }
+
+        [Fact]
         public void M15_a_bulk_create_is_checked_then_queued_and_carried_out()
         {
             using (_api)

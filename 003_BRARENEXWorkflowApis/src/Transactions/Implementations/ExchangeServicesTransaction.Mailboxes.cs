@@ -24,6 +24,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     public partial class ExchangeServicesTransaction : IExgMailboxTransaction, IExchangeUserPhotoTransaction, IExchangeResourceMailboxTransaction
     {
         private const string Mailbox = "Mailbox";
+        private const string DistributionGroup = "DistributionGroup";
+        private const string Members = "Members";
         private static readonly string[] MailboxTypes = { "Regular", "Shared", "Room", "Equipment" };
         private static readonly string[] AutoReplyStates = { "Enabled", "Disabled", "Scheduled" };
 
@@ -421,7 +423,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// The organization's groups the mailbox's user is a member of.
+        /// The organization's groups and distribution lists the mailbox's user is a member of.
         /// </summary>
         public ProcessResult<GridResultsDto<ExchangeMailboxMembershipGridDto>> GetAllListsOfUserMailbox(int mailboxId)
         {
@@ -433,6 +435,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                     list.GroupId = g.Id;
                     return list;
                 }).ToList();
+            var member = DataStore.Find<ActiveDirectoryObjectDto>(mailbox.ObjectId).SystemName;
+            groups.AddRange(DataStore.Where<ExchangeDistributionListDto>(l => l.OrganizationId == mailbox.OrganizationId
+                    && ExchangeRecipients.List<ExchangeRecipientDto>(l.OrganizationId, ManagedServers.Exchange, DistributionGroup, l.Alias, Members).Any(r => r.Alias == member))
+                .Select(l => new ExchangeMailboxMembershipGridDto { Alias = l.Alias, DisplayName = l.DisplayName, Email = l.PrimarySmtpAddress, GroupId = l.DistributionListId }));
             return Done(new GridResultsDto<ExchangeMailboxMembershipGridDto> { Items = groups, TotalCount = groups.Count });
         }
 
@@ -449,11 +455,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static ProcessResult<StatusDto> ChangeMemberships(int mailboxId, ExchangeRecipientListDto input, bool add)
         {
             var mailbox = FindMailbox(mailboxId);
-            var groups = ExchangeRecipients.Resolve(mailbox.OrganizationId, input.Recipients, ActiveDirectoryObjectDto.Group);
+            var lists = DataStore.Where<ExchangeDistributionListDto>(l => l.OrganizationId == mailbox.OrganizationId
+                                                                        && input.Recipients.Any(r => string.Equals(r.Alias, l.Alias, StringComparison.OrdinalIgnoreCase)));
+            var groups = ExchangeRecipients.Resolve(mailbox.OrganizationId, input.Recipients.Where(r => !lists.Any(l => string.Equals(r.Alias, l.Alias, StringComparison.OrdinalIgnoreCase))), ActiveDirectoryObjectDto.Group);
             if (!add && groups.Any(g => !g.MemberIds.Contains(mailbox.ObjectId)))
             {
                 throw new SystemLevelException("The mailbox is not a member of the list.", ErrorCodes.NotFound);
             }
+            var member = new[] { new ExchangeRecipientDto { Alias = DataStore.Find<ActiveDirectoryObjectDto>(mailbox.ObjectId).SystemName } };
+            lists.ForEach(l => ExchangeRecipients.Change(mailbox.OrganizationId, ManagedServers.Exchange, DistributionGroup, l.Alias, Members, member, add));
             foreach (var group in groups)
             {
                 group.MemberIds.Remove(mailbox.ObjectId);

@@ -263,6 +263,19 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void M16_a_renamed_account_is_known_by_its_new_name()
+        {
+            using (_api)
+            {
+                var row = new { Alias = "alice2", DisplayName = "A", DomainName = "contoso.panel.local", Password = "Secret123!" };
+                _api.Put("exchange/mailboxes/1/bulk", new { MbxIds = new[] { _mailboxId }, ChangeSAMAccountName = true, Recipients = new[] { row }, ServiceLocation = new { OrganizationId = 1, ServerRoleId = 2 } });
+                _api.Put(Mbx("forwarding-address"), new { ForwardingAddress = "alice2" });
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+                Assert.Contains("The account name is taken.", (string)_api.Put("exchange/mailboxes/1/bulk/feasibility", new { Recipients = new[] { row } }));
+            }
+        }
+
+        [Fact]
         public void M17_M22_auto_reply_and_signature_are_set_and_read()
         {
             using (_api)

@@ -57,6 +57,9 @@ namespace BRARENEX.Workflow.Apis.Transactions
                     ManagedServers.Run(ManagedServers.ActiveDirectory, "Set-ADUser", new { Identity = mailbox.Identity, SamAccountName = alias });
                     ManagedServers.Run(ManagedServers.Exchange, "Set-Mailbox", new { Identity = mailbox.Identity, Alias = alias });
                     mailbox.Alias = alias;
+                    var user = DataStore.Find<ActiveDirectoryObjectDto>(mailbox.ObjectId);
+                    user.SystemName = alias;
+                    DataStore.Update(user);
                 }
                 var local = mailbox.PrimarySmtpAddress.Substring(0, mailbox.PrimarySmtpAddress.IndexOf('@'));
                 if (inputDto.PrimarySmtpAddressDomain)

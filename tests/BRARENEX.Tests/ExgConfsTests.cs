@@ -62,6 +62,27 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void New_mailboxes_and_archives_go_to_the_users_and_the_organizations_databases()
+        {
+            using (var api = new Api())
+            {
+                AddDatabases(api, "DB01", "DB02", "DB03");
+                api.Post("exchange/mailbox-databases/1/assign", new { AssignExgMailboxDatabases = new[] { "DB01" }, AssignExgArchiveMailboxDatabases = new[] { "DB02" } });
+                api.Post("organizations/active-directory", new { SystemName = "contoso" });
+                api.Post("organizations/exchange", new { SystemName = "contoso" });
+                foreach (var name in new[] { "ann", "bob" })
+                {
+                    var user = (int)api.Post("active-directory/users", new { OrganizationId = 1, SystemName = name, Password = "Secret123!" })["Id"];
+                    var mailbox = (int)api.Post("exchange/mailboxes", new { ObjectId = user })["ExgMailboxId"];
+                    api.Post("exchange/mailboxes/" + mailbox + "/archive-mailbox", new { ArchiveName = "Old" });
+                    api.Put("exchange/organizations-settings/1", new { MailboxDatabaseName = "DB03" });
+                }
+                var ann = api.Remote("exchange-01", "Get-Mailbox", new { Identity = "ann" })[0];
+                Assert.Equal(new object[] { "DB01", "DB02", "DB03" }, new[] { ann["Database"], ann["ArchiveDatabase"], api.Remote("exchange-01", "Get-Mailbox", new { Identity = "bob" })[0]["Database"] });
+            }
+        }
+
+        [Fact]
         public void Public_folder_mailboxes_are_added_updated_listed_and_deleted_on_the_exchange_server()
         {
             using (var api = new Api())

@@ -92,7 +92,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 mailbox.Alias,
                 mailbox.DisplayName,
                 mailbox.PrimarySmtpAddress,
-                EmailAddresses = new List<string> { mailbox.PrimarySmtpAddress }
+                EmailAddresses = new List<string> { mailbox.PrimarySmtpAddress },
+                Database = ExgConfTransaction.DatabaseOf(organization, false)
             });
             return Done(DataStore.Insert(mailbox));
         }
@@ -162,8 +163,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The mailbox has an archive already.", ErrorCodes.AlreadyExist);
             }
-            ExchangeRecipients.Write(ManagedServers.Exchange, "Enable-Mailbox", FindMailbox(mailboxId).Identity,
-                new { Archive = true, arcMbxDet.ArchiveName, arcMbxDet.ArchiveQuota, arcMbxDet.ArchiveWarningQuota });
+            var mailbox = FindMailbox(mailboxId);
+            ExchangeRecipients.Write(ManagedServers.Exchange, "Enable-Mailbox", mailbox.Identity, new { Archive = true, arcMbxDet.ArchiveName, arcMbxDet.ArchiveQuota,
+                arcMbxDet.ArchiveWarningQuota, ArchiveDatabase = ExgConfTransaction.DatabaseOf(Organizations.Find(mailbox.OrganizationId, null), true) });
             return Done(Archive(mailboxId, true));
         }
 

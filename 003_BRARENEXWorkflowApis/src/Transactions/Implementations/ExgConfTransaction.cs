@@ -302,6 +302,18 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return Save(sync);
         }
 
+        /// <summary>
+        /// The database the organization's new mailboxes go to: the one saved for it, else the
+        /// first assigned to a user of its customer; their archives go to such a user's archive database.
+        /// </summary>
+        internal static string DatabaseOf(OrganizationDto organization, bool isArchive)
+        {
+            var assigned = DataStore.Where<ExgMailboxDatabaseDto>(d => (isArchive ? d.ArchiveUserIds : d.UserIds)
+                    .Any(id => DataStore.Find<UserDto>(u => u.Id == id && u.CustomerId == organization.CustomerId) != null))
+                .Select(d => d.MailboxDatabaseName).FirstOrDefault();
+            return isArchive ? assigned : SyncOf(organization).MailboxDatabaseName ?? assigned;
+        }
+
         private static ExgOrganizationSyncDto SyncOf(OrganizationDto organization)
         {
             var sync = DataStore.Find<ExgOrganizationSyncDto>(s => s.OrganizationId == organization.Id)

@@ -187,6 +187,20 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void M14_the_mailbox_joins_and_leaves_distribution_lists()
+        {
+            using (_api)
+            {
+                _api.Post("exchange/distribution-lists", new { OrganizationId = 1, DisplayName = "Team" });
+                _api.Put(Mbx("memberships"), Recipients("team"));
+                Assert.Equal("alice", (string)_api.Remote("exchange-01", "Get-DistributionGroup", new { Identity = "Team" })[0]["Members"].ToString().Split('"')[1]);
+                Assert.Equal("Team", (string)_api.Get(Mbx("memberships"))["Items"].Single()["Alias"]);
+                _api.Send(HttpMethod.Delete, Mbx("memberships"), Recipients("Team"));
+                Assert.Empty(_api.Get(Mbx("memberships"))["Items"]);
+            }
+        }
+
+        [Fact]
         public void M15_a_bulk_create_is_checked_then_queued_and_carried_out()
         {
             using (_api)
@@ -245,6 +259,19 @@ namespace BRARENEX.Tests
                 Assert.Equal("alice2", (string)mailbox["Alias"]);
                 Assert.Equal("Shared", (string)OnExchange()["Type"]);
                 Assert.Equal("alicia@contoso.panel.local", (string)mailbox["PrimarySmtpAddress"]);
+            }
+        }
+
+        [Fact]
+        public void M16_a_renamed_account_is_known_by_its_new_name()
+        {
+            using (_api)
+            {
+                var row = new { Alias = "alice2", DisplayName = "A", DomainName = "contoso.panel.local", Password = "Secret123!" };
+                _api.Put("exchange/mailboxes/1/bulk", new { MbxIds = new[] { _mailboxId }, ChangeSAMAccountName = true, Recipients = new[] { row }, ServiceLocation = new { OrganizationId = 1, ServerRoleId = 2 } });
+                _api.Put(Mbx("forwarding-address"), new { ForwardingAddress = "alice2" });
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+                Assert.Contains("The account name is taken.", (string)_api.Put("exchange/mailboxes/1/bulk/feasibility", new { Recipients = new[] { row } }));
             }
         }
 

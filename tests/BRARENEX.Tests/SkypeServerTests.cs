@@ -85,7 +85,7 @@ namespace BRARENEX.Tests
             using (var api = new Api())
             {
                 api.Post("skype-server/4/federated-domains", new { DomainName = "fabrikam.example", ProxyFqdn = "sip.fabrikam.example" });
-                Assert.Equal("sip.fabrikam.example", (string)api.Remote("skype-01", "Get-CsAllowedDomain", new { Identity = "fabrikam.example" }).Single()["ProxyFqdn"]);
+                Assert.Equal("sip.fabrikam.example", (string)api.Remote("skype-01", "Get-CsAllowedDomain", new { Identity = "AllowedDomain:fabrikam.example" }).Single()["ProxyFqdn"]);
                 Assert.Equal("fabrikam.example", (string)api.Get("skype-server/4/federated-domains").Single()["DomainName"]);
                 api.Delete("skype-server/4/federated-domains/fabrikam.example");
                 Assert.Empty(api.Get("skype-server/4/federated-domains"));
@@ -170,11 +170,26 @@ namespace BRARENEX.Tests
             {
                 api.Post("skype-server/conferencing-policy", new { ServerRoleId = 4, Name = "Small", MaxMeetingSize = 10 });
                 api.Put("skype-server/conferencing-policy", new { ServerRoleId = 4, Name = "Small", MaxMeetingSize = 20 });
-                Assert.Equal(20L, api.Remote("skype-01", "Get-CsConferencingPolicy", new { Identity = "Small" }).Single()["MaxMeetingSize"]);
+                Assert.Equal(20L, api.Remote("skype-01", "Get-CsConferencingPolicy", new { Identity = "ConferencingPolicy:Small" }).Single()["MaxMeetingSize"]);
                 Assert.Equal("Small", (string)api.Get("skype-server/conferencing-policy/4").Single()["Name"]);
                 Assert.Empty(api.Get("skype-server/archiving-policy/4"));
                 api.Delete("skype-server/conferencing-policy/4/Small");
                 Assert.Empty(api.Get("skype-server/conferencing-policy/4"));
+            }
+        }
+
+        [Fact]
+        public void Objects_of_two_kinds_with_one_name_stay_apart()
+        {
+            using (var api = new Api())
+            {
+                api.Post("skype-server/voice-policy", new { ServerRoleId = 4, Name = "same-R", Description = "voice" });
+                api.Post("skype-server/conferencing-policy", new { ServerRoleId = 4, Name = "same-R", Description = "conferencing" });
+                api.Delete("skype-server/conferencing-policy/4/same-R");
+                Assert.Equal("voice", (string)api.Get("skype-server/voice-policy/4").Single()["Description"]);
+                api.Post("skype-server/4/federated-domains", new { DomainName = "northwind.example" });
+                api.Delete("skype-server/4/federated-domains/northwind.example");
+                Assert.Single(api.Remote("skype-01", "Get-CsSipDomain", new { }));
             }
         }
 

@@ -11,7 +11,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 {
     /// <summary>
     /// The objects of one kind on the Skype server, by their noun ("CsVoicePolicy") and the property
-    /// that names them (their Identity there); the DTO's other properties are their parameters.
+    /// that names them; their Identity there is the kind and the name ("VoicePolicy:Sales"), so that
+    /// objects of two kinds with one name stay apart. The DTO's other properties are their parameters.
     /// </summary>
     public abstract class SkypePolicyTransaction<T> : ISkypePolicyTransaction<T> where T : SkypeServerObjectDto
     {
@@ -34,7 +35,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         {
             var name = Name(dto);
             SkypeServerTransaction.CheckRole(dto.ServerRoleId);
-            if (SkypeServerTransaction.Find(_noun, name) != null)
+            if (SkypeServerTransaction.Find(_noun, Identity(name)) != null)
             {
                 throw new SystemLevelException(name + " is on the server already.", ErrorCodes.AlreadyExist);
             }
@@ -50,7 +51,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public void Delete(int serverRoleId, string name)
         {
             Existing(serverRoleId, name);
-            SkypeServerTransaction.Run("Remove-" + _noun, new { Identity = name });
+            SkypeServerTransaction.Run("Remove-" + _noun, new { Identity = Identity(name) });
         }
 
         private string Name(T dto)
@@ -66,22 +67,27 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private void Existing(int serverRoleId, string name)
         {
             SkypeServerTransaction.CheckRole(serverRoleId);
-            ExceptionFactory.ThrowIfNull(SkypeServerTransaction.Find(_noun, name), name + " is not on the server.");
+            ExceptionFactory.ThrowIfNull(SkypeServerTransaction.Find(_noun, Identity(name)), name + " is not on the server.");
         }
 
         private T Send(string verb, T dto)
         {
             var values = JObject.FromObject(dto);
             values.Remove("ServerRoleId");
-            values["Identity"] = values[_key];
+            values["Identity"] = Identity((string)values[_key]);
             values.Remove(_key);
             return Read(SkypeServerTransaction.Run(verb + _noun, values.ToObject<Dictionary<string, object>>()).Single(), dto.ServerRoleId);
+        }
+
+        private string Identity(string name)
+        {
+            return _noun.Substring(2) + ":" + name;
         }
 
         private T Read(Dictionary<string, object> found, int serverRoleId)
         {
             var values = JObject.FromObject(found);
-            values[_key] = values["Identity"];
+            values[_key] = ((string)values["Identity"]).Substring(Identity("").Length);
             var item = values.ToObject<T>();
             item.ServerRoleId = serverRoleId;
             return item;

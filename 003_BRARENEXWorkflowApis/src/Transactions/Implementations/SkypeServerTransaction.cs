@@ -78,8 +78,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// Each item must be of one of the kinds and be on the server: a policy by its name, a
-        /// service as "Role:PoolFqdn".
+        /// Each item must be of one of the kinds and be on the server, as "Kind:Name": a policy as
+        /// "VoicePolicy:Sales", a service as "Role:PoolFqdn".
         /// </summary>
         internal static void Check(int serverRoleId, string[] kinds, List<SkypeUserPolicyDto> items)
         {
@@ -91,7 +91,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                     throw new SystemLevelException("Not one of " + string.Join(", ", kinds) + ": " + item.Kind, ErrorCodes.InvalidData);
                 }
                 var policy = PolicyKinds.Contains(item.Kind);
-                ExceptionFactory.ThrowIfNull(Find(policy ? "Cs" + item.Kind : "CsService", policy ? item.Name : item.Kind + ":" + item.Name), item.Kind + " " + item.Name + " is not on the server.");
+                ExceptionFactory.ThrowIfNull(Find(policy ? "Cs" + item.Kind : "CsService", item.Kind + ":" + item.Name), item.Kind + " " + item.Name + " is not on the server.");
             }
         }
 

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web;
-using BRARENEX.DAL;
-using BRARENEX.Workflow.Apis.Models.Skype;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -65,11 +63,11 @@ namespace BRARENEX.Tests
         [Fact]
         public void Skype_users_are_added_with_the_default_dial_plan_and_pool_listed_read_and_deleted()
         {
-            DataStore.Insert(new SkypeDialPlanDto { OrganizationId = _organizationId, Name = "contoso-dp", IsPrimaryPool = true });
-            DataStore.Insert(new SkypeRegistrarPoolDto { OrganizationId = _organizationId, Fqdn = "pool1.contoso.com", HostingProviderId = 7, IsPrimaryPool = true });
-            DataStore.Insert(new SkypeRegistrarPoolDto { OrganizationId = _organizationId, Fqdn = "pool2.contoso.com", HostingProviderId = 8, IsVerified = true });
+            _api.Post("skype-server/dial-plan-policy", new { ServerRoleId = 4, Name = "contoso-dp" });
+            _api.Post("skype-server/dial-plan-policy", new { ServerRoleId = 4, Name = "other-dp" });
+            var pools = _api.Post("skype-server/registrar-pools/1/assign", new { ServerRoleId = 4, Fqdns = new[] { "pool01.skype.panel.local", "pool02.skype.panel.local" } });
             var id = AddUser(_api, _organizationId, "alice");
-            Assert.Equal("pool2.contoso.com", (string)OnServer("alice")["RegistrarPool"]);
+            Assert.Equal("pool01.skype.panel.local", (string)OnServer("alice")["RegistrarPool"]);
             Assert.Equal("contoso-dp", (string)OnServer("alice")["DialPlan"]);
             Assert.Equal("admin", (string)_api.Get("skype/users/" + id)["CreatedBy"]);
             Assert.Equal(id, (int)_api.Get("skype/users?SearchTerm=ali&OrganizationId=" + _organizationId)["Items"].Single()["Id"]);
@@ -77,6 +75,10 @@ namespace BRARENEX.Tests
             Assert.Empty(_api.Remote("skype-01", "Get-CsUser", new { Organization = "contoso" }));
             _api.Get("skype/users/" + id);
             Assert.Equal(HttpStatusCode.NotFound, _api.Status);
+            var account = (int)_api.Post("active-directory/users", new { OrganizationId = _organizationId, SystemName = "bob", Password = "Secret123!" })["Id"];
+            Hosted(() => _api.Post("skype/users", new { OrganizationId = _organizationId, UserId = account, SipAddress = "bob@contoso.com", DialPlanId = 2, HostingProviderId = (int)pools[1]["Id"] }));
+            Assert.Equal("pool02.skype.panel.local", (string)OnServer("bob")["RegistrarPool"]);
+            Assert.Equal("other-dp", (string)OnServer("bob")["DialPlan"]);
         }
 
         [Fact]

@@ -122,14 +122,31 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return InformationHelper.GetUserInformationEntity(server.UserName, server.Password);
         }
 
+        /// <summary>
+        /// The dial plans of the Skype server, numbered from 1 in the server's order; the first is the primary.
+        /// </summary>
         public DialPlanListResult ListDialPlansByOrgId(int organizationId)
         {
-            return new DialPlanListResult { ListDialPlans = DataStore.Where<SkypeDialPlanDto>(d => d.OrganizationId == organizationId) };
+            return new DialPlanListResult
+            {
+                ListDialPlans = new SkypeDialPlanPolicyTransaction().List(SkypeServerTransaction.RoleId())
+                    .Select((d, i) => new SkypeDialPlanDto { DialPlanId = i + 1, OrganizationId = organizationId, Name = d.Name, IsPrimaryPool = i == 0 }).ToList()
+            };
         }
 
+        /// <summary>
+        /// The registrar pools given to the organization's owner, by the id of that grant; the first
+        /// given is the primary, and a pool still on the Skype server is verified.
+        /// </summary>
         public RegistrarPoolListResult ListRegistrarPoolsByOrgId(int organizationId)
         {
-            return new RegistrarPoolListResult { ListRegistrarPools = DataStore.Where<SkypeRegistrarPoolDto>(p => p.OrganizationId == organizationId) };
+            var organization = DataStore.Find<OrganizationDto>(organizationId);
+            return new RegistrarPoolListResult
+            {
+                ListRegistrarPools = DataStore.Where<SkypeUserAssignmentDto>(a => organization != null && a.UserId == organization.OwnerId && a.Kind == "Registrar")
+                    .Select((a, i) => new SkypeRegistrarPoolDto { Id = a.Id, OrganizationId = organizationId, Fqdn = a.Name, HostingProviderId = a.Id, IsPrimaryPool = i == 0,
+                                                                  IsVerified = SkypeServerTransaction.Find("CsService", a.Kind + ":" + a.Name) != null }).ToList()
+            };
         }
 
         public ServerRoleDto GetValidLicenseInformation(int serverRoleId)

@@ -116,6 +116,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             }
         }
 
+        /// <summary>
+        /// The id of the Skype for Business server role; 0 when there is none.
+        /// </summary>
+        internal static int RoleId()
+        {
+            var role = DataStore.Find<ServerRoleDto>(r => r.Name == ManagedServers.Skype);
+            return role == null ? 0 : role.Id;
+        }
+
         internal static void CheckRole(int serverRoleId)
         {
             var role = DataStore.Find<ServerRoleDto>(serverRoleId);

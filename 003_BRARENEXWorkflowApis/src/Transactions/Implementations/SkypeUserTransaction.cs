@@ -42,8 +42,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 {
                     throw new SystemLevelException("The directory user or the SIP address has a Skype account already.", ErrorCodes.AlreadyExist);
                 }
-                var dialPlan = DataStore.Find<SkypeDialPlanDto>(d => d.DialPlanId == input.DialPlanId && d.OrganizationId == organization.Id);
-                var pool = DataStore.Find<SkypeRegistrarPoolDto>(p => input.HostingProviderId != 0 && p.HostingProviderId == input.HostingProviderId && p.OrganizationId == organization.Id);
+                var servers = new ServerResourcesReportTransaction();
+                var dialPlan = servers.ListDialPlansByOrgId(organization.Id).ListDialPlans.FirstOrDefault(d => d.DialPlanId == input.DialPlanId);
+                var pool = servers.ListRegistrarPoolsByOrgId(organization.Id).ListRegistrarPools.FirstOrDefault(p => input.HostingProviderId != 0 && p.HostingProviderId == input.HostingProviderId);
                 ManagedServers.Run(ManagedServers.Skype, "New-CsUser", new
                 {
                     Identity = Identity(input),

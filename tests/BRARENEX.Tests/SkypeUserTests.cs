@@ -86,11 +86,12 @@ namespace BRARENEX.Tests
         {
             var answer = _api.Put("skype/users/bulk/feasibility", new { Servers = new[] { 4 }, NumberOfUsers = 21, PoolId = 4 });
             Assert.False((bool)answer["success"]);
-            Assert.Equal(20, (int)answer["availableUsers"]);
+            Assert.Equal(10, (int)answer["availableUsers"]);
+            var pool = (int)_api.Post("skype-server/registrar-pools/1/assign", new { ServerRoleId = 4, Fqdns = new[] { "pool01.skype.panel.local" } }).Single()["Id"];
             var accounts = new[] { "bob", "carol" }.Select(n => (int)_api.Post("active-directory/users", new { OrganizationId = _organizationId, SystemName = n, Password = "Secret123!" })["Id"]).ToList();
             var users = accounts.Select((a, i) => new { OrganizationId = _organizationId, UserId = a, SipAddress = (i == 0 ? "bob" : "carol") + "@contoso.com" });
             Assert.Equal(2, Hosted(() => _api.Post("skype/users/bulk", new { Users = users }))["Ids"].Count());
-            Assert.Equal(8, (int)_api.Put("skype/users/bulk/feasibility", new { Servers = new[] { 4 }, NumberOfUsers = 8, PoolId = 4 })["availableUsers"]);
+            Assert.Equal(8, (int)_api.Put("skype/users/bulk/feasibility", new { Servers = new[] { 4 }, NumberOfUsers = 8, PoolId = pool })["availableUsers"]);
         }
 
         [Fact]

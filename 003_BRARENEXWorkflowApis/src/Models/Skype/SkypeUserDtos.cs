@@ -105,7 +105,7 @@ namespace BRARENEX.Workflow.Apis.Models.Skype
         public List<int> Servers { get; set; } = new List<int>();
         public int NumberOfUsers { get; set; }
         /// <summary>
-        /// The id of the Skype server whose room is asked.
+        /// The id of the registrar pool (its grant to a panel user) whose room is asked.
         /// </summary>
         public int PoolId { get; set; }
     }

@@ -13,9 +13,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     {
         public List<SkypeServerCapacityDto> GetListOfServersWhichHaveNoUsers(List<int> servers)
         {
-            var sipDomains = new SkypeSipDomainTransaction();
             return servers.Distinct().Where(s => !DataStore.Where<SkypeUserDto>(u => u.ServerId == s).Any())
-                .Select(s => new SkypeServerCapacityDto { ServerId = s, AvailableUsersCount = sipDomains.CheckBulkSkypeUsersServerLimitation(s) }).ToList();
+                .Select(s => new SkypeServerCapacityDto { ServerId = s, AvailableUsersCount = SkypeSipDomainTransaction.ServerRoom(s) }).ToList();
         }
     }
 }

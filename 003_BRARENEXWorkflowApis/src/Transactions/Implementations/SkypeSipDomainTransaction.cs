@@ -43,13 +43,26 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// The users the server is licensed for (its Skype role's licences), less the Skype users it holds.
+        /// The room of a registrar pool given to a panel user (by the id of that grant): the room of its
+        /// Skype server once that server holds Skype users; a server without any yet is counted among the
+        /// servers of the bulk addition, not twice.
         /// </summary>
         public int CheckBulkSkypeUsersServerLimitation(int poolId)
         {
+            var pool = DataStore.Find<SkypeUserAssignmentDto>(a => a.Id == poolId && a.Kind == "Registrar");
+            var role = pool == null ? null : DataStore.Find<ServerRoleDto>(pool.ServerRoleId);
+            var serverId = role == null ? 0 : role.ServerId ?? 0;
+            return DataStore.Where<SkypeUserDto>(u => u.ServerId == serverId).Any() ? ServerRoom(serverId) : 0;
+        }
+
+        /// <summary>
+        /// The users the server is licensed for (its Skype role's licences), less the Skype users it holds.
+        /// </summary>
+        internal static int ServerRoom(int serverId)
+        {
             var role = DataStore.Find<ServerRoleDto>(r => r.Name == ManagedServers.Skype);
-            return DataStore.Where<RoleLicenseDto>(l => role != null && l.ServerId == poolId && l.ServerRoleId == role.ServerRoleId).Sum(l => l.RoleCount)
-                   - DataStore.Where<SkypeUserDto>(u => u.ServerId == poolId).Count;
+            return DataStore.Where<RoleLicenseDto>(l => role != null && l.ServerId == serverId && l.ServerRoleId == role.ServerRoleId).Sum(l => l.RoleCount)
+                   - DataStore.Where<SkypeUserDto>(u => u.ServerId == serverId).Count;
         }
 
         /// <summary>

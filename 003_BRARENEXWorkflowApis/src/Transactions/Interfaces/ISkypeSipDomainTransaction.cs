@@ -9,7 +9,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         OrganizationDto ImportSkypeSipDomain(ImportSkypeOrganizationDto input);
 
         /// <summary>
-        /// The Skype users the Skype server (the pool) still has room for.
+        /// The Skype users the registrar pool (given to a panel user) still has room for.
         /// </summary>
         int CheckBulkSkypeUsersServerLimitation(int poolId);
 

@@ -158,9 +158,14 @@ namespace BRARENEX.Tests
         public void Policies_are_granted()
         {
             var id = AddUser(_api, _organizationId, "alice");
+            _api.Post("skype-server/voice-policy", new { ServerRoleId = 4, Name = "Gold" });
+            _api.Post("skype-server/conferencing-policy", new { ServerRoleId = 4, Name = "Large" });
             _api.Put("skype/users/" + id + "/policy-settings", new { VoicePolicy = "Gold", ConferencingPolicy = "Large" });
             Assert.Equal("Gold", (string)OnServer("alice")["VoicePolicy"]);
             Assert.Equal("Large", (string)_api.Get("skype/users/" + id)["Policies"]["ConferencingPolicy"]);
+            _api.Put("skype/users/" + id + "/policy-settings", new { VoicePolicy = "nowhere-R" });
+            Assert.Equal(HttpStatusCode.NotFound, _api.Status);
+            Assert.Equal("Gold", (string)_api.Get("skype/users/" + id)["Policies"]["VoicePolicy"]);
         }
 
         [Fact]

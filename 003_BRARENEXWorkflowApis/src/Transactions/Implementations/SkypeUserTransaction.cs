@@ -217,14 +217,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// Grants each named policy (Grant-CsVoicePolicy, Grant-CsDialPlan, ...).
+        /// Grants each named policy (Grant-CsVoicePolicy, Grant-CsDialPlan, ...) once all are on the server.
         /// </summary>
         public OperationStatus UpdateSkypeUserPolicySettings(int userId, SkypeUserPolicySettingsDto userPolicySettingsDto)
         {
             return Change(userId, null, u =>
             {
                 u.Policies = u.Policies ?? new SkypeUserPolicySettingsDto();
-                foreach (var policy in typeof(SkypeUserPolicySettingsDto).GetProperties().Where(p => p.GetValue(userPolicySettingsDto) != null))
+                var named = typeof(SkypeUserPolicySettingsDto).GetProperties().Where(p => p.GetValue(userPolicySettingsDto) != null).ToList();
+                SkypeServerTransaction.Check(SkypeServerTransaction.RoleId(), SkypeServerTransaction.PolicyKinds,
+                    named.Select(p => new SkypeUserPolicyDto { Kind = p.Name, Name = (string)p.GetValue(userPolicySettingsDto) }).ToList());
+                foreach (var policy in named)
                 {
                     ManagedServers.Run(ManagedServers.Skype, "Grant-Cs" + policy.Name, new Dictionary<string, object>
                     {

@@ -42,8 +42,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 {
                     throw new SystemLevelException("The directory user or the SIP address has a Skype account already.", ErrorCodes.AlreadyExist);
                 }
-                var dialPlan = DataStore.Find<SkypeDialPlanDto>(d => d.DialPlanId == input.DialPlanId && d.OrganizationId == organization.Id);
-                var pool = DataStore.Find<SkypeRegistrarPoolDto>(p => input.HostingProviderId != 0 && p.HostingProviderId == input.HostingProviderId && p.OrganizationId == organization.Id);
+                var servers = new ServerResourcesReportTransaction();
+                var dialPlan = servers.ListDialPlansByOrgId(organization.Id).ListDialPlans.FirstOrDefault(d => d.DialPlanId == input.DialPlanId);
+                var pool = servers.ListRegistrarPoolsByOrgId(organization.Id).ListRegistrarPools.FirstOrDefault(p => input.HostingProviderId != 0 && p.HostingProviderId == input.HostingProviderId);
                 ManagedServers.Run(ManagedServers.Skype, "New-CsUser", new
                 {
                     Identity = Identity(input),
@@ -216,14 +217,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// Grants each named policy (Grant-CsVoicePolicy, Grant-CsDialPlan, ...).
+        /// Grants each named policy (Grant-CsVoicePolicy, Grant-CsDialPlan, ...) once all are on the server.
         /// </summary>
         public OperationStatus UpdateSkypeUserPolicySettings(int userId, SkypeUserPolicySettingsDto userPolicySettingsDto)
         {
             return Change(userId, null, u =>
             {
                 u.Policies = u.Policies ?? new SkypeUserPolicySettingsDto();
-                foreach (var policy in typeof(SkypeUserPolicySettingsDto).GetProperties().Where(p => p.GetValue(userPolicySettingsDto) != null))
+                var named = typeof(SkypeUserPolicySettingsDto).GetProperties().Where(p => p.GetValue(userPolicySettingsDto) != null).ToList();
+                SkypeServerTransaction.Check(SkypeServerTransaction.RoleId(), SkypeServerTransaction.PolicyKinds,
+                    named.Select(p => new SkypeUserPolicyDto { Kind = p.Name, Name = (string)p.GetValue(userPolicySettingsDto) }).ToList());
+                foreach (var policy in named)
                 {
                     ManagedServers.Run(ManagedServers.Skype, "Grant-Cs" + policy.Name, new Dictionary<string, object>
                     {

@@ -138,7 +138,7 @@ namespace BRARENEX.Tests
                 var url = "office365/" + id + "/users/" + userId;
                 Assert.Equal("nancy@northwind.onmicrosoft.com", (string)api.Get(url + "/skype")["Data"]["Response"]["Identity"]);
                 api.Put(url + "/audio-video-status", new { AudioVideoDisabled = true, Identity = "nancy" });
-                Assert.Equal("$true", (string)api.Send(HttpMethod.Get, url + "/audio-video-status", new { })["Data"]["Response"]["AudioVideoDisabled"]);
+                Assert.Equal("$true", (string)api.Get(url + "/audio-video-status")["Data"]["Response"]["AudioVideoDisabled"]);
                 Assert.Equal(new[] { "Tag:InternationalCalls" }, api.Get("office365/organizations/" + id + "/user-policies?Type=Voice")["Data"]["Voice"].ToObject<string[]>());
                 api.Put(url + "/voice-policy", new { PolicyName = "Tag:InternationalCalls" });
                 api.Put(url + "/mobility-policy", new { PolicyName = "-" });

@@ -20,6 +20,8 @@ namespace BRARENEX.Tests
             _api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "carol", Password = "Secret123!" });
             _api.Post("active-directory/groups", new { OrganizationId = 1, SystemName = "staff" });
             _api.Post("active-directory/groups", new { OrganizationId = 1, SystemName = "board" });
+            _api.Post("office365/offers", new { Region = "EU", Offers = new[] { new { OfferId = "O365-E3", Price = 20 } } });
+            _api.Post("office365/organizations", new { SystemName = "contoso", SubscriptionIds = new[] { "O365-E3" } });
             _roomId = (int)_api.Post(Root, new { OrganizationId = 1, Alias = "room1", DisplayName = "Room 1", ResourceType = "Room" })["ExgMailboxId"];
         }
 
@@ -53,6 +55,18 @@ namespace BRARENEX.Tests
                 Assert.Empty(_api.Remote("o365-01", "Get-Mailbox", new { Type = "Room" }));
                 _api.Post(Root, new { OrganizationId = 1, Alias = "beamer", DisplayName = "Again", ResourceType = "Equipment" });
                 Assert.Equal(HttpStatusCode.Conflict, _api.Status);
+            }
+        }
+
+        [Fact]
+        public void J1_a_mailbox_of_an_organization_without_an_exchange_online_subscription_is_refused()
+        {
+            using (_api)
+            {
+                _api.Post("organizations/active-directory", new { SystemName = "fabrikam" });
+                var id = _api.Post(Root, new { OrganizationId = 2, Alias = "hall", DisplayName = "Hall", ResourceType = "Room" })["ExgMailboxId"];
+                _api.Get(Root + "/" + id + "/general-properties");
+                Assert.Equal(HttpStatusCode.PreconditionFailed, _api.Status);
             }
         }
 

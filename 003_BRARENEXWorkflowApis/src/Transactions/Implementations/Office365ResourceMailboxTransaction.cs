@@ -29,7 +29,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private const long ArchiveQuota = 107374182400;
         private const long ArchiveWarningQuota = 96636764160;
 
-        private static string TenantDomain(OrganizationDto organization)
+        internal static string TenantDomain(OrganizationDto organization)
         {
             return organization.SystemName.ToLowerInvariant() + ".onmicrosoft.com";
         }
@@ -42,8 +42,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The alias is taken.", ErrorCodes.AlreadyExist);
             }
-            var license = GetOrganizationExchangeLicense(organization.Id)
-                          ?? DataStore.Insert(new ExchangeLicense { OrganizationId = organization.Id, AffiliateId = organization.CustomerId });
+            var license = GetOrganizationExchangeLicense(organization.Id);
             ManagedServers.Run(ManagedServers.Office365, "New-Mailbox", new
             {
                 Identity = identity,
@@ -63,13 +62,19 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 ResourceType = input.ResourceType,
                 Identity = identity,
                 PrimarySmtpAddress = identity,
-                ExchangeId = license.Id
+                ExchangeId = license == null ? 0 : license.Id
             }).Id;
         }
 
+        /// <summary>
+        /// An active subscription of the organization's Office 365 tenant; null when it has none.
+        /// </summary>
         internal static ExchangeLicense GetOrganizationExchangeLicense(int organizationId)
         {
-            return DataStore.Find<ExchangeLicense>(l => l.OrganizationId == organizationId);
+            var domain = TenantDomain(Organizations.Find(organizationId, null));
+            var tenant = DataStore.Find<O365OrganizationDto>(o => o.Domain == domain);
+            var subscription = tenant == null ? null : DataStore.Find<SubscriptionDto>(s => s.O365OrganizationId == tenant.Id && s.Status == Office365Tenants.Active);
+            return subscription == null ? null : new ExchangeLicense { Id = subscription.O365SubscriptionId, OrganizationId = organizationId, AffiliateId = tenant.CustomerId };
         }
 
         public ExchangeResourceMailboxForAdminResponseDto GetOffice365ResourceMailboxDetail(int exgMailboxId)

@@ -163,6 +163,18 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void P1_an_office365_folder_of_an_organization_without_exchange_takes_the_tenants_domain()
+        {
+            using (_api)
+            {
+                _api.Post("organizations/active-directory", new { SystemName = "fabrikam" });
+                _api.Post("active-directory/users", new { OrganizationId = 2, SystemName = "dora", Password = "Secret123!" });
+                var folder = _api.Post(O365, new { RecipientOrganizationId = 2, PFName = "Board R", PFOwner = "dora" });
+                Assert.Equal("boardr@fabrikam.onmicrosoft.com", (string)folder["PrimarySmtpAddress"]);
+            }
+        }
+
+        [Fact]
         public void A_folder_needs_a_server_of_its_role_an_owner_and_domains_of_the_organization()
         {
             using (_api)

@@ -88,14 +88,16 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// The organization's mail domain of that name (its Exchange domain, id 0, or a UPN
-        /// suffix), or of that id when no name is given; an empty name and id 0 is the Exchange domain.
+        /// The organization's mail domain of that name (its Exchange domain, else its Office 365
+        /// tenant's, id 0, or a UPN suffix), or of that id when no name is given; an empty name and
+        /// id 0 is the Exchange (or tenant) domain.
         /// </summary>
         internal static OrganizationSuffixDto MailDomain(OrganizationDto organization, string name, int id)
         {
-            if ((string.IsNullOrEmpty(name) && id == 0) || string.Equals(name, organization.SystemDomain, StringComparison.OrdinalIgnoreCase))
+            var domain = organization.SystemDomain ?? Office365ResourceMailboxTransaction.TenantDomain(organization);
+            if ((string.IsNullOrEmpty(name) && id == 0) || string.Equals(name, domain, StringComparison.OrdinalIgnoreCase))
             {
-                return new OrganizationSuffixDto { OrganizationId = organization.Id, Suffix = organization.SystemDomain };
+                return new OrganizationSuffixDto { OrganizationId = organization.Id, Suffix = domain };
             }
             var suffix = DataStore.Find<OrganizationSuffixDto>(s => s.OrganizationId == organization.Id
                                                                     && (string.IsNullOrEmpty(name) ? s.Id == id : string.Equals(s.Suffix, name, StringComparison.OrdinalIgnoreCase)));

@@ -67,6 +67,17 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void P1_the_organizations_sharepoint_is_removed_after_its_site_was_deleted()
+        {
+            using (var api = new Api())
+            {
+                api.Delete("sharepoint/sites/" + AddSite(api));
+                api.Delete("organizations/1/sharepoint");
+                Assert.Equal(HttpStatusCode.OK, api.Status);
+            }
+        }
+
+        [Fact]
         public void P3_the_site_roles_are_the_servers_role_definitions()
         {
             using (var api = new Api())

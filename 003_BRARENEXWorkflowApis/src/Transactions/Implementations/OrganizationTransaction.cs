@@ -204,7 +204,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 throw new SystemLevelException("The organization has no SharePoint sites.", ErrorCodes.NotFound);
             }
-            foreach (var site in DataStore.Where<SharePointSite>(s => s.OrganizationId == organizationId && s.ParentSiteId == 0))
+            foreach (var site in DataStore.Where<SharePointSite>(s => s.OrganizationId == organizationId && s.ParentSiteId == 0 && s.DeletedBy == null))
             {
                 SharePointSiteTransaction.Remove(site);
             }

@@ -78,6 +78,20 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void P2_only_a_subsite_of_the_same_name_is_a_duplicate()
+        {
+            using (var api = new Api())
+            {
+                var siteId = AddSite(api);
+                foreach (var name in new[] { "team1", "team", "sites" })
+                {
+                    api.Post("sharepoint/sites/" + siteId + "/subsites", new { Name = name });
+                }
+                Assert.Equal(3, (int)api.Get("sharepoint/sites/" + siteId + "/subsites")["Total"]);
+            }
+        }
+
+        [Fact]
         public void P3_the_site_roles_are_the_servers_role_definitions()
         {
             using (var api = new Api())

@@ -223,11 +223,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 return Request.CreateResponse(HttpStatusCode.Forbidden);
             }
 
-            // Duplicate check by name under this parent. It asks for one row at offset zero, and
-            // any hit rejects with 400. The lookup is filtered by the caller's own user id and
-            // input.OrganizationId.
-            var sharePointSiteDbExists = _sharePointSiteTransaction.GetAllSharePointSubSites(0, 1, authUser.Id, input.Name, input.OrganizationId, sharePointSiteId)
-                .Result.FirstOrDefault();
+            // Duplicate check by name under this parent: a subsite of the same name rejects with
+            // 400. The lookup is filtered by the caller's own user id and input.OrganizationId.
+            var sharePointSiteDbExists = _sharePointSiteTransaction.GetAllSharePointSubSites(0, 0, authUser.Id, input.Name, input.OrganizationId, sharePointSiteId)
+                .Result.FirstOrDefault(s => string.Equals(s.Name, input.Name, System.StringComparison.OrdinalIgnoreCase));
 
             if (sharePointSiteDbExists != null)
             {

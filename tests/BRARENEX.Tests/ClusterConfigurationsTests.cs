@@ -41,5 +41,15 @@ namespace BRARENEX.Tests
                 Assert.Equal(HttpStatusCode.NotFound, api.Status);
             }
         }
+
+        [Fact]
+        public void PC_the_active_directory_cluster_is_read_without_a_platform()
+        {
+            using (var api = new Api())
+            {
+                var id = (int)api.Post("cluster-configurations/activedirectory", new { ServerIds = new[] { 1 } })["Id"];
+                Assert.Equal(id, (int)api.Get("panel-configuration/ActiveDirectory")["Id"]);
+            }
+        }
     }
 }

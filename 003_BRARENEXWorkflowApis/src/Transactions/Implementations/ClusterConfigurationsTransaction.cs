@@ -70,7 +70,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public ClusterConfigurationDto GetPanelConfigurations(string serverRoleType, string platform)
         {
             var section = "Cluster" + (string.IsNullOrEmpty(platform) ? RolesEnum.WindowsRoles : platform) + serverRoleType;
-            return DataStore.Find<ClusterConfigurationDto>(c => string.Equals(c.Section, section, StringComparison.OrdinalIgnoreCase));
+            return DataStore.Find<ClusterConfigurationDto>(c => string.Equals(c.Section, section, StringComparison.OrdinalIgnoreCase)
+                                                                || string.IsNullOrEmpty(platform) && string.Equals(c.Section, "Cluster" + serverRoleType, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

@@ -175,5 +175,17 @@ namespace BRARENEX.Tests
                 Assert.Equal("BRARENEX", (string)api.Get(Root + "general-settings?metadata=false")["PanelName"]);
             }
         }
+
+        [Fact]
+        public void A_customer_may_not_read_login_provider_settings_or_verify_accounts()
+        {
+            using (var api = new Api())
+            {
+                api.Get(Root + "auth-settings?sectionName=Radius", Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.Forbidden, api.Status);
+                api.Post(Root + "verify-auth-settings", new { AuthType = "LDAP", UserName = "nancy" }, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.Forbidden, api.Status);
+            }
+        }
     }
 }

@@ -96,5 +96,20 @@ namespace BRARENEX.Tests
                 Assert.Equal(HttpStatusCode.NotFound, _api.Status);
             }
         }
+
+        [Fact]
+        public void A_customer_may_not_add_change_or_delete_categories()
+        {
+            using (_api)
+            {
+                _api.Post(Categories, new { DisplayName = "Mine" }, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.Forbidden, _api.Status);
+                _api.Put(Categories + "1", new { DisplayName = "Mine" }, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.Forbidden, _api.Status);
+                _api.Delete(Categories + "1", Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.Forbidden, _api.Status);
+                Assert.Equal("Mail", (string)_api.Get(Categories, Api.CustomerToken).Single()["DisplayName"]);
+            }
+        }
     }
 }

@@ -288,7 +288,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // sectionName comes from the query string, and metadata falls back to true when it is
             // absent.
-            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetAuthSettings(sectionName, metadata));
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.GetAuthSettings(sectionName, metadata, ApiUserId));
         }
 
         /// <summary>
@@ -313,7 +313,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost, Route("verify-auth-settings"), ValidateModel, Audit("AuthSettings", "VerifyAuthSettings")]
         public HttpResponseMessage VerifyAuthSettings(VerifyAuthSettingsDto settings)
         {
-            return Request.ReturnOkResponse(_hcConfigurationsTransection.VerifyAuthSettings(settings));
+            return Request.ReturnOkResponse(_hcConfigurationsTransection.VerifyAuthSettings(settings, ApiUserId));
         }
 
         #endregion

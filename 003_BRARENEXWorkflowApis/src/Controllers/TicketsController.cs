@@ -138,7 +138,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("Tickets", "AddCategory","", "input.DisplayName")]
         public HttpResponseMessage AddCategory(CategoryDto input)
         {
-            return Ok(_ticketsTransaction.AddCategory(input));
+            return Ok(_ticketsTransaction.AddCategory(input, ApiUserId));
         }
 
         [Route("~/panel-conf/tickets/categories/{categoryId:int:min(1)}")]
@@ -146,7 +146,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("Tickets", "DeleteCategory", "", "input.DisplayName")]
         public HttpResponseMessage DeleteCategory(int categoryId)
         {
-            _ticketsTransaction.DeleteCategory(categoryId);
+            _ticketsTransaction.DeleteCategory(categoryId, ApiUserId);
             return Ok();
         }
 
@@ -171,7 +171,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage UpdateCategory(int categoryId, CategoryDto input)
         {
-            return Ok(_ticketsTransaction.UpdateCategory(categoryId, input));
+            return Ok(_ticketsTransaction.UpdateCategory(categoryId, input, ApiUserId));
         }
 
 

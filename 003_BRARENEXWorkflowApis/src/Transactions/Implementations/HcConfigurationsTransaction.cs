@@ -109,8 +109,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return DataStore.Find<AuthSettingTypeDto>(t => t.IsActive);
         }
 
-        public object GetAuthSettings(string sectionName, bool metadata)
+        public object GetAuthSettings(string sectionName, bool metadata, int apiUserId)
         {
+            ConfigurationItems.RequireAdministrator(apiUserId);
             return GetConfigurations(AuthType(sectionName).Name, metadata);
         }
 
@@ -130,8 +131,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return saved;
         }
 
-        public StatusDto VerifyAuthSettings(VerifyAuthSettingsDto settings)
+        public StatusDto VerifyAuthSettings(VerifyAuthSettingsDto settings, int apiUserId)
         {
+            ConfigurationItems.RequireAdministrator(apiUserId);
             var type = AuthType(settings.AuthType);
             string server;
             ConfigurationItems.Values(type.Name).TryGetValue("Server", out server);

@@ -104,13 +104,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return DataStore.Where<TicketResponseDto>(r => r.TicketId == ticketId);
         }
 
-        public CategoryDto AddCategory(CategoryDto input)
+        public CategoryDto AddCategory(CategoryDto input, int apiUserId)
         {
+            ConfigurationItems.RequireAdministrator(apiUserId);
             return DataStore.Insert(input);
         }
 
-        public void DeleteCategory(int categoryId)
+        public void DeleteCategory(int categoryId, int apiUserId)
         {
+            ConfigurationItems.RequireAdministrator(apiUserId);
             if (!DataStore.Delete<CategoryDto>(categoryId))
             {
                 throw new SystemLevelException("Category not found.", ErrorCodes.NotFound);
@@ -127,8 +129,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return QueryExtensions.Found(DataStore.Find<CategoryDto>(categoryId), "Category");
         }
 
-        public CategoryDto UpdateCategory(int categoryId, CategoryDto input)
+        public CategoryDto UpdateCategory(int categoryId, CategoryDto input, int apiUserId)
         {
+            ConfigurationItems.RequireAdministrator(apiUserId);
             GetCategoryDetail(categoryId);
             input.Id = categoryId;
             DataStore.Update(input);

@@ -20,7 +20,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 
         List<AuthSettingTypeDto> GetAuthSettingTypes();
         AuthSettingTypeDto GetActiveAuthSettingType();
-        object GetAuthSettings(string sectionName, bool metadata);
+        object GetAuthSettings(string sectionName, bool metadata, int apiUserId);
 
         /// <summary>
         /// Saves the provider's settings and makes it the active one.
@@ -30,7 +30,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// <summary>
         /// Looks the account up in the directory through the provider's settings.
         /// </summary>
-        StatusDto VerifyAuthSettings(VerifyAuthSettingsDto settings);
+        StatusDto VerifyAuthSettings(VerifyAuthSettingsDto settings, int apiUserId);
 
         List<TwoFactorAuthTypeDto> Get2FactorAuthTypes(bool isActive);
 

@@ -18,11 +18,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         TicketDto UpdateTicket(int ticketId, TicketDto input, int? conditionalApiUserId);
         TicketResponseDto ReplyTicket(int ticketId, TicketResponseDto input, int apiUserId, int? conditionalApiUserId);
         List<TicketResponseDto> GetTicketReply(int ticketId, int? conditionalApiUserId);
-        CategoryDto AddCategory(CategoryDto input);
-        void DeleteCategory(int categoryId);
+        CategoryDto AddCategory(CategoryDto input, int apiUserId);
+        void DeleteCategory(int categoryId, int apiUserId);
         List<CategoryDto> GetAllCategory();
         CategoryDto GetCategoryDetail(int categoryId);
-        CategoryDto UpdateCategory(int categoryId, CategoryDto input);
+        CategoryDto UpdateCategory(int categoryId, CategoryDto input, int apiUserId);
         AttachmentsDto AddTicketAttachment(int ticketId, AttachmentsDto input, int? conditionalApiUserId);
         List<AttachmentsDto> GetAllAttachments(int ticketId, int? conditionalApiUserId);
         AttachmentsDto GetAttachmentDetail(int ticketId, int attachmentId, int? conditionalApiUserId);

@@ -91,5 +91,21 @@ namespace BRARENEX.Tests
                 Assert.Equal(new[] { "Cancelled", "Active", "ChargedBack" }, invoice["TaxDetails"].Select(t => (string)t["Status"]));
             }
         }
+
+        [Fact]
+        public void I3_R1_an_invoice_whose_items_are_all_cancelled_is_settled_and_its_customer_not_refused()
+        {
+            using (var api = new Api())
+            {
+                var id = (int)Invoice(api, 30)["Id"];
+                foreach (var item in api.Get("billing/Invoices/" + id)["invoice"]["Items"])
+                {
+                    api.Put("billing/Invoices/invoiceitem-cancel", new { Id = (int)item["Id"], RuleId = 1 });
+                }
+                Assert.Equal("Paid", (string)api.Get("billing/Invoices/" + id)["invoice"]["Invoice"]["Status"]);
+                api.Get("billing/Invoices", Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.OK, api.Status);
+            }
+        }
     }
 }

@@ -131,6 +131,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 invoice.InvoiceTotalAmount += amount;
                 invoice.TotalTax += tax;
+                if (invoice.BalanceDue <= 0)
+                {
+                    invoice.Status = InvoiceDetailDto.Paid;
+                }
                 DataStore.Update(invoice);
             }
         }

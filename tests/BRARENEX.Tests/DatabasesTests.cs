@@ -53,7 +53,7 @@ namespace BRARENEX.Tests
 
         private static List<string> Grants(string user)
         {
-            return Sql("SHOW GRANTS FOR `" + user + "`@'%'");
+            return Sql("SHOW GRANTS FOR `" + user + "`@'%'").Select(g => g.Replace("\\_", "_")).ToList();
         }
 
         [Fact]
@@ -236,6 +236,27 @@ namespace BRARENEX.Tests
             finally
             {
                 Drop(database, login);
+            }
+        }
+
+        [Fact]
+        public void DB3_a_grant_on_a_name_with_an_underscore_covers_that_database_only()
+        {
+            string one = Unique("db"), other = one.Replace("_", "X"), login = Unique("usr");
+            try
+            {
+                using (var api = new Api())
+                {
+                    var oneId = (int)api.Post("databases", new { DatabaseName = one })["Id"];
+                    var otherId = (int)api.Post("databases", new { DatabaseName = other })["Id"];
+                    api.Post("databases/users", new { UserName = login, Password = "Wild-pass-1", DatabaseIds = new[] { oneId } });
+                    Assert.True((bool)api.Post("databases/" + oneId + "/connectivity", new { UserName = login, Password = "Wild-pass-1" })["IsSuccess"]);
+                    Assert.False((bool)api.Post("databases/" + otherId + "/connectivity", new { UserName = login, Password = "Wild-pass-1" })["IsSuccess"]);
+                }
+            }
+            finally
+            {
+                Drop(one, other, login);
             }
         }
     }

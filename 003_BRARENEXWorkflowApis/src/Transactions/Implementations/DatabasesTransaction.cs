@@ -284,11 +284,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var ids = databaseIds.Distinct().ToList();
             foreach (var id in ids.Except(user.DatabaseIds))
             {
-                Execute("GRANT ALL PRIVILEGES ON " + Quote(DataStore.Find<DatabaseDto>(id).DatabaseName) + ".* TO " + Quote(user.UserName) + Host);
+                Execute("GRANT ALL PRIVILEGES ON " + Quote(Pattern(DataStore.Find<DatabaseDto>(id).DatabaseName)) + ".* TO " + Quote(user.UserName) + Host);
             }
-            foreach (var id in user.DatabaseIds.Except(ids))
+            foreach (var name in user.DatabaseIds.Except(ids).Select(id => DataStore.Find<DatabaseDto>(id).DatabaseName))
             {
-                Execute("REVOKE ALL PRIVILEGES ON " + Quote(DataStore.Find<DatabaseDto>(id).DatabaseName) + ".* FROM " + Quote(user.UserName) + Host);
+                // The grant as the server holds it: the panel's own, or an imported one made without escaping.
+                foreach (var granted in Query("SELECT Db FROM mysql.db WHERE User = @p0 AND Host = '%' AND Db IN (@p1, @p2)", user.UserName, Pattern(name), name))
+                {
+                    Execute("REVOKE ALL PRIVILEGES ON " + Quote(granted) + ".* FROM " + Quote(user.UserName) + Host);
+                }
             }
             user.DatabaseIds = ids;
             DataStore.Update(user);
@@ -339,6 +343,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static string Quote(string name)
         {
             return "`" + name.Replace("`", "``") + "`";
+        }
+
+        /// <summary>
+        /// The name as GRANT reads it, its _ and % no wildcards.
+        /// </summary>
+        private static string Pattern(string name)
+        {
+            return name.Replace("_", "\\_").Replace("%", "\\%");
         }
 
         private static string Argument(string value)

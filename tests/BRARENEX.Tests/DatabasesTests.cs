@@ -259,5 +259,28 @@ namespace BRARENEX.Tests
                 Drop(one, other, login);
             }
         }
+
+        [Fact]
+        public void DB5_a_restore_brings_back_the_triggers_of_the_backup()
+        {
+            string database = Unique("db");
+            try
+            {
+                using (var api = new Api())
+                {
+                    var id = (int)api.Post("databases", new { DatabaseName = database })["Id"];
+                    Sql("CREATE TABLE t (n int); CREATE TRIGGER doubled BEFORE INSERT ON t FOR EACH ROW BEGIN SET NEW.n = NEW.n * 2; SET NEW.n = NEW.n + 1; END", database: database);
+                    api.Post("databases/" + id + "/backup", new { });
+                    Assert.True((bool)api.Post("databases/" + id + "/restore", new { })["IsSuccess"]);
+                    Sql("INSERT INTO t VALUES (3)", database: database);
+                    Assert.Equal("7", Sql("SELECT n FROM t", database: database).Single());
+                    api.Delete("databases/" + id);
+                }
+            }
+            finally
+            {
+                Drop(database);
+            }
+        }
     }
 }

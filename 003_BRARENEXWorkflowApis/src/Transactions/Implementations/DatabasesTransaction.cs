@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
@@ -268,7 +269,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 Execute("DROP DATABASE " + Quote(database.DatabaseName));
                 Execute("CREATE DATABASE " + Quote(database.DatabaseName) + " COLLATE @p0", database.Collation);
                 using (var connection = Open(database.DatabaseName))
-                using (var command = new MySqlCommand(File.ReadAllText(backup.BackupFile), connection))
+                // mysqldump ends each trigger with ;; between DELIMITER lines, which only the mysql client reads.
+                using (var command = new MySqlCommand(Regex.Replace(File.ReadAllText(backup.BackupFile), @"^DELIMITER ;;\r?\n(.*?);;\r?\nDELIMITER ;\r?$", "$1;",
+                                                                    RegexOptions.Multiline | RegexOptions.Singleline), connection))
                 {
                     command.ExecuteNonQuery();
                 }

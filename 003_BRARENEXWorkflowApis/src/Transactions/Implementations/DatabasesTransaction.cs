@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BRARENEX.DAL;
 using BRARENEX.Workflow.Apis.Helper.Enums;
 using BRARENEX.Workflow.Apis.Helper.Exceptions;
@@ -268,7 +269,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 Execute("DROP DATABASE " + Quote(database.DatabaseName));
                 Execute("CREATE DATABASE " + Quote(database.DatabaseName) + " COLLATE @p0", database.Collation);
                 using (var connection = Open(database.DatabaseName))
-                using (var command = new MySqlCommand(File.ReadAllText(backup.BackupFile), connection))
+                // mysqldump ends each trigger with ;; between DELIMITER lines, which only the mysql client reads.
+                using (var command = new MySqlCommand(Regex.Replace(File.ReadAllText(backup.BackupFile), @"^DELIMITER ;;\r?\n(.*?);;\r?\nDELIMITER ;\r?$", "$1;",
+                                                                    RegexOptions.Multiline | RegexOptions.Singleline), connection))
                 {
                     command.ExecuteNonQuery();
                 }
@@ -284,11 +287,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             var ids = databaseIds.Distinct().ToList();
             foreach (var id in ids.Except(user.DatabaseIds))
             {
-                Execute("GRANT ALL PRIVILEGES ON " + Quote(DataStore.Find<DatabaseDto>(id).DatabaseName) + ".* TO " + Quote(user.UserName) + Host);
+                Execute("GRANT ALL PRIVILEGES ON " + Quote(Pattern(DataStore.Find<DatabaseDto>(id).DatabaseName)) + ".* TO " + Quote(user.UserName) + Host);
             }
-            foreach (var id in user.DatabaseIds.Except(ids))
+            foreach (var name in user.DatabaseIds.Except(ids).Select(id => DataStore.Find<DatabaseDto>(id).DatabaseName))
             {
-                Execute("REVOKE ALL PRIVILEGES ON " + Quote(DataStore.Find<DatabaseDto>(id).DatabaseName) + ".* FROM " + Quote(user.UserName) + Host);
+                // The grant as the server holds it: the panel's own, or an imported one made without escaping.
+                foreach (var granted in Query("SELECT Db FROM mysql.db WHERE User = @p0 AND Host = '%' AND Db IN (@p1, @p2)", user.UserName, Pattern(name), name))
+                {
+                    Execute("REVOKE ALL PRIVILEGES ON " + Quote(granted) + ".* FROM " + Quote(user.UserName) + Host);
+                }
             }
             user.DatabaseIds = ids;
             DataStore.Update(user);
@@ -339,6 +346,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static string Quote(string name)
         {
             return "`" + name.Replace("`", "``") + "`";
+        }
+
+        /// <summary>
+        /// The name as GRANT reads it, its _ and % no wildcards.
+        /// </summary>
+        private static string Pattern(string name)
+        {
+            return name.Replace("_", "\\_").Replace("%", "\\%");
         }
 
         private static string Argument(string value)

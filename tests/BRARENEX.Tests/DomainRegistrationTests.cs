@@ -152,8 +152,6 @@ namespace BRARENEX.Tests
                 var id = Register(api, "example.co.za");
                 api.Post("domain-registration", new { DomainName = "example.co.za", Period = 1 });
                 Assert.Equal(HttpStatusCode.Conflict, api.Status);
-                api.Get(Root + id, Api.CustomerToken);
-                Assert.Equal(HttpStatusCode.OK, api.Status);
                 api.Post("domain-registration", new { DomainName = "other.co.za", Period = 1 }, Api.CustomerToken);
                 Assert.Equal(HttpStatusCode.Forbidden, api.Status);
                 api.Post("domain-registration", new { DomainName = "other.co.za", Period = 1, AdminHandle = "NOPE" });
@@ -162,6 +160,19 @@ namespace BRARENEX.Tests
                 Assert.Equal(HttpStatusCode.NotFound, api.Status);
                 api.Put(Root + id + "/administrative-contact", new { DomainRegistrationId = id + 1, Handle = "NOPE" });
                 Assert.Equal(HttpStatusCode.BadRequest, api.Status);
+            }
+        }
+
+        [Fact]
+        public void A_customer_reaches_neither_another_owners_domain_nor_its_epp_code()
+        {
+            using (var api = new Api())
+            {
+                var id = Register(api, "example.co.za");
+                api.Get(Root + id, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.NotFound, api.Status);
+                api.Get(Root + id + "/auth-info", Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.NotFound, api.Status);
             }
         }
     }

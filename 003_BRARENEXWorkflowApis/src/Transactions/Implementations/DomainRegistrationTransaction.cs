@@ -54,7 +54,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public RegisteredDomainDto GetRegisteredDomainDetails(int ownerId, int registrationId, int apiUserId, long correlationId)
         {
-            return Domain(registrationId);
+            return Domain(registrationId, ownerId);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public RegisteredDomainDto RenewDomain(DomainRenewDto inputDto, int ownerId, int apiUserId, long correlationId)
         {
-            var domain = Domain(inputDto.DomainRegistrationId);
+            var domain = Domain(inputDto.DomainRegistrationId, ownerId);
             inputDto.DomainName = domain.DomainName;
             domain.ExpiryDate = DomainRegistry.Run(c => c.RenewDomain(inputDto) ? c.GetDomainInfo(domain.DomainName) : null).ExpiryDate;
             DataStore.Update(domain);
@@ -288,14 +288,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public AuthInfoDto GetAuthInfo(int registeredDomainId, int ownerId, int apiUserId, long correlationId)
         {
-            var domain = Domain(registeredDomainId);
+            var domain = Domain(registeredDomainId, ownerId);
             var info = DomainRegistry.Run(c => c.GetDomainInfo(domain.DomainName, false, domain.Password));
             return new AuthInfoDto { DomainName = domain.DomainName, AuthInfo = info.AuthInfo };
         }
 
         public AuthInfoDto ResetAuthInfo(int ownerId, int registeredDomainId, int apiUserId, long correlationId)
         {
-            var domain = Domain(registeredDomainId);
+            var domain = Domain(registeredDomainId, ownerId);
             return DomainRegistry.Run(c => c.GetAuthInfo(domain.DomainName));
         }
 
@@ -362,10 +362,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             }
         }
 
-        private static RegisteredDomainDto Domain(int registrationId)
+        private static RegisteredDomainDto Domain(int registrationId, int? ownerId = null)
         {
             var domain = DataStore.Find<RegisteredDomainDto>(registrationId);
-            if (domain == null)
+            if (domain == null || (ownerId != null && domain.OwnerId != ownerId))
             {
                 throw new SystemLevelException("Registered domain not found.", ErrorCodes.NotFound);
             }

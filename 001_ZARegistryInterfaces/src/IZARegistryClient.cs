@@ -31,7 +31,7 @@ namespace ZARegistry.Interfaces
         bool RenewDomain(DomainRenewDto input);
         bool UpdateDomainNameServers(DomainNameServersDto input);
         DomainTransferResultDto TransferDomain(RegisterDomainDto input, string authInfo);
-        AuthInfoDto GetAuthInfo(string domainName);
+        AuthInfoDto GetAuthInfo(string domainName, string authInfo = null);
         bool CreateContact(DomainContactDto input);
         bool UpdateContact(DomainContactDto input);
         DomainContactDto GetContactInfo(string contactId);

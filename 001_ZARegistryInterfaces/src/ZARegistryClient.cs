@@ -137,11 +137,11 @@ namespace ZARegistry.Interfaces
         }
 
         /// <summary>
-        /// Gives the domain a new auth info code and answers it.
+        /// Gives the domain the auth info code, or a new one, and answers it.
         /// </summary>
-        public AuthInfoDto GetAuthInfo(string domainName)
+        public AuthInfoDto GetAuthInfo(string domainName, string authInfo = null)
         {
-            return Read<AuthInfoDto>("domain:update", domainName, new { AuthInfo = Guid.NewGuid().ToString("N").Substring(0, 12) });
+            return Read<AuthInfoDto>("domain:update", domainName, new { AuthInfo = authInfo ?? Guid.NewGuid().ToString("N").Substring(0, 12) });
         }
 
         public bool CreateContact(DomainContactDto input)

@@ -60,6 +60,17 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void D3_a_changed_password_is_the_auth_code_at_the_registry()
+        {
+            using (var api = new Api())
+            {
+                var id = Register(api, "example.co.za");
+                api.Put(Root + id + "/change-password", new { DomainRegistrationId = id, Password = "pw-2" });
+                Assert.Equal("pw-2", (string)api.Get(Root + id + "/auth-info")["AuthInfo"]);
+            }
+        }
+
+        [Fact]
         public void D4_the_epp_code_is_mailed_read_reset_and_verified_against_the_registry()
         {
             using (var api = new Api())

@@ -58,12 +58,13 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// The password the panel gives with the domain's info calls.
+        /// The domain's password: its auth info code at the registry, which the panel gives with the domain's info calls.
         /// </summary>
         public RegisteredDomainDto ChangePassword(DomainChangePasswordDto inputDto, int apiUserId, long correlationId)
         {
             var domain = Domain(inputDto.DomainRegistrationId);
             domain.Password = inputDto.Password;
+            DomainRegistry.Run(c => c.GetAuthInfo(domain.DomainName, domain.Password));
             DataStore.Update(domain);
             return domain;
         }

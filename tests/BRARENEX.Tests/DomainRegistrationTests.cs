@@ -186,5 +186,17 @@ namespace BRARENEX.Tests
                 Assert.Equal(HttpStatusCode.NotFound, api.Status);
             }
         }
+
+        [Fact]
+        public void D7_migrated_domains_take_their_contact_to_the_new_tld_once()
+        {
+            using (var api = new Api())
+            {
+                Contact(api, "C1");
+                api.Post("domain-registration", new { DomainName = "example.co.za", Period = 1, RegistrantId = 1, TldId = 1, RegistrantHandle = "C1", AdminHandle = "C1" });
+                api.Put(Root + "1/migrate", new { SourceTldId = 1, DestinationTldId = 2 });
+                Assert.Equal("C1-2", (string)api.Get(Root + "panel/contact?TldId=2").Single()["Handle"]);
+            }
+        }
     }
 }

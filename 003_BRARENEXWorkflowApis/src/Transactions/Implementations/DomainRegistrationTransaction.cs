@@ -311,12 +311,19 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// Moves the registrant's domains under the source TLD to the destination TLD.
+        /// Moves the registrant's domains under the source TLD to the destination TLD, after the contacts of
+        /// the first of them are copied there (a handle of several roles once).
         /// </summary>
         public void MigrateDomains(int ownerId, int registrantId, MigrateDomainRegistrationResourcesDto input, int apiUserId, long correlationId)
         {
             DomainRegistrantsTransaction.Tld(registrantId, input.DestinationTldId);
-            foreach (var domain in DataStore.Where<RegisteredDomainDto>(d => d.RegistrantId == registrantId && d.TldId == input.SourceTldId))
+            var domains = DataStore.Where<RegisteredDomainDto>(d => d.RegistrantId == registrantId && d.TldId == input.SourceTldId);
+            foreach (var contacts in domains.Take(1).SelectMany(d => GetRegistrantDetails(d, ownerId, apiUserId, correlationId).Groups)
+                         .Select(p => (ContactDto)p.Resource[ProvisioningDefaultsConstants.RESOURCE_TYPE_CONTACT]).GroupBy(c => c.Handle))
+            {
+                CopyTo(registrantId, contacts.First(), input.DestinationTldId);
+            }
+            foreach (var domain in domains)
             {
                 domain.TldId = input.DestinationTldId;
                 DataStore.Update(domain);

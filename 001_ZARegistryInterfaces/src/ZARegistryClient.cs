@@ -37,9 +37,9 @@ namespace ZARegistry.Interfaces
         {
             service = new Service(_address);
             var answer = service.Execute("registrar:info", new { Identity = _userName, Password = _password });
-            if (answer.Code >= 2000)
+            if (answer.Code >= 2000 || (string)JObject.FromObject(answer.Data[0])["Password"] != _password)
             {
-                ErrorMsg = "2200 Authentication error: " + answer.Message;
+                ErrorMsg = "2200 Authentication error: " + (answer.Message ?? "wrong password");
                 service = null;
                 return false;
             }
@@ -122,11 +122,17 @@ namespace ZARegistry.Interfaces
         }
 
         /// <summary>
-        /// Requests the domain for this registrar; the registry takes only the domain's own auth info.
+        /// Requests the domain for this registrar; the registry takes only the domain's own auth info
+        /// and transfers no locked domain.
         /// </summary>
         public DomainTransferResultDto TransferDomain(RegisterDomainDto input, string authInfo)
         {
             var info = GetDomainInfo(input.DomainName);
+            if (info != null && info.IsLocked)
+            {
+                ErrorMsg = "2304 Object status prohibits operation: " + input.DomainName + " is locked";
+                return null;
+            }
             if (info != null && info.AuthInfo != authInfo)
             {
                 ErrorMsg = "2202 Invalid authorization information for " + input.DomainName;

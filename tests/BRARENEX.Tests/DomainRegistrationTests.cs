@@ -144,6 +144,19 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void D8_a_wrong_registrar_password_is_refused_and_a_contact_is_no_taken_domain()
+        {
+            using (var api = new Api())
+            {
+                Contact(api, "example.co.za");
+                Assert.True((bool)api.Get(Root + "check-availabilty/example.co.za")["result"]);
+                api.Remote("registry-01", "Set-Registrar", new { Identity = "panel-registrar", Password = "changed" });
+                api.Put(Root + "reflex/connectivity", new { });
+                Assert.Equal(HttpStatusCode.PreconditionFailed, api.Status);
+            }
+        }
+
+        [Fact]
         public void D8_connectivity_is_the_registrar_account_at_the_registry()
         {
             using (var api = new Api())

@@ -27,12 +27,15 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void A_wrong_auth_code_or_an_unknown_domain_is_refused_by_the_registry()
+        public void A_wrong_auth_code_a_locked_or_an_unknown_domain_is_refused_by_the_registry()
         {
             using (var api = new Api())
             {
                 api.Remote("registry-01", "New-Domain", new { Identity = "away.co.za", DomainName = "away.co.za", AuthInfo = "key-1" });
                 api.Post("transfer-domain", new { DomainName = "away.co.za", AuthCode = "wrong" });
+                Assert.Equal(HttpStatusCode.BadRequest, api.Status);
+                api.Remote("registry-01", "Set-Domain", new { Identity = "away.co.za", IsLocked = true });
+                api.Post("transfer-domain", new { DomainName = "away.co.za", AuthCode = "key-1" });
                 Assert.Equal(HttpStatusCode.BadRequest, api.Status);
                 api.Post("transfer-domain", new { DomainName = "nowhere.co.za", AuthCode = "key-1" });
                 Assert.Equal(HttpStatusCode.NotFound, api.Status);

@@ -37,9 +37,9 @@ namespace ZARegistry.Interfaces
         {
             service = new Service(_address);
             var answer = service.Execute("registrar:info", new { Identity = _userName, Password = _password });
-            if (answer.Code >= 2000)
+            if (answer.Code >= 2000 || (string)JObject.FromObject(answer.Data[0])["Password"] != _password)
             {
-                ErrorMsg = "2200 Authentication error: " + answer.Message;
+                ErrorMsg = "2200 Authentication error: " + (answer.Message ?? "wrong password");
                 service = null;
                 return false;
             }
@@ -122,11 +122,17 @@ namespace ZARegistry.Interfaces
         }
 
         /// <summary>
-        /// Requests the domain for this registrar; the registry takes only the domain's own auth info.
+        /// Requests the domain for this registrar; the registry takes only the domain's own auth info
+        /// and transfers no locked domain.
         /// </summary>
         public DomainTransferResultDto TransferDomain(RegisterDomainDto input, string authInfo)
         {
             var info = GetDomainInfo(input.DomainName);
+            if (info != null && info.IsLocked)
+            {
+                ErrorMsg = "2304 Object status prohibits operation: " + input.DomainName + " is locked";
+                return null;
+            }
             if (info != null && info.AuthInfo != authInfo)
             {
                 ErrorMsg = "2202 Invalid authorization information for " + input.DomainName;
@@ -137,11 +143,11 @@ namespace ZARegistry.Interfaces
         }
 
         /// <summary>
-        /// Gives the domain a new auth info code and answers it.
+        /// Gives the domain the auth info code, or a new one, and answers it.
         /// </summary>
-        public AuthInfoDto GetAuthInfo(string domainName)
+        public AuthInfoDto GetAuthInfo(string domainName, string authInfo = null)
         {
-            return Read<AuthInfoDto>("domain:update", domainName, new { AuthInfo = Guid.NewGuid().ToString("N").Substring(0, 12) });
+            return Read<AuthInfoDto>("domain:update", domainName, new { AuthInfo = authInfo ?? Guid.NewGuid().ToString("N").Substring(0, 12) });
         }
 
         public bool CreateContact(DomainContactDto input)

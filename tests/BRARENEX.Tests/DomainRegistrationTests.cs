@@ -60,6 +60,17 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void D3_a_changed_password_is_the_auth_code_at_the_registry()
+        {
+            using (var api = new Api())
+            {
+                var id = Register(api, "example.co.za");
+                api.Put(Root + id + "/change-password", new { DomainRegistrationId = id, Password = "pw-2" });
+                Assert.Equal("pw-2", (string)api.Get(Root + id + "/auth-info")["AuthInfo"]);
+            }
+        }
+
+        [Fact]
         public void D4_the_epp_code_is_mailed_read_reset_and_verified_against_the_registry()
         {
             using (var api = new Api())
@@ -133,6 +144,19 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
+        public void D8_a_wrong_registrar_password_is_refused_and_a_contact_is_no_taken_domain()
+        {
+            using (var api = new Api())
+            {
+                Contact(api, "example.co.za");
+                Assert.True((bool)api.Get(Root + "check-availabilty/example.co.za")["result"]);
+                api.Remote("registry-01", "Set-Registrar", new { Identity = "panel-registrar", Password = "changed" });
+                api.Put(Root + "reflex/connectivity", new { });
+                Assert.Equal(HttpStatusCode.PreconditionFailed, api.Status);
+            }
+        }
+
+        [Fact]
         public void D8_connectivity_is_the_registrar_account_at_the_registry()
         {
             using (var api = new Api())
@@ -152,8 +176,6 @@ namespace BRARENEX.Tests
                 var id = Register(api, "example.co.za");
                 api.Post("domain-registration", new { DomainName = "example.co.za", Period = 1 });
                 Assert.Equal(HttpStatusCode.Conflict, api.Status);
-                api.Get(Root + id, Api.CustomerToken);
-                Assert.Equal(HttpStatusCode.OK, api.Status);
                 api.Post("domain-registration", new { DomainName = "other.co.za", Period = 1 }, Api.CustomerToken);
                 Assert.Equal(HttpStatusCode.Forbidden, api.Status);
                 api.Post("domain-registration", new { DomainName = "other.co.za", Period = 1, AdminHandle = "NOPE" });
@@ -162,6 +184,31 @@ namespace BRARENEX.Tests
                 Assert.Equal(HttpStatusCode.NotFound, api.Status);
                 api.Put(Root + id + "/administrative-contact", new { DomainRegistrationId = id + 1, Handle = "NOPE" });
                 Assert.Equal(HttpStatusCode.BadRequest, api.Status);
+            }
+        }
+
+        [Fact]
+        public void A_customer_reaches_neither_another_owners_domain_nor_its_epp_code()
+        {
+            using (var api = new Api())
+            {
+                var id = Register(api, "example.co.za");
+                api.Get(Root + id, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.NotFound, api.Status);
+                api.Get(Root + id + "/auth-info", Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.NotFound, api.Status);
+            }
+        }
+
+        [Fact]
+        public void D7_migrated_domains_take_their_contact_to_the_new_tld_once()
+        {
+            using (var api = new Api())
+            {
+                Contact(api, "C1");
+                api.Post("domain-registration", new { DomainName = "example.co.za", Period = 1, RegistrantId = 1, TldId = 1, RegistrantHandle = "C1", AdminHandle = "C1" });
+                api.Put(Root + "1/migrate", new { SourceTldId = 1, DestinationTldId = 2 });
+                Assert.Equal("C1-2", (string)api.Get(Root + "panel/contact?TldId=2").Single()["Handle"]);
             }
         }
     }

@@ -54,16 +54,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public RegisteredDomainDto GetRegisteredDomainDetails(int ownerId, int registrationId, int apiUserId, long correlationId)
         {
-            return Domain(registrationId);
+            return Domain(registrationId, ownerId);
         }
 
         /// <summary>
-        /// The password the panel gives with the domain's info calls.
+        /// The domain's password: its auth info code at the registry, which the panel gives with the domain's info calls.
         /// </summary>
         public RegisteredDomainDto ChangePassword(DomainChangePasswordDto inputDto, int apiUserId, long correlationId)
         {
             var domain = Domain(inputDto.DomainRegistrationId);
             domain.Password = inputDto.Password;
+            DomainRegistry.Run(c => c.GetAuthInfo(domain.DomainName, domain.Password));
             DataStore.Update(domain);
             return domain;
         }
@@ -114,7 +115,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public RegisteredDomainDto RenewDomain(DomainRenewDto inputDto, int ownerId, int apiUserId, long correlationId)
         {
-            var domain = Domain(inputDto.DomainRegistrationId);
+            var domain = Domain(inputDto.DomainRegistrationId, ownerId);
             inputDto.DomainName = domain.DomainName;
             domain.ExpiryDate = DomainRegistry.Run(c => c.RenewDomain(inputDto) ? c.GetDomainInfo(domain.DomainName) : null).ExpiryDate;
             DataStore.Update(domain);
@@ -288,14 +289,14 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public AuthInfoDto GetAuthInfo(int registeredDomainId, int ownerId, int apiUserId, long correlationId)
         {
-            var domain = Domain(registeredDomainId);
+            var domain = Domain(registeredDomainId, ownerId);
             var info = DomainRegistry.Run(c => c.GetDomainInfo(domain.DomainName, false, domain.Password));
             return new AuthInfoDto { DomainName = domain.DomainName, AuthInfo = info.AuthInfo };
         }
 
         public AuthInfoDto ResetAuthInfo(int ownerId, int registeredDomainId, int apiUserId, long correlationId)
         {
-            var domain = Domain(registeredDomainId);
+            var domain = Domain(registeredDomainId, ownerId);
             return DomainRegistry.Run(c => c.GetAuthInfo(domain.DomainName));
         }
 
@@ -310,12 +311,19 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
-        /// Moves the registrant's domains under the source TLD to the destination TLD.
+        /// Moves the registrant's domains under the source TLD to the destination TLD, after the contacts of
+        /// the first of them are copied there (a handle of several roles once).
         /// </summary>
         public void MigrateDomains(int ownerId, int registrantId, MigrateDomainRegistrationResourcesDto input, int apiUserId, long correlationId)
         {
             DomainRegistrantsTransaction.Tld(registrantId, input.DestinationTldId);
-            foreach (var domain in DataStore.Where<RegisteredDomainDto>(d => d.RegistrantId == registrantId && d.TldId == input.SourceTldId))
+            var domains = DataStore.Where<RegisteredDomainDto>(d => d.RegistrantId == registrantId && d.TldId == input.SourceTldId);
+            foreach (var contacts in domains.Take(1).SelectMany(d => GetRegistrantDetails(d, ownerId, apiUserId, correlationId).Groups)
+                         .Select(p => (ContactDto)p.Resource[ProvisioningDefaultsConstants.RESOURCE_TYPE_CONTACT]).GroupBy(c => c.Handle))
+            {
+                CopyTo(registrantId, contacts.First(), input.DestinationTldId);
+            }
+            foreach (var domain in domains)
             {
                 domain.TldId = input.DestinationTldId;
                 DataStore.Update(domain);
@@ -362,10 +370,10 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             }
         }
 
-        private static RegisteredDomainDto Domain(int registrationId)
+        private static RegisteredDomainDto Domain(int registrationId, int? ownerId = null)
         {
             var domain = DataStore.Find<RegisteredDomainDto>(registrationId);
-            if (domain == null)
+            if (domain == null || (ownerId != null && domain.OwnerId != ownerId))
             {
                 throw new SystemLevelException("Registered domain not found.", ErrorCodes.NotFound);
             }

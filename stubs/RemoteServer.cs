@@ -3,8 +3,9 @@
 // such as ("ad-01", "New-ADUser", {Identity, DisplayName}), and keeps, per server, one object per
 // identity: New (or Enable) creates it, Add/Enable/Set (and any other verb) merge the parameters into it,
 // Remove/Disable drop it, and Get returns it, or every object of the command's kind whose values
-// equal the other parameters. A command on an identity the server never saw fails as the real
-// server would. It computes nothing else.
+// equal the other parameters. A Set with a new SamAccountName renames the account: it is known by
+// that name from then on. A command on an identity the server never saw fails as the real server
+// would. It computes nothing else.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,6 +82,13 @@ namespace Stubs
                 foreach (var parameter in parameters)
                 {
                     found[parameter.Key] = parameter.Value;
+                }
+                object accountName;
+                if (verb == "Set" && parameters.TryGetValue("SamAccountName", out accountName) && Convert.ToString(accountName) != identity)
+                {
+                    objects.Remove(identity);
+                    found["Identity"] = accountName;
+                    objects[Convert.ToString(accountName)] = found;
                 }
                 var kinds = KindsOf(found);
                 if (verb == "New" || verb == "Enable")

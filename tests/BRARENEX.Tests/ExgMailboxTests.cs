@@ -272,6 +272,17 @@ namespace BRARENEX.Tests
                 _api.Put(Mbx("forwarding-address"), new { ForwardingAddress = "alice2" });
                 Assert.Equal(HttpStatusCode.OK, _api.Status);
                 Assert.Contains("The account name is taken.", (string)_api.Put("exchange/mailboxes/1/bulk/feasibility", new { Recipients = new[] { row } }));
+                _api.Get("active-directory/users/alice2/general-profile?subOu=");
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+                _api.Put(Mbx("account-expiry"), new { MailboxId = _mailboxId, AccountExpirationDate = "2027-01-01" });
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+                _api.Put(Mbx("send-as-permissions"), Recipients("bob"));
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+                var userId = (int)_api.Get("exchange/mailboxes/" + _mailboxId)["ObjectId"];
+                var newcomer = (int)_api.Post("active-directory/users", new { OrganizationId = 1, SystemName = "alice", Password = "Secret123!" })["Id"];
+                _api.Put("exchange/organizations-settings/1/ad-sync", new { IsADSync = true });
+                Assert.Equal("alice2", (string)_api.Get("active-directory/users/" + userId)["SystemName"]);
+                Assert.Equal("alice", (string)_api.Get("active-directory/users/" + newcomer)["SystemName"]);
             }
         }
 

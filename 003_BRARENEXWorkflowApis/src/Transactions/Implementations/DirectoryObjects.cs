@@ -294,10 +294,11 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         /// <summary>
         /// Takes the values the directory holds for an object into the store's object.
+        /// A user renamed by its account name keeps that name.
         /// </summary>
         public static void Read(Dictionary<string, object> found, ActiveDirectoryObjectDto item)
         {
-            item.SystemName = Text(found, "Name");
+            item.SystemName = Text(found, "SamAccountName") ?? Text(found, "Name");
             item.DisplayName = Text(found, "DisplayName");
             item.FirstName = Text(found, "GivenName");
             item.LastName = Text(found, "Surname");

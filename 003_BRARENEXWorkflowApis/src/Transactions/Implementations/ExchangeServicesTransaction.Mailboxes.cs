@@ -50,11 +50,25 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         }
 
         /// <summary>
+        /// The mailbox as the server knows it: the directory by its user's account name, which a
+        /// rename changes; the other servers by the mailbox's identity.
+        /// </summary>
+        internal static string AccountIdentity(ExgMailboxDto mailbox, string role)
+        {
+            if (role != ManagedServers.ActiveDirectory)
+            {
+                return mailbox.Identity;
+            }
+            var user = DirectoryObjects.Find(mailbox.ObjectId, 0, ActiveDirectoryObjectDto.User);
+            return DirectoryObjects.Identity(user, Organizations.Find(user.OrganizationId, null));
+        }
+
+        /// <summary>
         /// Reads the mailbox's object from a server as T.
         /// </summary>
         private static ProcessResult<T> Read<T>(int mailboxId, string role, string command)
         {
-            return Done(ExchangeRecipients.Read<T>(role, command, FindMailbox(mailboxId).Identity));
+            return Done(ExchangeRecipients.Read<T>(role, command, AccountIdentity(FindMailbox(mailboxId), role)));
         }
 
         /// <summary>
@@ -278,13 +292,13 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static List<T> Recipients<T>(int mailboxId, string role, string kind, string property) where T : ExchangeRecipientDto, new()
         {
             var mailbox = FindMailbox(mailboxId);
-            return ExchangeRecipients.List<T>(mailbox.OrganizationId, role, kind, mailbox.Identity, property);
+            return ExchangeRecipients.List<T>(mailbox.OrganizationId, role, kind, AccountIdentity(mailbox, role), property);
         }
 
         private static ProcessResult<StatusDto> ChangeRecipients(int mailboxId, string role, string kind, string property, ExchangeRecipientListDto input, bool add)
         {
             var mailbox = FindMailbox(mailboxId);
-            ExchangeRecipients.Change(mailbox.OrganizationId, role, kind, mailbox.Identity, property, input.Recipients, add);
+            ExchangeRecipients.Change(mailbox.OrganizationId, role, kind, AccountIdentity(mailbox, role), property, input.Recipients, add);
             return Done(add ? "Recipients added." : "Recipients removed.");
         }
 
@@ -681,7 +695,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ProcessResult<StatusDto> UpdateAccountExpiryDate(ExchangeUpdateAccountExpiryDateDto accountExpiryDateDto)
         {
-            ExchangeRecipients.Write(ManagedServers.ActiveDirectory, "Set-ADAccountExpiration", FindMailbox(accountExpiryDateDto.MailboxId).Identity, accountExpiryDateDto);
+            ExchangeRecipients.Write(ManagedServers.ActiveDirectory, "Set-ADAccountExpiration", AccountIdentity(FindMailbox(accountExpiryDateDto.MailboxId), ManagedServers.ActiveDirectory), accountExpiryDateDto);
             return Done("Account expiry set.");
         }
 

@@ -171,6 +171,8 @@ namespace BRARENEX.Tests
                 _api.Post("active-directory/users", new { OrganizationId = 2, SystemName = "dora", Password = "Secret123!" });
                 var folder = _api.Post(O365, new { RecipientOrganizationId = 2, PFName = "Board R", PFOwner = "dora" });
                 Assert.Equal("boardr@fabrikam.onmicrosoft.com", (string)folder["PrimarySmtpAddress"]);
+                _api.Post(O365 + folder["Id"] + "/email-addresses", new { EmailAddresses = new[] { "info-r@fabrikam.onmicrosoft.com" } });
+                Assert.Equal(HttpStatusCode.Created, _api.Status);
             }
         }
 

@@ -245,7 +245,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         public ExchangePublicFolderEmailAddressDto AddPublicFolderSMTPAliases(int publicFolderId, AddRecipientEmailAddressDto input)
         {
             var folder = Find(publicFolderId);
-            ExchangeRecipients.AddAddresses(Organizations.Find(folder.OrganizationId, null), _role, ExchangeService.MailPublicFolder, folder.Alias, input.EmailAddresses);
+            var organization = Organizations.Find(folder.OrganizationId, null);
+            ExchangeRecipients.AddAddresses(new OrganizationDto { Id = organization.Id, SystemDomain = MailDomain(organization, null, 0).Suffix },
+                _role, ExchangeService.MailPublicFolder, folder.Alias, input.EmailAddresses);
             return GetPublicFolderEmailAddresses(publicFolderId).ToObject<ExchangePublicFolderEmailAddressDto>();
         }
 

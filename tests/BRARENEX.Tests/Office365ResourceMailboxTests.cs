@@ -169,6 +169,10 @@ namespace BRARENEX.Tests
                 Assert.True((bool)Online("Get-CalendarProcessing")["AllBookInPolicy"]);
                 _api.Put(Mbx("resource-mailbox-policy-settings"), new { BookingWindowInDays = 5000 });
                 Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
+                _api.Put("office365/subscriptions/1/suspend", null);
+                _api.Put(Mbx("resource-mailbox-policy-settings"), new { BookingWindowInDays = 30 });
+                Assert.Equal(HttpStatusCode.PreconditionFailed, _api.Status);
+                Assert.Equal(90, (int)_api.Get(Mbx("resource-mailbox-policy-settings"))["BookingWindowInDays"]);
             }
         }
 

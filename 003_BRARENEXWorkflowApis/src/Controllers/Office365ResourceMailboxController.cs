@@ -840,6 +840,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // The AffiliateId passed to the update comes from the organization's Exchange license.
             // That license is loaded only after the rights check has passed.
             ExchangeLicense exgLicense = _organizationTransaction.GetOrganizationExchangeLicense(exgMailbox.OrganizationId);
+            Exceptions.ExceptionFactory.ThrowIfTrue(exgLicense == null, "Exchange license not assigned for resourceMailbox.");
             _office365ResourceMailboxTransaction.UpdateResourceMaiboxPolicySettings(mailboxId, input, exgMailbox, ApiUserInformation.ApiUserId, exgLicense.AffiliateId, GetRequestInfo());
             return Request.CreateResponse(HttpStatusCode.OK, new { ExgMailboxId = mailboxId, StatusMessage = "Mailbox policy settings has been updated successfully." });
         }

@@ -209,6 +209,10 @@ namespace BRARENEX.Tests
                 api.Post("domain-registration", new { DomainName = "example.co.za", Period = 1, RegistrantId = 1, TldId = 1, RegistrantHandle = "C1", AdminHandle = "C1" });
                 api.Put(Root + "1/migrate", new { SourceTldId = 1, DestinationTldId = 2 });
                 Assert.Equal("C1-2", (string)api.Get(Root + "panel/contact?TldId=2").Single()["Handle"]);
+                api.Put(Root + "1/migrate", new { SourceTldId = 2, DestinationTldId = 1 });
+                api.Put(Root + "1/migrate", new { SourceTldId = 1, DestinationTldId = 2 });
+                Assert.Equal(HttpStatusCode.OK, api.Status);
+                Assert.Equal(2, (int)api.Get(Root + "1")["TldId"]);
             }
         }
     }

@@ -312,14 +312,17 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         /// <summary>
         /// Moves the registrant's domains under the source TLD to the destination TLD, after the contacts of
-        /// the first of them are copied there (a handle of several roles once).
+        /// the first of them are copied there (a handle of several roles once; one copied there before is
+        /// used as it is).
         /// </summary>
         public void MigrateDomains(int ownerId, int registrantId, MigrateDomainRegistrationResourcesDto input, int apiUserId, long correlationId)
         {
             DomainRegistrantsTransaction.Tld(registrantId, input.DestinationTldId);
             var domains = DataStore.Where<RegisteredDomainDto>(d => d.RegistrantId == registrantId && d.TldId == input.SourceTldId);
+            var copied = DataStore.Where<RegistrantContactDto>(r => r.RegistrantId == registrantId && r.TldId == input.DestinationTldId).Select(r => r.Handle).ToList();
             foreach (var contacts in domains.Take(1).SelectMany(d => GetRegistrantDetails(d, ownerId, apiUserId, correlationId).Groups)
-                         .Select(p => (ContactDto)p.Resource[ProvisioningDefaultsConstants.RESOURCE_TYPE_CONTACT]).GroupBy(c => c.Handle))
+                         .Select(p => (ContactDto)p.Resource[ProvisioningDefaultsConstants.RESOURCE_TYPE_CONTACT]).GroupBy(c => c.Handle)
+                         .Where(c => !copied.Contains(c.Key + "-" + input.DestinationTldId)))
             {
                 CopyTo(registrantId, contacts.First(), input.DestinationTldId);
             }

@@ -54,7 +54,7 @@ namespace BRARENEX.Workflow.Apis.Transactions
                 if (inputDto.ChangeSAMAccountName)
                 {
                     var alias = inputDto.Recipients[i].Alias;
-                    ManagedServers.Run(ManagedServers.ActiveDirectory, "Set-ADUser", new { Identity = ExchangeServicesTransaction.AccountIdentity(mailbox, ManagedServers.ActiveDirectory), SamAccountName = alias });
+                    ManagedServers.Run(ManagedServers.ActiveDirectory, "Set-ADUser", new { Identity = ExchangeServicesTransaction.IdentityOn(mailbox, ManagedServers.ActiveDirectory), SamAccountName = alias });
                     ManagedServers.Run(ManagedServers.Exchange, "Set-Mailbox", new { Identity = mailbox.Identity, Alias = alias });
                     mailbox.Alias = alias;
                     var user = DataStore.Find<ActiveDirectoryObjectDto>(mailbox.ObjectId);

@@ -53,7 +53,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// The mailbox as the server knows it: the directory by its user's account name, which a
         /// rename changes; the other servers by the mailbox's identity.
         /// </summary>
-        internal static string AccountIdentity(ExgMailboxDto mailbox, string role)
+        internal static string IdentityOn(ExgMailboxDto mailbox, string role)
         {
             if (role != ManagedServers.ActiveDirectory)
             {
@@ -68,7 +68,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// </summary>
         private static ProcessResult<T> Read<T>(int mailboxId, string role, string command)
         {
-            return Done(ExchangeRecipients.Read<T>(role, command, AccountIdentity(FindMailbox(mailboxId), role)));
+            return Done(ExchangeRecipients.Read<T>(role, command, IdentityOn(FindMailbox(mailboxId), role)));
         }
 
         /// <summary>
@@ -292,13 +292,13 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private static List<T> Recipients<T>(int mailboxId, string role, string kind, string property) where T : ExchangeRecipientDto, new()
         {
             var mailbox = FindMailbox(mailboxId);
-            return ExchangeRecipients.List<T>(mailbox.OrganizationId, role, kind, AccountIdentity(mailbox, role), property);
+            return ExchangeRecipients.List<T>(mailbox.OrganizationId, role, kind, IdentityOn(mailbox, role), property);
         }
 
         private static ProcessResult<StatusDto> ChangeRecipients(int mailboxId, string role, string kind, string property, ExchangeRecipientListDto input, bool add)
         {
             var mailbox = FindMailbox(mailboxId);
-            ExchangeRecipients.Change(mailbox.OrganizationId, role, kind, AccountIdentity(mailbox, role), property, input.Recipients, add);
+            ExchangeRecipients.Change(mailbox.OrganizationId, role, kind, IdentityOn(mailbox, role), property, input.Recipients, add);
             return Done(add ? "Recipients added." : "Recipients removed.");
         }
 
@@ -695,7 +695,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
 
         public ProcessResult<StatusDto> UpdateAccountExpiryDate(ExchangeUpdateAccountExpiryDateDto accountExpiryDateDto)
         {
-            ExchangeRecipients.Write(ManagedServers.ActiveDirectory, "Set-ADAccountExpiration", AccountIdentity(FindMailbox(accountExpiryDateDto.MailboxId), ManagedServers.ActiveDirectory), accountExpiryDateDto);
+            ExchangeRecipients.Write(ManagedServers.ActiveDirectory, "Set-ADAccountExpiration", IdentityOn(FindMailbox(accountExpiryDateDto.MailboxId), ManagedServers.ActiveDirectory), accountExpiryDateDto);
             return Done("Account expiry set.");
         }
 

@@ -362,5 +362,20 @@ namespace BRARENEX.Tests
                 Assert.Equal(2027, ((System.DateTime)_api.Get(Mbx("account-expiry"))).Year);
             }
         }
+
+        [Fact]
+        public void A_deleted_users_id_is_not_given_again_so_a_new_user_gets_a_mailbox_of_its_own()
+        {
+            using (_api)
+            {
+                var alice = (int)_api.Get("exchange/mailboxes/" + _mailboxId)["ObjectId"];
+                _api.Delete("active-directory/users/" + alice);
+                var hal = AddUser("hal");
+                Assert.NotEqual(alice, hal);
+                _api.Post("exchange/mailboxes", new { ObjectId = hal });
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+                Assert.Equal(alice, (int)_api.Get("exchange/mailboxes/" + _mailboxId)["ObjectId"]);
+            }
+        }
     }
 }

@@ -12,7 +12,8 @@ namespace BRARENEX.DAL
 {
     /// <summary>
     /// The panel's one store: records per type, kept in a JSON file and saved after every write.
-    /// A record's id is its [Key] property, else its Id property; new records get the next id.
+    /// A record's id is its [Key] property, else its Id property; new records get the next id, and an id
+    /// once given (kept per table under LastIds) is never given again.
     /// Reads hand out copies, so a caller changes a record only through Update.
     /// </summary>
     public static class DataStore
@@ -67,7 +68,7 @@ namespace BRARENEX.DAL
         }
 
         /// <summary>
-        /// Adds the record under the next id, writes that id into the given record and returns it.
+        /// Adds the record under the next id never given in its table, writes that id into the given record and returns it.
         /// </summary>
         public static T Insert<T>(T record)
         {
@@ -75,7 +76,10 @@ namespace BRARENEX.DAL
             {
                 var table = Table<T>();
                 var key = KeyProperty(typeof(T));
-                key.SetValue(record, table.Count == 0 ? 1 : table.Max(r => KeyOf(r)) + 1);
+                var lastIds = (JObject)(_root["LastIds"] ?? (_root["LastIds"] = new JObject()));
+                var id = Math.Max((int?)lastIds[typeof(T).Name] ?? 0, table.Count == 0 ? 0 : table.Max(r => KeyOf(r))) + 1;
+                lastIds[typeof(T).Name] = id;
+                key.SetValue(record, id);
                 table.Add(Copy(record));
                 Save();
                 return record;

@@ -60,6 +60,8 @@ namespace BRARENEX.Tests
                 Assert.Equal("ami-0a1b2c3d4e5f60718", (string)_api.Remote("aws-01", "Get-EC2Instance", new { Identity = instance }).Single()["ImageId"]);
                 _api.Put(Vm + "1", new { DisplayName = "web-01b", CloudOsTemplateId = 1, ProviderId = 1, OrganizationId = 1, OwnerId = 1 });
                 Assert.Equal("web-01b", (string)_api.Remote("aws-01", "Get-EC2Instance", new { Identity = instance }).Single()["Name"]);
+                _api.Put(Vm + "1", new { DisplayName = "web-01b", CloudOsTemplateId = 1, ProviderId = 1, OrganizationId = 1, OwnerId = 2 });
+                Assert.Equal(2, (int)_api.Get(Vm + "1")["OwnerId"]);
                 _api.Put(Vm + "1", new { DisplayName = "web-01c", CloudOsTemplateId = 1, ProviderId = 1, OrganizationId = 1, OwnerId = 9 });
                 Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
                 _api.Delete(Vm + "1");
@@ -143,11 +145,26 @@ namespace BRARENEX.Tests
                 Assert.Equal(16, ((string)made["Password"]).Length);
                 _api.Remote("aws-01", "Edit-EC2InstanceAttribute", new { Identity = Instance(1), PasswordData = KnownPasswordData });
                 Assert.Equal("Known-Pass-1", (string)_api.Put(Vm + "1/fetchpassword", new { AmazonPrivateKeyPair = PrivateKey })["Password"]);
-                Assert.Equal("Invalid private key", (string)_api.Put(Vm + "1/fetchpassword", new { AmazonPrivateKeyPair = "not base64!" }));
+                Assert.Equal("Invalid private key", (string)_api.Put(Vm + "1/fetchpassword", new { AmazonPrivateKeyPair = "not base64!" })["Message"]);
+                Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
                 _api.Put(Vm + "1/fetchpassword", new { AmazonPrivateKeyPair = PublicKey });
                 Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
                 _api.Put(Vm + "9/fetchpassword", new { AmazonPrivateKeyPair = PrivateKey });
                 Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
+            }
+        }
+
+        [Fact]
+        public void A_customer_operates_no_machine_of_another_organization()
+        {
+            using (_api)
+            {
+                _api.Put(Vm + "1/shutdown", null, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
+                _api.Put(Vm + "1/snapshots", new { Description = "before" }, Api.CustomerToken);
+                Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
+                Assert.Equal("running", (string)_api.Get(Vm + "1/state")["State"]);
+                Assert.Empty(_api.Get(Vm + "1/snapshots"));
             }
         }
 

@@ -100,7 +100,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             }
             var output = _amazonvirtualMachinesTransaction.AddAmazonVirtualMachine(input, ConditionalApiUserId,null,exportScript.ScriptName, cloudTemplate.Platform);
-            _cResourceTransaction.AddFeatureUsage(GlobalConstants.Policy.VirtualMachine, ApiUserId, input.Quantity);
+            if (output == EndpointResult.Success)
+                _cResourceTransaction.AddFeatureUsage(GlobalConstants.Policy.VirtualMachine, ApiUserId, input.Quantity);
             return output != EndpointResult.Success
                 ? CreateErrorResponse(HttpStatusCode.InternalServerError, GlobalConstants.Messages.ServerError)
                 : Ok();
@@ -125,7 +126,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             if (amazonVm.Platform != GlobalConstants.Healthcare && provider.Platform != GlobalConstants.Healthcare)
             {
 
-                if (_amazonvirtualMachinesTransaction.DoesVmNameExist(input.DisplayName, input.ProviderId))
+                if (_amazonvirtualMachinesTransaction.DoesVmNameExist(input.DisplayName, input.ProviderId, virtualMachineId))
                     return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.DuplicateDisplayName);
 
             }
@@ -243,6 +244,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{virtualMachineId:int:min(1)}/snapshots")]
         public HttpResponseMessage ListAmazonSnapShots(int virtualMachineId)
         {
+            if (_amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId) == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             return Ok(_amazonvirtualMachinesTransaction.GetSnapShots(virtualMachineId));
         }
 
@@ -256,6 +259,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "TakeAmazonSnapShot", "virtualMachineId", "input.VirtualMachineName")]
         public HttpResponseMessage TakeAmazonSnapShot(int virtualMachineId, CloudSnapShotDetailDto snapshot)
         {
+            if (_amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId) == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             return Ok(_amazonvirtualMachinesTransaction.TakeSnapShot(virtualMachineId, snapshot));
         }
 
@@ -270,6 +275,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "ApplyAmazonSnapShot", "virtualMachineId", "input.VirtualMachineName")]
         public HttpResponseMessage ApplyAmazonSnapShot(int virtualMachineId, int snapShotId, CloudSnapShotDetailDto snapshot)
         {
+            if (_amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId) == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             var output = _amazonvirtualMachinesTransaction.ApplySnapShot(virtualMachineId, snapShotId);
             return output == EndpointResult.Success
                 ? Ok()
@@ -301,6 +308,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "DeleteAmazonSnapShot", "virtualMachineId", "")]
         public HttpResponseMessage DeleteAmazonSnapShot(int virtualMachineId, int snapshotId)
         {
+            if (_amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId) == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             var output = _amazonvirtualMachinesTransaction.DeleteSnapShot(virtualMachineId, snapshotId);
             return output == EndpointResult.Success
                 ? Ok()
@@ -319,7 +328,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "StartAmazonVirtualMachine", "virtualMachineId", "")]
         public HttpResponseMessage StartAmazonVirtualMachine(int virtualMachineId)
         {
-            var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId);
+            var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
+            if (vm == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             var notassigned = ConstantStrings.Unassigned;
             if (vm.PowerStatus == notassigned)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.UnallocatedVm);
@@ -340,7 +351,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "RebootAmazonVirtualMachine", "virtualMachineId", "")]
         public HttpResponseMessage RebootAmazonVirtualMachine(int virtualMachineId)
         {
-            var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId);
+            var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
+            if (vm == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             var notassigned = ConstantStrings.Unassigned;
             if (vm.PowerStatus == notassigned)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.UnallocatedVm);
@@ -361,7 +374,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
          Audit("AmazonVirtualMachines", "ShutdownAmazonVirtualMachine", "virtualMachineId", "")]
         public HttpResponseMessage ShutdownAmazonVirtualMachine(int virtualMachineId)
         {
-            var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId);
+            var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
+            if (vm == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             var notassigned = ConstantStrings.Unassigned;
             if (vm.PowerStatus == notassigned)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.UnallocatedVm);
@@ -382,7 +397,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage TransferAmazonVirtualMachine(int virtualMachineId, TransferCloudVmDto input)
         {
 
-            var amazonVm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId);
+            var amazonVm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
+            if (amazonVm == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
 
             if (input.OwnerUserId == amazonVm.Owner.Id)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.TransferToOwnerUserId);
@@ -414,6 +431,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet, Route("{virtualMachineId:int:min(1)}/state", Name = "GetAmazonVirtualMachineCurrentState")]
         public HttpResponseMessage GetAmazonVirtualMachineCurrentState(int virtualMachineId)
         {
+            if (_amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId) == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
             return Ok(_amazonvirtualMachinesTransaction.GetVmCurrentState(virtualMachineId));
         }
         #endregion
@@ -433,6 +452,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var vm = _amazonvirtualMachinesTransaction.GetCloudVmDetailById(virtualMachineId);
             if (vm == null)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, "Machine not found.");
+            if (_amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId) == null)
+                return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
 
             var decodedPrivateKey = "";
             try
@@ -442,7 +463,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             catch (System.Exception exception)
             {
                 Logger.Error(FailedReason.ApiEceptionMessage(BRARENEX.Common.Helpers.Helpers.GetActionName(ControllerContext.ControllerDescriptor.ControllerName, ActionContext.ActionDescriptor.ActionName), exception), exception);
-                return Ok("Invalid private key");
+                return CreateErrorResponse(HttpStatusCode.BadRequest, "Invalid private key");
             }
 
 

@@ -25,9 +25,9 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         private const string Running = "running";
         private const string Stopped = "stopped";
 
-        public bool DoesVmNameExist(string displayName, int providerId)
+        public bool DoesVmNameExist(string displayName, int providerId, int virtualMachineId = 0)
         {
-            return DataStore.Find<AmazonVmDto>(v => v.ProviderId == providerId && string.Equals(v.DisplayName, displayName, StringComparison.OrdinalIgnoreCase)) != null;
+            return DataStore.Find<AmazonVmDto>(v => v.ProviderId == providerId && v.Id != virtualMachineId && string.Equals(v.DisplayName, displayName, StringComparison.OrdinalIgnoreCase)) != null;
         }
 
         /// <summary>

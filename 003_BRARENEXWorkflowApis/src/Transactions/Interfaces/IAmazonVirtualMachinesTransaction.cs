@@ -11,7 +11,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     /// </summary>
     public interface IAmazonVirtualMachinesTransaction
     {
-        bool DoesVmNameExist(string displayName, int providerId);
+        bool DoesVmNameExist(string displayName, int providerId, int virtualMachineId = 0);
         EndpointResult AddAmazonVirtualMachine(CloudAddVmDto input, int? conditionalApiUserId, string availabilityZone, string scriptName, string platform);
 
         /// <summary>

@@ -54,10 +54,11 @@ namespace BRARENEX.Tests
         {
             using (var api = new Api())
             {
+                var other = (int)api.Post("organizations/active-directory", new { SystemName = "fabrikam" })["Id"];
                 var siteId = AddSite(api);
                 var subSiteId = (int)api.Post("sharepoint/sites/" + siteId + "/subsites", new { Name = "sales" });
                 Assert.Single(api.Remote("sharepoint-01", "Get-SPWeb", new { Identity = Url + "contoso/sales" }));
-                api.Post("sharepoint/sites/" + siteId + "/subsites", new { Name = "sales" });
+                api.Post("sharepoint/sites/" + siteId + "/subsites", new { Name = "sales", OrganizationId = other });
                 Assert.Equal(HttpStatusCode.BadRequest, api.Status);
                 Assert.Equal(1, (int)api.Get("sharepoint/sites/" + siteId + "/subsites")["Total"]);
                 api.Delete("sharepoint/sites/" + subSiteId + "/subsites");

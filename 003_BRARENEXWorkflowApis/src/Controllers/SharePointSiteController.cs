@@ -223,6 +223,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 return Request.CreateResponse(HttpStatusCode.Forbidden);
             }
 
+            // The subsite belongs to the organization of its parent, the one checked above.
+            input.OrganizationId = sharePointSiteDb.OrganizationId;
+
             // Duplicate check by name under this parent: a subsite of the same name rejects with
             // 400. The lookup is filtered by the caller's own user id and input.OrganizationId.
             var sharePointSiteDbExists = _sharePointSiteTransaction.GetAllSharePointSubSites(0, 0, authUser.Id, input.Name, input.OrganizationId, sharePointSiteId)

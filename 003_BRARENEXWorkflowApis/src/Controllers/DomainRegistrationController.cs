@@ -317,7 +317,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         private bool GetRegistrantDetails(ref int addedBy, ref int registrantId, string registrantType)
         {
             var registrantId_out = 0;
-            var addedBy_out = 0;
+            var addedBy_out = addedBy;
             registrantId = (int)_domainRegistrationTransaction.GetRegistrantIdFromRegiDomain(ExecutionContext.Domain_OwnerId.To<int>(), ExecutionContext.CorrelationId.To<long>());
             if (registrantId > 0)
             {
@@ -491,7 +491,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{registrationId:int:min(1)}/bill-contact")]
         [HttpPut]
         [ValidateModel]
-        [Audit("DomainRegistration", "RegistrantContact", "registrationId", "")]
+        [Audit("DomainRegistration", "BillContact", "registrationId", "")]
         public HttpResponseMessage BillContact(int registrationId, DomainContactDto inputDto)
         {
             return TryCatch(BuildApiResponse, () =>
@@ -695,6 +695,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             return TryCatch(BuildApiResponse, () =>
             {
+                _userPermTransaction.ValidateUserPermissionRights(ExecutionContext.ApiUserId.To<int>(), UserActions.DOMAIN_ACCESS);
                 return _domainRegistrationTransaction.GetAuthInfo(registeredDomainId, ExecutionContext.Domain_OwnerId.To<int>(),
                 ExecutionContext.ApiUserId.To<int>(), ExecutionContext.CorrelationId.To<long>());
 
@@ -707,7 +708,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <returns></returns>
         [HttpPut]
         [Route("{registeredDomainId:int:min(1)}/auth-info/reset")]
-        [Audit("DomainRegistration", "ResetAuthInfo", "registrationId", "")]
+        [Audit("DomainRegistration", "ResetAuthInfo", "registeredDomainId", "")]
         public HttpResponseMessage ResetAuthInfo(int registeredDomainId)
         {
             return TryCatch(BuildApiResponse, () =>
@@ -731,6 +732,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             return TryCatch(BuildApiResponse, () =>
             {
+                _userPermTransaction.ValidateUserPermissionRights(ExecutionContext.ApiUserId.To<int>(), UserActions.DOMAIN_ACCESS);
                 return _domainRegistrationTransaction.VerifyAuthInfo(ExecutionContext.Domain_OwnerId.To<int>(), registeredDomainId, input,
                                                             ExecutionContext.ApiUserId.To<int>(),
                                                             ExecutionContext.CorrelationId.To<long>());
@@ -744,7 +746,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <param name="input"></param>
         /// <returns></returns>
         [HttpPut]
-        [Audit("DomainRegistration", "ResetAuthInfo", "registrationId", "")]
+        [Audit("DomainRegistration", "CheckConnectivity", "", "")]
         [Route("reflex/connectivity")]
         public HttpResponseMessage CheckConnectivity(ConnectivityDto input)
         {

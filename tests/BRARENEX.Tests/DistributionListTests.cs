@@ -78,7 +78,10 @@ namespace BRARENEX.Tests
                 Assert.Equal(HttpStatusCode.Conflict, _api.Status);
                 _api.Put(Dl + "9/bulk-feasibility", new { Emails = rows });
                 Assert.Equal(HttpStatusCode.PreconditionFailed, _api.Status);
-                Assert.Equal(200, (int)_api.Post(Dl + "bulk", new { OrganizationId = 1, Emails = rows })[0]["Status"]);
+                var bad = new { DisplayName = "Team C", Email = "teamc@contoso.panel.local", ManagingOperators = new[] { "alice" }, Members = new[] { "nobody" } };
+                Assert.Equal(new[] { 417, 417 }, _api.Post(Dl + "bulk", new { OrganizationId = 1, Emails = new[] { bad, rows[0] } }).Select(o => (int)o["Status"]));
+                rows = new[] { rows[0], new { DisplayName = "Team B", Email = "teamb@contoso.panel.local", ManagingOperators = new[] { "alice" }, Members = new[] { "bob" } } };
+                Assert.Equal(new[] { 200, 200 }, _api.Post(Dl + "bulk", new { OrganizationId = 1, Emails = rows }).Select(o => (int)o["Status"]));
                 Assert.Equal(new[] { "bob" }, Aliases(Dl + "2/members"));
                 Assert.Equal(new[] { "alice" }, Aliases(Dl + "2/administrator"));
             }

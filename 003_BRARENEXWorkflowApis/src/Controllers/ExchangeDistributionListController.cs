@@ -76,10 +76,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             var resultDeldList = _exchangeDistributionListTransaction.DeleteExchangeListAdministrators(distributionlistsId, adminsDto);
 
-            var resultAddList = _exchangeDistributionListTransaction.AddExchangeListAdministrators(distributionlistsId, adminsDto);
-
             if (resultDeldList.IsSuccessStatusCode == false)
                 return resultDeldList;
+
+            var resultAddList = _exchangeDistributionListTransaction.AddExchangeListAdministrators(distributionlistsId, adminsDto);
 
 
             return resultAddList;
@@ -247,7 +247,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         [ValidateModel]
         [Route("{distributionListId:int:min(1)}/send-as-permissions")]
-        [Audit("ExchangeDistributionList", "AddListSendAsPermission", "distributionlistsId", "")]
+        [Audit("ExchangeDistributionList", "AddListSendAsPermission", "distributionListId", "")]
         [HttpPut]
         public HttpResponseMessage AddListSendAsPermission(int distributionListId, ExchangeRecipientListDto listDet)
         {
@@ -256,7 +256,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
         [ValidateModel]
         [Route("{distributionListId:int:min(1)}/send-as-permissions/delete")]
-        [Audit("ExchangeDistributionList", "RemoveListSendAsPermission", "distributionlistsId", "")]
+        [Audit("ExchangeDistributionList", "RemoveListSendAsPermission", "distributionListId", "")]
         [HttpDelete]
         public HttpResponseMessage RemoveListSendAsPermission(int distributionListId, ExchangeRecipientListDto listDet)
         {
@@ -506,7 +506,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                     }
                     else
                     {
-                        foreach (var itemIns in items.Skip(i))
+                        foreach (var itemIns in items.Skip(data.Key + 1))
                         {
                             result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.OK });
                         }
@@ -514,14 +514,14 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 }
                 else if (data.Value.Status == (int)HttpStatusCode.Conflict || data.Value.Status == (int)HttpStatusCode.NotAcceptable || data.Value.Status == (int)HttpStatusCode.ExpectationFailed)
                 {
-                    foreach (var itemIns in items.Skip(i))
+                    foreach (var itemIns in items.Skip(data.Key + 1))
                     {
                         result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.ExpectationFailed });
                     }
                 }
                 else
                 {
-                    foreach (var itemIns in  items.Skip(i))
+                    foreach (var itemIns in  items.Skip(data.Key + 1))
                     {
                         result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.ServiceUnavailable });
                     }
@@ -532,7 +532,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             }
             else
             {
-                foreach (var itemIns in items.Skip(i))
+                foreach (var itemIns in items)
                     {result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = BRARENEX.Common.Resources.Messages.vCloudUnavailable , Status = (int)HttpStatusCode.ServiceUnavailable });}
             }
 
@@ -796,7 +796,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var distlist = RalmefenExchangeGroupDto.GetDistributionIdAsync(organizationName, groupName);
             if (distlist.Result == null)
                 return Request.CreateResponse(HttpStatusCode.NotFound);
-            return this.AddExchangeListAdministrators(distlist.Result.DistributionListId, ToAdministratorsDto(adminsDto));
+            return overWrite
+                ? this.AddExchangeListAdministrators(distlist.Result.DistributionListId, ToAdministratorsDto(adminsDto))
+                : _exchangeDistributionListTransaction.AddExchangeListAdministrators(distlist.Result.DistributionListId, ToAdministratorsDto(adminsDto));
         }
 
         #endregion

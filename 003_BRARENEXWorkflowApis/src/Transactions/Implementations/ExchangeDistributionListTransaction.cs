@@ -145,7 +145,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         /// <summary>
         /// Makes the lists in order with their administrators and members, up to the first that
         /// fails (a row whose recipients are unknown is not made); the outcome names that row, or
-        /// the last one when all were made.
+        /// the first one when all were made.
         /// </summary>
         public ExchangeImportOutcomeDto ExchangeBulkDistributionImport(List<ExchangeBulkDistributionDto> items)
         {
@@ -167,7 +167,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                     return Outcome(i, HttpStatusCode.ExpectationFailed, e.Message);
                 }
             }
-            return Outcome(items.Count - 1, HttpStatusCode.OK, items.Count + " lists created.");
+            return Outcome(0, HttpStatusCode.OK, items.Count + " lists created.");
         }
 
         private static ExchangeDistributionListDto ToList(ExchangeBulkDistributionDto row, int organizationId)

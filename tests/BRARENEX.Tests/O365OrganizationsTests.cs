@@ -91,8 +91,9 @@ namespace BRARENEX.Tests
             {
                 var url = "office365/organizations/" + Tenant(api) + "/skype-federation";
                 api.Put(url + "/allowed-domains", new { AllowedFederatedDomains = new[] { "fabrikam.example", "tailspin.example" } });
-                api.Put(url + "/blocked-domains", new { BlockedFederatedDomains = new[] { "spam.example" } });
+                api.Put(url + "/blocked-domains", new { BlockedFederatedDomains = new[] { "spam.example", "junk.example" } });
                 api.Send(HttpMethod.Delete, url + "/allowed-domains", new { AllowedFederatedDomains = new[] { "tailspin.example" } });
+                api.Send(HttpMethod.Delete, url + "/blocked-domains", new { BlockedFederatedDomains = new[] { "junk.example" } });
                 Assert.Equal(new[] { "fabrikam.example" }, api.Get(url + "/allowed-domains")["Data"]["AllowedDomains"].ToObject<string[]>());
                 Assert.Single(api.Get(url + "/blocked-domains")["Data"]["BlockedDomains"]);
                 api.Put(url, new { AllowUnknownDomains = true });
@@ -181,6 +182,7 @@ namespace BRARENEX.Tests
                 Assert.Equal("O365-STORAGE", (string)api.Get("office365/subscriptions/addons/all?O365SubscriptionId=" + subscriptionId)["Data"].Single()["Identity"]);
                 var url = "office365/subscriptions/addons/purchase/" + id + "/" + subscriptionId;
                 Assert.Equal(404, (int)api.Post(url, new { Orders = new[] { new { OfferId = "O365-BP", Quantity = 1 } } })["HttpStatusCode"]);
+                Assert.Equal(HttpStatusCode.NotFound, api.Status);
                 api.Post(url, new { Orders = new[] { new { OfferId = "O365-STORAGE", Quantity = 2 } } });
                 Assert.Equal(2L, api.Get("office365/subscriptions/addons?O365SubscriptionId=" + subscriptionId)["Data"].Single()["Quantity"]);
             }

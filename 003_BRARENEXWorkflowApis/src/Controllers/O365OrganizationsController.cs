@@ -1031,7 +1031,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var post = new SubscriptionsParameters();
             var response = post.PurchaseAddOns(result.SubscriptionId, input.Orders);
 
-            return Request.CreateResponse(HttpStatusCode.OK, new { response.HttpStatusCode, response.ErrorCode });
+            return Request.CreateResponse(response.HttpStatusCode, new { response.HttpStatusCode, response.ErrorCode });
         }
 
         [Route("subscriptions/upgrade/{subscriptionId:int:min(1)}")]

@@ -307,6 +307,8 @@ namespace BRARENEX.Tests
             {
                 var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pst-" + _mailboxId + "-" + Path.GetRandomFileName())).FullName;
                 File.WriteAllText(Path.Combine(folder, "in.pst"), "pst");
+                _api.Post("exchange/mailboxes/pst-export", new { MailboxId = _mailboxId, FilePath = Path.Combine(folder, "none") });
+                Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
                 _api.Post("exchange/mailboxes/pst-export", new { MailboxId = _mailboxId, FilePath = folder });
                 Assert.Equal(3, (int)_api.Get("exchange/mailboxes/2/" + _mailboxId + "/pst-export")["FolderSize"]);
                 Assert.Equal(53687091200, (long)_api.Get("exchange/mailboxes/2/pst-export-clean-up-settings")["MaxFileSize"]);
@@ -314,8 +316,6 @@ namespace BRARENEX.Tests
                 Assert.Equal(3, (int)_api.Get("exchange/mailboxes/2/" + _mailboxId + "/pst-import")["FileSize"]);
                 Assert.Equal("PstImport", (string)_api.Get(Mbx("PstImport/pst-queued-op"))["OperationType"]);
                 Assert.False((bool)_api.Post("exchange/mailboxes/pst-import", new { MailboxId = _mailboxId, FilePath = Path.Combine(folder, "no.pst") })["IsSuccess"]);
-                _api.Post("exchange/mailboxes/pst-export", new { MailboxId = _mailboxId, FilePath = Path.Combine(folder, "none") });
-                Assert.Equal(HttpStatusCode.BadRequest, _api.Status);
                 Directory.Delete(folder, true);
             }
         }
@@ -340,6 +340,29 @@ namespace BRARENEX.Tests
                 var second = _api.Get("exchange/mailboxes/" + bob + "/PstImport/pst-queued-op");
                 _api.Remote("exchange-01", "Set-MailboxImportRequest", new { Identity = (string)second["RemoteIdentity"], FailureMessage = "Corrupt item" });
                 Assert.Contains("Another PST Import of same Mailbox is under process", (string)_api.Post("exchange/mailboxes/pst-import", new { MailboxId = bob, FilePath = file }));
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void A_pst_request_judges_only_the_earlier_request_of_its_own_kind()
+        {
+            using (_api)
+            {
+                var file = Path.GetTempFileName();
+                var folder = Path.GetTempPath();
+                _api.Post("exchange/mailboxes/pst-import", new { MailboxId = _mailboxId, FilePath = file });
+                var export = _api.Post("exchange/mailboxes/pst-export", new { MailboxId = _mailboxId, FilePath = folder });
+                _api.Remote("exchange-01", "Remove-MailboxExportRequest", new { Identity = (string)export["RemoteIdentity"] });
+                _api.Post("exchange/mailboxes/pst-export", new { MailboxId = _mailboxId, FilePath = folder });
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
+
+                var bob = (int)_api.Post("exchange/mailboxes", new { ObjectId = 1 })["ExgMailboxId"];
+                _api.Post("exchange/mailboxes/pst-export", new { MailboxId = bob, FilePath = folder });
+                _api.Post("exchange/mailboxes/pst-import", new { MailboxId = bob, FilePath = file });
+                _api.Post("exchange/mailboxes/pst-import", new { MailboxId = bob, FilePath = file });
+                _api.Get("exchange/mailboxes/" + bob + "/PstExport/pst-queued-op");
+                Assert.Equal(HttpStatusCode.OK, _api.Status);
                 File.Delete(file);
             }
         }

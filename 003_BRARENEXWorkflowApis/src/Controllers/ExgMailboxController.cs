@@ -238,7 +238,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{mailboxId:int:min(1)}/general-properties")]
         [HttpPut]
         [ValidateModel]
-        [Audit("ExgMailbox", "UpdateExgMailboxGeneralProperties", "exgMailboxId", "")]
+        [Audit("ExgMailbox", "UpdateExgMailboxGeneralProperties", "mailboxId", "")]
         public HttpResponseMessage UpdateExgMailboxGeneralProperties(int mailboxId, UpdateUserGeneralPropertiesDto input)
         {
             ProcessResult<StatusDto> processResult = _exgMailboxTransaction.UpdateExgMailboxGeneralProperties(mailboxId, input);
@@ -269,7 +269,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{mailboxId:int:min(1)}/change-password")]
         [HttpPut]
         [ValidateModel]
-        [Audit("ExgMailbox", "ChangeUserMailboxPassword", "exgMailboxId", "")]
+        [Audit("ExgMailbox", "ChangeUserMailboxPassword", "mailboxId", "")]
         public HttpResponseMessage ChangeUserMailboxPassword(int mailboxId, UserMailboxPasswordDto input)
         {
             ProcessResult<StatusDto> processResult = _exgMailboxTransaction.ChangeUserMailboxPassword(mailboxId, input);
@@ -1289,11 +1289,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 var existingQueuedOperations = _queuedOperationTransaction.GetQueuedOperations( this.ApiUserId, mbxDetails).ToList();
 
                 // The earliest matching operation, the one with the lowest QueuedOperationId, is
-                // the one judged. A match is an operation in progress or remotely started.
+                // the one judged. A match is an export in progress or remotely started.
                 // FirstOrDefault yields null when none match, so such an operation must exist
                 // whenever CheckChildOperationPresent reports true.
-                var sameExportOperation = existingQueuedOperations.Where(x => x.OperationState == GridOperationStateConstants.InProgress
-                                        || x.OperationState == GridOperationStateConstants.RemoteProcessStarted).OrderBy(x => x.QueuedOperationId).FirstOrDefault();
+                var sameExportOperation = existingQueuedOperations.Where(x => x.OperationType == ExchangeOperationTypeConstants.PstExport && (x.OperationState == GridOperationStateConstants.InProgress
+                                        || x.OperationState == GridOperationStateConstants.RemoteProcessStarted)).OrderBy(x => x.QueuedOperationId).FirstOrDefault();
 
                 // The status is read through a QueuedOperationTransaction built here, not the
                 // injected one. It is keyed by the chosen operation's MasterId and ParentId.
@@ -1438,12 +1438,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             if (operationAlreadyPresent)
             {
-                // The earliest in-progress or remotely started operation is chosen the same way as
+                // The earliest in-progress or remotely started import is chosen the same way as
                 // for export. It must exist whenever CheckChildOperationPresent reports true.
                 var existingQueuedOperations = _queuedOperationTransaction.GetQueuedOperations(this.ApiUserId, mbxDetails).ToList();
 
-                var sameImportOperation = existingQueuedOperations.Where(x => x.OperationState == GridOperationStateConstants.InProgress
-                                        || x.OperationState == GridOperationStateConstants.RemoteProcessStarted).OrderBy(x => x.QueuedOperationId).FirstOrDefault();
+                var sameImportOperation = existingQueuedOperations.Where(x => x.OperationType == ExchangeOperationTypeConstants.PstImport && (x.OperationState == GridOperationStateConstants.InProgress
+                                        || x.OperationState == GridOperationStateConstants.RemoteProcessStarted)).OrderBy(x => x.QueuedOperationId).FirstOrDefault();
 
 
                 // Import judges the earlier operation by ExceptionDetails, not by queued status.

@@ -142,6 +142,7 @@ namespace BRARENEX.Tests
             Assert.Equal(HttpStatusCode.PreconditionFailed, _api.Status);
             _api.Put("skype/users/" + id + "/status", new { ProvisioningStatus = "Disabled" });
             Assert.False((bool)OnServer("alice")["Enabled"]);
+            Assert.Equal("UpdateSkypeUserStatus", (string)_api.Stored()["AuditLogDto"].Last()["Action"]);
         }
 
         [Fact]

@@ -322,7 +322,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <response code="401">Unauthorized to add database user.</response>
         [Route("users")]
         [HttpPost]
-        [Audit("Databases", "AddDatabase", "", "")]
+        [Audit("Databases", "AddDatabaseUser", "", "input.UserName")]
         [ValidateModel]
         public HttpResponseMessage AddDatabaseUser(DatabaseUserDto input)
         {
@@ -356,7 +356,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <response code="401">Unauthorized to get the details.</response>           
         [Route("users/{databaseUserId:int:min(1)}/change-password")]
         [HttpPut]
-        [Audit("Database", "UpdateDatabase", "input.DatabaseId", "")]
+        [Audit("Database", "ChangeDatabaseUserPassword", "databaseUserId", "")]
         [ValidateModel]
         public HttpResponseMessage ChangePassword(
             int databaseUserId,
@@ -376,7 +376,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <response code="401">Unauthorized to delete database user.</response>
         [Route("users/{databaseUserId:int:min(1)}")]
         [HttpDelete]
-        [Audit("Database", "DeleteDatabase", "databaseUserId", "")]
+        [Audit("Database", "DeleteDatabaseUser", "databaseUserId", "")]
         public HttpResponseMessage DeleteDatabaseUser(int databaseUserId)
         {
             // There is no request body. The audit attribute names the route parameter

@@ -94,7 +94,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <returns>Confirmation of batch creation.</returns>
         [HttpPost]
         [Route("migration-batch")]
-        [Audit("ExchangeHybridMigration", "CreateMigrationEndpoint", "", "input.EndpointName")]
+        [Audit("ExchangeHybridMigration", "CreateMigrationBatch", "", "input.BatchName")]
         [ValidateModel]
         public HttpResponseMessage CreateMigrationBatch(NewMigrationBatchDto input)
         {

@@ -459,7 +459,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <returns>HttpResponse</returns>
         [Route("{mailboxId:int:min(1)}/general-properties")]
         [HttpPut]
-        [Audit("ExchangeResourceMailbox", "UpdateExchangeResourceMailboxGeneralProperties", "exgMailboxId", "")]
+        [Audit("ExchangeResourceMailbox", "UpdateExchangeResourceMailboxGeneralProperties", "mailboxId", "")]
         [ValidateModel]
         public HttpResponseMessage UpdateExchangeResourceMailboxGeneralProperties(int mailboxId,
             UpdateUserGeneralPropertiesDto input)
@@ -1580,7 +1580,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         [ValidateModel]
         [Route("{mailboxId:int:min(1)}/update-delegates")]
-        [Audit("ExchangeResourceMailbox", "AddDelegatesForResourceMailbox", "mailboxId", "")]
+        [Audit("ExchangeResourceMailbox", "UpdateDelegatesForResourceMailbox", "mailboxId", "")]
         public HttpResponseMessage UpdateDelegatesForResourceMailbox(int mailboxId,
             ExchangeRecipientListDto input)
         {
@@ -2008,7 +2008,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         [ValidateModel]
         [Route("{mailboxId:int:min(1)}/resource-mailbox-policy-settings")]
-        [Audit("ExchangeResourceMailbox", "UpdateResourceMaiboxPolicySettings", "exgMailboxId", "")]
+        [Audit("ExchangeResourceMailbox", "UpdateResourceMaiboxPolicySettings", "mailboxId", "")]
         public HttpResponseMessage UpdateResourceMaiboxPolicySettings(int mailboxId, ResourceMailboxPropertiesDto input)
         {
             #region Begin- Log In

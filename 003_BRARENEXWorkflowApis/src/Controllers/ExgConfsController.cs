@@ -142,7 +142,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("{serverRoleId:int:min(1)}/mailbox-databases")]
         [HttpPut]
         [ValidateModel]
-        [Audit("ExgConfs", "UpdateExgMailboxDatabase", "", "mailboxDto.MailboxDatabaseName")]
+        [Audit("ExgConfs", "UpdateExgMailboxDatabase", "", "pfMailboxDto.MailboxDatabaseName")]
         public HttpResponseMessage UpdateExgMailboxDatabase(int serverRoleId, ExgUpdateMailboxDatabaseDto pfMailboxDto)
         {
             try

@@ -282,7 +282,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <returns>System.Net.Http.HttpResponseMessage.</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         [ValidateModel]
-        [Audit("MailBoxes", "AddMailBox", "", "")]
+        [Audit("MailBox", "AddEmailAddress", "mailBoxId", "")]
         [Route("{mailDomainId:int:min(1)}/mailboxes/{mailBoxId:int:min(1)}/email-aliases")]
         [HttpPost]
         public HttpResponseMessage AddEmailAddress(int mailDomainId, int mailBoxId, MailboxAliasDto input)
@@ -301,7 +301,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <returns>System.Net.Http.HttpResponseMessage.</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         [Route("{mailDomainId:int:min(1)}/mailboxes/{mailBoxId:int:min(1)}/email-aliases/{emailAddress}")]
-        [Audit("MailBox", "DeleteMailBox", "mailBoxId", "")]
+        [Audit("MailBox", "DeleteEmailAddress", "mailBoxId", "")]
         [HttpDelete]
         public HttpResponseMessage DeleteEmailAddress(int mailDomainId, int mailBoxId, string emailAddress)
         {

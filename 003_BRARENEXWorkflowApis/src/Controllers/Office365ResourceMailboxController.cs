@@ -217,7 +217,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             return Request.CreateResponse(HttpStatusCode.OK, new { ExgMailboxId = mailboxId, StatusMessage = "Archive resource mailbox has been " + (arcMbxDet.Enable ? "enabled" : "disabled") + " successfully." });
         }
 
-        [Audit("Office365ResourceMailbox", "UpdateExchangeResourceMailboxGeneralProperties", "exgMailboxId", "")]
+        [Audit("Office365ResourceMailbox", "UpdateExchangeResourceMailboxGeneralProperties", "mailboxId", "")]
         [ValidateModel]
         [Route("{mailboxId:int:min(1)}/general-properties")]
         [HttpPut]
@@ -825,7 +825,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             return Request.CreateResponse(HttpStatusCode.OK, new { ExchangeMailboxId = mailboxId, StatusMessage = "Source mailbox removed successfully from request out of policy for users.", Recipient = input.Recipients.Select(k => k.Email).ToArray() });
         }
 
-        [Audit("Office365ResourceMailbox", "UpdateResourceMaiboxPolicySettings", "exgMailboxId", "")]
+        [Audit("Office365ResourceMailbox", "UpdateResourceMaiboxPolicySettings", "mailboxId", "")]
         [ValidateModel]
         [Route("{mailboxId:int:min(1)}/resource-mailbox-policy-settings")]
         [HttpPut]

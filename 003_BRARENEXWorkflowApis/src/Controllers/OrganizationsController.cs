@@ -198,7 +198,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // the body is ignored.
             input.CustomerId = CurrentPrincipal.CustomerId;
             var response = _organizationTransaction.ImportOrganization(input);
-            return Request.CreateSuccessResponse();
+            return Request.CreateSuccessResponse(response);
         }
 
         #endregion Main Organization
@@ -576,7 +576,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// </summary>
         [Route("active-directory/import")]
         [HttpPost]
-        [Audit("Organizations", "ImportSharePointOrganization", "", "input.SystemName")]
+        [Audit("Organizations", "ImportActiveDirectoryOrganization", "", "input.SystemName")]
         public HttpResponseMessage ImportActiveDirectoryOrganization(ImportADOrganizationDto input)
         {
             // Only the customer id is stamped on the imported directory organization.

@@ -309,7 +309,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         [Route("user-policy-profiles/assign")]
         [ValidateModel]
-        [Audit("SkypeServer", "AddSkypePolicyProfile")]
+        [Audit("SkypeServer", "AddSkypePolicyProfile2User")]
         public HttpResponseMessage AddSkypePolicyProfile2User(SkypePolicyProfile2UsersDto profile2UsersDto)
         {
             CheckUser(profile2UsersDto.UserId);

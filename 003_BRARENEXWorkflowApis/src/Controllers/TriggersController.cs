@@ -52,8 +52,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("Triggers", "UpdateTrigger", "input.TriggerId", "")]
         public HttpResponseMessage UpdateTrigger(int triggerId, TriggerDto input)
         {
-            // Only the body reaches the transaction, and the audit reads the id from
-            // input.TriggerId, not from the route.
+            // The route names the trigger; the audit reads its id from input.TriggerId.
+            input.TriggerId = triggerId;
             var trigger = triggersTransaction.UpdateTrigger(input, ApiUserId);
             return Request.CreateResponse(HttpStatusCode.OK, trigger);
         }

@@ -12,7 +12,7 @@ mysql -e "CREATE USER IF NOT EXISTS 'panel'@'localhost' IDENTIFIED BY 'Panel-Db-
 [ "$1" != database ] || exit 0
 PORT=${1:-8080}
 ROOT="$(cd "$(dirname "$0")" && pwd)"
-WEBROOT="$ROOT/002_BRARENEXRushApi/src/BRARENEX.Rush.Api"
+WEBROOT="$ROOT/BRARENEX.Rush.Api"
 RUN="$(mktemp -d)"
 dotnet build "$WEBROOT/BRARENEX.Rush.Api.csproj" -nologo -v q
 cat > "$RUN/nginx.conf" <<CONF

@@ -25,7 +25,7 @@ namespace BRARENEX.Tests
         public const string CustomerToken = "customer-seed-token";
 
         private static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "../../../../../002_BRARENEXRushApi/src/BRARENEX.Rush.Api"));
+            "../../../../../BRARENEX.Rush.Api"));
 
         private readonly string _dataFile = Path.GetTempFileName();
         private readonly HttpServer _server;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Web.Mvc;
 using BRARENEX.DAL;
 using BRARENEX.Web.Models.Triggers;
@@ -60,7 +61,7 @@ namespace BRARENEX.Rush.Api.Controllers
 
         protected ActionResult Refused(string message)
         {
-            return new HttpStatusCodeResult(400, message);
+            return new HttpStatusCodeResult((int)HttpStatusCode.BadRequest, message);
         }
     }
 }

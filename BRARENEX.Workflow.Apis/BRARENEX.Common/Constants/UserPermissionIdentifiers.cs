@@ -10,10 +10,7 @@ namespace BRARENEX.Common.Constants
         public static readonly string ManageExchangeDistributionLists = UsersPermissions.ManageExchangeDistributionLists.ToFriendlyString();
         public static readonly string ManageOrganizationExchangeDistributionLists = UsersPermissions.ManageOrganizationExchangeDistributionLists.ToFriendlyString();
     }
-}
 
-namespace BRARENEX.Common.Constants
-{
     /// <summary>
     /// The permissions the domain controllers ask for.
     /// </summary>

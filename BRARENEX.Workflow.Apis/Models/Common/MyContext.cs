@@ -1,7 +1,7 @@
 namespace BRARENEX.Workflow.Apis.Models.Common
 {
     /// <summary>
-    /// The caller as the billing code reads it (the Hc* names are the first commit's).
+    /// The caller as the billing code reads it.
     /// </summary>
     public class MyContext
     {

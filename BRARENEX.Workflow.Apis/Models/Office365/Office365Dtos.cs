@@ -147,11 +147,11 @@ namespace BRARENEX.Workflow.Apis.Models.Office365
         public string Password { get; set; }
         [Required]
         public List<O365LicenseDto> ProvisionLicenses { get; set; }
-        public string UserPrincipalName { get; set; }
-        public List<string> Licenses { get; set; } = new List<string>();
         /// <summary>
         /// The user's sign-in name as the online services know it.
         /// </summary>
+        public string UserPrincipalName { get; set; }
+        public List<string> Licenses { get; set; } = new List<string>();
         public List<O365UserFileDto> Files { get; set; }
         public int ResourceId { get; set; }
     }
@@ -194,10 +194,7 @@ namespace BRARENEX.Workflow.Apis.Models.Office365
         public int O365OrganizationId { get; set; }
         public int? LocaleId { get; set; }
     }
-}
 
-namespace BRARENEX.Workflow.Apis.Models.Office365
-{
     public class O365UserDetailsResult
     {
         public O365UserDto O365UserDetails { get; set; }

@@ -533,15 +533,15 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return groups;
         }
 
-        /// <summary>
-        /// Moves the objects into the unit destId names, or to the organization's own OU for 0.
-        /// </summary>
         public OrganizationDto GetOrganizationByComputerApiUserId(int? apiUserId)
         {
             var user = apiUserId == null ? null : DataStore.Find<UserDto>(apiUserId.Value);
             return user == null ? null : DataStore.Find<OrganizationDto>(o => o.CustomerId == user.CustomerId);
         }
 
+        /// <summary>
+        /// Moves the objects into the unit destId names, or to the organization's own OU for 0.
+        /// </summary>
         public List<ActiveDirectoryObjectDto> MoveObjectToOu(int? conditionalApiUserId, string dataSource, List<int> objectIds, int organizationId, int destId, int customerId)
         {
             Organizations.FindWithDirectory(organizationId, conditionalApiUserId);

@@ -84,7 +84,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     }
 
     /// <summary>
-    /// Billing reports; the billing controllers take it, none calls it yet.
+    /// Billing reports; the billing controllers take it, none calls it.
     /// </summary>
     public interface IBillingReportTransaction
     {

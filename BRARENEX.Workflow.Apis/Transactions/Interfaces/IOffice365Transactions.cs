@@ -58,7 +58,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     }
 
     /// <summary>
-    /// Skype Online users; the Office 365 controller is given it and calls nothing of it yet.
+    /// Skype Online users; the Office 365 controller is given it and calls nothing of it.
     /// </summary>
     public interface IOffice365SkypeUserTransaction
     {

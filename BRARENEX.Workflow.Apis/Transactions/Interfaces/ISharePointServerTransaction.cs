@@ -1,7 +1,7 @@
 namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
 {
     /// <summary>
-    /// The SharePoint servers; SharePointSiteController takes it but calls nothing of it yet.
+    /// The SharePoint servers; SharePointSiteController takes it but calls nothing of it.
     /// </summary>
     public interface ISharePointServerTransaction
     {

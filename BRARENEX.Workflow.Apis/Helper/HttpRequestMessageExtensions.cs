@@ -41,10 +41,10 @@ namespace BRARENEX.Workflow.Apis.Helper
         }
 
         public static HttpResponseMessage CreateUnAuthResponse(this HttpRequestMessage request,
-            StatusDto _status=null)
+            StatusDto status=null)
         {
             return request.CreateResponse(HttpStatusCode.Unauthorized,
-                _status ?? new StatusDto { ErrorCode = ErrorCodes.AuthenticationFailed, Message = "Authentication failed." });
+                status ?? new StatusDto { ErrorCode = ErrorCodes.AuthenticationFailed, Message = "Authentication failed." });
         }
 
         public static HttpResponseMessage CreateConflictResponse(this HttpRequestMessage request,

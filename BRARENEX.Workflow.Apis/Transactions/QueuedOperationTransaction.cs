@@ -87,7 +87,7 @@ namespace BRARENEX.Workflow.Apis.Transactions
         /// Queues the master operation and carries out its children, one per item: each ends
         /// completed with its mailbox, or failed with the reason.
         /// </summary>
-        private static ProcessResult<List<QueuedOperationDto>> CarryOut(string operationType, object input, int count, Func<int, int> item)
+        private static ProcessResult<List<QueuedOperationDto>> CarryOut(string operationType, object input, int count, Func<int, int> carryOutItem)
         {
             var master = QueuedOperations.Queue(operationType, 0, 0, JsonConvert.SerializeObject(input));
             var operations = new List<QueuedOperationDto> { master };
@@ -96,7 +96,7 @@ namespace BRARENEX.Workflow.Apis.Transactions
                 var child = QueuedOperations.Queue(operationType, master.QueuedOperationId, 0, i.ToString());
                 try
                 {
-                    child.MailboxId = item(i);
+                    child.MailboxId = carryOutItem(i);
                     child.OperationState = GridOperationStateConstants.Completed;
                 }
                 catch (SystemLevelException e)

@@ -18,19 +18,19 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     {
         private static readonly ConcurrentDictionary<string, Dictionary<string, object>> Cache = new ConcurrentDictionary<string, Dictionary<string, object>>();
 
-        public LoadResult Load(int registrantId, string amazonAct, string amazonKey, string amazonSecret, bool ignoreCache)
+        public LoadResult Load(int registrantId, string amazonAccount, string amazonKey, string amazonSecret, bool ignoreCache)
         {
             if (DataStore.Find<DomainRegistrantDto>(registrantId) == null)
             {
                 return Failed(ErrorCodes.NotFound, "Registrant not found.");
             }
-            var key = registrantId + "/" + amazonAct;
+            var key = registrantId + "/" + amazonAccount;
             Dictionary<string, object> account;
             if (ignoreCache || !Cache.TryGetValue(key, out account))
             {
                 try
                 {
-                    account = ManagedServers.Run(ManagedServers.Aws, "Get-EC2AccountAttribute", new { Identity = amazonAct }).Single();
+                    account = ManagedServers.Run(ManagedServers.Aws, "Get-EC2AccountAttribute", new { Identity = amazonAccount }).Single();
                 }
                 catch (SystemLevelException e)
                 {

@@ -17,7 +17,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
     /// </summary>
     public abstract class ExchangeListTransaction<T> where T : ExchangeDistributionListDto
     {
-        private const string SendAs = "ADPermission";
+        private const string SendAsKind = "ADPermission";
         private readonly string _kind;
 
         protected ExchangeListTransaction(string kind)
@@ -118,7 +118,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
         protected List<ExchangeRecipientDto> Recipients(int distributionListId, string property)
         {
             var list = Find(distributionListId);
-            return ExchangeRecipients.List<ExchangeRecipientDto>(list.OrganizationId, ManagedServers.Exchange, property == "SendAs" ? SendAs : Kind, list.Alias, property);
+            return ExchangeRecipients.List<ExchangeRecipientDto>(list.OrganizationId, ManagedServers.Exchange, property == "SendAs" ? SendAsKind : Kind, list.Alias, property);
         }
 
         protected HttpResponseMessage Change(int distributionListId, string property, IEnumerable<ExchangeRecipientDto> recipients, bool add)
@@ -129,7 +129,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             {
                 MailEnabled(list.OrganizationId, named);
             }
-            ExchangeRecipients.Change(list.OrganizationId, ManagedServers.Exchange, property == "SendAs" ? SendAs : Kind, list.Alias, property, named, add);
+            ExchangeRecipients.Change(list.OrganizationId, ManagedServers.Exchange, property == "SendAs" ? SendAsKind : Kind, list.Alias, property, named, add);
             return Done();
         }
 

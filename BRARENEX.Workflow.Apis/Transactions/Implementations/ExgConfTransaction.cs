@@ -60,28 +60,28 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return new AssignExgMailboxResultDto { ErrorCode = ResponseCodes.Success, Message = "Mailbox databases assigned." };
         }
 
-        public ExgMailboxDatabaseDto AddExgMailboxDatabase(ExgAddMailboxDatabaseDto mailboxDto, int serverRoleId)
+        public ExgMailboxDatabaseDto AddExgMailboxDatabase(ExgAddMailboxDatabaseDto databaseDto, int serverRoleId)
         {
-            return Add<ExgMailboxDatabaseDto>(serverRoleId, mailboxDto, d => d.MailboxDatabaseName == mailboxDto.MailboxDatabaseName, "New-MailboxDatabase", new
+            return Add<ExgMailboxDatabaseDto>(serverRoleId, databaseDto, d => d.MailboxDatabaseName == databaseDto.MailboxDatabaseName, "New-MailboxDatabase", new
             {
-                Identity = mailboxDto.MailboxDatabaseName,
-                Name = mailboxDto.MailboxDatabaseName,
+                Identity = databaseDto.MailboxDatabaseName,
+                Name = databaseDto.MailboxDatabaseName,
                 Server = ManagedServers.ServerOf(ManagedServers.Exchange).Name,
-                mailboxDto.EdbFilePath,
-                mailboxDto.LogFolderPath,
-                mailboxDto.ProhibitSendReceiveQuota,
-                mailboxDto.IsExcludedFromProvisioning
+                databaseDto.EdbFilePath,
+                databaseDto.LogFolderPath,
+                databaseDto.ProhibitSendReceiveQuota,
+                databaseDto.IsExcludedFromProvisioning
             });
         }
 
-        public ExgMailboxDatabaseDto UpdateExgMailboxDatabase(ExgUpdateMailboxDatabaseDto pfMailboxDto)
+        public ExgMailboxDatabaseDto UpdateExgMailboxDatabase(ExgUpdateMailboxDatabaseDto databaseDto)
         {
-            var database = Named<ExgMailboxDatabaseDto>(d => d.MailboxDatabaseName == pfMailboxDto.MailboxDatabaseName, "Mailbox database");
-            return Change(database, pfMailboxDto, "Set-MailboxDatabase", new
+            var database = Named<ExgMailboxDatabaseDto>(d => d.MailboxDatabaseName == databaseDto.MailboxDatabaseName, "Mailbox database");
+            return Change(database, databaseDto, "Set-MailboxDatabase", new
             {
                 Identity = database.MailboxDatabaseName,
-                pfMailboxDto.ProhibitSendReceiveQuota,
-                pfMailboxDto.IsExcludedFromProvisioning
+                databaseDto.ProhibitSendReceiveQuota,
+                databaseDto.IsExcludedFromProvisioning
             });
         }
 

@@ -51,9 +51,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
             return Set("Set-CsPrivacyConfiguration", new { paramsDto.Identity, Conferencing = conferencing });
         }
 
-        public ServiceResult<SkypeCsOrganizationSettingsDto> UpdateOffice365OrganizationMeetingSettings(SkypeOrganizationMeetingConfigParamsDto organizationMeetingConfigParams)
+        public ServiceResult<SkypeCsOrganizationSettingsDto> UpdateOffice365OrganizationMeetingSettings(SkypeOrganizationMeetingConfigParamsDto input)
         {
-            var input = organizationMeetingConfigParams;
             return Set("Set-CsMeetingConfiguration", new { input.Identity, input.MeetingUrl, input.LiveMeetingConfigured, input.PresentationModesRestricted });
         }
 

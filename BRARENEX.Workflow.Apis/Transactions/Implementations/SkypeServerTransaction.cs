@@ -90,8 +90,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Implementations
                 {
                     throw new SystemLevelException("Not one of " + string.Join(", ", kinds) + ": " + item.Kind, ErrorCodes.InvalidData);
                 }
-                var policy = PolicyKinds.Contains(item.Kind);
-                ExceptionFactory.ThrowIfNull(Find(policy ? "Cs" + item.Kind : "CsService", item.Kind + ":" + item.Name), item.Kind + " " + item.Name + " is not on the server.");
+                var isPolicy = PolicyKinds.Contains(item.Kind);
+                ExceptionFactory.ThrowIfNull(Find(isPolicy ? "Cs" + item.Kind : "CsService", item.Kind + ":" + item.Name), item.Kind + " " + item.Name + " is not on the server.");
             }
         }
 

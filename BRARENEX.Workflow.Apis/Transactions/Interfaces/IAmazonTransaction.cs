@@ -8,6 +8,6 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// The registrant's Amazon account as AWS reports it, read with the keys; from the cache
         /// unless ignoreCache.
         /// </summary>
-        LoadResult Load(int registrantId, string amazonAct, string amazonKey, string amazonSecret, bool ignoreCache);
+        LoadResult Load(int registrantId, string amazonAccount, string amazonKey, string amazonSecret, bool ignoreCache);
     }
 }

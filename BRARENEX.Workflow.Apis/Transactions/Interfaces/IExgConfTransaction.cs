@@ -17,8 +17,8 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
         /// Makes the named databases the user's default (or archive) databases, in place of those it had.
         /// </summary>
         AssignExgMailboxResultDto AssignMailboxDB2User(int userId, List<string> databases, bool isArchive = false);
-        ExgMailboxDatabaseDto AddExgMailboxDatabase(ExgAddMailboxDatabaseDto mailboxDto, int serverRoleId);
-        ExgMailboxDatabaseDto UpdateExgMailboxDatabase(ExgUpdateMailboxDatabaseDto pfMailboxDto);
+        ExgMailboxDatabaseDto AddExgMailboxDatabase(ExgAddMailboxDatabaseDto databaseDto, int serverRoleId);
+        ExgMailboxDatabaseDto UpdateExgMailboxDatabase(ExgUpdateMailboxDatabaseDto databaseDto);
         ResponseDto DeleteExgMailboxDatabase(string mailboxDatabaseName, int serverRoleId);
         /// <summary>
         /// A serverRoleId of 0 lists the public-folder mailboxes of every Exchange server role.

@@ -48,7 +48,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     {
         ServiceResult<DataDto<SkypeOrganizationDataDto>> GetOffice365SkypeOrganizationDetails(int organizationId);
         ServiceResult<SkypeCsOrganizationSettingsDto> UpdateOffice365SkypeOrganizationPrivacySettings(SkypeOrganizationParamsDto paramsDto);
-        ServiceResult<SkypeCsOrganizationSettingsDto> UpdateOffice365OrganizationMeetingSettings(SkypeOrganizationMeetingConfigParamsDto organizationMeetingConfigParams);
+        ServiceResult<SkypeCsOrganizationSettingsDto> UpdateOffice365OrganizationMeetingSettings(SkypeOrganizationMeetingConfigParamsDto input);
         ServiceResult<SkypeCsOrganizationSettingsDto> UpdateOffice365OrganizationPushNotificationSettingsAsync(SkypeOnlinePushNotificationConfigDto input);
         ServiceResult<FederationDto> AddAllowedFederatedDomain(List<string> domains, int organizationId);
         ServiceResult<FederationDto> AddBlockedFederatedDomain(List<string> domains, int organizationId);

@@ -7,7 +7,7 @@ namespace BRARENEX.Workflow.Apis.Transactions.Interfaces
     /// The panel host's own system information, and the Windows services of the managed server at
     /// an address (none: the primary server).
     /// </summary>
-    public partial interface IServerInfoTransaction
+    public interface IServerInfoTransaction
     {
         SystemInfoDto GetSystemInformation();
         IEnumerable<SystemServiceInfoDto> GetAllSystemServices(string serverIp);

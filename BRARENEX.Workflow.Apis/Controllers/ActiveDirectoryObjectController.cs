@@ -25,7 +25,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         private readonly IActiveDirectoryObjectTransaction _adObjectTransaction;
         private readonly IExgMailboxTransaction _exgMailboxTransaction;
         private readonly IOrganizationTransaction _orgTransaction;
-        private readonly IUserPermissionsTransaction _userGroupTransaction;
+        private readonly IUserPermissionsTransaction _userPermissionsTransaction;
         private readonly IServersTransaction _serversTransaction;
         private readonly IServerResourcesReportTransaction _serverResourceTransaction;
 
@@ -41,7 +41,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             _adObjectTransaction = activeDirectoryTransaction;
             _orgTransaction = organizationTransaction;
-            _userGroupTransaction = userPermTransaction;
+            _userPermissionsTransaction = userPermTransaction;
             _exgMailboxTransaction = exgMailboxTransaction;
             _serversTransaction = serversTransaction;
             _serverResourceTransaction = serverResourceTransaction;
@@ -85,8 +85,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetActiveDirectoryObjectDetails(int userId)
         {
-            var user = _adObjectTransaction.GetOrganizationObjectById(userId);
-            return Request.CreateResponse(HttpStatusCode.OK, user);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.GetOrganizationObjectById(userId));
         }
 
         [Route("users/{userId:int:min(1)}/general-profile", Name = "GetActiveDirectoryObjectGeneralProperties")]
@@ -169,13 +168,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetActiveDirectoryContactDetails(int contactId)
         {
-            var contacts = _adObjectTransaction.GetContactObjectById(contactId);
-            return Request.CreateResponse(HttpStatusCode.OK, contacts);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.GetContactObjectById(contactId));
         }
 
         [Route("contacts/{contactId:int:min(1)}/general-profile", Name = "GetActiveDirectoryContactGeneralProperties")]
         [HttpGet]
-        public HttpResponseMessage DeleteActiveDirectoryContact(int contactId)
+        public HttpResponseMessage GetActiveDirectoryContactGeneralProperties(int contactId)
         {
             return Request.CreateResponse(HttpStatusCode.OK,
                 _adObjectTransaction.GetActiveDirectoryObjectGeneralProperties(contactId, ActiveDirectoryObjectDto.Contact));
@@ -203,8 +201,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetActiveDirectoryGroupDetails(int groupId)
         {
-            var group = _adObjectTransaction.GetGroupObjectById(groupId);
-            return Request.CreateResponse(HttpStatusCode.OK, group);
+            return Request.CreateResponse(HttpStatusCode.OK, _adObjectTransaction.GetGroupObjectById(groupId));
         }
 
         [HttpDelete]

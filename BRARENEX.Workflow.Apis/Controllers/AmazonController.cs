@@ -42,12 +42,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var result = this._amazonTransaction.Load(input.RegistrantId, input.AmazonAct,input.AmazonKey,input.AmazonSecret,
                 input.ignoreCache);
             
-            var response = Request.CreateResponse(result.ResultStatus == ResultStatus.Successful
+            return Request.CreateResponse(result.ResultStatus == ResultStatus.Successful
                 ? HttpStatusCode.OK
                 : ObjectUtil.HttpStatusCodeDictionary[result.ResultErrorCode],
                 result.ResultStatus == ResultStatus.Successful ? (object)result.Result : result.Error);
-
-            return response;
 
 
         }

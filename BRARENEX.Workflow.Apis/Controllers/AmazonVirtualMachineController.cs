@@ -137,7 +137,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             if (output == EndpointResult.Success)
             {
-                if (System.Math.Abs(amazonVm.Owner.Id - input.OwnerId) != 0) //Here amazonVm.Owner.Id and input.OwnerId may have same values 
+                if (amazonVm.Owner.Id != input.OwnerId) //Here amazonVm.Owner.Id and input.OwnerId may have same values 
                 {
                     var ownerInfo = _userTransaction.GetUserDetails(input.OwnerId);
 
@@ -190,8 +190,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             if (amazonVm.Platform == GlobalConstants.Healthcare && provider.Platform == GlobalConstants.Healthcare)
             {
-                var roleId = amazonVm.Roles.Select(e => e.Id).ToList();
-                var endpointResult = _serversTransaction.ValidateServerRole(virtualMachineId, roleId);
+                var roleIds = amazonVm.Roles.Select(e => e.Id).ToList();
+                var endpointResult = _serversTransaction.ValidateServerRole(virtualMachineId, roleIds);
 
                 if (endpointResult == EndpointResult.RoleUsedMultipleTime)
                     return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.RoleUsedMultipleTime);
@@ -203,8 +203,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             if (output == EndpointResult.Success)
             {
-                var cloudosTemplate =
-                    _osCloudTemplatesTransaction.GetCloudOsTemplateById(amazonVm.CloudOsTemplateId);
+                _osCloudTemplatesTransaction.GetCloudOsTemplateById(amazonVm.CloudOsTemplateId);
 
 
                 return Ok();
@@ -331,8 +330,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
             if (vm == null)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
-            var notassigned = ConstantStrings.Unassigned;
-            if (vm.PowerStatus == notassigned)
+            if (vm.PowerStatus == ConstantStrings.Unassigned)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.UnallocatedVm);
 
             var output = _amazonvirtualMachinesTransaction.StartVm(virtualMachineId);
@@ -354,8 +352,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
             if (vm == null)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
-            var notassigned = ConstantStrings.Unassigned;
-            if (vm.PowerStatus == notassigned)
+            if (vm.PowerStatus == ConstantStrings.Unassigned)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.UnallocatedVm);
 
             var output = _amazonvirtualMachinesTransaction.RebootVm(virtualMachineId);
@@ -377,8 +374,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var vm = _amazonvirtualMachinesTransaction.GetVmById(virtualMachineId, ApiUserId, ConditionalApiUserId);
             if (vm == null)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.BadRequest);
-            var notassigned = ConstantStrings.Unassigned;
-            if (vm.PowerStatus == notassigned)
+            if (vm.PowerStatus == ConstantStrings.Unassigned)
                 return CreateErrorResponse(HttpStatusCode.BadRequest, GlobalConstants.Messages.UnallocatedVm);
 
             var output = _amazonvirtualMachinesTransaction.ForceShutDownVm(virtualMachineId);

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Configuration;
 using System.Web.Http;
-using Microsoft.VisualBasic.CompilerServices;
 using BRARENEX.Common.Constants;
 
 namespace BRARENEX.Workflow.Apis.Controllers

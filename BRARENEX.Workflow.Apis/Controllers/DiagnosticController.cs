@@ -106,7 +106,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpGet]
         [Route("{serverId:int:min(1)}/taskscheduler-info")]
-        public HttpResponseMessage GetPrimaryServerInfo(int serverId)
+        public HttpResponseMessage GetTaskSchedulerInfo(int serverId)
         {
             return ServerChecks(serverId, _diagnosticTransaction.GetTaskSchedulerInfo);
         }

@@ -55,8 +55,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             return TryCatch(BuildApiResponse, () =>
             {
                 _userPermTransaction.ValidateUserPermissionRights(ExecutionContext.ApiUserId.To<int>(), UserActions.DOMAIN_ACCESS);
-                var result = _domainRegistrationTransaction.GetAllRegisteredDomains(searchDto, ExecutionContext.CorrelationId.To<long>());
-                return result;
+                return _domainRegistrationTransaction.GetAllRegisteredDomains(searchDto, ExecutionContext.CorrelationId.To<long>());
             });
         }
 
@@ -114,10 +113,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 {
                     throw new HttpResponseException(HttpStatusCode.BadRequest);
                 }
-                var result = _domainRegistrationTransaction.GetRegisteredDomainDetails(ExecutionContext.Domain_OwnerId.To<int>(),
+                return _domainRegistrationTransaction.GetRegisteredDomainDetails(ExecutionContext.Domain_OwnerId.To<int>(),
                                                                             registrationId, ExecutionContext.ApiUserId.To<int>(),
                                                                             ExecutionContext.CorrelationId.To<long>());
-                return result;
             });
         }
 
@@ -140,10 +138,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 {
                     throw new HttpResponseException(HttpStatusCode.BadRequest);
                 }
-                var result = _domainRegistrationTransaction.ChangePassword(inputDto,
+                return _domainRegistrationTransaction.ChangePassword(inputDto,
                                                                     ExecutionContext.ApiUserId.To<int>(),
                                                                     ExecutionContext.CorrelationId.To<long>());
-                return result;
             });
         }
         /// <summary>
@@ -276,11 +273,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 {
                     throw new HttpResponseException(HttpStatusCode.BadRequest);
                 }
-                var result = _domainRegistrationTransaction.RenewDomain(inputDto,
+                return _domainRegistrationTransaction.RenewDomain(inputDto,
                                                                         ExecutionContext.Domain_OwnerId.To<int>(),
                                                                         ExecutionContext.ApiUserId.To<int>(),
                                                                         ExecutionContext.CorrelationId.To<long>());
-                return result;
             });
         }
 
@@ -300,10 +296,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 {
                     throw new HttpResponseException(HttpStatusCode.BadRequest);
                 }
-                var result = _domainRegistrationTransaction.GetWhoIsDetails(registrationId,
+                return _domainRegistrationTransaction.GetWhoIsDetails(registrationId,
                                                                             ExecutionContext.ApiUserId.To<int>(),
                                                                             ExecutionContext.CorrelationId.To<long>());
-                return result;
             });
         }
 
@@ -316,20 +311,20 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <returns></returns>
         private bool GetRegistrantDetails(ref int addedBy, ref int registrantId, string registrantType)
         {
-            var registrantId_out = 0;
-            var addedBy_out = addedBy;
+            var foundRegistrantId = 0;
+            var foundAddedBy = addedBy;
             registrantId = (int)_domainRegistrationTransaction.GetRegistrantIdFromRegiDomain(ExecutionContext.Domain_OwnerId.To<int>(), ExecutionContext.CorrelationId.To<long>());
             if (registrantId > 0)
             {
-                registrantId_out = registrantId;
-                addedBy = (int)_domainRegistrationTransaction.GetAddedByAddedDateFromDomainReg(ExecutionContext.Domain_OwnerId.To<int>(), registrantType, registrantId_out, ExecutionContext.CorrelationId.To<long>());
+                foundRegistrantId = registrantId;
+                addedBy = (int)_domainRegistrationTransaction.GetAddedByAddedDateFromDomainReg(ExecutionContext.Domain_OwnerId.To<int>(), registrantType, foundRegistrantId, ExecutionContext.CorrelationId.To<long>());
                 if (addedBy > 0)
                 {
-                    addedBy_out = addedBy;
+                    foundAddedBy = addedBy;
                 }
-                addedBy = addedBy_out;
+                addedBy = foundAddedBy;
             }
-            registrantId = registrantId_out;
+            registrantId = foundRegistrantId;
             return true;
         }
 
@@ -531,12 +526,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
             {
                 _userPermTransaction.ValidateUserPermissionRights(ExecutionContext.ApiUserId.To<int>(), UserActions.DOMAIN_ADD);
               
-                Provisioning.Dtos.Domains.Response.DomainContactDto result = null;
-                result = _domainRegistrationTransaction.CreateContact(registrantName, ExecutionContext.Domain_OwnerId.To<int>(),
+                return _domainRegistrationTransaction.CreateContact(registrantName, ExecutionContext.Domain_OwnerId.To<int>(),
                                                                          inputDto, ExecutionContext.ApiUserId.To<int>(),
                                                                          ExecutionContext.CorrelationId.To<long>());
-
-                return result;
             });
         }
 
@@ -556,13 +548,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
             {
                 _userPermTransaction.ValidateUserPermissionRights(ExecutionContext.ApiUserId.To<int>(), UserActions.DOMAIN_ADD);
           
-                Provisioning.Dtos.Domains.Response.DomainContactDto result = null;
-                result = _domainRegistrationTransaction.UpdateContact(registrantName,
+                return _domainRegistrationTransaction.UpdateContact(registrantName,
                                                                             ExecutionContext.Domain_OwnerId.To<int>(),
                                                                             inputDto, ExecutionContext.ApiUserId.To<int>(),
                                                                             ExecutionContext.CorrelationId.To<long>());
-
-                return result;
             });
         }
 
@@ -581,11 +570,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
                 _userPermTransaction.ValidateUserPermissionRights(ExecutionContext.ApiUserId.To<int>(), UserActions.DOMAIN_ADD);
 
-                var result = _domainRegistrationTransaction.GetAllContacts(registrantName, ExecutionContext.Domain_OwnerId.To<int>(),
+                return _domainRegistrationTransaction.GetAllContacts(registrantName, ExecutionContext.Domain_OwnerId.To<int>(),
                                                                          input, ExecutionContext.ApiUserId.To<int>(),
                                                                          ExecutionContext.CorrelationId.To<long>());
-
-                return result;
             });
         }
 
@@ -773,16 +760,16 @@ namespace BRARENEX.Workflow.Apis.Controllers
             return TryCatch(BuildApiResponse, () =>
             {
                 var registrantName = string.Empty;
-                var task1 = Task.Factory.StartNew(() =>
+                var migrateTask = Task.Factory.StartNew(() =>
                     {
                         _domainRegistrationTransaction.MigrateDomains(ExecutionContext.Domain_OwnerId.To<int>(), registrantId, input,
                         ExecutionContext.ApiUserId.To<int>(), ExecutionContext.CorrelationId.To<long>());
                         registrantName = _domainRegistrationTransaction.GetRegestrantName(registrantId);
                     });
 
-                var task2 = Task.Factory.StartNew(() =>
+                var transferTask = Task.Factory.StartNew(() =>
                     {
-                        task1.Wait();
+                        migrateTask.Wait();
                         var regDomainRegistrants = _domainRegistrationTransaction.GetRegDomainRegistrants(ExecutionContext.Domain_OwnerId.To<int>(),
                             registrantId, ExecutionContext.ApiUserId.To<int>(), ExecutionContext.CorrelationId.To<long>());
                         if (regDomainRegistrants != null && regDomainRegistrants.RegisteredDomains != null
@@ -791,7 +778,6 @@ namespace BRARENEX.Workflow.Apis.Controllers
                             var firstDomain = regDomainRegistrants.RegisteredDomains.FirstOrDefault(x => x.TldId == input.SourceTldId);
                             if (firstDomain != null)
                             {
-                                var resourcePolicies = new List<ResourcePolicies>();
                                 var groupDto = _domainRegistrationTransaction.GetRegistrantDetails( firstDomain, ExecutionContext.Domain_OwnerId.To<int>(),  ExecutionContext.ApiUserId.To<int>(),  
                                     ExecutionContext.CorrelationId.To<long>());
                                 if (groupDto != null && groupDto.ResourcePolicies != null)
@@ -804,7 +790,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                             }
                         }
                     });
-                Task.WaitAll(task1, task2);
+                Task.WaitAll(migrateTask, transferTask);
                 return new { result = input };
             });
         }
@@ -824,7 +810,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             return TryCatch(BuildApiResponse, () =>
             {
 
-                var task1 = Task.Factory.StartNew(() =>
+                var migrateTask = Task.Factory.StartNew(() =>
                 {
                     _domainRegistrationTransaction.MigrateContacts(ExecutionContext.Domain_OwnerId.To<int>(), registrantId, input,
                     ExecutionContext.ApiUserId.To<int>(), ExecutionContext.CorrelationId.To<long>());
@@ -834,17 +820,17 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 //update contacts if the source or destination tld is com.uk
                 if (input.SourceTldId.To<int>() == (int)ProvisioningDefaultExtensions.ComUk || input.DestinationTldId.To<int>() == (int)ProvisioningDefaultExtensions.ComUk)
                 {
-                    var task2 = Task.Factory.StartNew(() =>
+                    var transferTask = Task.Factory.StartNew(() =>
                     {
                         _domainRegistrationTransaction.TransferContacts(ExecutionContext.Domain_OwnerId.To<int>(), registrantId,
                                 input.DestinationTldId.To<int>(),   ExecutionContext.ApiUserId.To<int>(), 
                             ExecutionContext.CorrelationId.To<long>());
                     });
-                    Task.WaitAll(task1, task2);
+                    Task.WaitAll(migrateTask, transferTask);
                 }
                 else
                 {
-                    Task.WaitAll(task1);
+                    Task.WaitAll(migrateTask);
                 }
                  
                 return new { result = input };

@@ -57,11 +57,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 searchDto.RegistrantId, String.Format("%{0}%", searchDto.Query), searchDto.Skip, searchDto.Take,
                 searchDto.OrderBy, searchDto.OrderDirection);
 
-            HttpResponseMessage response;
             var successResult = ObjectUtil.ConvertTo<JsonResultDto<DomainTLDDto>>(result.Result);
-            response = Request.CreateResponse(HttpStatusCode.OK, successResult);
-
-            return response;
+            return Request.CreateResponse(HttpStatusCode.OK, successResult);
         }
 
         /// <summary>
@@ -107,10 +104,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             
             var result = _domainTldTransaction.CreateTLD(input.TLDName, input.RegistrantId, GetTokenUserId());
             _domainRegistrantsTransaction.SetAddVerificationStatus(input.RegistrantId);
-            var response = Request.CreateResponse(HttpStatusCode.OK,
+            return Request.CreateResponse(HttpStatusCode.OK,
                 new Message(ResultMessages.ADD_TLD_SUCCESS, new { tldId = result.Value }));
-
-            return response;
         }
 
         /// <summary>
@@ -161,10 +156,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var result = _domainTldTransaction.UpdateTLD(input.RegistrantId, tldId, input.TLDName,
                 GetTokenUserId());
             _domainRegistrantsTransaction.SetAddVerificationStatus(input.RegistrantId);
-            var response = Request.CreateResponse(HttpStatusCode.OK,
+            return Request.CreateResponse(HttpStatusCode.OK,
                 new Message(ResultMessages.UPDATE_TLD_SUCCESS, new { tldId = result.Value }));
-
-            return response;
         }
 
         /// <summary>
@@ -220,10 +213,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             var result = _domainTldTransaction.DeleteTLD(tldId);
             _domainRegistrantsTransaction.SetAddVerificationStatus(TLD.Result.RegistrantId);
-            var response = Request.CreateResponse(HttpStatusCode.OK,
+            return Request.CreateResponse(HttpStatusCode.OK,
                 new Message(ResultMessages.DELETE_TLD_SUCCESS, new { tldId = result.Value }));
-
-            return response;
         }
 
         /// <summary>
@@ -276,9 +267,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 }
             }
             var successResult = ObjectUtil.ConvertTo<DomainTLDDto>(TLD.Result);
-            var response = Request.CreateResponse(HttpStatusCode.OK, successResult);
-
-            return response;
+            return Request.CreateResponse(HttpStatusCode.OK, successResult);
         }
 
         /// <summary>
@@ -295,11 +284,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 String.Format("%{0}%", searchDto.Query), searchDto.Skip, searchDto.Take, searchDto.OrderBy, 
                 searchDto.OrderDirection); 
 
-            HttpResponseMessage response;
             var successResult = ObjectUtil.ConvertTo<JsonResultDto<DomainTLDPriceDto>>(result.Result);
-            response = Request.CreateResponse(HttpStatusCode.OK, successResult);
-
-            return response;
+            return Request.CreateResponse(HttpStatusCode.OK, successResult);
         }
 
         /// <summary>
@@ -351,10 +337,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 registrant.Name, input.NewOwnerId, apiUserId);
             _domainRegistrantsTransaction.UpdateStatus(registrantId, DomainRegistrantStatus.MigrationCompleted);
             _domainRegistrantsTransaction.SetAddVerificationStatus(registrantId);
-            var response = Request.CreateResponse(HttpStatusCode.OK,
+            return Request.CreateResponse(HttpStatusCode.OK,
                 new Message(ResultMessages.MIGRATE_TLD_SUCCESS, new { Status = result }));
-
-            return response;
         }
     }
 }

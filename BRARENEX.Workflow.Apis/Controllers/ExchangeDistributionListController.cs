@@ -74,15 +74,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage AddExchangeListAdministrators(int distributionlistsId, ExchangeDistributionLisAdministratorsDto adminsDto)
         {
 
-            var resultDeldList = _exchangeDistributionListTransaction.DeleteExchangeListAdministrators(distributionlistsId, adminsDto);
+            var deleteResult = _exchangeDistributionListTransaction.DeleteExchangeListAdministrators(distributionlistsId, adminsDto);
 
-            if (resultDeldList.IsSuccessStatusCode == false)
-                return resultDeldList;
+            if (deleteResult.IsSuccessStatusCode == false)
+                return deleteResult;
 
-            var resultAddList = _exchangeDistributionListTransaction.AddExchangeListAdministrators(distributionlistsId, adminsDto);
-
-
-            return resultAddList;
+            return _exchangeDistributionListTransaction.AddExchangeListAdministrators(distributionlistsId, adminsDto);
         }
 
 
@@ -92,9 +89,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage RemoveExchangeListAdministrators(int distributionlistsId, [FromBody] ExchangeDistributionLisAdministratorsDto adminsDto)
         {
-            var res = _exchangeDistributionListTransaction.DeleteExchangeListAdministrators(distributionlistsId, adminsDto);
-
-            return res;
+            return _exchangeDistributionListTransaction.DeleteExchangeListAdministrators(distributionlistsId, adminsDto);
         }
 
 
@@ -113,9 +108,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage DeleteExchangeDistributionList(int distributionlistId)
         {
-            var res = _exchangeDistributionListTransaction.DeleteExchangeDistributionList(distributionlistId);
-
-            return res;
+            return _exchangeDistributionListTransaction.DeleteExchangeDistributionList(distributionlistId);
         }
 
 
@@ -290,7 +283,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("ExchangeDistributionList", "AddListEmailAddress", "distributionlistsId", "")]
         public HttpResponseMessage AddListEmailAddress(int distributionlistsId, AddRecipientEmailAddressDto listDet)
         {
-            var request = _exchangeDistributionListTransaction.AddRecipientEmailAddress(distributionlistsId, listDet);
+            _exchangeDistributionListTransaction.AddRecipientEmailAddress(distributionlistsId, listDet);
 
             return Request.CreateResponse(HttpStatusCode.OK);
         }
@@ -301,7 +294,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("ExchangeDistributionList", "DeleteListEmailAddress", "distributionlistsId", "")]
         public HttpResponseMessage DeleteListEmailAddress(int distributionlistsId, [FromUri] DeleteRecipientEmailAddressDto listDet)
         {
-            var request = _exchangeDistributionListTransaction.DeleteRecipientEmailAddress(distributionlistsId, listDet);
+            _exchangeDistributionListTransaction.DeleteRecipientEmailAddress(distributionlistsId, listDet);
 
             return Request.CreateResponse(HttpStatusCode.OK);
         }
@@ -314,7 +307,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage SetListPrimaryEmailAddress(int distributionlistsId, SetRecipientPrimaryEmailAddressDto listDet)
         {
 
-            var request = _exchangeDistributionListTransaction.SetRecipientPrimaryEmailAddress(distributionlistsId, listDet);
+            _exchangeDistributionListTransaction.SetRecipientPrimaryEmailAddress(distributionlistsId, listDet);
 
             return Request.CreateResponse(HttpStatusCode.OK);
         }
@@ -335,8 +328,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateListSettings(int distributionlistsId, ExchangeDistributionListAdvancePropertiesDto listDet)
         {
-            var request = _exchangeDistributionListTransaction.UpdateListSettings(distributionlistsId, listDet);
-            return request == null ? Request.CreateResponse(HttpStatusCode.Conflict) : Request.CreateResponse(HttpStatusCode.OK);
+            var updatedSettings = _exchangeDistributionListTransaction.UpdateListSettings(distributionlistsId, listDet);
+            return updatedSettings == null ? Request.CreateResponse(HttpStatusCode.Conflict) : Request.CreateResponse(HttpStatusCode.OK);
         }
 
 
@@ -407,15 +400,15 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage CheckBulkDistributionListFeasibility(int organizationId, ExchangeBulkDistributionListDto inputDto)
         {
-            var retStat = _exchangeDistributionListTransaction.CheckBulkDistributionListFeasibility(organizationId, inputDto);
+            var problems = _exchangeDistributionListTransaction.CheckBulkDistributionListFeasibility(organizationId, inputDto);
 
-            if (retStat == null)
+            if (problems == null)
                 return Request.CreateResponse(HttpStatusCode.PreconditionFailed );
 
-            if (retStat.Count == 0)
+            if (problems.Count == 0)
                 return Request.CreateResponse(HttpStatusCode.OK);
 
-            return Request.CreateResponse(HttpStatusCode.Conflict, new {Error =  string.Join(";", retStat)});
+            return Request.CreateResponse(HttpStatusCode.Conflict, new {Error =  string.Join(";", problems)});
         }
 
         [ValidateModel]
@@ -447,11 +440,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 OrganizationId = input.OrganizationId
             }));
 
-            var resultIssues = items.GroupBy(a => a.DisplayName).Where(c => c.Count() > 1).ToArray();
+            var duplicateGroups = items.GroupBy(a => a.DisplayName).Where(c => c.Count() > 1).ToArray();
 
-            if (resultIssues.Any())
+            if (duplicateGroups.Any())
             {
-                foreach (var item in resultIssues)
+                foreach (var item in duplicateGroups)
                 {
                     foreach (var itemIns in items.Where(a => a.DisplayName == item.Key))
                     {
@@ -462,18 +455,18 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             do
             {
-                resultIssues = items.GroupBy(a => a.Email).Where(c => c.Count() > 1).ToArray();
+                duplicateGroups = items.GroupBy(a => a.Email).Where(c => c.Count() > 1).ToArray();
 
-                if (resultIssues.Any())
+                if (duplicateGroups.Any())
                 {
-                    var item = resultIssues.FirstOrDefault();
+                    var item = duplicateGroups.FirstOrDefault();
 
                     foreach (var itemIns in items.Where(a => a.Email == item.Key).Skip(1).ToList())
                     {
                         items.Remove(itemIns);
                     }
                 }
-            } while (resultIssues.Any());
+            } while (duplicateGroups.Any());
 
             var i = 1;
             foreach (var dto in items)
@@ -483,47 +476,47 @@ namespace BRARENEX.Workflow.Apis.Controllers
             }
 
 
-            var data = _exchangeDistributionListTransaction.ExchangeBulkDistributionImport(items);
-            if (data != null)
+            var importOutcome = _exchangeDistributionListTransaction.ExchangeBulkDistributionImport(items);
+            if (importOutcome != null)
             {
                
 
-                result.Add(items[data.Key].RowId, data.Value);
+                result.Add(items[importOutcome.Key].RowId, importOutcome.Value);
 
-                if (data.Value.Status == (int)HttpStatusCode.OK )
+                if (importOutcome.Value.Status == (int)HttpStatusCode.OK )
                 {
 
                     var resultValErr = items.Where(
-                        c => c.RowId >= i && Convert.ToDateTime(data.Value.Message).Date >= c.ValidTillDate.Date).ToArray();
+                        c => c.RowId >= i && Convert.ToDateTime(importOutcome.Value.Message).Date >= c.ValidTillDate.Date).ToArray();
 
                     if (resultValErr.Any())
                     {
                         foreach (var item in resultValErr)
                         {
-                            data.Value.Message = BRARENEX.Common.Resources.Messages.ProductValidityGraterThanResellerMessage;
-                            result.Add(i, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.NotAcceptable });
+                            importOutcome.Value.Message = BRARENEX.Common.Resources.Messages.ProductValidityGraterThanResellerMessage;
+                            result.Add(i, new ExchangeRequestOutcomeDto { Message = importOutcome.Value.Message, Status = (int)HttpStatusCode.NotAcceptable });
                         }
                     }
                     else
                     {
-                        foreach (var itemIns in items.Skip(data.Key + 1))
+                        foreach (var itemIns in items.Skip(importOutcome.Key + 1))
                         {
-                            result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.OK });
+                            result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = importOutcome.Value.Message, Status = (int)HttpStatusCode.OK });
                         }
                     }
                 }
-                else if (data.Value.Status == (int)HttpStatusCode.Conflict || data.Value.Status == (int)HttpStatusCode.NotAcceptable || data.Value.Status == (int)HttpStatusCode.ExpectationFailed)
+                else if (importOutcome.Value.Status == (int)HttpStatusCode.Conflict || importOutcome.Value.Status == (int)HttpStatusCode.NotAcceptable || importOutcome.Value.Status == (int)HttpStatusCode.ExpectationFailed)
                 {
-                    foreach (var itemIns in items.Skip(data.Key + 1))
+                    foreach (var itemIns in items.Skip(importOutcome.Key + 1))
                     {
-                        result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.ExpectationFailed });
+                        result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = importOutcome.Value.Message, Status = (int)HttpStatusCode.ExpectationFailed });
                     }
                 }
                 else
                 {
-                    foreach (var itemIns in  items.Skip(data.Key + 1))
+                    foreach (var itemIns in  items.Skip(importOutcome.Key + 1))
                     {
-                        result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = data.Value.Message, Status = (int)HttpStatusCode.ServiceUnavailable });
+                        result.Add(itemIns.RowId, new ExchangeRequestOutcomeDto { Message = importOutcome.Value.Message, Status = (int)HttpStatusCode.ServiceUnavailable });
                     }
                 }
                         
@@ -537,8 +530,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             }
 
 
-            var respo = Request.CreateResponse(result.Any(c => c.Value.Status == (int)HttpStatusCode.ServiceUnavailable) ? HttpStatusCode.ServiceUnavailable : HttpStatusCode.OK, result.OrderBy(a => a.Key).Select(p => p.Value));
-            return respo != null ? respo : Request.CreateResponse(HttpStatusCode.ServiceUnavailable);
+            var response = Request.CreateResponse(result.Any(c => c.Value.Status == (int)HttpStatusCode.ServiceUnavailable) ? HttpStatusCode.ServiceUnavailable : HttpStatusCode.OK, result.OrderBy(a => a.Key).Select(p => p.Value));
+            return response != null ? response : Request.CreateResponse(HttpStatusCode.ServiceUnavailable);
         }
 
 
@@ -550,9 +543,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         public HttpResponseMessage AddExchangeDistributionList(RalmefenExchangeDistributionListDto input)
         {
-            var distibutionlist = input;
 
-            var exchangeRes = _exchangeDistributionListTransaction.AddExchangeDistributionList(distibutionlist);
+            var exchangeRes = _exchangeDistributionListTransaction.AddExchangeDistributionList(input);
 
             return exchangeRes ? Request.CreateResponse(HttpStatusCode.NoContent) :
                 Request.CreateResponse(HttpStatusCode.Conflict);

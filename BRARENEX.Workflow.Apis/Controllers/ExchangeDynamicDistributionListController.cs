@@ -116,8 +116,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut, Route("{distributionListId:int:min(1)}/advprop"), Audit("ExchangeDynamicDistributionList", "UpdateDynamicListAdvProp", "distributionListId", ""), ValidateModel]
         public HttpResponseMessage UpdateDynamicListAdvProp(int distributionListId, ExchangeDynamicListAdvPropDto propDto)
         {
-            var request = _exchangeDynamicDistributionListTransaction.UpdateDynamicListAdvProp(distributionListId, propDto);
-            return request == null ? Request.CreateResponse(HttpStatusCode.Conflict) : Request.CreateResponse(HttpStatusCode.OK);
+            var updatedProperties = _exchangeDynamicDistributionListTransaction.UpdateDynamicListAdvProp(distributionListId, propDto);
+            return updatedProperties == null ? Request.CreateResponse(HttpStatusCode.Conflict) : Request.CreateResponse(HttpStatusCode.OK);
         }
 
         //Dynamic list email addresses

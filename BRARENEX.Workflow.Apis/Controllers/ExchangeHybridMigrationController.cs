@@ -76,7 +76,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("migration-endpoint")]
         [HttpGet]
         [ValidateModel]
-        public HttpResponseMessage GetAllMigrationEndpoints([System.Web.Http.FromUri] ExchangeMigrationEndpointSearchDto searchDto)
+        public HttpResponseMessage GetAllMigrationEndpoints([FromUri] ExchangeMigrationEndpointSearchDto searchDto)
         {
             // FromUri makes Web API bind the search criteria from the query string, because this
             // GET action takes no body.

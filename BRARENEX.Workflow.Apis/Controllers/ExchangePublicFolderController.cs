@@ -272,7 +272,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // list.
             dynamic exchangePublicFolderAuthConfig = ExchangePublicFolderAuth.GetPublicFolderAuthClass(GlobalConstants.PublicFolderAcceptedSendersClass);
             exchangePublicFolderAuthConfig.Value = pfAccepetedSendersList;
-            var exchangePublicFolderAuth = ExchangePublicFolderAuth.ExportToJson((dynamic)exchangePublicFolderAuthConfig);
+            var exchangePublicFolderAuth = ExchangePublicFolderAuth.ExportToJson(exchangePublicFolderAuthConfig);
 
             return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, (object)exchangePublicFolderAuth);
 
@@ -359,7 +359,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // rejected-senders class.
             dynamic pfObject = ExchangePublicFolderAuth.GetPublicFolderAuthClass(GlobalConstants.PublicFolderRejectedSendersClass);
             pfObject.Value = pfRejectedSendersList;
-            var exchangePublicFolderAuth = ExchangePublicFolderAuth.ExportToJson((dynamic)pfObject);
+            var exchangePublicFolderAuth = ExchangePublicFolderAuth.ExportToJson(pfObject);
 
             return ControllerContext.Request.CreateSuccessResponse(HttpStatusCode.OK, (object)exchangePublicFolderAuth);
         }
@@ -535,7 +535,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             dynamic pfObject = ExchangePublicFolderAuth.GetPublicFolderAuthClass(GlobalConstants.PublicFolderForwardingClass);
             pfObject.Parameters[2].Value = input.ForwardingServer;
 
-            var pfConfigKeyValue = ExchangePublicFolderAuth.ExportToJson((dynamic)pfObject);
+            var pfConfigKeyValue = ExchangePublicFolderAuth.ExportToJson(pfObject);
 
             ExchangeService.UpdatePublicFolderForwardingAddress(publicFolderId, pfConfigKeyValue, publicExchServer);
             // The folder is read back after the update, so the response shows what the server now

@@ -776,11 +776,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             //Calling endpoint
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var resMbxSotb = resourceMailboxEndPoint.GetResourceMailboxSendOnBehalfUsers(mailboxId);
+            var sendOnBehalfUsers = resourceMailboxEndPoint.GetResourceMailboxSendOnBehalfUsers(mailboxId);
             #endregion
 
             // The send-on-behalf list is returned as the endpoint reports it, with 200.
-            return Request.CreateResponse(HttpStatusCode.OK, resMbxSotb);
+            return Request.CreateResponse(HttpStatusCode.OK, sendOnBehalfUsers);
         }
         /// <summary>
         /// Add SendOn behalf users
@@ -890,11 +890,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             //Calling endpoint
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             // The accepted-sender list comes back as the endpoint produced it.
-            var resMbxAs = resourceMailboxEndPoint.GetResourceMailboxAcceptedSenders(mailboxId);
+            var acceptedSenders = resourceMailboxEndPoint.GetResourceMailboxAcceptedSenders(mailboxId);
             #endregion
 
             // 200 with the list.
-            return Request.CreateResponse(HttpStatusCode.OK, resMbxAs);
+            return Request.CreateResponse(HttpStatusCode.OK, acceptedSenders);
         }
 
         /// <summary>
@@ -1006,11 +1006,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             //Calling endpoint
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             // Read-only: not audited and not success-logged.
-            var resMbxRs = resourceMailboxEndPoint.GetResourceMailboxRejectedSenders(mailboxId);
+            var rejectedSenders = resourceMailboxEndPoint.GetResourceMailboxRejectedSenders(mailboxId);
             #endregion
 
             // 200 with the rejected-sender list.
-            return Request.CreateResponse(HttpStatusCode.OK, resMbxRs);
+            return Request.CreateResponse(HttpStatusCode.OK, rejectedSenders);
         }
 
         /// <summary>
@@ -1125,11 +1125,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // then belong to this request.
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var mailbox = resourceMailboxEndPoint.GetResourceMailboxFullAccessPermissions(mailboxId);
+            var fullAccessPermissions = resourceMailboxEndPoint.GetResourceMailboxFullAccessPermissions(mailboxId);
             #endregion
 
             // 200 with the full-access holders as returned.
-            return Request.CreateResponse(HttpStatusCode.OK, mailbox);
+            return Request.CreateResponse(HttpStatusCode.OK, fullAccessPermissions);
         }
 
         /// <summary>
@@ -1307,11 +1307,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             //Calling endpoint
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var mailbox = resourceMailboxEndPoint.GetResourceMailboxSendAsPermissions(mailboxId);
+            var sendAsPermissions = resourceMailboxEndPoint.GetResourceMailboxSendAsPermissions(mailboxId);
             #endregion
 
             // 200 with the send-as holders as returned.
-            return Request.CreateResponse(HttpStatusCode.OK, mailbox);
+            return Request.CreateResponse(HttpStatusCode.OK, sendAsPermissions);
         }
         #endregion
 
@@ -1343,11 +1343,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             //Calling endpoint
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var mailbox = resourceMailboxEndPoint.GetResourceMailboxForwardingOptions(mailboxId);
+            var forwardingOptions = resourceMailboxEndPoint.GetResourceMailboxForwardingOptions(mailboxId);
             #endregion
 
             // 200 with the forwarding options as returned.
-            return Request.CreateResponse(HttpStatusCode.OK, mailbox);
+            return Request.CreateResponse(HttpStatusCode.OK, forwardingOptions);
         }
 
         /// <summary>
@@ -1415,11 +1415,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             //Calling endpoint
             var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             // Read-only: not audited and not success-logged.
-            var resMbxSt = resourceMailboxEndPoint.UserMailboxStatistics(mailboxId);
+            var statistics = resourceMailboxEndPoint.UserMailboxStatistics(mailboxId);
             #endregion
 
             // 200 with the statistics object as returned.
-            return Request.CreateResponse(HttpStatusCode.OK, resMbxSt);
+            return Request.CreateResponse(HttpStatusCode.OK, statistics);
         }
 
 
@@ -1450,9 +1450,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var usrMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var recipientList = usrMbx.GetAllListsOfUserMailbox(mailboxId);
+            var recipientList = resourceMailboxEndPoint.GetAllListsOfUserMailbox(mailboxId);
             #endregion
 
 
@@ -1483,9 +1483,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var usrMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            usrMbx.AddUserMailboxToList(mailboxId, input);
+            resourceMailboxEndPoint.AddUserMailboxToList(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1520,9 +1520,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var usrMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            usrMbx.RemoveUserMailboxToList(mailboxId, input);
+            resourceMailboxEndPoint.RemoveUserMailboxToList(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1558,9 +1558,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.AddResourceMailboxDelegates(mailboxId, input);
+            resourceMailboxEndPoint.AddResourceMailboxDelegates(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1595,9 +1595,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.UpdateResourceMailboxDelegates(mailboxId, input);
+            resourceMailboxEndPoint.UpdateResourceMailboxDelegates(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1630,9 +1630,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var result = resMbx.GetResourceMailboxDelegates(mailboxId);
+            var result = resourceMailboxEndPoint.GetResourceMailboxDelegates(mailboxId);
             #endregion
 
             // 200 with the delegates as returned.
@@ -1663,9 +1663,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.RemoveResourceMailboxDelegates(mailboxId, input);
+            resourceMailboxEndPoint.RemoveResourceMailboxDelegates(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1703,9 +1703,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.AddResourceMailboxBookInPolicyRequestPolicy(mailboxId, input);
+            resourceMailboxEndPoint.AddResourceMailboxBookInPolicyRequestPolicy(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1738,9 +1738,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var result = resMbx.GetResourceMailboxBookInPolicyUsersPolicy(mailboxId);
+            var result = resourceMailboxEndPoint.GetResourceMailboxBookInPolicyUsersPolicy(mailboxId);
             #endregion
 
             // 200 with the book-in policy users.
@@ -1770,9 +1770,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.RemoveResourceMailboxBookInPolicyRequestPolicy(mailboxId, input);
+            resourceMailboxEndPoint.RemoveResourceMailboxBookInPolicyRequestPolicy(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1809,9 +1809,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.AddResourceMailboxRequestInPolicy(mailboxId, input);
+            resourceMailboxEndPoint.AddResourceMailboxRequestInPolicy(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1844,9 +1844,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var result = resMbx.GetResourceMailboxRequestInPolicy(mailboxId);
+            var result = resourceMailboxEndPoint.GetResourceMailboxRequestInPolicy(mailboxId);
             #endregion
 
             // 200 with the request-in policy users.
@@ -1876,9 +1876,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.RemoveResourceMailboxRequestInPolicy(mailboxId, input);
+            resourceMailboxEndPoint.RemoveResourceMailboxRequestInPolicy(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1915,9 +1915,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.AddResourceMailboxOutPolicyUsers(mailboxId, input);
+            resourceMailboxEndPoint.AddResourceMailboxOutPolicyUsers(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -1949,9 +1949,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var result = resMbx.GetResourceMailboxOutPolicyUsers(mailboxId);
+            var result = resourceMailboxEndPoint.GetResourceMailboxOutPolicyUsers(mailboxId);
             #endregion
 
             // 200 with the request-out policy users.
@@ -1981,9 +1981,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.RemoveResourceMailboxOutPolicyUsers(mailboxId, input);
+            resourceMailboxEndPoint.RemoveResourceMailboxOutPolicyUsers(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -2022,9 +2022,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            resMbx.UpdateResourceMaiboxPolicySettings(mailboxId, input);
+            resourceMailboxEndPoint.UpdateResourceMaiboxPolicySettings(mailboxId, input);
             #endregion
 
             #region Begin - Log
@@ -2056,9 +2056,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             #region Begin - calling endpoint
             //Calling endpoint
-            var resMbx = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
+            var resourceMailboxEndPoint = new ExchangeResourceMailboxEndPoint(Request, executingUser, loggerGuid);
             //Call the end-point
-            var result = resMbx.GetResourceMaiboxPolicySettings(mailboxId);
+            var result = resourceMailboxEndPoint.GetResourceMaiboxPolicySettings(mailboxId);
             #endregion
 
             // 200 with the policy settings as returned by the endpoint.

@@ -55,11 +55,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             try
             {
-                int conditionalApiUserId = 0;
-
                 // The delegation lookup is keyed on the caller-supplied userId. The result is
                 // passed alongside that id, not in place of it.
-                conditionalApiUserId = GetDelegationRecord(userId, ArtifactEnum.Exchange);
+                int conditionalApiUserId = GetDelegationRecord(userId, ArtifactEnum.Exchange);
 
                 // The argument order here is conditionalApiUserId, then userId.
                 // GetAllExgPfMailBoxes takes them in the opposite order, so keep the two calls
@@ -188,9 +186,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             try
             {
-                int conditionalApiUserId = 0;
-
-                conditionalApiUserId = GetDelegationRecord(userId, ArtifactEnum.Exchange);
+                int conditionalApiUserId = GetDelegationRecord(userId, ArtifactEnum.Exchange);
 
                 // The argument order is userId, then conditionalApiUserId, the reverse of
                 // GetAllExgMailBoxDB.

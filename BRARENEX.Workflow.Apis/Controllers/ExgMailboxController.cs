@@ -315,7 +315,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Delete Email Address to an existing mailbox 
         /// </summary>
         [Route("{mailboxId:int:min(1)}/email-addresses")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [ValidateModel]
         [Audit("ExgMailbox", "DeleteUserMailboxEmailAddresses", "mailboxId", "")]
         public HttpResponseMessage DeleteUserMailboxEmailAddresses(int mailboxId, [FromUri] DeleteUserMailboxEmailAddressDto mbxDet)
@@ -385,7 +385,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Remove an existing user from Send on Behalf List
         /// </summary>
         [Route("{mailboxId:int:min(1)}/send-on-behalf")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [Audit("ExgMailbox", "RemoveUserSendOnBehalfUsers", "mailboxId", "")]
         [ValidateModel]
         public HttpResponseMessage RemoveUserSendOnBehalfUsers(int mailboxId, [FromBody] ExchangeRecipientListDto mbxDet)
@@ -484,7 +484,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Remove Accepted Senders
         /// </summary>
         [Route("{mailboxId:int:min(1)}/accepted-senders")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [Audit("ExgMailbox", "RemoveUserAcceptedSenders", "mailboxId", "")]
         [ValidateModel]
         public HttpResponseMessage RemoveUserAcceptedSenders(int mailboxId, [FromBody] ExchangeRecipientListDto mbxDet)
@@ -532,7 +532,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Remove Rejected Senders
         /// </summary>
         [Route("{mailboxId:int:min(1)}/rejected-senders")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [Audit("ExgMailbox", "RemoveUserRejectedSenders", "mailboxId", "")]
         [ValidateModel]
         public HttpResponseMessage RemoveUserRejectedSenders(int mailboxId, [FromBody] ExchangeRecipientListDto mbxDet)
@@ -580,7 +580,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Remove Full Access Permission
         /// </summary>
         [Route("{mailboxId:int:min(1)}/full-access-permissions")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [ValidateModel]
         [Audit("ExgMailbox", "RemoveUserFullAccessPermission", "mailboxId", "")]
         public HttpResponseMessage RemoveUserFullAccessPermission(int mailboxId, [FromBody] ExchangeRecipientListDto mbxDet)
@@ -613,7 +613,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Remove SendAs Permissions
         /// </summary>
         [Route("{mailboxId:int:min(1)}/send-as-permissions")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [ValidateModel]
         [Audit("ExgMailbox", "RemoveUserSendAsPermission", "mailboxId", "")]
         public HttpResponseMessage RemoveUserSendAsPermission(int mailboxId, [FromBody] ExchangeRecipientListDto mbxDet)
@@ -745,7 +745,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Remove Mailbox Users as the members of List
         /// </summary>
         [Route("{mailboxId:int:min(1)}/memberships")]
-        [System.Web.Http.HttpDelete]
+        [HttpDelete]
         [Audit("ExgMailbox", "RemoveUserMailboxFromList", "mailboxId", "")]
         [ValidateModel]
         public HttpResponseMessage RemoveUserMailboxFromList(int mailboxId, [FromBody] ExchangeRecipientListDto input)
@@ -817,13 +817,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
                     
                 }
 
-                var querylistemail = from n in listemail
+                var duplicateAddresses = from n in listemail
                                      group n by n into g
                                      where g.Count() > 1
                                      select g.Key;
 
 
-                foreach (String email in querylistemail)
+                foreach (String email in duplicateAddresses)
                 {
                     sbErrors.AppendLine($"Duplicate Mailbox '{email}' found");
                 }
@@ -927,18 +927,18 @@ namespace BRARENEX.Workflow.Apis.Controllers
                     
                 }
 
-                var querylistemail = from n in listemail
+                var duplicateAddresses = from n in listemail
                                      group n by n into g
                                      where g.Count() > 1
                                      select g.Key;
 
-                foreach (String email in querylistemail)
+                foreach (String email in duplicateAddresses)
                 {
                     sbErrors.AppendLine($"Duplicate Mailbox '{email}' found");
                 }
             
 
-                ProcessResult<bool> processResultExchangeUserDuplicates = _exchangeTransaction.CheckAliasExistance(input.OrganizationId, input.Recipients);
+                _exchangeTransaction.CheckAliasExistance(input.OrganizationId, input.Recipients);
 
                 ProcessResult<List<ExchangeBulkMailboxFeasibilityDto>> processResultExgMailBoxes = _exgMailboxTransaction.CheckBulkMailboxFeasibility(input.OrganizationId, input.Recipients);
 
@@ -1118,18 +1118,18 @@ namespace BRARENEX.Workflow.Apis.Controllers
                             
                         }
 
-                        var querylistemailFromChangeSAMAccount = from n in listemail
+                        var duplicateAddresses = from n in listemail
                                                                  group n by n into g
                                                                  where g.Count() > 1
                                                                  select g.Key;
 
-                        foreach(String email in querylistemailFromChangeSAMAccount)
+                        foreach(String email in duplicateAddresses)
                         {
                             sbErrors.AppendLine($"Duplicate Mailbox '{email}' found");
                         }
                         
 
-                        ProcessResult<bool> processResultExchangeUserDuplicates = _exchangeTransaction.CheckAliasExistance(organizationId, inputDto.Recipients);
+                        _exchangeTransaction.CheckAliasExistance(organizationId, inputDto.Recipients);
 
                         ProcessResult<List<ExchangeBulkMailboxFeasibilityDto>> processResultExgMailBoxes = _exgMailboxTransaction.CheckBulkMailboxFeasibility(organizationId, inputDto.Recipients);
 
@@ -1464,11 +1464,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             // The StatusDto from the transaction is returned with 200, whatever its IsSuccess
             // value.
-            ProcessResult<StatusDto> processResultMenu = _exgMailboxTransaction.CreateExgPstImportRequest(inputDto);
+            ProcessResult<StatusDto> processResult = _exgMailboxTransaction.CreateExgPstImportRequest(inputDto);
           
 
 
-            return Request.CreateResponse(HttpStatusCode.OK, processResultMenu.Result);
+            return Request.CreateResponse(HttpStatusCode.OK, processResult.Result);
         }
 
         /// <summary>

@@ -91,14 +91,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 invoiceDto.Invoice = Mapper.Map<InvoiceDetailDto>(result.Invoices);
 
                 //All tax related items
-                invoiceDto.TaxDetails = AutoMapper.Mapper.Map<IEnumerable<InvoiceTaxDetailsDto>>(result.TaxDetails);
-
-                ItemsTaxs itemsTaxes = new ItemsTaxs();
+                invoiceDto.TaxDetails = Mapper.Map<IEnumerable<InvoiceTaxDetailsDto>>(result.TaxDetails);
 
                 if (invoiceDto.TaxDetails.Count() > 0)
                 {
                     //Assign item tax and item wise invoices
-                    invoiceDto.TaxItem = invoiceDto.TaxDetails.Select(a => itemsTaxes = new ItemsTaxs()
+                    invoiceDto.TaxItem = invoiceDto.TaxDetails.Select(a => new ItemsTaxs()
                     {
                         InvoiceItemId = a.InvoiceItemId,
                         Name = a.Name,
@@ -112,8 +110,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
 
                 invoiceDto.Items = Mapper.Map<IEnumerable<InvoiceItemDetailDto>>(result.Items);
-                DateTime time = new DateTime();
-                time = BRARENEX.Common.DateTimeConverter.ConvertingDateTimeToUtc(DateTime.Now);
+                DateTime time = BRARENEX.Common.DateTimeConverter.ConvertingDateTimeToUtc(DateTime.Now);
 
                 TimeSpan ts = time.Subtract(invoiceDto.Invoice.CreationDate);
 
@@ -176,14 +173,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Route("manual")]
         public HttpResponseMessage ManualInvoice(ManualInvoiceDto inputInvoiceDto)
         {
-            ManualInvoiceDto deserializeobject = AutoMapper.Mapper.Map<ManualInvoiceDto>(inputInvoiceDto);
+            ManualInvoiceDto mappedInvoice = Mapper.Map<ManualInvoiceDto>(inputInvoiceDto);
 
-            ManualInvoiceDto invoice = _invoiceTransaction.CreateManualInvoice(deserializeobject);
+            ManualInvoiceDto invoice = _invoiceTransaction.CreateManualInvoice(mappedInvoice);
 
 
-            List<BRARENEX.Workflow.Apis.Transactions.Helper.Emails.Items> items = new List<Transactions.Helper.Emails.Items>();
-
-            items = inputInvoiceDto.Items.Select(item => new BRARENEX.Workflow.Apis.Transactions.Helper.Emails.Items()
+            List<Items> items = inputInvoiceDto.Items.Select(item => new Items()
             {
                 Name = item.TransactionName,
                 Description = item.Description,
@@ -218,10 +213,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 ClinicEmailId = MyContext.HcUserEmail,
                 ClinicMobileno = MyContext.HcUserMobile,
                 ClinicZipCode = MyContext.HcUserZipOrPincode,
-                ContactPerson = deserializeobject.FirstName + " " + deserializeobject.LastName,
-                EmailTo = deserializeobject.Email,
+                ContactPerson = mappedInvoice.FirstName + " " + mappedInvoice.LastName,
+                EmailTo = mappedInvoice.Email,
 
-                Items = items.Cast<Items>().ToList(),
+                Items = items.ToList(),
 
 
             };
@@ -345,7 +340,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage GetInvoiceItemDetails([FromUri]int invoiceItemId)
         {
             Logger.Info(methodStartingText());
-            var result = AutoMapper.Mapper.Map<InvoiceItemDetailsDto>(_invoiceTransaction.GetInvoiceItemDetails(invoiceItemId));
+            var result = Mapper.Map<InvoiceItemDetailsDto>(_invoiceTransaction.GetInvoiceItemDetails(invoiceItemId));
             if (result != null)
             {
                 return ResolveAuthorizationAndAllowedData(result);

@@ -32,8 +32,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage AddLogRotation(LogRotationDto input)
         {
             // The owner is passed as ApiUserId alongside the body, not taken from the route.
-            var transferedDomain = logRotationTransaction.AddLogRotation(input, ApiUserId);
-            return Request.CreateResponse(HttpStatusCode.OK, transferedDomain);
+            var logRotation = logRotationTransaction.AddLogRotation(input, ApiUserId);
+            return Request.CreateResponse(HttpStatusCode.OK, logRotation);
         }
 
         [HttpGet]

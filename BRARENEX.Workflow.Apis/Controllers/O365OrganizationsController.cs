@@ -46,7 +46,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         private readonly IResourceTransaction _resourceTransaction;
 
         public O365OrganizationsController(IOrganizationTransaction organizationTransaction,
-            IUserPermissionsTransaction userTransaction, IO365SubscriptionTransaction subscriptionsTransaction,
+            IUserPermissionsTransaction userPermissionsTransaction, IO365SubscriptionTransaction subscriptionsTransaction,
             IServersTransaction serversTransaction, ICustomerSettingTransaction customerSettingTransaction,
             IO365UserTransaction o365UserTransaction, IOffice365SharePointSiteTransaction o365SharepointSiteTransaction,
             IUserTransaction panelUserTransaction, IServerResourcesReportTransaction serverResourceTransaction,
@@ -54,7 +54,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             IOffice365SkypeOrganizationTransaction skypeOrganizationTransaction, IOffice365SkypeUserTransaction skypeUserTransaction)
         {
             _organizationTransaction = organizationTransaction;
-            _userPermissionsTransaction = userTransaction;
+            _userPermissionsTransaction = userPermissionsTransaction;
             _subscriptionsTransaction = subscriptionsTransaction;
             _serversTransaction = serversTransaction;
             _customerSettingTransaction = customerSettingTransaction;
@@ -123,9 +123,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetO365OrganizationDetails(int organizationId)
         {
-            var response = new GetO365OrgDetails();
             var result = _organizationTransaction.GetO365OrgDetailsAsync(organizationId);
-            response = result.Value;
+            var response = result.Value;
 
             if (result.HttpStatusCode != HttpStatusCode.OK)
                 return Request.CreateResponse(result.HttpStatusCode, result.Value);
@@ -523,9 +522,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
             O365CreateUserResult result;
             if (azureConfigResult.HttpStatusCode == HttpStatusCode.OK)
             {
-                var per = ProvisionHelper.GetPercentage(input.ProvisionLicenses.Count,
+                var requestedPercentage = ProvisionHelper.GetPercentage(input.ProvisionLicenses.Count,
                     azureConfigResult.Value.AvailableLicenses);
-                if (per <= 25)
+                if (requestedPercentage <= 25)
                 {
                     result = _o365UserTransaction.AddO365UsersAsync(ApiUserInformation.ParentApiUserId, input);
                     SaveSubscriptionResult(result);
@@ -555,12 +554,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage AddO365UserLicenses(int organizationId, int userId, O365UpdateLicenseDto input)
         {
-            var resultLicense = _azureTransaction.GetAzureConfigurationByOrgId(organizationId);
-            if (resultLicense.HttpStatusCode == HttpStatusCode.OK)
+            var azureConfigResult = _azureTransaction.GetAzureConfigurationByOrgId(organizationId);
+            if (azureConfigResult.HttpStatusCode == HttpStatusCode.OK)
             {
-                var per = ProvisionHelper.GetPercentage(input.ProvisionLicenses.Sum(x => Math.Abs(x.Quantity)),
-                    resultLicense.Value.AvailableLicenses);
-                if (per <= 25)
+                var requestedPercentage = ProvisionHelper.GetPercentage(input.ProvisionLicenses.Sum(x => Math.Abs(x.Quantity)),
+                    azureConfigResult.Value.AvailableLicenses);
+                if (requestedPercentage <= 25)
                 {
                     var result = _o365UserTransaction.AddO365UserLicensesAsync(organizationId, ApiUserInformation.ParentApiUserId, userId, input);
                     if (result.Result != null)
@@ -629,8 +628,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             if (organizationResult.HttpStatusCode != HttpStatusCode.OK)
                 return Request.CreateResponse(organizationResult.HttpStatusCode, organizationResult.Value);
             var resultData = ProvisionHelper.GetOrganizationInfo(organizationResult.Value.ResourceId);
-            var post = new UserParameters(resultData.AzureDirectoryOrgId);
-            var response = post.GetO365UsersAsync(organizationId);
+            var userParameters = new UserParameters(resultData.AzureDirectoryOrgId);
+            var response = userParameters.GetO365UsersAsync(organizationId);
             return Request.CreateResponse(response.HttpStatusCode, response.Value);
         }
 
@@ -704,8 +703,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("O365Organizations", "ChangeO365UserPassword", resourceId: "organizationId")]
         public HttpResponseMessage ChangeO365UserPassword(int organizationId, int o365UserId, Office365UserPasswordDto input)
         {
-            var post = _o365UserTransaction.ChangeO365UserPasswordAsync(organizationId, o365UserId, input.Password, input.Force);
-            return Request.CreateResponse(post.HttpStatusCode, post.Value);
+            var result = _o365UserTransaction.ChangeO365UserPasswordAsync(organizationId, o365UserId, input.Password, input.Force);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("{organizationId:int:min(1)}/users/{o365UserId:int:min(1)}/audio-video-status")]
@@ -809,15 +808,15 @@ namespace BRARENEX.Workflow.Apis.Controllers
                         paramsDto.Password = userInformation.Password;
                         paramsDto.UsePowershell = skypeOrg.Office365SkypeCsOrganizationSettingsInfo.UsePowershell;
 
-                        var ut = AmazonConfiguration.GetAmazonParameters().GetSkypeOnlineUserAudioVideoStatusWithPowershell(paramsDto);
-                        if (ut.Errors != null && ut.Errors.Length > 0)
+                        var result = AmazonConfiguration.GetAmazonParameters().GetSkypeOnlineUserAudioVideoStatusWithPowershell(paramsDto);
+                        if (result.Errors != null && result.Errors.Length > 0)
                         {
-                            return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = ut.Errors[0] });
+                            return Request.CreateResponse(HttpStatusCode.NotFound, new { Error = result.Errors[0] });
                         }
 
                         return Request.CreateResponse(HttpStatusCode.OK, new
                         {
-                            Data = ut.Response,
+                            Data = result.Response,
                             userAudioVideoSettingsDto.Identity
                         });
                     }
@@ -939,8 +938,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             {
                 return Request.CreateResponse(HttpStatusCode.NotFound, new { Message = "Number of subscriptions exceed your subscriptions quota" });
             }
-            var org = _subscriptionsTransaction.AddSubscriptionAsync(input, ApiUserInformation.ApiUserId, ApiUserInformation.AccessToken);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _subscriptionsTransaction.AddSubscriptionAsync(input, ApiUserInformation.ApiUserId, ApiUserInformation.AccessToken);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("subscriptions/{subscriptionId:int:min(1)}")]
@@ -950,8 +949,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             input.ModifiedDate = null;
             input.ModifiedBy = null;
-            var org = _subscriptionsTransaction.UpdateSubscriptionAcync(input, ApiUserInformation.ApiUserId);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _subscriptionsTransaction.UpdateSubscriptionAcync(input, ApiUserInformation.ApiUserId);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("subscriptions/{subscriptionId:int:min(0)}")]
@@ -974,8 +973,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage ResumeO365SubscriptionActivationStatus(int subscriptionId)
         {
-            var org = _subscriptionsTransaction.ResumeActivationStatusAsync(subscriptionId, ApiUserInformation.ApiUserId);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _subscriptionsTransaction.ResumeActivationStatusAsync(subscriptionId, ApiUserInformation.ApiUserId);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("subscriptions/{subscriptionId:int:min(1)}/suspend")]
@@ -984,8 +983,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage SuspendO365SubscriptionActivationStatus(int subscriptionId)
         {
-            var org = _subscriptionsTransaction.SuspendActivationStatusAsync(subscriptionId, ApiUserInformation.ApiUserId);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _subscriptionsTransaction.SuspendActivationStatusAsync(subscriptionId, ApiUserInformation.ApiUserId);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("subscriptions/addons")]
@@ -995,8 +994,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var resultData = _subscriptionsTransaction.GetSubscriptionDetailsAsync(input.O365SubscriptionId);
             var result = resultData.Value.Data;
 
-            var post = new SubscriptionsParameters();
-            var response = post.GetSubscribedAddOns(result.SubscriptionId);
+            var subscriptionsParameters = new SubscriptionsParameters();
+            var response = subscriptionsParameters.GetSubscribedAddOns(result.SubscriptionId);
 
             if (response.Office365AddOnSubscriptionDetails == null)
             {
@@ -1013,8 +1012,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             var resultData = _subscriptionsTransaction.GetSubscriptionDetailsAsync(input.O365SubscriptionId);
             var result = resultData.Value.Data;
-            var get = new SubscriptionsParameters();
-            var response = get.GetAllAddOns(result.SubscriptionId);
+            var subscriptionsParameters = new SubscriptionsParameters();
+            var response = subscriptionsParameters.GetAllAddOns(result.SubscriptionId);
 
             var addons = OrganizationHelper.GetAllAddOns(response);
             return Request.CreateResponse(response.HttpStatusCode, new { Data = addons });
@@ -1028,8 +1027,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             var resultData = _subscriptionsTransaction.GetSubscriptionDetailsAsync(subscriptionId);
             var result = resultData.Value.Data;
-            var post = new SubscriptionsParameters();
-            var response = post.PurchaseAddOns(result.SubscriptionId, input.Orders);
+            var subscriptionsParameters = new SubscriptionsParameters();
+            var response = subscriptionsParameters.PurchaseAddOns(result.SubscriptionId, input.Orders);
 
             return Request.CreateResponse(response.HttpStatusCode, new { response.HttpStatusCode, response.ErrorCode });
         }
@@ -1055,12 +1054,12 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetAllExgPfMailBoxes(int organizationId)
         {
-            var o = _organizationTransaction.GetO365OrganizationExchangeOperationsAsync(organizationId);
-            var orgData = o.Value.OrganizationResultData;
+            var result = _organizationTransaction.GetO365OrganizationExchangeOperationsAsync(organizationId);
+            var orgData = result.Value.OrganizationResultData;
             if (orgData != null)
             {
-                var post = new OrganizationParameters(orgData.AzureDirectoryOrgId);
-                var response = post.GetAllPublicFolderMailboxesAsync(orgData.AzureDirectoryOrgId);
+                var organizationParameters = new OrganizationParameters(orgData.AzureDirectoryOrgId);
+                var response = organizationParameters.GetAllPublicFolderMailboxesAsync(orgData.AzureDirectoryOrgId);
                 var data = new
                 {
                     Data = response.Object
@@ -1068,19 +1067,19 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 };
                 return Request.CreateResponse(response.HttpStatusCode, data);
             }
-            return Request.CreateResponse(o.HttpStatusCode, o.Value);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("organizations/{organizationId:int:min(0)}/activesync-policies", Name = "GetO365OrganizationActiveSyncPolicies")]
         [HttpGet]
         public HttpResponseMessage GetO365OrganizationActiveSyncPolicies(int organizationId)
         {
-            var or = _organizationTransaction.GetO365OrganizationExchangeOperationsAsync(organizationId);
-            var orgData = or.Value.OrganizationResultData;
+            var result = _organizationTransaction.GetO365OrganizationExchangeOperationsAsync(organizationId);
+            var orgData = result.Value.OrganizationResultData;
             if (orgData != null)
             {
-                var post = new OrganizationParameters(orgData.AzureDirectoryOrgId);
-                var response = post.GetActiveSyncDevicesPoliciesAsync(orgData.AzureDirectoryOrgId);
+                var organizationParameters = new OrganizationParameters(orgData.AzureDirectoryOrgId);
+                var response = organizationParameters.GetActiveSyncDevicesPoliciesAsync(orgData.AzureDirectoryOrgId);
 
                 var data = new
                 {
@@ -1088,7 +1087,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 };
                 return Request.CreateResponse(response.HttpStatusCode, data);
             }
-            return Request.CreateResponse(or.HttpStatusCode, or.Value);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1096,8 +1095,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetOffice365Offers()
         {
-            var org = _organizationTransaction.GetOffice365OfferAsync();
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.GetOffice365OfferAsync();
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1106,8 +1105,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         public HttpResponseMessage AddUpdateOffice365Offers(Office365OffersDto input)
         {
-            var org = _organizationTransaction.AddUpdateOffice365OffersAsync(input);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.AddUpdateOffice365OffersAsync(input);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1124,8 +1123,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetCustomerCloudAgreement(int organizationId)
         {
-            var org = _organizationTransaction.GetCustomerCloudAgreement(organizationId);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.GetCustomerCloudAgreement(organizationId);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1134,8 +1133,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPut]
         public HttpResponseMessage UpdateOffersBillingCycle()
         {
-            var org = _organizationTransaction.UpdateOffersBillingCycleAsync();
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.UpdateOffersBillingCycleAsync();
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [Route("offers/{offerId}")]
@@ -1143,8 +1142,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("O365Organizations", "DeleteOffice365Offers", resourceId: "offerId")]
         public HttpResponseMessage DeleteOffice365Offers(string offerId)
         {
-            var org = _organizationTransaction.DeleteOffice365OffersAsync(offerId);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.DeleteOffice365OffersAsync(offerId);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1152,8 +1151,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetOffice365Customers([FromUri]GetO365CustomerDto customerDto)
         {
-            var org = _organizationTransaction.GetO365CustomersAsync(customerDto.BrokerId, customerDto.CompanyName);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.GetO365CustomersAsync(customerDto.BrokerId, customerDto.CompanyName);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1162,8 +1161,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("O365Organizations", "ImportOffice365Customer", resourceId: "", customData: "input.CompanyName")]
         public HttpResponseMessage ImportOffice365Customer(O365CustomerDto customerDto)
         {
-            var org = _organizationTransaction.ImportOffice365CustomerAsync(customerDto);
-            return Request.CreateResponse(org.HttpStatusCode, org.Value);
+            var result = _organizationTransaction.ImportOffice365CustomerAsync(customerDto);
+            return Request.CreateResponse(result.HttpStatusCode, result.Value);
         }
 
         [ValidateModel]
@@ -1172,8 +1171,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage GetOffice365WebTemplates([FromUri]O365SharePointGetWebTemplateDto webTemplateDto)
         {
             var sharepointResource = _o365SharepointSiteTransaction.GetOffice365SharepointDetailsAsync(organizationId: webTemplateDto.O365OrganizationId);
-            var post = new OrganizationParameters(sharepointResource.Value.AzureTenantId);
-            var response = post.GetSharepointWebTemplatesAsync(webTemplateDto);
+            var organizationParameters = new OrganizationParameters(sharepointResource.Value.AzureTenantId);
+            var response = organizationParameters.GetSharepointWebTemplatesAsync(webTemplateDto);
             return Request.CreateResponse(response.HttpStatusCode, response.Object);
         }
 

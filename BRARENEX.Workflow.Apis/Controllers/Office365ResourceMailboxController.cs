@@ -310,9 +310,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             CheckPermission(exgMailbox.OrganizationId, SecurableItem.Office365ResourceMailboxes, Permission.Read);
 
-            var mailboxes = _office365ResourceMailboxTransaction.GetResourceMailboxEmailAddresses(exgMailbox, GetRequestInfo());
+            var emailAddresses = _office365ResourceMailboxTransaction.GetResourceMailboxEmailAddresses(exgMailbox, GetRequestInfo());
 
-            return Request.CreateResponse(HttpStatusCode.OK, new { EmailAddresses = mailboxes });
+            return Request.CreateResponse(HttpStatusCode.OK, new { EmailAddresses = emailAddresses });
         }
 
         [Audit("Office365ResourceMailbox", "AddResourceMailboxEmailAddresses", "mailboxId", "")]

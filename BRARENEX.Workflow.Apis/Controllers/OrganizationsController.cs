@@ -15,7 +15,6 @@ using BRARENEX.Workflow.Apis.Models.ServerResources;
 using BRARENEX.Workflow.Apis.Models.Shared;
 using BRARENEX.Workflow.Apis.Models.SharePoint;
 using BRARENEX.Workflow.Apis.Transactions.Interfaces;
-using Attribute = BRARENEX.Workflow.Apis.Attributes.Filters.AuditAttribute;
 using BRARENEX.Workflow.Apis.Models.ServerRoles;
 
 namespace BRARENEX.Workflow.Apis.Controllers
@@ -23,7 +22,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
     /// <summary>
     /// To manage tennat organization: AD, Exchange etc.
     /// </summary>
-    [BRARENEX.Workflow.Apis.Attributes.Filters.ValidateRights]
+    [ValidateRights]
     [RoutePrefix("organizations")]
     public class OrganizationsController : BaseController
     {
@@ -31,7 +30,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// With refrence to transaction
         /// </summary>
         private readonly IOrganizationTransaction _organizationTransaction;
-        private readonly IUserPermissionsTransaction _userTransaction;
+        private readonly IUserPermissionsTransaction _userPermTransaction;
         private readonly IServersTransaction _serversTransaction;
         private readonly ICustomerSettingTransaction _customerSettingTransaction;
 
@@ -47,10 +46,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// Initializes new instance of OrganizationsController with refrence to transaction
         /// </summary>
         /// <param name="organizationTransaction"></param>
-        public OrganizationsController(IServerResourcesReportTransaction serverResourceTransaction, IOrganizationTransaction organizationTransaction, IUserPermissionsTransaction userTransaction, IExchangeMailDomainTransaction mailDomainTransaction, IServersTransaction serversTransaction, ICustomerSettingTransaction customerSettingTransaction, ISharePointSiteTransaction spSiteTransaction, ISkypeSipDomainTransaction sipDomainTransaction, IExchangeServicesTransaction mailboxServiceTransaction)
+        public OrganizationsController(IServerResourcesReportTransaction serverResourceTransaction, IOrganizationTransaction organizationTransaction, IUserPermissionsTransaction userPermTransaction, IExchangeMailDomainTransaction mailDomainTransaction, IServersTransaction serversTransaction, ICustomerSettingTransaction customerSettingTransaction, ISharePointSiteTransaction spSiteTransaction, ISkypeSipDomainTransaction sipDomainTransaction, IExchangeServicesTransaction mailboxServiceTransaction)
         {
             _organizationTransaction = organizationTransaction;
-            _userTransaction = userTransaction;
+            _userPermTransaction = userPermTransaction;
             _serversTransaction = serversTransaction;
             _customerSettingTransaction = customerSettingTransaction;
             _spSiteTransaction = spSiteTransaction;
@@ -101,7 +100,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // The customer's own settings drive the server resource report, so the same
             // organization can report differently for different customers.
             var systemSettings = _customerSettingTransaction.GetCustomerSettings(CurrentPrincipal.CustomerId);
-            var organizationDetails =
+            var serverResourceReports =
                 _serverResourceTransaction.GetOrganizationServerResources(organizationId,
                     CurrentPrincipal.ConditionalApiUserId, systemSettings);
             // The view combines two separate reads, the stats and the server resource reports.
@@ -109,7 +108,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             var organizationDetailsView = new OrganizationDetailsViewDto
             {
                 OrganizationStats = organizationStats,
-                ServerResourceReports = organizationDetails
+                ServerResourceReports = serverResourceReports
             };
             // This filter value is passed to GetServerRolesList as it stands.
             const string filterType = "new";
@@ -144,10 +143,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
                     if (!organizationDetailsView.OrganizationStats.ResourceDetails.ServerResourcesDetails
                         .ServerResourceRoles.Any(r => r.ServerRoleId == role.ServerRoleId))
                     {
-                        var rDto = CreateUnassignedServerRole(role.ServerRoleId);
-                        rDto.IsAssigned = false;
+                        var unassignedRole = CreateUnassignedServerRole(role.ServerRoleId);
+                        unassignedRole.IsAssigned = false;
                         organizationDetailsView.OrganizationStats.ResourceDetails.ServerResourcesDetails
-                            .ServerResourceRoles.Add(rDto);
+                            .ServerResourceRoles.Add(unassignedRole);
                     }
                 }
 
@@ -250,12 +249,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The same search contract as the general list, narrowed to mail organizations by the
             // transaction.
-            var response =
-                Request.CreateSuccessResponse(_organizationTransaction.GetAllExchangeOrganizations(CurrentPrincipal.CustomerId,
+            return Request.CreateSuccessResponse(_organizationTransaction.GetAllExchangeOrganizations(CurrentPrincipal.CustomerId,
                 CurrentPrincipal.ConditionalApiUserId,
                 orgSearch.SearchTerm, orgSearch.Type, orgSearch.PageNo,
                 orgSearch.PageSize, orgSearch.SortColumn, orgSearch.SortOrder, orgSearch.IsOrganizationView));
-            return response;
         }
 
         /// <summary>
@@ -297,12 +294,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The paging and sorting options are passed as they arrive. Bounds on them are left to
             // ValidateModel and the transaction.
-            var response =
-                 Request.CreateSuccessResponse(_organizationTransaction.GetAllSharePointOrganizations(CurrentPrincipal.CustomerId,
+            return Request.CreateSuccessResponse(_organizationTransaction.GetAllSharePointOrganizations(CurrentPrincipal.CustomerId,
                  CurrentPrincipal.ConditionalApiUserId,
                  orgSearch.SearchTerm, orgSearch.Type, orgSearch.PageNo,
                  orgSearch.PageSize, orgSearch.SortColumn, orgSearch.SortOrder, orgSearch.IsOrganizationView));
-            return response;
         }
 
         /// <summary>
@@ -366,12 +361,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [ValidateModel]
         public HttpResponseMessage GetAllSkypeOrganizations([FromUri] OrganizationSearchDto orgSearch)
         {
-            var response =
-                Request.CreateSuccessResponse(_organizationTransaction.GetAllSkypeOrganizations(CurrentPrincipal.CustomerId,
+            return Request.CreateSuccessResponse(_organizationTransaction.GetAllSkypeOrganizations(CurrentPrincipal.CustomerId,
                 CurrentPrincipal.ConditionalApiUserId,
                 orgSearch.SearchTerm, orgSearch.Type, orgSearch.PageNo,
                 orgSearch.PageSize, orgSearch.SortColumn, orgSearch.SortOrder, orgSearch.IsOrganizationView));
-            return response;
         }
 
         /// <summary>
@@ -496,12 +489,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage GetAllActiveDirectoryOrganizations([FromUri] OrganizationSearchDto orgSearch)
         {
             // The list is scoped by customer and conditional API user from the principal.
-            var response =
-                Request.CreateSuccessResponse(_organizationTransaction.GetAllActiveDirectoryOrganizations(CurrentPrincipal.CustomerId,
+            return Request.CreateSuccessResponse(_organizationTransaction.GetAllActiveDirectoryOrganizations(CurrentPrincipal.CustomerId,
                 CurrentPrincipal.ConditionalApiUserId,
                 orgSearch.SearchTerm, orgSearch.Type, orgSearch.PageNo,
                 orgSearch.PageSize, orgSearch.SortColumn, orgSearch.SortOrder, orgSearch.IsOrganizationView));
-            return response;
         }
 
         /// <summary>

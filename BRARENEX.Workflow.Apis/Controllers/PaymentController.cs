@@ -16,7 +16,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         private readonly IPaymentTransaction _paymentTransaction;
         private readonly IUserPermissionsTransaction _userPermTransaction;
         private readonly IUserTransaction _userTransaction;
-        private readonly IBillingReportTransaction _biilBillingReportTransaction;
+        private readonly IBillingReportTransaction _billingReportTransaction;
         private readonly IBillingConfigTransaction _billingConfigTransaction;
         private readonly IEmailHelperTransaction _emailHelperTransaction;
         private readonly ICurrencyTransaction _currencyTransaction;
@@ -27,13 +27,13 @@ namespace BRARENEX.Workflow.Apis.Controllers
         /// <param name="paymentTransaction"></param>
         /// <param name="userPermTransaction"></param>
         /// <param name="userTransaction"></param>
-        /// <param name="biilBillingReportTransaction"></param>
+        /// <param name="billingReportTransaction"></param>
         /// <param name="emailHelperTransaction"></param>
         /// <param name="billingConfigTransaction"></param>
         /// <param name="currencyTransaction"></param>
         public PaymentController(IPaymentTransaction paymentTransaction, IUserPermissionsTransaction userPermTransaction,
             IUserTransaction userTransaction,
-            IBillingReportTransaction biilBillingReportTransaction,
+            IBillingReportTransaction billingReportTransaction,
             IEmailHelperTransaction emailHelperTransaction,
             IBillingConfigTransaction billingConfigTransaction,
             ICurrencyTransaction currencyTransaction
@@ -42,7 +42,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             _paymentTransaction = paymentTransaction;
             _userPermTransaction = userPermTransaction;
             _userTransaction = userTransaction;
-            _biilBillingReportTransaction = biilBillingReportTransaction;
+            _billingReportTransaction = billingReportTransaction;
             _emailHelperTransaction = emailHelperTransaction;
             _billingConfigTransaction = billingConfigTransaction;
             _currencyTransaction = currencyTransaction;

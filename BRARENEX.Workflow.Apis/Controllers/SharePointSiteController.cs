@@ -48,7 +48,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // The cast relies on the request carrying an "AuthenticatedUser" entry. The indexer
             // throws if the key is absent.
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
 
             var userOrganizations = _userPermTransaction.GetUserOrganizations(authUser.Id);
             var organizationInput = _organizationTransaction.GetOrganization(input.OrganizationId);
@@ -80,8 +80,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
             // The new site is returned through the same lookup and organization check as a GET.
             // The status here therefore follows that lookup, not the insert: if the stored row is
             // not returned as active, the caller gets 404 after a successful insert.
-            var response = GetSharePointSiteDetails(spSiteId);
-            return response;
+            return GetSharePointSiteDetails(spSiteId);
         }
 
 
@@ -93,7 +92,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetSharePointSiteDetails(int sharePointSiteId)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
             var sharePointSiteDb = _sharePointSiteTransaction.GetActiveSharePointSite(sharePointSiteId);
             if (sharePointSiteDb == null)
             {
@@ -121,7 +120,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetAllSharePointSites([FromUri] SharePointSiteSearchDto searchDto)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
 
             // The organization filter is verified only when given. Zero means no organization
             // filter, and the results are then bounded by the user filter alone.
@@ -162,7 +161,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetAllSharePointSubSites([FromUri] SharePointSiteSearchDto searchDto, int sharePointSiteId)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
 
             var sharePointSiteDb = _sharePointSiteTransaction.GetActiveSharePointSite(sharePointSiteId);
             if (sharePointSiteDb == null)
@@ -207,7 +206,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage AddSharePointSubSite(SharePointSubSiteDto input, int sharePointSiteId)
         {
 
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
 
             var sharePointSiteDb = _sharePointSiteTransaction.GetActiveSharePointSite(sharePointSiteId);
             if (sharePointSiteDb == null)
@@ -228,10 +227,10 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             // Duplicate check by name under this parent: a subsite of the same name rejects with
             // 400. The lookup is filtered by the caller's own user id and input.OrganizationId.
-            var sharePointSiteDbExists = _sharePointSiteTransaction.GetAllSharePointSubSites(0, 0, authUser.Id, input.Name, input.OrganizationId, sharePointSiteId)
+            var existingSubSite = _sharePointSiteTransaction.GetAllSharePointSubSites(0, 0, authUser.Id, input.Name, input.OrganizationId, sharePointSiteId)
                 .Result.FirstOrDefault(s => string.Equals(s.Name, input.Name, System.StringComparison.OrdinalIgnoreCase));
 
-            if (sharePointSiteDbExists != null)
+            if (existingSubSite != null)
             {
                 var errorResponse = new ErrorResponse();
                 errorResponse.Errors.Add(new ModelErrorDto(Constants.General.ModelErrorKey, Constants.Errors.SharePoint.SharePointSiteAlreadyExist));
@@ -258,7 +257,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetAllSharePointSiteRoles(int sharePointSiteId)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
             var sharePointSiteDb = _sharePointSiteTransaction.GetActiveSharePointSite(sharePointSiteId);
             if (sharePointSiteDb == null)
             {
@@ -297,7 +296,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage DeleteSharePointSite(int sharePointSiteId)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
             var sharePointSiteDb = _sharePointSiteTransaction.GetActiveSharePointSite(sharePointSiteId);
             if (sharePointSiteDb == null)
             {
@@ -331,7 +330,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpDelete]
         public HttpResponseMessage DeleteSharePointSubSite(int sharePointSubSiteId)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
             var sharePointSubSiteDb = _sharePointSiteTransaction.GetActiveSharePointSubSite(sharePointSubSiteId);
             if (sharePointSubSiteDb == null)
             {
@@ -360,7 +359,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpGet]
         public HttpResponseMessage GetSharePointSiteStats(int sharePointSiteId)
         {
-            var authUser = (AuthenticatedUser)Request.Properties["AuthenticatedUser"];
+            var authUser = (AuthenticatedUser)Request.Properties[AuthenticatedUser.PropertyKey];
             var sharePointSiteDb = _sharePointSiteTransaction.GetActiveSharePointSite(sharePointSiteId);
             if (sharePointSiteDb == null)
             {
@@ -406,9 +405,7 @@ namespace BRARENEX.Workflow.Apis.Controllers
                 serverStat.IsRecentStats = true;
             }
 
-            var res = Request.CreateResponse(HttpStatusCode.OK, serverStat);
-
-            return res;
+            return Request.CreateResponse(HttpStatusCode.OK, serverStat);
         }
     }
 }

@@ -289,9 +289,9 @@ namespace BRARENEX.Workflow.Apis.Controllers
             return Request.CreateResponse(HttpStatusCode.OK, _skypeServerTransaction.GetSkypeUserPolicies(input.ServerRoleId, userId));
         }
 
-        private bool AreSkypeUserPoliciesModified(SkypeUserPoliciesListDto a, AssignSkypeUserPolicyListDto b)
+        private bool AreSkypeUserPoliciesModified(SkypeUserPoliciesListDto currentPolicies, AssignSkypeUserPolicyListDto requestedPolicies)
         {
-            return !a.Policies.Select(p => p.Kind + ":" + p.Name).OrderBy(p => p).SequenceEqual(b.Policies.Select(p => p.Kind + ":" + p.Name).OrderBy(p => p));
+            return !currentPolicies.Policies.Select(p => p.Kind + ":" + p.Name).OrderBy(p => p).SequenceEqual(requestedPolicies.Policies.Select(p => p.Kind + ":" + p.Name).OrderBy(p => p));
         }
 
         /// <summary>

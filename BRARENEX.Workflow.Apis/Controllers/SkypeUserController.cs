@@ -94,11 +94,11 @@ namespace BRARENEX.Workflow.Apis.Controllers
             if (input.DialPlanId == 0)
             {
                 // if no dial plan has been specified, then check if a primary dial plan exists
-                var dps = _serverTransaction.ListDialPlansByOrgId(input.OrganizationId);
-                var primaryDps = dps.ListDialPlans.FirstOrDefault(x => x.IsPrimaryPool == true);
-                if (primaryDps != null)
+                var dialPlans = _serverTransaction.ListDialPlansByOrgId(input.OrganizationId);
+                var primaryDialPlan = dialPlans.ListDialPlans.FirstOrDefault(x => x.IsPrimaryPool == true);
+                if (primaryDialPlan != null)
                 {
-                    input.DialPlanId = primaryDps.DialPlanId;
+                    input.DialPlanId = primaryDialPlan.DialPlanId;
                 }
             }
 
@@ -110,14 +110,14 @@ namespace BRARENEX.Workflow.Apis.Controllers
             {
                 // if no hosting provider has been selected, then check if a primary hosting provider is default
                 var pools = _serverTransaction.ListRegistrarPoolsByOrgId(input.OrganizationId);
-                var primaryHP = pools.ListRegistrarPools.FirstOrDefault(x => x.IsPrimaryPool);
-                if (primaryHP != null)
+                var primaryPool = pools.ListRegistrarPools.FirstOrDefault(x => x.IsPrimaryPool);
+                if (primaryPool != null)
                 {
 
                     // Only a verified pool's hosting provider is ever assigned.
-                    if (primaryHP.IsVerified)
+                    if (primaryPool.IsVerified)
                     {
-                        input.HostingProviderId = primaryHP.HostingProviderId;
+                        input.HostingProviderId = primaryPool.HostingProviderId;
                     }
                     else
                     {

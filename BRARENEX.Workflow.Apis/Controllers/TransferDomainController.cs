@@ -71,8 +71,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [Audit("TransferDomain", "DeleteDomain", "domainId", "")]
         public HttpResponseMessage DeleteTransferedDomain(int domainId)
         {
-            var template = transferedDomainTransaction.DeleteTransferedDomain(domainId, ApiUserId);
-            return Request.CreateResponse(HttpStatusCode.OK, template);
+            var result = transferedDomainTransaction.DeleteTransferedDomain(domainId, ApiUserId);
+            return Request.CreateResponse(HttpStatusCode.OK, result);
         }
 
         /// <summary>

@@ -81,8 +81,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         {
             // Entities, tags and actions are fetched without ApiUserId, so at this layer their
             // results do not vary by caller.
-            var prefixSuffix = triggersTransaction.GetAllTriggerEntites();
-            return Request.CreateResponse(HttpStatusCode.OK, prefixSuffix);
+            var entities = triggersTransaction.GetAllTriggerEntites();
+            return Request.CreateResponse(HttpStatusCode.OK, entities);
         }
 
         [HttpGet]
@@ -90,8 +90,8 @@ namespace BRARENEX.Workflow.Apis.Controllers
         public HttpResponseMessage GetTriggerTags(int triggerEntityId, [FromUri] TriggerTagsSearchDto searchDto)
         {
             // Tags are filtered by searchDto as well as by the entity id.
-            var prefixSuffix = triggersTransaction.GetTriggerEntityTags(triggerEntityId, searchDto);
-            return Request.CreateResponse(HttpStatusCode.OK, prefixSuffix);
+            var tags = triggersTransaction.GetTriggerEntityTags(triggerEntityId, searchDto);
+            return Request.CreateResponse(HttpStatusCode.OK, tags);
         }
 
         [HttpGet]

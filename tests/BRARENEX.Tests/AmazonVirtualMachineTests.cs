@@ -51,7 +51,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void V1_machines_are_run_listed_renamed_and_terminated()
+        public void Machines_are_run_listed_renamed_and_terminated()
         {
             using (_api)
             {
@@ -76,7 +76,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void V2_snapshots_are_taken_applied_and_deleted()
+        public void Snapshots_are_taken_applied_and_deleted()
         {
             using (_api)
             {
@@ -97,7 +97,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void V3_a_machine_is_shut_down_started_and_rebooted_only_from_the_right_state()
+        public void A_machine_is_shut_down_started_and_rebooted_only_from_the_right_state()
         {
             using (_api)
             {
@@ -115,7 +115,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void V4_a_machine_is_transferred_to_another_user_who_is_told_by_mail()
+        public void A_machine_is_transferred_to_another_user_who_is_told_by_mail()
         {
             using (_api)
             {
@@ -136,7 +136,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void V5_the_administrator_password_is_opened_with_the_private_key()
+        public void The_administrator_password_is_opened_with_the_private_key()
         {
             using (_api)
             {

@@ -12,7 +12,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void B1_the_global_and_an_owners_configuration_are_saved_updated_and_read()
+        public void The_global_and_an_owners_configuration_are_saved_updated_and_read()
         {
             using (var api = new Api())
             {
@@ -34,7 +34,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void B2_B3_switches_change_the_global_configuration_and_a_users_settings_show_it()
+        public void Switches_change_the_global_configuration_and_a_users_settings_show_it()
         {
             using (var api = new Api())
             {
@@ -55,7 +55,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void B4_currencies_are_listed_read_updated_and_one_is_the_default()
+        public void Currencies_are_listed_read_updated_and_one_is_the_default()
         {
             using (var api = new Api())
             {
@@ -74,7 +74,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void B5_tax_rules_are_added_updated_read_listed_and_deleted()
+        public void Tax_rules_are_added_updated_read_listed_and_deleted()
         {
             using (var api = new Api())
             {
@@ -93,7 +93,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void B6_B7_recurring_durations_are_listed_by_type_added_updated_read_and_deleted()
+        public void Recurring_durations_are_listed_by_type_added_updated_read_and_deleted()
         {
             using (var api = new Api())
             {

@@ -7,7 +7,7 @@ namespace BRARENEX.Tests
     public class ClusterConfigurationsTests
     {
         [Fact]
-        public void L1_each_roles_cluster_is_stored_under_its_section_and_replaced_on_update()
+        public void Each_roles_cluster_is_stored_under_its_section_and_replaced_on_update()
         {
             using (var api = new Api())
             {
@@ -26,7 +26,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void L2_P1_clusters_are_listed_by_id_or_section_and_read_per_role_and_platform()
+        public void Clusters_are_listed_by_id_or_section_and_read_per_role_and_platform()
         {
             using (var api = new Api())
             {
@@ -43,7 +43,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void PC_the_active_directory_cluster_is_read_without_a_platform()
+        public void The_active_directory_cluster_is_read_without_a_platform()
         {
             using (var api = new Api())
             {

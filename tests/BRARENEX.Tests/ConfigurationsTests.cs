@@ -30,7 +30,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void C1_disk_and_bandwidth_usage_settings_are_saved_and_read()
+        public void Disk_and_bandwidth_usage_settings_are_saved_and_read()
         {
             using (var api = new Api())
             {
@@ -43,7 +43,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void C2_C3_C4_C7_password_complexity_general_additional_and_device_settings_are_saved_and_read()
+        public void Password_complexity_general_additional_and_device_settings_are_saved_and_read()
         {
             using (var api = new Api())
             {
@@ -56,7 +56,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void C5_host_panel_access_is_configured_permitted_listed_and_deleted()
+        public void Host_panel_access_is_configured_permitted_listed_and_deleted()
         {
             using (var api = new Api())
             {
@@ -74,7 +74,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void C6_a_saved_login_provider_becomes_active_and_verifies_accounts_through_the_directory()
+        public void A_saved_login_provider_becomes_active_and_verifies_accounts_through_the_directory()
         {
             using (var api = new Api())
             {
@@ -89,7 +89,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void C8_a_user_sets_up_the_authenticator_app_and_a_mailed_code_and_verifies_each()
+        public void A_user_sets_up_the_authenticator_app_and_a_mailed_code_and_verifies_each()
         {
             using (var api = new Api())
             {
@@ -114,7 +114,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void C9_a_forms_mandatory_fields_are_read()
+        public void A_forms_mandatory_fields_are_read()
         {
             using (var api = new Api())
             {

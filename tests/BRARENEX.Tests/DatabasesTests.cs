@@ -240,7 +240,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void DB3_a_grant_on_a_name_with_an_underscore_covers_that_database_only()
+        public void A_grant_on_a_name_with_an_underscore_covers_that_database_only()
         {
             string one = Unique("db"), other = one.Replace("_", "X"), login = Unique("usr");
             try
@@ -261,7 +261,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void DB5_a_restore_brings_back_the_triggers_of_the_backup()
+        public void A_restore_brings_back_the_triggers_of_the_backup()
         {
             string database = Unique("db");
             try

@@ -13,7 +13,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D1_server_checks_read_the_servers_services_and_tasks()
+        public void Server_checks_read_the_servers_services_and_tasks()
         {
             using (var api = new Api())
             {
@@ -35,7 +35,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D2_web_applications_and_com_classes_of_the_primary_server_are_checked()
+        public void Web_applications_and_com_classes_of_the_primary_server_are_checked()
         {
             using (var api = new Api())
             {
@@ -49,7 +49,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D3_the_store_and_the_ports_of_this_host_are_checked()
+        public void The_store_and_the_ports_of_this_host_are_checked()
         {
             using (var api = new Api())
             {

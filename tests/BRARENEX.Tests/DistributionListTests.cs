@@ -53,7 +53,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D1_a_list_is_created_on_both_routes_once()
+        public void A_list_is_created_on_both_routes_once()
         {
             using (_api)
             {
@@ -67,7 +67,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D2_a_bulk_create_is_checked_then_imported()
+        public void A_bulk_create_is_checked_then_imported()
         {
             using (_api)
             {
@@ -88,7 +88,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D3_lists_are_searched_found_by_administrator_and_read()
+        public void Lists_are_searched_found_by_administrator_and_read()
         {
             using (_api)
             {
@@ -105,7 +105,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D4_a_list_is_deleted_on_both_routes()
+        public void A_list_is_deleted_on_both_routes()
         {
             using (_api)
             {
@@ -120,7 +120,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D5_administrators_are_set_and_removed_on_both_routes()
+        public void Administrators_are_set_and_removed_on_both_routes()
         {
             using (_api)
             {
@@ -134,7 +134,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D6_members_are_set_checked_and_removed_on_both_routes()
+        public void Members_are_set_checked_and_removed_on_both_routes()
         {
             using (_api)
             {
@@ -154,7 +154,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D7_D8_D9_senders_send_on_behalf_and_send_as_are_granted_and_revoked()
+        public void Senders_send_on_behalf_and_send_as_are_granted_and_revoked()
         {
             using (_api)
             {
@@ -179,7 +179,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D10_D11_addresses_and_properties_are_set()
+        public void Addresses_and_properties_are_set()
         {
             using (_api)
             {

@@ -21,7 +21,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D1_D2_a_free_domain_is_registered_at_the_registry_listed_read_and_an_existing_one_added()
+        public void A_free_domain_is_registered_at_the_registry_listed_read_and_an_existing_one_added()
         {
             using (var api = new Api())
             {
@@ -38,7 +38,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D3_password_nameservers_with_sub_domains_lock_renew_and_delete()
+        public void Password_nameservers_with_sub_domains_lock_renew_and_delete()
         {
             using (var api = new Api())
             {
@@ -60,7 +60,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D3_a_changed_password_is_the_auth_code_at_the_registry()
+        public void A_changed_password_is_the_auth_code_at_the_registry()
         {
             using (var api = new Api())
             {
@@ -71,7 +71,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D4_the_epp_code_is_mailed_read_reset_and_verified_against_the_registry()
+        public void The_epp_code_is_mailed_read_reset_and_verified_against_the_registry()
         {
             using (var api = new Api())
             {
@@ -90,7 +90,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D5_a_domain_takes_its_four_contacts_at_the_registry()
+        public void A_domain_takes_its_four_contacts_at_the_registry()
         {
             using (var api = new Api())
             {
@@ -108,7 +108,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D6_contact_handles_are_created_updated_listed_read_copied_and_deleted_at_the_registry()
+        public void Contact_handles_are_created_updated_listed_read_copied_and_deleted_at_the_registry()
         {
             using (var api = new Api())
             {
@@ -128,7 +128,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D7_a_registrants_domains_and_contacts_move_between_its_tlds()
+        public void A_registrants_domains_and_contacts_move_between_its_tlds()
         {
             using (var api = new Api())
             {
@@ -144,7 +144,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D8_a_wrong_registrar_password_is_refused_and_a_contact_is_no_taken_domain()
+        public void A_wrong_registrar_password_is_refused_and_a_contact_is_no_taken_domain()
         {
             using (var api = new Api())
             {
@@ -157,7 +157,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D8_connectivity_is_the_registrar_account_at_the_registry()
+        public void Connectivity_is_the_registrar_account_at_the_registry()
         {
             using (var api = new Api())
             {
@@ -201,7 +201,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void D7_migrated_domains_take_their_contact_to_the_new_tld_once()
+        public void Migrated_domains_take_their_contact_to_the_new_tld_once()
         {
             using (var api = new Api())
             {

@@ -7,7 +7,7 @@ namespace BRARENEX.Tests
     public class DomainTldsTests
     {
         [Fact]
-        public void T1_a_registrants_tlds_are_listed_added_updated_read_and_deleted()
+        public void A_registrants_tlds_are_listed_added_updated_read_and_deleted()
         {
             using (var api = new Api())
             {
@@ -24,7 +24,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void T2_tld_prices_are_listed_for_all_or_a_registrants_tlds()
+        public void Tld_prices_are_listed_for_all_or_a_registrants_tlds()
         {
             using (var api = new Api())
             {
@@ -35,7 +35,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void T3_a_registrant_with_its_domains_moves_to_a_new_owner()
+        public void A_registrant_with_its_domains_moves_to_a_new_owner()
         {
             using (var api = new Api())
             {

@@ -25,7 +25,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Y1_a_dynamic_list_is_created_once_and_deleted()
+        public void A_dynamic_list_is_created_once_and_deleted()
         {
             using (_api)
             {
@@ -40,7 +40,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Y2_rules_make_the_recipient_filter()
+        public void Rules_make_the_recipient_filter()
         {
             using (_api)
             {
@@ -57,7 +57,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Y3_Y4_properties_and_addresses_are_set()
+        public void Properties_and_addresses_are_set()
         {
             using (_api)
             {
@@ -75,7 +75,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Y5_Y6_Y7_senders_send_on_behalf_and_send_as_are_granted_and_revoked()
+        public void Senders_send_on_behalf_and_send_as_are_granted_and_revoked()
         {
             using (_api)
             {

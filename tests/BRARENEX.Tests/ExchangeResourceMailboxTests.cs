@@ -38,7 +38,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J1_resource_mailboxes_are_created_listed_read_disabled_and_deleted()
+        public void Resource_mailboxes_are_created_listed_read_disabled_and_deleted()
         {
             using (_api)
             {
@@ -63,7 +63,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J2_an_archive_is_added_read_updated_and_disabled()
+        public void An_archive_is_added_read_updated_and_disabled()
         {
             using (_api)
             {
@@ -79,7 +79,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J3_general_and_advanced_properties_are_updated_and_read()
+        public void General_and_advanced_properties_are_updated_and_read()
         {
             using (_api)
             {
@@ -94,7 +94,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J4_addresses_are_added_made_primary_and_deleted()
+        public void Addresses_are_added_made_primary_and_deleted()
         {
             using (_api)
             {
@@ -111,7 +111,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J5_J6_permissions_and_senders_are_added_listed_and_removed()
+        public void Permissions_and_senders_are_added_listed_and_removed()
         {
             using (_api)
             {
@@ -129,7 +129,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J7_J8_forwarding_is_set_and_statistics_are_read()
+        public void Forwarding_is_set_and_statistics_are_read()
         {
             using (_api)
             {
@@ -143,7 +143,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J9_the_resource_joins_and_leaves_groups()
+        public void The_resource_joins_and_leaves_groups()
         {
             using (_api)
             {
@@ -157,7 +157,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J10_delegates_are_added_replaced_listed_and_removed()
+        public void Delegates_are_added_replaced_listed_and_removed()
         {
             using (_api)
             {
@@ -172,7 +172,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J11_policy_user_lists_are_added_listed_and_removed()
+        public void Policy_user_lists_are_added_listed_and_removed()
         {
             using (_api)
             {
@@ -187,7 +187,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J12_booking_policy_settings_are_updated_and_read()
+        public void Booking_policy_settings_are_updated_and_read()
         {
             using (_api)
             {

@@ -42,7 +42,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M1_mailboxes_are_created_listed_read_disabled_and_deleted()
+        public void Mailboxes_are_created_listed_read_disabled_and_deleted()
         {
             using (_api)
             {
@@ -61,7 +61,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M2_the_activesync_policy_is_set_and_read()
+        public void The_activesync_policy_is_set_and_read()
         {
             using (_api)
             {
@@ -73,7 +73,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M3_an_archive_is_added_read_updated_and_disabled()
+        public void An_archive_is_added_read_updated_and_disabled()
         {
             using (_api)
             {
@@ -89,7 +89,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M4_M5_general_properties_and_password_go_to_the_directory()
+        public void General_properties_and_password_go_to_the_directory()
         {
             using (_api)
             {
@@ -104,7 +104,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M6_addresses_are_added_made_primary_and_deleted()
+        public void Addresses_are_added_made_primary_and_deleted()
         {
             using (_api)
             {
@@ -122,7 +122,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M7_M10_delegates_and_senders_are_added_listed_and_removed()
+        public void Delegates_and_senders_are_added_listed_and_removed()
         {
             using (_api)
             {
@@ -142,7 +142,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M8_M9_M11_M13_settings_are_sent_to_exchange_and_read_back()
+        public void Settings_are_sent_to_exchange_and_read_back()
         {
             using (_api)
             {
@@ -160,7 +160,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M12_statistics_are_what_exchange_reports()
+        public void Statistics_are_what_exchange_reports()
         {
             using (_api)
             {
@@ -172,7 +172,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M14_the_mailbox_joins_and_leaves_groups()
+        public void The_mailbox_joins_and_leaves_groups()
         {
             using (_api)
             {
@@ -187,7 +187,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M14_the_mailbox_joins_and_leaves_distribution_lists()
+        public void The_mailbox_joins_and_leaves_distribution_lists()
         {
             using (_api)
             {
@@ -201,7 +201,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M15_a_bulk_create_is_checked_then_queued_and_carried_out()
+        public void A_bulk_create_is_checked_then_queued_and_carried_out()
         {
             using (_api)
             {
@@ -237,7 +237,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M16_a_bulk_edit_renames_retypes_and_readdresses_mailboxes()
+        public void A_bulk_edit_renames_retypes_and_readdresses_mailboxes()
         {
             using (_api)
             {
@@ -263,7 +263,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M16_a_renamed_account_is_known_by_its_new_name()
+        public void A_renamed_account_is_known_by_its_new_name()
         {
             using (_api)
             {
@@ -287,7 +287,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M17_M22_auto_reply_and_signature_are_set_and_read()
+        public void Auto_reply_and_signature_are_set_and_read()
         {
             using (_api)
             {
@@ -301,7 +301,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M18_pst_export_and_import_are_requested_and_measured()
+        public void Pst_export_and_import_are_requested_and_measured()
         {
             using (_api)
             {
@@ -368,7 +368,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M19_M20_M21_photo_type_and_account_expiry_are_changed()
+        public void Photo_type_and_account_expiry_are_changed()
         {
             using (_api)
             {

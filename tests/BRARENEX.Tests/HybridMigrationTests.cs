@@ -28,7 +28,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void H1_an_endpoint_on_the_exchange_server_is_made_once_and_listed()
+        public void An_endpoint_on_the_exchange_server_is_made_once_and_listed()
         {
             using (_api)
             {
@@ -39,7 +39,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void H2_a_batch_is_made_started_once_completed_and_removed()
+        public void A_batch_is_made_started_once_completed_and_removed()
         {
             using (_api)
             {
@@ -57,7 +57,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void H3_users_of_a_batch_are_listed_and_removed()
+        public void Users_of_a_batch_are_listed_and_removed()
         {
             using (_api)
             {

@@ -23,7 +23,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void I1_I2_a_manual_invoice_is_taxed_and_listed_with_its_tax_lines_and_allowed_actions()
+        public void A_manual_invoice_is_taxed_and_listed_with_its_tax_lines_and_allowed_actions()
         {
             using (var api = new Api())
             {
@@ -47,7 +47,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void I3_I5_I6_manual_items_wait_unbilled_until_the_run_bills_them_each_taxed_by_its_rules()
+        public void Manual_items_wait_unbilled_until_the_run_bills_them_each_taxed_by_its_rules()
         {
             using (var api = new Api())
             {
@@ -72,7 +72,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void I4_a_cancelled_item_leaves_the_invoice_with_its_tax_and_a_charge_back_reverses_its_tax()
+        public void A_cancelled_item_leaves_the_invoice_with_its_tax_and_a_charge_back_reverses_its_tax()
         {
             using (var api = new Api())
             {
@@ -93,7 +93,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void I3_R1_an_invoice_whose_items_are_all_cancelled_is_settled_and_its_customer_not_refused()
+        public void An_invoice_whose_items_are_all_cancelled_is_settled_and_its_customer_not_refused()
         {
             using (var api = new Api())
             {

@@ -16,7 +16,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M1_domains_are_added_once_found_imported_and_deleted_with_their_mailboxes()
+        public void Domains_are_added_once_found_imported_and_deleted_with_their_mailboxes()
         {
             using (_api)
             {
@@ -40,7 +40,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M2_a_domain_is_transferred_to_a_customer_that_exists()
+        public void A_domain_is_transferred_to_a_customer_that_exists()
         {
             using (_api)
             {
@@ -51,7 +51,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M3_a_mail_server_shows_its_domains_and_counts()
+        public void A_mail_server_shows_its_domains_and_counts()
         {
             using (_api)
             {
@@ -63,7 +63,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M4_mailboxes_are_made_once_read_updated_and_deleted()
+        public void Mailboxes_are_made_once_read_updated_and_deleted()
         {
             using (_api)
             {
@@ -79,7 +79,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M5_aliases_are_free_addresses_of_the_mailboxs_domain()
+        public void Aliases_are_free_addresses_of_the_mailboxs_domain()
         {
             using (_api)
             {
@@ -96,7 +96,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void M6_lists_hold_addresses_of_the_mail_server()
+        public void Lists_hold_addresses_of_the_mail_server()
         {
             using (_api)
             {

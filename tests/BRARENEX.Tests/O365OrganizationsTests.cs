@@ -48,7 +48,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J1_tenants_are_made_at_partner_center_listed_transferred_and_deleted()
+        public void Tenants_are_made_at_partner_center_listed_transferred_and_deleted()
         {
             using (var api = new Api())
             {
@@ -67,7 +67,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J2_skype_online_privacy_meeting_and_push_settings_are_set_and_read()
+        public void Skype_online_privacy_meeting_and_push_settings_are_set_and_read()
         {
             using (var api = new Api())
             {
@@ -85,7 +85,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J3_federated_domains_are_allowed_blocked_removed_and_the_flags_set()
+        public void Federated_domains_are_allowed_blocked_removed_and_the_flags_set()
         {
             using (var api = new Api())
             {
@@ -104,7 +104,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J4_J5_users_get_licences_and_the_last_ones_send_a_mail()
+        public void Users_get_licences_and_the_last_ones_send_a_mail()
         {
             using (var api = new Api())
             {
@@ -130,7 +130,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J6_J7_skype_users_audio_video_and_policies_go_through_the_powershell_service()
+        public void Skype_users_audio_video_and_policies_go_through_the_powershell_service()
         {
             using (var api = new Api())
             {
@@ -151,7 +151,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J8_J10_subscriptions_are_added_changed_suspended_resumed_and_upgraded()
+        public void Subscriptions_are_added_changed_suspended_resumed_and_upgraded()
         {
             using (var api = new Api())
             {
@@ -171,7 +171,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J9_add_ons_of_the_subscriptions_offer_are_bought_at_partner_center()
+        public void Add_ons_of_the_subscriptions_offer_are_bought_at_partner_center()
         {
             using (var api = new Api())
             {
@@ -189,7 +189,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J11_J14_J15_an_imported_customer_shows_its_exchange_and_sharepoint_online()
+        public void An_imported_customer_shows_its_exchange_and_sharepoint_online()
         {
             using (var api = new Api())
             {
@@ -205,7 +205,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J12_J13_offers_are_kept_refreshed_and_deleted_and_the_cloud_agreement_is_signed()
+        public void Offers_are_kept_refreshed_and_deleted_and_the_cloud_agreement_is_signed()
         {
             using (var api = new Api())
             {
@@ -225,7 +225,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J16_the_office_365_notification_settings_are_saved()
+        public void The_office_365_notification_settings_are_saved()
         {
             using (var api = new Api())
             {

@@ -41,7 +41,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J1_resource_mailboxes_are_created_read_listed_and_deleted()
+        public void Resource_mailboxes_are_created_read_listed_and_deleted()
         {
             using (_api)
             {
@@ -59,7 +59,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J1_a_mailbox_of_an_organization_without_an_exchange_online_subscription_is_refused()
+        public void A_mailbox_of_an_organization_without_an_exchange_online_subscription_is_refused()
         {
             using (_api)
             {
@@ -71,7 +71,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J2_an_archive_is_enabled_read_and_disabled()
+        public void An_archive_is_enabled_read_and_disabled()
         {
             using (_api)
             {
@@ -88,7 +88,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J3_J4_general_and_advanced_properties_are_updated_and_read()
+        public void General_and_advanced_properties_are_updated_and_read()
         {
             using (_api)
             {
@@ -104,7 +104,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J5_addresses_are_added_made_primary_and_deleted()
+        public void Addresses_are_added_made_primary_and_deleted()
         {
             using (_api)
             {
@@ -131,7 +131,7 @@ namespace BRARENEX.Tests
         [InlineData("request-in-policy-users", "RequestInPolicyUsers")]
         [InlineData("request-out-policy-users", "OutPolicyUsers")]
         [InlineData("memberships", "Lists")]
-        public void J6_to_J10_J13_to_J16_J18_recipient_lists_are_added_listed_and_removed(string list, string key)
+        public void To_J10_J13_to_J16_J18_recipient_lists_are_added_listed_and_removed(string list, string key)
         {
             using (_api)
             {
@@ -145,7 +145,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J11_J12_forwarding_is_set_and_statistics_are_read()
+        public void Forwarding_is_set_and_statistics_are_read()
         {
             using (_api)
             {
@@ -159,7 +159,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void J17_booking_policy_settings_are_updated_and_read()
+        public void Booking_policy_settings_are_updated_and_read()
         {
             using (_api)
             {

@@ -9,7 +9,7 @@ namespace BRARENEX.Tests
     public class PaymentTests
     {
         [Fact]
-        public void P1_the_gateway_declines_and_the_invoice_stays_unpaid_until_its_callback_approves()
+        public void The_gateway_declines_and_the_invoice_stays_unpaid_until_its_callback_approves()
         {
             using (var api = new Api())
             {
@@ -37,7 +37,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P2_P3_offline_payments_settle_the_invoice_and_are_listed_with_the_gateway_log()
+        public void Offline_payments_settle_the_invoice_and_are_listed_with_the_gateway_log()
         {
             using (var api = new Api())
             {
@@ -60,7 +60,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void R1_a_customer_in_default_is_refused_except_on_AllowDefaulter_actions_until_the_invoice_is_paid()
+        public void A_customer_in_default_is_refused_except_on_AllowDefaulter_actions_until_the_invoice_is_paid()
         {
             using (var api = new Api())
             {

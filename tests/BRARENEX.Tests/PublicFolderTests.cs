@@ -7,7 +7,7 @@ using Xunit;
 namespace BRARENEX.Tests
 {
     /// <summary>
-    /// Exchange and Office 365 public folders: each job runs on both (prefix, server).
+    /// Exchange and Office 365 public folders: each action runs on both (prefix, server).
     /// </summary>
     public class PublicFolderTests
     {
@@ -33,7 +33,7 @@ namespace BRARENEX.Tests
         [Theory]
         [InlineData(Exg, "exchange-01")]
         [InlineData(O365, "o365-01")]
-        public void P1_a_folder_is_made_mail_enabled_found_read_and_deleted(string prefix, string server)
+        public void A_folder_is_made_mail_enabled_found_read_and_deleted(string prefix, string server)
         {
             using (_api)
             {
@@ -56,7 +56,7 @@ namespace BRARENEX.Tests
         [InlineData(O365, "general-properties", "MaxItemSize", "10MB", "10XB")]
         [InlineData(Exg, "advanced-properties", "ProhibitPostQuota", "2GB", "lots")]
         [InlineData(O365, "advanced-properties", "ProhibitPostQuota", "2GB", "lots")]
-        public void P2_P3_properties_are_set_on_the_folder_and_read(string prefix, string path, string property, string value, string wrong)
+        public void Properties_are_set_on_the_folder_and_read(string prefix, string path, string property, string value, string wrong)
         {
             using (_api)
             {
@@ -72,7 +72,7 @@ namespace BRARENEX.Tests
         [Theory]
         [InlineData(Exg)]
         [InlineData(O365)]
-        public void P4_client_permissions_are_granted_to_recipients(string prefix)
+        public void Client_permissions_are_granted_to_recipients(string prefix)
         {
             using (_api)
             {
@@ -92,7 +92,7 @@ namespace BRARENEX.Tests
         [InlineData(O365, "accepted-senders")]
         [InlineData(Exg, "rejected-senders")]
         [InlineData(O365, "rejected-senders")]
-        public void P5_P6_sender_lists_take_the_organizations_recipients(string prefix, string path)
+        public void Sender_lists_take_the_organizations_recipients(string prefix, string path)
         {
             using (_api)
             {
@@ -112,7 +112,7 @@ namespace BRARENEX.Tests
         [Theory]
         [InlineData(Exg)]
         [InlineData(O365)]
-        public void P7_addresses_of_the_organizations_domains_are_added_and_deleted(string prefix)
+        public void Addresses_of_the_organizations_domains_are_added_and_deleted(string prefix)
         {
             using (_api)
             {
@@ -130,7 +130,7 @@ namespace BRARENEX.Tests
         [Theory]
         [InlineData(Exg)]
         [InlineData(O365)]
-        public void P8_mail_is_forwarded_to_a_recipient(string prefix)
+        public void Mail_is_forwarded_to_a_recipient(string prefix)
         {
             using (_api)
             {
@@ -146,7 +146,7 @@ namespace BRARENEX.Tests
         [Theory]
         [InlineData(Exg, "exchange-01")]
         [InlineData(O365, "o365-01")]
-        public void P9_a_folder_is_mail_disabled_and_enabled_once(string prefix, string server)
+        public void A_folder_is_mail_disabled_and_enabled_once(string prefix, string server)
         {
             using (_api)
             {
@@ -163,7 +163,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P1_an_office365_folder_of_an_organization_without_exchange_takes_the_tenants_domain()
+        public void An_office365_folder_of_an_organization_without_exchange_takes_the_tenants_domain()
         {
             using (_api)
             {

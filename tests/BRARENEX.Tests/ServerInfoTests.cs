@@ -11,7 +11,7 @@ namespace BRARENEX.Tests
         private const string Exchange = "server-info/192.0.2.2/system-services";
 
         [Fact]
-        public void S1_servers_are_listed_with_their_roles_by_name_and_address()
+        public void Servers_are_listed_with_their_roles_by_name_and_address()
         {
             using (var api = new Api())
             {
@@ -23,7 +23,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S2_system_information_of_this_host_is_given_without_a_token()
+        public void System_information_of_this_host_is_given_without_a_token()
         {
             using (var api = new Api())
             {
@@ -35,7 +35,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S3_services_change_state_and_startup_type_on_the_server()
+        public void Services_change_state_and_startup_type_on_the_server()
         {
             using (var api = new Api())
             {

@@ -30,7 +30,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P1_a_site_collection_waits_for_approval_and_is_listed_and_deleted()
+        public void A_site_collection_waits_for_approval_and_is_listed_and_deleted()
         {
             using (var api = new Api())
             {
@@ -50,7 +50,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P2_subsites_are_made_under_their_site_listed_and_deleted()
+        public void Subsites_are_made_under_their_site_listed_and_deleted()
         {
             using (var api = new Api())
             {
@@ -68,7 +68,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P1_the_organizations_sharepoint_is_removed_after_its_site_was_deleted()
+        public void The_organizations_sharepoint_is_removed_after_its_site_was_deleted()
         {
             using (var api = new Api())
             {
@@ -79,7 +79,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P2_only_a_subsite_of_the_same_name_is_a_duplicate()
+        public void Only_a_subsite_of_the_same_name_is_a_duplicate()
         {
             using (var api = new Api())
             {
@@ -93,7 +93,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P3_the_site_roles_are_the_servers_role_definitions()
+        public void The_site_roles_are_the_servers_role_definitions()
         {
             using (var api = new Api())
             {
@@ -104,7 +104,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void P4_stats_are_collected_from_the_server_and_the_last_ones_kept()
+        public void Stats_are_collected_from_the_server_and_the_last_ones_kept()
         {
             using (var api = new Api())
             {
@@ -122,7 +122,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Q1_site_users_are_added_listed_and_deleted_new_or_existing()
+        public void Site_users_are_added_listed_and_deleted_new_or_existing()
         {
             using (var api = new Api())
             {
@@ -141,7 +141,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Q2_a_users_site_roles_are_read_and_replaced()
+        public void A_users_site_roles_are_read_and_replaced()
         {
             using (var api = new Api())
             {
@@ -154,7 +154,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Q3_the_password_is_set_on_the_directory_account()
+        public void The_password_is_set_on_the_directory_account()
         {
             using (var api = new Api())
             {
@@ -165,7 +165,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void Q4_the_general_profile_is_the_directory_accounts()
+        public void The_general_profile_is_the_directory_accounts()
         {
             using (var api = new Api())
             {

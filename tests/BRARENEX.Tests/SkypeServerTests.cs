@@ -15,7 +15,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S1_connection_settings_must_name_the_skype_server()
+        public void Connection_settings_must_name_the_skype_server()
         {
             using (var api = new Api())
             {
@@ -29,7 +29,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S2_a_server_role_shows_its_topology()
+        public void A_server_role_shows_its_topology()
         {
             using (var api = new Api())
             {
@@ -43,7 +43,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S3_S4_pools_and_application_services_are_given_to_a_panel_user()
+        public void Pools_and_application_services_are_given_to_a_panel_user()
         {
             using (var api = new Api())
             {
@@ -61,7 +61,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S5_line_uris_are_stocked_given_to_a_user_and_deleted()
+        public void Line_uris_are_stocked_given_to_a_user_and_deleted()
         {
             using (var api = new Api())
             {
@@ -80,7 +80,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S6_federated_domains_are_allowed_domains_of_the_server()
+        public void Federated_domains_are_allowed_domains_of_the_server()
         {
             using (var api = new Api())
             {
@@ -95,7 +95,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S7_a_panel_user_is_given_policies_that_are_on_the_server()
+        public void A_panel_user_is_given_policies_that_are_on_the_server()
         {
             using (var api = new Api())
             {
@@ -110,7 +110,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S8_S9_policy_profiles_are_made_and_given_to_users()
+        public void Policy_profiles_are_made_and_given_to_users()
         {
             using (var api = new Api())
             {
@@ -134,7 +134,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S10_xmpp_partners_are_named_by_their_domain()
+        public void Xmpp_partners_are_named_by_their_domain()
         {
             using (var api = new Api())
             {
@@ -147,7 +147,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S11_S21_dial_plans_and_meeting_configurations_are_kept_on_the_server()
+        public void Dial_plans_and_meeting_configurations_are_kept_on_the_server()
         {
             using (var api = new Api())
             {
@@ -161,10 +161,10 @@ namespace BRARENEX.Tests
         }
 
         /// <summary>
-        /// S12-S19: every policy kind is one code path over its command noun.
+        /// Every policy kind is one code path over its command noun.
         /// </summary>
         [Fact]
-        public void S12_S19_a_policy_is_added_updated_listed_and_deleted()
+        public void A_policy_is_added_updated_listed_and_deleted()
         {
             using (var api = new Api())
             {
@@ -194,7 +194,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void S20_pstn_usages_are_read_from_the_server()
+        public void Pstn_usages_are_read_from_the_server()
         {
             using (var api = new Api())
             {

@@ -19,7 +19,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void T1_tickets_are_opened_counted_found_updated_and_deleted()
+        public void Tickets_are_opened_counted_found_updated_and_deleted()
         {
             using (_api)
             {
@@ -37,7 +37,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void T2_replies_are_kept_in_order_and_mailed_to_the_ticket_owner()
+        public void Replies_are_kept_in_order_and_mailed_to_the_ticket_owner()
         {
             using (_api)
             {
@@ -50,7 +50,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void T3_categories_are_added_listed_updated_and_deleted()
+        public void Categories_are_added_listed_updated_and_deleted()
         {
             using (_api)
             {
@@ -65,7 +65,7 @@ namespace BRARENEX.Tests
         }
 
         [Fact]
-        public void T4_files_are_attached_to_a_ticket()
+        public void Files_are_attached_to_a_ticket()
         {
             using (_api)
             {

@@ -7,7 +7,7 @@ namespace BRARENEX.Tests
     public class TransferDomainTests
     {
         [Fact]
-        public void X1_a_transfer_is_requested_at_the_registry_listed_read_and_deleted()
+        public void A_transfer_is_requested_at_the_registry_listed_read_and_deleted()
         {
             using (var api = new Api())
             {

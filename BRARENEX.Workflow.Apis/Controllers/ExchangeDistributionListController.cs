@@ -543,7 +543,6 @@ namespace BRARENEX.Workflow.Apis.Controllers
         [HttpPost]
         public HttpResponseMessage AddExchangeDistributionList(RalmefenExchangeDistributionListDto input)
         {
-
             var exchangeRes = _exchangeDistributionListTransaction.AddExchangeDistributionList(input);
 
             return exchangeRes ? Request.CreateResponse(HttpStatusCode.NoContent) :

@@ -177,7 +177,6 @@ namespace BRARENEX.Workflow.Apis.Controllers
 
             ManualInvoiceDto invoice = _invoiceTransaction.CreateManualInvoice(mappedInvoice);
 
-
             List<Items> items = inputInvoiceDto.Items.Select(item => new Items()
             {
                 Name = item.TransactionName,
